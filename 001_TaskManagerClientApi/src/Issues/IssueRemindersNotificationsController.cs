@@ -1,0 +1,70 @@
+using Microsoft.AspNetCore.Mvc;
+using TaskManager.Application.Issues;
+using TaskManager.Common;
+using TaskManager.Common.ReadModel;
+using TaskManager.Domain;
+using TaskManager.Domain.Issues;
+using TaskManager.EventSourcing.Commands;
+using TaskManager.Infrastructure.Synchronization.StateChanges;
+using TaskManager.Infrastructure.Views;
+using TaskManager.ReadModel.Issues.Models;
+using TaskManager.ReadModel.Issues.Views;
+
+namespace TaskManager.Client.Api.Issues;
+
+[Route("issues/reminders/notifications")]
+public class IssueRemindersNotificationsController : UserSpecificController
+{
+    private readonly IReadModel _readModel;
+    private readonly IDispatchCommand _commands;
+    private readonly IMaterializedViewsContext _context;
+    private readonly IMaterializedViewsUnitOfWork _materializedViewsUnitOfWork;
+    private readonly StateChangesLog _stateChangesLog;
+
+    public IssueRemindersNotificationsController(IReadModel readModel, IDispatchCommand commands,
+        IMaterializedViewsContext context, IMaterializedViewsUnitOfWork materializedViewsUnitOfWork,
+        StateChangesLog stateChangesLog)
+    {
+        _readModel = readModel;
+        _commands = commands;
+        _context = context;
+        _materializedViewsUnitOfWork = materializedViewsUnitOfWork;
+        _stateChangesLog = stateChangesLog;
+    }
+
+    [HttpPut("{issueId}/acknowledge")]
+    public ActionResult<IssueReminderNotification> AcknowledgeNotification(Id<Issue> issueId)
+    {
+        var set = _context.Set<IssueReminderNotificationView>();
+        var view = set.FirstOrDefault(x => x.IssueId == issueId.Value && x.DeactivatedAt.HasValue == false && x.ActivatedAt.HasValue);
+        if (view == null)
+        {
+            return NotFound();
+        }
+
+        if (view.SeenAt.HasValue == false)
+        {
+            view.SeenAt = ApplicationTime.UtcNow;
+        }
+
+        var changeToken = _stateChangesLog.RecordChangeForUser(UserId, "issue-reminder-notification-controller");
+
+        _materializedViewsUnitOfWork.SaveChanges(new MaterializedViewsChangeDescriptor()
+        {
+            CorrelationToken = changeToken
+        });
+        _stateChangesLog.MarkChangeFinished(UserId, changeToken);
+
+        return NoContent();
+    }
+
+    [HttpPut("{issueId}/hide")]
+    public async Task Deactivate(Id<Issue> issueId)
+    {
+        await _commands.SendAsync(new DeactivateIssueReminder()
+        {
+            IssueId = issueId,
+            EditorId = UserId
+        });
+    }
+}

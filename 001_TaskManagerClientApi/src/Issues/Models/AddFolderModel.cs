@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace TaskManager.Client.Api.Issues.Models
+{
+    public class AddFolderModel
+    {
+        public string Path { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Client.Api.Users.Models;
+
+public class SelectAvatarModel
+{
+    public string VariantName { get; set; } = default!;
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Client.Api.Users.Models;
+
+public class UserInvitationModel
+{
+    public string Email { get; set; } = default!;
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Client.Api.Workgroups.Models;
+
+public class AddWorkgroupMemberModel
+{
+    public WorkgroupMemberModel Member { get; set; } = default!;
+}

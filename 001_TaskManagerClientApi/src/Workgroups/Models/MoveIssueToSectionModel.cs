@@ -1,0 +1,8 @@
+using TaskManager.Common;
+
+namespace TaskManager.Client.Api.Workgroups.Models;
+
+public class MoveIssueToSectionModel
+{
+    public Id<Domain.Issues.Issue> IssueId { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace TaskManager.Common.Messaging;
+
+/// <summary>
+/// Tells a user that synchronization availability changed.
+/// </summary>
+public class SynchronizationAvailabilityChangedMessage : UserScopedMessage
+{
+	public SynchronizationAvailabilityChangedMessage(string userId) : base(userId)
+	{
+	}
+}

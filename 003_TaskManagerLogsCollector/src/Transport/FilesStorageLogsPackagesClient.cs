@@ -1,0 +1,50 @@
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using TaskManager.LogsCollector.Auth;
+
+namespace TaskManager.LogsCollector.Transport;
+
+public class FilesStorageLogsPackagesClient : ILogsPackagesClient
+{
+    private readonly IHttpClientFactory _httpClientFactory;
+    private const string Username = "logs-collector";
+    private const string Password = "<password>";
+
+    public FilesStorageLogsPackagesClient(IHttpClientFactory httpClientFactory)
+    {
+        _httpClientFactory = httpClientFactory;
+    }
+
+    /// <summary>
+    /// Posts the package stream under the given name. The status code is not checked, so a rejected
+    /// upload does not throw here.
+    /// </summary>
+    public async Task SendAsync(string name, Stream packageStream, CancellationToken cancellationToken)
+    {
+        var url = $"/logs/client/packages/{name}";
+
+        // Disposing the content also disposes packageStream, so callers must not reuse the stream
+        // after this call.
+        using var content = new StreamContent(packageStream);
+        using var message = new HttpRequestMessage(HttpMethod.Post, url)
+        {
+            Content = content
+        };
+
+        message.Headers.Authorization = BasicAuthenticationHeader.Create(Username, Password);
+
+        // Disposing a client from IHttpClientFactory leaves the pooled handler in place, so
+        // creating one per call does not exhaust sockets.
+        using (var httpClient = CreateHttpClient())
+        {
+            await httpClient.SendAsync(message, cancellationToken);
+        }
+    }
+
+    private HttpClient CreateHttpClient()
+    {
+        return _httpClientFactory.CreateClient(FilesStorageLogsClient.NAME);
+    }
+}

@@ -1,0 +1,27 @@
+using TaskManager.Application.Collaborators;
+using TaskManager.Application.Files;
+using TaskManager.Application.IssueChangesIndicators._Mappers;
+using TaskManager.Application.IssueFollowUps;
+using TaskManager.Application.Issues;
+using TaskManager.Application.Lists;
+using TaskManager.Application.ReferenceSections;
+using TaskManager.Application.Tasks;
+using TaskManager.EventSourcing.Commands;
+
+namespace TaskManager.Application.IssueChangesIndicators;
+
+/// <summary>
+/// No-op handler; the constructor still takes a UserProfile so dependency resolution keeps working,
+/// but ignores it.
+/// </summary>
+[Obsolete("Left for backward compatibility")]
+public class UpdateIssueChangeIndicatorListsHandler : IHandleCommand<UpdateIssueChangeIndicatorLists>
+{
+    public UpdateIssueChangeIndicatorListsHandler(UserProfile userScope)
+    {
+    }
+
+    public void Handle(UpdateIssueChangeIndicatorLists command)
+    {
+    }
+}

@@ -1,0 +1,29 @@
+using System.Text.RegularExpressions;
+using TaskManager.Common.Exceptions;
+using TaskManager.EventSourcing.Commands;
+
+namespace TaskManager.Application.Users;
+
+public class CreateVirtualUserAliasValidator: IValidateCommand<CreateVirtualUser>
+{
+	static readonly Regex WhitespaceRegex = new Regex(@"\s");
+
+	/// <summary>
+	/// An empty alias passes only when a display name is given; otherwise the alias must hold no
+	/// white-space.
+	/// </summary>
+	public void Validate(CreateVirtualUser command)
+	{
+		// With a blank alias and a display name present, the alias check is skipped.
+		if (string.IsNullOrWhiteSpace(command.Alias) && !string.IsNullOrWhiteSpace(command.DisplayName))
+		{
+			return;
+		}
+		// Reached with a null Alias when both alias and display name are blank; Regex.IsMatch
+		// throws on null.
+		if (WhitespaceRegex.IsMatch(command.Alias))
+		{
+			throw new InvalidObjectState("Alias is not allowed to contain any white-space character");
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using TaskManager.Application.Workgroups;
+using TaskManager.Common;
+using TaskManager.Common.Exceptions;
+using TaskManager.Domain.Workgroups.Exceptions;
+using TaskManager.Domain.WorkgroupContexts;
+using TaskManager.EventSourcing.Commands;
+
+namespace TaskManager.Application.WorkgroupContexts;
+
+/// <summary>
+/// Changes a tag's color. The workgroup must exist and the editor must be a member.
+/// </summary>
+public class SetWorkgroupContextColorHandler : IHandleCommand<SetWorkgroupContextColor>
+{
+	private readonly IWorkgroupContextsRepository _workgroupContexts;
+	private readonly IWorkgroupsRepository _workgroups;
+
+	public SetWorkgroupContextColorHandler(IWorkgroupContextsRepository workgroupContexts, IWorkgroupsRepository workgroups)
+	{
+		_workgroupContexts = workgroupContexts;
+		_workgroups = workgroups;
+	}
+
+	public void Handle(SetWorkgroupContextColor command)
+	{
+		var workgroup = _workgroups.GetById(command.WorkgroupId);
+		if (workgroup is null)
+		{
+			throw new InvalidOperation($"Workgroup {command.WorkgroupId} does not exist");
+		}
+
+		// Throws WorkgroupMemberRequired when the editor is not a member, before the tag is
+		// loaded.
+		Assert.True<WorkgroupMemberRequired>(workgroup.IsUserMember(command.EditorId),
+			$"User {command.EditorId} is not a member of the workgroup");
+
+		var workgroupContext = _workgroupContexts.GetById(command.ContextId);
+
+		workgroupContext.SetColor(command.EditorId, command.Color);
+		_workgroupContexts.Save(workgroupContext, command);
+	}
+}

@@ -1,0 +1,12 @@
+namespace TaskManager.ReadModel.Cycles;
+
+/// <summary>
+/// Repeat period of a cycle.
+/// </summary>
+public enum CycleType
+{
+    Week,
+    Month,
+    Year,
+    Day
+}

@@ -1,0 +1,8 @@
+namespace TaskManager.ReadModel.Issues.Models.Activities;
+
+/// <summary>
+/// Marker event; Collaborator and Time record who created it and when.
+/// </summary>
+public class IssueCreatedActivity : IssueActivity
+{
+}

@@ -1,0 +1,8 @@
+namespace TaskManager.ReadModel.Issues.Models.Activities;
+
+/// <summary>
+/// Marker event carrying only the base fields.
+/// </summary>
+public class IssueRepeatedActivity : IssueActivity
+{
+}

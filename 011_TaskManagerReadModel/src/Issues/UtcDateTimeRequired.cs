@@ -1,0 +1,14 @@
+namespace TaskManager.ReadModel.Issues;
+
+using System;
+using Common.Exceptions;
+
+/// <summary>
+/// Thrown when a DateTime is not of Utc kind, with the actual kind in the message.
+/// </summary>
+public class UtcDateTimeRequired : InvalidObjectState
+{
+    public UtcDateTimeRequired(DateTimeKind kind) : base("UTC time required, got: " + kind)
+    {
+    }
+}

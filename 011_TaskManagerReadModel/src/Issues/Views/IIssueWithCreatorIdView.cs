@@ -1,0 +1,10 @@
+namespace TaskManager.ReadModel.Issues.Views;
+
+/// <summary>
+/// View exposing an issue id together with its creator id.
+/// </summary>
+public interface IIssueWithCreatorIdView
+{
+    string Id { get; set; }
+    string CreatorId { get; set; }
+}

@@ -1,0 +1,13 @@
+namespace TaskManager.ReadModel.Issues.Views;
+
+/// <summary>
+/// Lifecycle state of an issue.
+/// </summary>
+public enum IssueState
+{
+    Pending,
+    Open,
+    Rejected,
+    InReview,
+    Resolved
+}

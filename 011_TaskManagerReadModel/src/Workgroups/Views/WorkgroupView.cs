@@ -1,0 +1,43 @@
+using TaskManager.Common.ReadModel;
+
+namespace TaskManager.ReadModel.Workgroups.Views;
+
+/// <summary>
+/// One row per workgroup. ActiveSectionId and CompletedSectionId name the two special sections that
+/// are left out of the custom order.
+/// </summary>
+public class WorkgroupView : IUserScopedView, IEventsBasedView
+{
+    public string? WorkgroupId { get; set; }
+
+    public string? ViewId => WorkgroupId;
+
+    public long Version { get; set; }
+
+    public string? OwnerUserId { get; set; }
+
+    public string? Name { get; set; }
+
+    /// <summary>
+    /// The initializer still leaves the value null, because null! only silences the warning.
+    /// </summary>
+    public string? ActiveSectionId { get; set; } = null!;
+
+    public string? CompletedSectionId { get; set; } = null!;
+
+    public string? AvatarColor { get; set; }
+
+    public string? AvatarPath { get; set; }
+
+    public string? RelatedIssueId { get; }
+
+    public string? RelatedUserId { get; }
+
+    public string? RelatedProjectId { get; }
+
+    public string? RelatedWorkgroupId => WorkgroupId;
+
+    public string? RelatedListName { get; }
+
+    public string? RelatedInboxItemId { get; }
+}

@@ -1,0 +1,14 @@
+using TaskManager.Application;
+using TaskManager.Common;
+using TaskManager.Infrastructure.Auth;
+
+namespace TaskManager.Infrastructure.Accounts;
+
+public interface IInitializeUserProfile
+{
+    /// <summary>
+    /// Builds the profile from sign-in data, the device and the client's language and time zone.
+    /// </summary>
+    Task<UserProfile> InitializeUserProfile(
+        AuthData authData, DeviceId deviceId, string knownLanguage, string timeZone);
+}

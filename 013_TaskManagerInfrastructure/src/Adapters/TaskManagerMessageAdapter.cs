@@ -1,0 +1,13 @@
+using EditorModule.MessageSystem;
+using UniformResourceName;
+
+
+namespace TaskManager.Infrastructure.Adapters;
+
+/// <summary>
+/// Message consumer for the task manager document; it exposes only its plugin URN.
+/// </summary>
+public sealed class TaskManagerMessageAdapter : MessageConsumer
+{
+    public override Urn PluginUrn { get; }
+}

@@ -1,0 +1,11 @@
+using Microsoft.Data.SqlClient;
+
+namespace TaskManager.Infrastructure.DataAccess;
+
+public interface ISqlConnectionFactory
+{
+    /// <summary>
+    /// The caller owns the connection and must dispose it.
+    /// </summary>
+    SqlConnection Create();
+}

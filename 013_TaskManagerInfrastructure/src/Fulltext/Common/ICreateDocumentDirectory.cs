@@ -1,0 +1,12 @@
+using Lucene.Net.Store;
+using TaskManager.Infrastructure.Fulltext.Indexation;
+
+namespace TaskManager.Infrastructure.Fulltext.Common;
+
+/// <summary>
+/// Opens the Lucene directory that stores the documents of the given index.
+/// </summary>
+public interface ICreateDocumentDirectory
+{
+    Directory Create(IFulltextIndex index);
+}

@@ -1,0 +1,11 @@
+namespace TaskManager.Infrastructure.Networking;
+
+/// <summary>
+/// Refresh does nothing.
+/// </summary>
+public class DefaultSystemWebHttpProxy : ISystemWebProxy
+{
+    public void Refresh()
+    {
+    }
+}

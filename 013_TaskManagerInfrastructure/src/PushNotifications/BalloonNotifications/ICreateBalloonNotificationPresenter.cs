@@ -1,0 +1,11 @@
+using TaskManager.Application;
+
+namespace TaskManager.Infrastructure.PushNotifications.BalloonNotifications;
+
+/// <summary>
+/// Creates a presenter bound to one user profile.
+/// </summary>
+public interface ICreateBalloonNotificationPresenter
+{
+    IBalloonNotificationPresenter Create(UserProfile profile);
+}

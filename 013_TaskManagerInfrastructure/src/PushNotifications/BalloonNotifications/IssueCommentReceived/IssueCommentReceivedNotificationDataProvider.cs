@@ -1,0 +1,92 @@
+using System.Data;
+using System.Linq;
+using TaskManager.Common;
+using TaskManager.Infrastructure.PushNotifications.BalloonNotifications.DataProviders;
+using TaskManager.Infrastructure.PushNotifications.BalloonNotifications.Queue;
+using TaskManager.ReadModel;
+using TaskManager.ReadModel.Collaborators.Views;
+using TaskManager.ReadModel.Common;
+using TaskManager.ReadModel.Issues.Models.Activities;
+using TaskManager.ReadModel.Issues.Views;
+using TaskManager.ReadModel.Users.Views;
+
+namespace TaskManager.Infrastructure.PushNotifications.BalloonNotifications.IssueCommentReceived
+{
+    /// <summary>
+    /// Implements the interface directly instead of the base class, so it repeats the author lookup
+    /// and adds a query over comment activities.
+    /// </summary>
+    public class IssueCommentReceivedNotificationDataProvider : IProvideNotificationItemData<IssueCommentReceivedNotification>
+    {
+        private readonly IssueCommentReceivedNotification _item;
+
+        public IssueCommentReceivedNotificationDataProvider(IssueCommentReceivedNotification item)
+        {
+            _item = item;
+        }
+
+        public BalloonNotification Execute(IMaterializedViewsReadContext context, IDbConnection db)
+        {
+            CollaboratorViewItem author = null;
+            string authorAlias = null;
+
+            // Author and alias are fetched only for a specified author id. Otherwise Author is
+            // sent as null, while AuthorUserId is still sent in string form.
+            if (Id.IsSpecified(_item.AuthorUserId))
+            {
+                author = context.View<CollaboratorViewItem>().FirstOrDefault(x => x.UserId == _item.AuthorUserId.Value);
+                authorAlias = context.View<UsersAliasesView>().FirstOrDefault(x => x.UserId == _item.AuthorUserId.Value)?.Alias;
+            }
+
+            // CommentedAt is a bool. It tells whether the earliest CommentAdded activity on the
+            // issue is this comment, and it is false when the issue has no comment activity.
+            var issue = context.View<IssueDetailsView>().Where(x => x.Id == _item.IssueId.Value).Select(x => new
+                {
+                    Id = x.Id,
+                    Title = x.Title,
+                    CommentedAt = context.View<IssueActivityView>()
+                                         .Where(r => r.IssueId == _item.IssueId.Value)
+                                         .Where(r => r.ActivityType == IssueActivityType.CommentAdded)
+                                         .OrderBy(r => r.Date)
+                                         .Select(r => ((CommentAddedActivity)r).CommentId == _item.CommentId.Value)
+                                         .FirstOrDefault()
+                }).FirstOrDefault();
+
+            // A missing issue yields null, so no balloon is built even if the author was found.
+            if (issue == null)
+                return null;
+
+            return new BalloonNotification
+            {
+                Id = _item.Id.ToString(),
+                Type = _item.NotificationType,
+                DataId = _item.NotificationDataId,
+                Data = new
+                {
+                    IssueId = issue.Id,
+                    IssueTitle = issue.Title,
+                    AuthorUserId = _item.AuthorUserId.ToString(),
+                    Author = author != null
+                        ? new CollaboratorData
+                        {
+                            Alias = authorAlias,
+                            DisplayName = author.DisplayName,
+                            ShortName = author.ShortName,
+                            AvatarPath = author.AvatarPath,
+                            AvatarVariant = author.AvatarVariant,
+                            IsVirtualUser = author.IsVirtualUser,
+                            UserId = author.UserId,
+                            CollaboratorId = author.CollaboratorId,
+                            Email = author.EmailAddress,
+                            IsVerified = author.IsVerified,
+                            InvitationProposalSnoozedAt = author.InvitationProposalSnoozedAt,
+                            WasInvited = author.WasInvited,
+                            IsRemoved = author.IsRemoved,
+                            IsDeleted = author.IsDeleted
+                        }
+                        : null
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TaskManager.Infrastructure.Statistics;
+
+public interface IConfigureRemoteStatistics
+{
+    Uri BaseAddress { get; }
+}

@@ -1,0 +1,9 @@
+namespace TaskManager.Infrastructure.Synchronization.Effects;
+
+/// <summary>
+/// Broadcasts the effects collected during synchronization.
+/// </summary>
+public interface IBroadcastSynchronizationEffects
+{
+    void Broadcast();
+}

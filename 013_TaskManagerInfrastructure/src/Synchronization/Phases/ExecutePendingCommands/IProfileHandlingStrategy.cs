@@ -1,0 +1,11 @@
+using TaskManager.Application;
+
+namespace TaskManager.Infrastructure.Synchronization.Phases.ExecutePendingCommands;
+
+/// <summary>
+/// Returns whether the profile may be handled.
+/// </summary>
+public interface IProfileHandlingStrategy
+{
+    bool IsAllowed(UserProfile profile);
+}

@@ -1,0 +1,39 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using TaskManager.Common;
+using TaskManager.Domain.Users;
+
+namespace TaskManager.Infrastructure.Synchronization
+{
+    public class RemoteChangesFetchObserver : IObserveRemoteChangesFetch<Id<User>>
+    {
+        private static ConcurrentDictionary<Id<User>, bool> ChangedUserIds;
+        private static AutoResetEvent WaitHandle { get; }
+
+        static RemoteChangesFetchObserver()
+        {
+            WaitHandle = new AutoResetEvent(false);
+            ChangedUserIds = new ConcurrentDictionary<Id<User>, bool>();
+        }
+
+        public WaitHandle RemoteChangesFetchedSignal => WaitHandle;
+
+        public IEnumerable<Id<User>> IdentifiersWithFetchedData
+        {
+            get
+            {
+                var userIds = Interlocked.Exchange(ref ChangedUserIds, new ConcurrentDictionary<Id<User>, bool>()).Keys;
+
+                return new List<Id<User>>(userIds);
+            }
+        }
+
+        public void NotifyChanged(Id<User> userId)
+        {
+            ChangedUserIds.TryAdd(userId, true);
+
+            WaitHandle.Set();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading;
+
+namespace TaskManager.Infrastructure.Synchronization
+{
+    public class SynchronizationTriggers : ITriggerSynchronization
+    {
+        public WaitHandle[] SynchronizationSignals { get; }
+
+        public SynchronizationTriggers(WaitHandle[] waitHandles)
+        {
+            SynchronizationSignals = waitHandles ?? new WaitHandle[] {};
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Infrastructure.Synchronization.Views.Changelog;
+
+public interface IBuildMaterializedChangelogResetQuery
+{
+    MaterializedChangelogResetQuery Build();
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Messaging;
+
+public interface IDispatchPendingMessages
+{
+    void Dispatch();
+}

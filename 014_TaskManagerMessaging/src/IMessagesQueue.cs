@@ -1,0 +1,12 @@
+namespace TaskManager.Messaging;
+
+using Abstractions.Messages;
+
+public interface IMessagesQueue
+{
+    IMessage? Peek();
+
+    void Dequeue(IMessage message);
+
+    void Enqueue(IMessage message);
+}

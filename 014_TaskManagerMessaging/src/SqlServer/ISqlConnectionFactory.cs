@@ -1,0 +1,8 @@
+namespace TaskManager.Messaging.SqlServer;
+
+using Microsoft.Data.SqlClient;
+
+internal interface ISqlConnectionFactory
+{
+    SqlConnection Create();
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Net.Http.Headers;
+using System.Text;
+
+namespace TaskManager.Extensions.Auth.BasicAuthentication
+{
+    /// <summary>
+    /// Builds the Authorization header value for outgoing calls.
+    /// </summary>
+    public class BasicAuthenticationHeader : AuthenticationHeaderValue
+    {
+        private BasicAuthenticationHeader(string scheme) : base(scheme)
+        { }
+
+        private BasicAuthenticationHeader(string scheme, string parameter) : base(scheme, parameter)
+        { }
+
+        public static BasicAuthenticationHeader Create(string username, string password)
+        {
+            // ASCII turns non-ASCII characters into '?', so such credentials will not match after
+            // the handler's UTF-8 decoding.
+            return new BasicAuthenticationHeader("Basic",
+                Convert.ToBase64String(Encoding.ASCII.GetBytes(username + ":" + password)));
+        }
+    }
+}

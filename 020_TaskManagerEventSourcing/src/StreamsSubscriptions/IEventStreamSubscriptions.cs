@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace TaskManager.EventSourcing.StreamsSubscriptions
+{
+    /// <summary>
+    /// Updates a stream's subscriptions with an event.
+    /// </summary>
+    public interface IEventStreamSubscriptions
+    {
+        Task UpdateAsync(StreamName streamName, string streamId, IEvent @event);
+    }
+}

@@ -1,0 +1,25 @@
+using TaskManager.Domain.Cycles.Events.CycleReminderSet;
+
+namespace TaskManager.Domain.Cycles.Events.DailyCycleReminderSet;
+
+/// <summary>
+/// Despite its V1 name, this derives from CycleReminderSetV2, so it carries no absolute reminder
+/// date.
+/// </summary>
+public class DailyCycleReminderSetV1 : CycleReminderSetV2
+{
+    public int ReminderDateShift { get; protected set; }
+
+    protected DailyCycleReminderSetV1()
+    {
+    }
+
+    public DailyCycleReminderSetV1(
+        Id<Cycle> cycleId,
+        Id<Issues.Issue> issueId,
+        Id<User> userId,
+        int reminderDateShift) : base(cycleId, issueId, userId)
+    {
+        ReminderDateShift = reminderDateShift;
+    }
+}

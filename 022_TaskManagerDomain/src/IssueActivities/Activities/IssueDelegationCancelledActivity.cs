@@ -1,0 +1,40 @@
+using TaskManager.Common;
+using TaskManager.Domain.Issues;
+using TaskManager.Domain.Users;
+
+namespace TaskManager.Domain.IssueActivities.Activities;
+
+/// <summary>
+/// Records that a delegation was cancelled; AssigneeUserId names the user who had been delegated
+/// to.
+/// </summary>
+public sealed class IssueDelegationCancelledActivity : IUserTriggeredIssueActivity
+{
+    public ActivityType ActivityType => ActivityType.IssueDelegationCancelled;
+    public Id<IIssueActivity> Id { get; private set; }
+    public Id<Issue> IssueId { get; private set; }
+    public Id<User> EditorUserId { get; private set; }
+    public Id<User> AssigneeUserId { get; private set; }
+
+    /// <summary>
+    /// Parameterless constructor kept private so only a serializer can build an empty instance.
+    /// </summary>
+    private IssueDelegationCancelledActivity()
+    {
+    }
+
+    /// <summary>
+    /// Values are stored as given, with no check that the ids are specified.
+    /// </summary>
+    public IssueDelegationCancelledActivity(
+        Id<IIssueActivity> id,
+        Id<Issue> issueId,
+        Id<User> editorUserId,
+        Id<User> assigneeUserId)
+    {
+        Id = id;
+        IssueId = issueId;
+        EditorUserId = editorUserId;
+        AssigneeUserId = assigneeUserId;
+    }
+}

@@ -1,0 +1,48 @@
+namespace TaskManager.Domain.Issues.Comments.Events
+{
+  using TaskManager.Common;
+  using TaskManager.Domain.IssueNotifications;
+  using TaskManager.Domain.Reactions;
+  using TaskManager.Domain.Users;
+  using TaskManager.EventSourcing.Events;
+
+  /// <summary>
+  /// Raised when a user removes a reaction from a comment.
+  /// </summary>
+  public class CommentReactionRemovedV1 : DomainEvent, IChangeIssueNotifications
+  {
+    protected CommentReactionRemovedV1()
+    {
+    }
+
+    /// <summary>
+    /// AuthorUserId is never set here, so on events built by this constructor it keeps its default
+    /// value.
+    /// </summary>
+    public CommentReactionRemovedV1(Id<Comment> commentId, Id<Issue> issueId, Id<User> userId, ReactionType reactionType)
+    {
+      this.CommentId = commentId;
+      this.UserId = userId;
+      this.ReactionType = reactionType;
+      this.IssueId = issueId;
+    }
+
+    public Id<Comment> CommentId { get; protected set; }
+
+    public Id<User> AuthorUserId { get; protected set; }
+
+    public Id<User> UserId { get; protected set; }
+
+    public Id<Issue> IssueId { get; protected set; }
+
+    public ReactionType ReactionType { get; protected set; }
+
+    /// <summary>
+    /// Exposes the issue so notification handling can route this event to the right issue.
+    /// </summary>
+    public Id<Issue> GetIssueId()
+    {
+      return this.IssueId;
+    }
+  }
+}

@@ -1,0 +1,17 @@
+using TaskManager.Common;
+using TaskManager.Domain.Collaborators;
+using TaskManager.Domain.Issues.AssigneeInvitations;
+using TaskManager.Domain.IssueActivities;
+using TaskManager.Domain.Workgroups;
+
+namespace TaskManager.Domain.Issues.Services;
+
+public interface IDelegateIssueService
+{
+    /// <summary>
+    /// The invitation id is passed in, so callers generate it before delegating; the new invitation
+    /// is returned.
+    /// </summary>
+    IssueAssigneeInvitation Delegate(IAmIssueCollaborator collaborator, Issue issue, Workgroup workgroup, IssueActivityStream activityStream,
+        Id<IssueAssigneeInvitation> assigneeInvitationId, Collaborator assignee);
+}

@@ -1,0 +1,10 @@
+using TaskManager.Common;
+
+namespace TaskManager.Domain.Workgroups {
+    /// <summary>
+    /// Takes no input, so each call yields the next section identifier.
+    /// </summary>
+    public interface IGenerateWorkgroupSectionId {
+        Id<WorkgroupSection> GenerateNext();
+    }
+}
