@@ -17,10 +17,8 @@ namespace TaskManager.Extensions.Auth.BasicAuthentication
 
         public static BasicAuthenticationHeader Create(string username, string password)
         {
-            // ASCII turns non-ASCII characters into '?', so such credentials will not match after
-            // the handler's UTF-8 decoding.
             return new BasicAuthenticationHeader("Basic",
-                Convert.ToBase64String(Encoding.ASCII.GetBytes(username + ":" + password)));
+                Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password)));
         }
     }
 }

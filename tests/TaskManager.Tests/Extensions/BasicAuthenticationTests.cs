@@ -1,0 +1,53 @@
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using TaskManager.Extensions.Auth.BasicAuthentication;
+using Xunit;
+
+namespace TaskManager.Tests.Extensions;
+
+public class BasicAuthenticationTests
+{
+    private static async Task<(int Status, bool NextCalled)> Send(string header)
+    {
+        var nextCalled = false;
+        var middleware = new BasicAuthenticationMiddleware(_ => { nextCalled = true; return Task.CompletedTask; },
+            new BasicAuthenticationOptions { Username = "Admin", Password = "pässword:1", Realm = "logs" });
+        var context = new DefaultHttpContext();
+        if (header != null)
+            context.Request.Headers.Authorization = header;
+        await middleware.Invoke(context);
+        return (context.Response.StatusCode, nextCalled);
+    }
+
+    [Fact]
+    public async Task Header_built_for_outgoing_calls_passes_the_middleware_even_with_non_ascii_password()
+    {
+        var header = BasicAuthenticationHeader.Create("admin", "pässword:1").ToString();
+
+        var (status, nextCalled) = await Send(header);
+
+        Assert.True(nextCalled);
+        Assert.Equal(200, status);
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("Basic ")]
+    [InlineData("Bearer abc")]
+    public async Task Missing_or_other_credentials_get_401_without_calling_next(string header)
+    {
+        var (status, nextCalled) = await Send(header);
+
+        Assert.False(nextCalled);
+        Assert.Equal(401, status);
+    }
+
+    [Fact]
+    public async Task Wrong_password_gets_401()
+    {
+        var (status, nextCalled) = await Send(BasicAuthenticationHeader.Create("admin", "PÄSSWORD:1").ToString());
+
+        Assert.False(nextCalled);
+        Assert.Equal(401, status);
+    }
+}
