@@ -43,6 +43,11 @@ internal static class Program
         var logs_server_url = pingEnvironment.Name == "Ping"
             ? new Uri("https://storage.logs-service.example")
             : new Uri("https://alpha-storage.logs-service.example");
+        // The local API's files_storage:base_address setting, given as an environment variable,
+        // points the upload at another server (such as the local stand-in).
+        var logsServerOverride = Environment.GetEnvironmentVariable("files_storage__base_address");
+        if (!string.IsNullOrEmpty(logsServerOverride))
+            logs_server_url = new Uri(logsServerOverride);
 
         var services = new ServiceCollection();
         services.AddLogging(loggingBuilder =>
@@ -65,6 +70,9 @@ internal static class Program
 
         var container = autoFacContainerBuilder.Build();
 
+        // Packages left by earlier runs are removed before a new one is staged.
+        container.Resolve<IRemoveOldPackages>().Clean(pingEnvironment.FullName);
+
         var buildLogsPackage = container.Resolve<IBuildLogsPackage>();
         var generateLogShipmentPackageUniqueName = container.Resolve<IGenerateLogShipmentPackageUniqueName>();
 
@@ -80,12 +88,11 @@ internal static class Program
         Console.Clear();
         Console.WriteLine("Uploading package, please wait...");
 
-        // The token is created once and cancelled after the first attempt, so the progress tracker
-        // of every retry sees cancellation at once and draws nothing.
-        using var cts = new CancellationTokenSource();
         while (retries > 0 && !success)
         {
             retries--;
+            // Each attempt gets its own token, so the progress tracker of a retry draws again.
+            using var cts = new CancellationTokenSource();
 
             try
             {
@@ -123,10 +130,9 @@ internal static class Program
 
         while (!cancellationToken.IsCancellationRequested)
         {
-            // Minus one keeps a finished stream at 99% and an untouched one at -1%, so 100% is
-            // never printed; a zero-length file divides 0 by 0 and yields NaN.
+            // A zero-length file divides 0 by 0 and yields NaN.
             var percentageProgress =
-                (int)Math.Ceiling(100 * ((double)streamToTrack.Position / streamToTrack.Length)) - 1;
+                (int)Math.Ceiling(100 * ((double)streamToTrack.Position / streamToTrack.Length));
             if (percentageProgress != progressWhole)
             {
                 // Row 1 is the line just below the "Uploading" message written after

@@ -1,0 +1,2 @@
+-- Placeholder: the first schema script; the tables come with the local database schema.
+SELECT 1;
