@@ -1,0 +1,6 @@
+namespace TaskManager.Common;
+
+public interface IRandomizeBackoffTime
+{
+    TimeSpan Randomize(TimeSpan backoffTime);
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Common.IdGeneration;
+
+public interface IGenerateIdentifier
+{
+    long Next();
+}

@@ -1,0 +1,7 @@
+namespace TaskManager.Common.ReadModel
+{
+    public interface ICreateQueryScope
+    {
+        IQueryScope Create();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Transactions;
+
+namespace TaskManager.Common.ReadModel
+{
+    public interface IProvideNonBlockingTransactionScope
+    {
+        TransactionScope GetTransactionScope();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TaskManager.Common.Text
+{
+    public interface IShortenString
+    {
+        string ShortenString(string input, int maxLength);
+    }
+}

@@ -1,0 +1,6 @@
+namespace TaskManager.Common.TimeTokens;
+
+public interface IGenerateTimeToken
+{
+    TimeToken GetToken(string id, string issueId, string issueOwnerId, DateTime? validTo = null);
+}
