@@ -18,8 +18,7 @@ public class FilesStorageLogsPackagesClient : ILogsPackagesClient
     }
 
     /// <summary>
-    /// Posts the package stream under the given name. The status code is not checked, so a rejected
-    /// upload does not throw here.
+    /// Posts the package stream under the given name; a rejected upload throws, so callers retry it.
     /// </summary>
     public async Task SendAsync(string name, Stream packageStream, CancellationToken cancellationToken)
     {
@@ -39,7 +38,8 @@ public class FilesStorageLogsPackagesClient : ILogsPackagesClient
         // creating one per call does not exhaust sockets.
         using (var httpClient = CreateHttpClient())
         {
-            await httpClient.SendAsync(message, cancellationToken);
+            using var response = await httpClient.SendAsync(message, cancellationToken);
+            response.EnsureSuccessStatusCode();
         }
     }
 
