@@ -1,0 +1,8 @@
+namespace TaskManager.Common.Devices;
+
+public enum ClientType
+{
+    Unknown,
+    Windows,
+    MacOs
+}

@@ -1,0 +1,8 @@
+namespace TaskManager.Common.Fulltext
+{
+    public interface IHit<out TDocumentId>
+    {
+        decimal Score { get; }
+        TDocumentId DocumentId { get; }
+    }
+}
