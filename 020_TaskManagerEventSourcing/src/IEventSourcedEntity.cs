@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TaskManager.Common;
 
 namespace TaskManager.EventSourcing
 {
@@ -12,5 +13,13 @@ namespace TaskManager.EventSourcing
         int UnmutatedVersion { get; }
 
         IEnumerable<IEvent> MutatingEvents { get; }
+    }
+
+    /// <summary>
+    /// Entity whose stream is keyed by its typed id.
+    /// </summary>
+    public interface IEventSourcedEntity<T> : IEventSourcedEntity
+    {
+        Id<T> Id { get; }
     }
 }

@@ -15,17 +15,17 @@ namespace TaskManager.EventSourcing
 
         int GetStreamVersion(IDbTransaction transaction, IIdentityEntity entityId);
 
-        Task<(int version, IReadOnlyCollection<IEvent> events, Type entityType)> GetAll(IDbTransaction dbTransaction, IIdentityEntity entityId);
+        Task<(int version, IReadOnlyCollection<IEvent> events, Type streamType)> GetAll(IDbTransaction dbTransaction, IIdentityEntity entityId);
 
-        Task<(int version, IReadOnlyCollection<IEvent> events, Type entityType)> GetAll(IIdentityEntity entityId);
+        Task<(int version, IReadOnlyCollection<IEvent> events, Type streamType)> GetAll(IIdentityEntity entityId);
 
-        Task<(int version, IReadOnlyCollection<IEvent> events, Type entityType)> GetAllEvents(IIdentityEntity entityId);
+        Task<(int version, IReadOnlyCollection<IEvent> events, Type streamType)> GetAllEvents(IIdentityEntity entityId);
 
-        Task<IReadOnlyCollection<(int version, IReadOnlyCollection<IEvent> events, Type entityType)>> GetAllStreams();
+        Task<IReadOnlyCollection<(int version, IReadOnlyCollection<IEvent> events, Type streamType)>> GetAllStreams();
 
-        Task<IReadOnlyCollection<(int version, IReadOnlyCollection<IEvent> events, Type entityType)>> GetAllStreamsEvents();
+        Task<IReadOnlyCollection<(int version, IReadOnlyCollection<IEvent> events, Type streamType)>> GetAllStreamsEvents();
 
-        Task<IReadOnlyCollection<(int version, IReadOnlyCollection<IEvent> events, Type entityType)>> GetAllStreamsEvents(IDbConnection dbConnection, IDbTransaction dbTransaction);
+        Task<IReadOnlyCollection<(int version, IReadOnlyCollection<IEvent> events, Type streamType)>> GetAllStreamsEvents(IDbConnection dbConnection, IDbTransaction dbTransaction);
 
 	    /// <summary>
 	    /// Appends events, moving the stream from the unmutated to the mutated version.

@@ -11,4 +11,11 @@ namespace TaskManager.EventSourcing
 
         IReadOnlyCollection<IEvent> Upcast(IReadOnlyCollection<IEvent> events, int version);
     }
+
+    /// <summary>
+    /// Upcaster for the events of one entity type.
+    /// </summary>
+    public interface IUpcastEvents<TEntity> : IUpcastEvents
+    {
+    }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using TaskManager.Common.Extensions.Collections;
 
 namespace TaskManager.EventSourcing.Events
 {

@@ -9,4 +9,11 @@ namespace TaskManager.EventSourcing.StreamsSubscriptions
     {
         Task UpdateAsync(StreamName streamName, string streamId, IEvent @event);
     }
+
+    /// <summary>
+    /// Subscriptions of the streams of one entity type.
+    /// </summary>
+    public interface IEventStreamSubscriptions<T> : IEventStreamSubscriptions
+    {
+    }
 }

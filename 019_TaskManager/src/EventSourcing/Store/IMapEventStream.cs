@@ -24,3 +24,10 @@ public interface IMapEventStream
 	bool RequiresScope { get; }
 	bool IsScopeSupported(IEventsStreamScope eventsStreamScope);
 }
+
+/// <summary>
+/// Storage contract for the stream of the aggregate type T.
+/// </summary>
+public interface IMapEventStream<T> : IMapEventStream
+{
+}
