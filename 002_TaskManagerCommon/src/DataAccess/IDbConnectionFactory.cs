@@ -3,7 +3,7 @@ using System.Data;
 namespace TaskManager.Common.DataAccess;
 
 /// <summary>
-/// Gives a new, unopened connection that the caller owns and disposes.
+/// Creates a new unopened connection, owned and disposed by the caller.
 /// </summary>
 public interface IDbConnectionFactory
 {
