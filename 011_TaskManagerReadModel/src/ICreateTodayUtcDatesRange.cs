@@ -1,4 +1,3 @@
-using DatesRange = TaskManager.Common.Date.Ranges.DatesRange;
 using TaskManager.Common.Date;
 
 namespace TaskManager.ReadModel;

@@ -4,6 +4,7 @@ using System.Linq;
 using TaskManager.Common;
 using TaskManager.Common.ReadModel;
 using TaskManager.ReadModel.Cycles;
+using TaskManager.ReadModel.Issues.Models;
 using TaskManager.ReadModel.Issues.Views;
 
 namespace TaskManager.ReadModel.Issues

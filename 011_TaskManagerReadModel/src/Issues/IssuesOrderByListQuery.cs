@@ -1,7 +1,7 @@
 namespace TaskManager.ReadModel.Issues;
 
 using Microsoft.EntityFrameworkCore;
-using Common.ReadModel;
+using TaskManager.Common.ReadModel;
 using Views;
 
 

@@ -2,7 +2,7 @@ namespace TaskManager.ReadModel.Issues
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Common.ReadModel;
+    using TaskManager.Common.ReadModel;
     using Views;
 
     public class IssuesWithDelayDateListQuery: IQuery<IEnumerable<string >>

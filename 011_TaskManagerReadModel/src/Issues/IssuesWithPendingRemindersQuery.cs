@@ -1,7 +1,7 @@
 namespace TaskManager.ReadModel.Issues;
 
-using Common.DataAccess;
-using Common.ReadModel;
+using TaskManager.Common.DataAccess;
+using TaskManager.Common.ReadModel;
 using Dapper;
 using Models;
 using Reminders;

@@ -1,7 +1,7 @@
 namespace TaskManager.ReadModel.Issues;
 
 using System;
-using Common.Exceptions;
+using TaskManager.Common.Exceptions;
 
 /// <summary>
 /// Thrown when a DateTime is not of Local kind; the message includes the kind received.

@@ -3,7 +3,7 @@ namespace TaskManager.ReadModel.Issues;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Common.ReadModel;
+using TaskManager.Common.ReadModel;
 using Microsoft.EntityFrameworkCore;
 using Views;
 

@@ -1,7 +1,7 @@
 namespace TaskManager.ReadModel.Issues;
 
 using System;
-using Common.Exceptions;
+using TaskManager.Common.Exceptions;
 
 /// <summary>
 /// Thrown when a DateTime is not of Utc kind, with the actual kind in the message.

@@ -9,6 +9,7 @@ using TaskManager.ReadModel.Issues.Queryable;
 using TaskManager.ReadModel.Issues.Queryable.Data;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.IssueComments.Queryable;
+using TaskManager.ReadModel.IssueComments.Views;
 using TaskManager.ReadModel.IssueWatchers.Queryable;
 using TaskManager.ReadModel.Projects.Models;
 using TaskManager.ReadModel.Projects.Views;
@@ -58,35 +59,39 @@ namespace TaskManager.ReadModel.Projects
             // watcher queries take.
             var issueData = SelectIssueDataForProjectItems(projectsItems);
 
-            var commentReactionsByIssues = await IssueCommentReactionsQuery.IssuesCommentsReactions(issueData,
-                context.View<IssueCommentReactionView>()).ToLookupByIssueIdAsync();
+            var commentReactionsByIssues = await IssueComments.Queryable.Queryable.IssuesCommentsReactions(issueData,
+                context.View<CommentReactionsView>()).ToLookupByIssueIdAsync();
 
-            var commentMentionsByIssues = await IssueCommentMentionsQuery.IssuesCommentMentions(issueData,
-                context.View<IssueCommentMentionsView>()).ToLookupByIssueIdAsync();
+            var commentMentionsByIssues = await IssueComments.Queryable.Queryable.IssuesCommentsMentions(issueData,
+                context.View<CommentMentionsView>()).ToLookupByIssueIdAsync();
 
             var watchersByIssues = await IssueWatchers.Queryable.Queryable.IssuesWatchers(issueData,
                 context.View<IssueWatchersView>()).ToLookupByIssueIdAsync();
 
-            var projectIssues = (await context.IssueRelatedData(
-                    context.View<IssueDetailsView>(),
-                    context.View<IssueListAssignationView>(),
-                    context.View<ProjectVisibilityView>(),
-                    context.View<ProjectDetailsView>()
-                )
-                .Where(
-                    x => x.Issue != null
-                        && x.Issue.OwnerUserId == _userId
-                        && x.Issue.IssueState != IssueState.Deleted
-                )
+            var issuesRelatedData = (await Issues.Queryable.Queryable.IssuesRelatedData(context, issueData)
+                    .Where(
+                        x => x.Issue.OwnerUserId == _userId
+                            && !x.Issue.IsDeleted
+                    )
+                    .ToListAsync())
+                .DistinctBy(x => x.Issue.Id)
+                .ToDictionary(x => x.Issue.Id);
+
+            var hiddenProjectsIds = await context.View<ProjectVisibilityView>()
+                .Where(x => x.IsHidden)
+                .Select(x => x.ProjectId)
+                .ToListAsync();
+
+            var projectIssues = (await projectsItems.ToListAsync())
+                .Where(projectItem => issuesRelatedData.ContainsKey(projectItem.IssueId))
                 .Select(projectItem => new
                 {
                     projectItem.ProjectId,
                     projectItem.IsProjectClosed,
-                    projectItem.IsProjectHidden,
-                    ProjectData = projectItem.Project!,
-                    IssueData = projectItem
+                    IsProjectHidden = hiddenProjectsIds.Contains(projectItem.ProjectId),
+                    ProjectData = projectItem,
+                    IssueData = issuesRelatedData[projectItem.IssueId]
                 })
-                .ToListAsync())
                 .GroupBy(x => x.ProjectId)
                 .Select(project =>
                 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using TaskManager.Common.ReadModel;
-using TaskManager.ReadModel.IssueComments.Events;
-using TaskManager.ReadModel.IssueComments.Events.V2;
 using TaskManager.ReadModel.IssueComments.Models;
 
 namespace TaskManager.ReadModel.IssueComments.Views;

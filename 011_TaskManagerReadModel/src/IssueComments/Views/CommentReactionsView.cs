@@ -1,6 +1,4 @@
 using TaskManager.Common.ReadModel;
-using TaskManager.ReadModel.IssueComments.Events;
-using TaskManager.ReadModel.IssueComments.Events.V2;
 using TaskManager.ReadModel.IssueComments.Models;
 
 namespace TaskManager.ReadModel.IssueComments.Views;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TaskManager.ReadModel.Issues.Models;
 using TaskManager.ReadModel.Issues.Models.Activities;
-using TaskManager.ReadModel.Views;
 using TaskManager.ReadModel.Issues.Models;
 using TaskManager.ReadModel.Issues.Models.Activities;
 using TaskManager.ReadModel.IssueSummaries;

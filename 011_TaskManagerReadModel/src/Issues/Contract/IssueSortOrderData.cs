@@ -1,7 +1,6 @@
 using System;
 using TaskManager.ReadModel.Issues.Models;
 using TaskManager.ReadModel.Issues.Models.Activities;
-using TaskManager.ReadModel.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

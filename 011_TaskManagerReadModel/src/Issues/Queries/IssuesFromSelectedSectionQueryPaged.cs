@@ -53,7 +53,7 @@ public partial class IssuesFromSelectedSectionQueryPaged : IAsyncQuery<IssuesByS
 
         // Issues of locked projects are removed before the section assignments are built, so they
         // never appear on any page.
-        var openIssues = NotLockedIssues(issues, projects);
+        var openIssues = Queryable.Queryable.NotLockedIssues(issues, projects);
 
         var issuesSectionsAssignation = Queryable.Queryable.SelectIssuesSectionAssignations(
             openIssues,
@@ -67,7 +67,7 @@ public partial class IssuesFromSelectedSectionQueryPaged : IAsyncQuery<IssuesByS
         var selectedIssuesListAssignations =
             Queryable.Queryable.WorkgroupIssuesListAssignations(selectedIssuesSectionsAssignation);
 
-        var selectedIssuesListAssignationsPagedAndSorted = PagedListAssignations(
+        var selectedIssuesListAssignationsPagedAndSorted = Queryable.Queryable.PagedListAssignations(
             selectedIssuesListAssignations,
             issues,
             readContext.View<IssueOrderListItemView>(),

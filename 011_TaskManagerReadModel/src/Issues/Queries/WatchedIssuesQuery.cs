@@ -58,8 +58,8 @@ public class WatchedIssuesQuery : IAsyncQuery<IEnumerable<Contract.IssueData>>
         // active list.
         var queryableIssues = _issueState switch
         {
-            WatchIssueState.Active => issuesFromWatchersOfCurrentUser.Where(x => x.State != IssueState.Completed),
-            WatchIssueState.Completed => issuesFromWatchersOfCurrentUser.Where(x => x.State == IssueState.Completed),
+            WatchIssueState.Active => issuesFromWatchersOfCurrentUser.Where(x => x.State != IssueState.Resolved),
+            WatchIssueState.Completed => issuesFromWatchersOfCurrentUser.Where(x => x.State == IssueState.Resolved),
             _ => throw new ArgumentException("WatchIssueState is not valid")
         };
 

@@ -1,3 +1,4 @@
+using TaskManager.Common.ReadModel;
 using Microsoft.EntityFrameworkCore;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.Workgroups.Views;

@@ -1,3 +1,4 @@
+using TaskManager.Common.ReadModel;
 using Microsoft.EntityFrameworkCore;
 using TaskManager.ReadModel.Issues.Contract;
 using TaskManager.ReadModel.Issues.Queryable;
@@ -21,12 +22,12 @@ public class WorkgroupSectionIssueAssignationQuery(
 
         // Only selected issues in projects that are not locked are considered; ids with no
         // matching issue are dropped silently.
-        var issueDetailsView = readContext
-            .View<IssueDetailsView>()
-            .SelectedIssues(_issuesIds)
-            .NotLockedIssues(projectData);
+        var issueDetailsView = Queryable.Queryable.NotLockedIssues(
+            Queryable.Queryable.SelectedIssues(readContext.View<IssueDetailsView>(), _issuesIds),
+            projectData);
 
-        var issueListAssignationsViews = issueDetailsView.SelectIssuesSectionAssignations(
+        var issueListAssignationsViews = Queryable.Queryable.SelectIssuesSectionAssignations(
+            issueDetailsView,
             workgroupView,
             workgroupSectionsView,
             workgroupSectionAssignationView);

@@ -1,4 +1,7 @@
+using TaskManager.ReadModel.Cycles;
+using TaskManager.ReadModel.Inbox;
 using TaskManager.ReadModel.Issues.Queryable.Data;
+using TaskManager.ReadModel.IssueSummaries.Views;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.Projects.Views;
 using TaskManager.ReadModel.Workgroups.Views;
@@ -209,6 +212,85 @@ internal static class Queryable
         IMaterializedViewsReadContext readContext, 
         IQueryable<IssueListAssignation> issuesListsAssignations);
     
+    /// <summary>
+    /// One row per assignation whose issue exists; every related view is read by issue id in the
+    /// same database query. SortOrder stays 0 when the list has no ordering row for the issue.
+    /// </summary>
+    internal static readonly IssuesRelatedDataFunc IssuesRelatedData = (readContext, issuesListsAssignations) =>
+        issuesListsAssignations
+            .Join<IssueListAssignation, IssueDetailsView, string, IssueRelatedData>(
+                readContext.View<IssueDetailsView>(),
+                assignation => assignation.IssueId,
+                issue => issue.Id,
+                (assignation, issue) => new IssueRelatedData
+                {
+                    Issue = issue,
+                    ActivityStream = readContext.View<IssueActivityStreamView>()
+                        .Where(stream => stream.IssueId == issue.Id)
+                        .Select(stream => stream.Items)
+                        .FirstOrDefault(),
+                    ActivityStreamLastSeenAt = readContext.View<IssueActivityStreamView>()
+                        .Where(stream => stream.IssueId == issue.Id)
+                        .Select(stream => stream.LastSeenAt)
+                        .FirstOrDefault(),
+                    NewActivityBoxItems = readContext.View<NewActivityBoxItemView>()
+                        .Where(item => item.IssueId == issue.Id)
+                        .ToList(),
+                    Attachments = readContext.View<IssueAttachmentView>()
+                        .Where(attachment => attachment.IssueId == issue.Id)
+                        .ToList(),
+                    CommentsAttachments = readContext.View<IssueCommentsAttachmentView>()
+                        .Where(attachment => attachment.IssueId == issue.Id)
+                        .ToList(),
+                    UploadingAttachments = readContext.View<IssueAttachmentsUploadQueueView>()
+                        .Where(upload => upload.IssueId == issue.Id && upload.ProcessedAt == null)
+                        .ToList(),
+                    AssigneeInvitation = readContext.View<IssueAssigneeInvitationsView>()
+                        .FirstOrDefault(invitation => invitation.Id == issue.AssigneeInvitationId &&
+                                                      !invitation.IsAccepted &&
+                                                      !invitation.IsRejected),
+                    Cycle = readContext.View<CycleDetailsView>()
+                        .FirstOrDefault(cycle => cycle.Id == issue.CycleId),
+                    ListName = assignation.ListName,
+                    SortOrder = readContext.View<IssueOrderListItemView>()
+                        .Where(order => order.IssueId == issue.Id && order.ListName == assignation.ListName)
+                        .Select(order => order.SortOrder)
+                        .FirstOrDefault(),
+                    AttachedToListAt = assignation.AttachedAt,
+                    ReceivedAt = readContext.View<IssueReceivedNotificationView>()
+                        .Where(received => received.IssueId == issue.Id)
+                        .OrderByDescending(received => received.ActivatedAt)
+                        .Select(received => received.ActivatedAt)
+                        .FirstOrDefault(),
+                    ProjectId = readContext.View<ProjectDetailsView>()
+                        .Where(project => project.IssueId == issue.Id)
+                        .Select(project => project.ProjectId)
+                        .FirstOrDefault(),
+                    IsLocked = readContext.View<ProjectDetailsView>()
+                        .Any(project => project.IssueId == issue.Id && project.IsLocked),
+                    Summary = readContext.View<IssueSummaryView>()
+                        .FirstOrDefault(summary => summary.IssueId == issue.Id),
+                    ExternalLinks = readContext.View<IssueExternalLinksView>()
+                        .Where(link => link.IssueId == issue.Id)
+                        .Select(link => new ExternalLinkProjection
+                        {
+                            Id = link.Id,
+                            Url = link.Url,
+                            ExternalId = link.ExternalId,
+                            Type = link.Type,
+                            CreatorUserId = link.CreatedByUserId
+                        })
+                        .ToList(),
+                    ContextIds = readContext.View<ContextIssuesView>()
+                        .Where(context => context.IssueId == issue.Id)
+                        .Select(context => context.ContextId)
+                        .ToList(),
+                    WorkgroupContextIds = readContext.View<WorkgroupContextIssuesView>()
+                        .Where(context => context.IssueId == issue.Id)
+                        .Select(context => context.WorkgroupContextId)
+                        .ToList()
+                });
+    
     internal delegate IQueryable<IssueDetailsView> IssuesResolvedTodayFunc(
         IQueryable<IssueDetailsView> issues, 
         DatesRange todayDatesRange);
@@ -280,6 +362,40 @@ internal static class Queryable
                 .Where(h => h.workgroupContext.WorkgroupContextId == workgroupContextId)
                 .Select(h => h.issue);
     
+    internal delegate IQueryable<IssueDetailsView> NotLockedIssuesFunc(
+        IQueryable<IssueDetailsView> issues, 
+        IQueryable<ProjectDetailsView> projectDetails);
+    
+    /// <summary>
+    /// Drops the issues that have a locked project detail row; issues outside any project stay.
+    /// </summary>
+    internal static readonly NotLockedIssuesFunc NotLockedIssues = (issues, projectDetails) =>
+        issues.Where(issue => !projectDetails.Any(projectDetail => projectDetail.IssueId == issue.Id && projectDetail.IsLocked));
+    
+    internal delegate IQueryable<IssueListAssignation> PagedListAssignationsFunc(
+        IQueryable<IssueListAssignation> listAssignations, 
+        IQueryable<IssueDetailsView> issues, 
+        IQueryable<IssueOrderListItemView> issuesOrder, 
+        int pageIndex, 
+        int pageSize);
+    
+    /// <summary>
+    /// Sorts the assignations of existing issues as the lists are shown (sort order, then newest
+    /// attachment, then issue id descending) and takes one zero-based page of them.
+    /// </summary>
+    internal static readonly PagedListAssignationsFunc PagedListAssignations = 
+        (listAssignations, issues, issuesOrder, pageIndex, pageSize) =>
+            listAssignations
+                .Where(assignation => issues.Any(issue => issue.Id == assignation.IssueId))
+                .OrderBy(assignation => issuesOrder
+                    .Where(order => order.IssueId == assignation.IssueId && order.ListName == assignation.ListName)
+                    .Select(order => order.SortOrder)
+                    .FirstOrDefault())
+                .ThenByDescending(assignation => assignation.AttachedAt)
+                .ThenByDescending(assignation => assignation.IssueId)
+                .Skip(pageSize * pageIndex)
+                .Take(pageSize);
+    
     internal delegate IQueryable<IssueRelatedData> PagedIssueListItemsFunc(
         IQueryable<IssueRelatedData> innerQuery, 
         int pageIndex, 
@@ -334,24 +450,14 @@ internal static class Queryable
                 .Join(
                     issues,
                     workgroupHasSectionIssueAssignation => new { workgroupHasSectionIssueAssignation.sectionAssignation.IssueId },
-                    issue => new { issue.Id },
+                    issue => new { IssueId = issue.Id },
                     (workgroupHasSectionIssueAssignation, issue) => new WorkgroupIssueSectionAssignationData
                     {
                         WorkgroupId = workgroupHasSectionIssueAssignation.section.WorkgroupId,
-                        WorkgroupName = workgroupHasSectionIssueAssignation.section.WorkgroupName,
                         SectionId = workgroupHasSectionIssueAssignation.section.SectionId,
-                        SectionAbbreviation = workgroupHasSectionIssueAssignation.section.SectionAbbreviation,
-                        SectionName = workgroupHasSectionIssueAssignation.section.SectionName,
                         IssueId = issue.Id,
-                        IssueTitle = issue.Title,
-                        IssueDescription = issue.Description,
-                        IssuesListName = workgroupHasSectionIssueAssignation.sectionAssignation.SectionName,
-                        AttachedAt = workgroupHasSectionIssueAssignation.sectionAssignation.AssignedAt,
-                        AssigneeId = issue.AssigneeId,
-                        RequesterId = issue.RequesterId,
-                        Priority = issue.Priority,
-                        RequestedAt = issue.RequestedAt,
-                        DueDate = issue.DueDate
+                        IssuesListName = workgroupHasSectionIssueAssignation.section.IssuesListName,
+                        AttachedAt = workgroupHasSectionIssueAssignation.sectionAssignation.AttachedAt
                     });
     
     internal delegate IQueryable<IssueListAssignation> WorkgroupIssuesListAssignationsFunc(

@@ -1,6 +1,6 @@
 namespace TaskManager.ReadModel.Issues.Views;
 
-using Common.ReadModel;
+using TaskManager.Common.ReadModel;
 
 /// <summary>
 /// Notification view whose key is Id; the related ids without setters always read null.

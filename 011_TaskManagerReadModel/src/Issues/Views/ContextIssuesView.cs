@@ -2,7 +2,7 @@ namespace TaskManager.ReadModel.Issues.Views
 {
     using System.Linq;
     using System;
-    using Common.ReadModel;
+    using TaskManager.Common.ReadModel;
     using Models;
 
     public class ContextIssuesView : IUserScopedView, IEventsBasedView

@@ -2,7 +2,7 @@ namespace TaskManager.ReadModel.Issues.Views
 {
     using System.Collections.Generic;
     using System;
-    using Common.ReadModel;
+    using TaskManager.Common.ReadModel;
     using Models.Activities;
 
     public class IssueActivityStreamView : IUserScopedView, IEventsBasedView

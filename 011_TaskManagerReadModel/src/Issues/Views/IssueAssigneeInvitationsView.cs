@@ -1,6 +1,6 @@
 namespace TaskManager.ReadModel.Issues.Views;
 
-using Common.ReadModel;
+using TaskManager.Common.ReadModel;
 
 /// <summary>
 /// Accepted and rejected are separate flags; the class itself does not stop both being set.

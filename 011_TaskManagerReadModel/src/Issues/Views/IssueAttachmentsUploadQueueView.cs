@@ -1,6 +1,6 @@
 namespace TaskManager.ReadModel.Issues.Views;
 
-using Common.ReadModel;
+using TaskManager.Common.ReadModel;
 
 /// <summary>
 /// This view does not implement IEventsBasedView, unlike the others, yet it still has a Version.

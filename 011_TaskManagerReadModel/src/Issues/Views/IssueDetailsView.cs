@@ -1,7 +1,7 @@
 namespace TaskManager.ReadModel.Issues.Views
 {
     using System.Collections.Generic;
-    using Common.ReadModel;
+    using TaskManager.Common.ReadModel;
     using Models;
 
     public class IssueDetailsView : IUserScopedView, IEventsBasedView, IIssueWithCreatorIdView

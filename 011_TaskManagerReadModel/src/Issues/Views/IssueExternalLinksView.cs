@@ -1,7 +1,7 @@
 namespace TaskManager.ReadModel.Issues.Views
 {
     using System;
-    using Common.ReadModel;
+    using TaskManager.Common.ReadModel;
 
     public class IssueExternalLinksView : IUserScopedView, IEventsBasedView
     {

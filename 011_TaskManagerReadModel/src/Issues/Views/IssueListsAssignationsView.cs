@@ -1,6 +1,6 @@
 namespace TaskManager.ReadModel.Issues.Views
 {
-    using Common.ReadModel;
+    using TaskManager.Common.ReadModel;
     using Models.Activities;
 
     public class IssueListsAssignationsView : IUserScopedView, IEventsBasedView

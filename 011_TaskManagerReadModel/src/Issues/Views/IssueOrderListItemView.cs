@@ -1,6 +1,6 @@
 namespace TaskManager.ReadModel.Issues.Views;
 
-using Common.ReadModel;
+using TaskManager.Common.ReadModel;
 
 public class IssueOrderListItemView : IUserScopedView, IEventsBasedView
 {

@@ -1,10 +1,12 @@
+using System;
+
 namespace TaskManager.ReadModel.Users.Dto;
 
 /// <summary>
-/// Both fields are nullable as stored in the view.
+/// A language a user has used, with when it was last used.
 /// </summary>
 public class UserKnownLanguage
 {
-    public string? Language { get; set; }
-    public long? LastUsed { get; set; }
+    public string Language { get; set; }
+    public DateTime LastUsed { get; set; }
 }
