@@ -1,13 +1,12 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using TaskManager.Common.Converters;
 using TaskManager.ReadModel.Cycles;
 
 namespace TaskManager.ReadModel.Issues.Models;
 
 public class CycleDetails
 {
-    [JsonConverter(typeof(EnumAsStringConverter))]
+    [JsonConverter(typeof(StringEnumConverter))]
     public CycleType CycleType { get; set; }
 
     /// <summary>
