@@ -1,7 +1,7 @@
 namespace TaskManager.Common.ReadModel
 {
     /// <summary>
-    /// A view built from domain events, so it has a changelog and snapshots.
+    /// Marks a view that is built from domain events, so its changes are logged and snapshotted.
     /// </summary>
     public interface IEventsBasedView : IView
     {
