@@ -1,2 +1,0 @@
--- Placeholder: the first schema script; the tables come with the local database schema.
-SELECT 1;
