@@ -36,8 +36,8 @@ CREATE TABLE events_queue (
     Data TEXT NULL,
     UserId TEXT NOT NULL,
     AttemptsCount INTEGER NOT NULL DEFAULT 0,
-    LastPeekAt DATETIME NULL,
-    ProcessedAt DATETIME NULL
+    LastPeekAt TEXT NULL,
+    ProcessedAt TEXT NULL
 );
 
 CREATE TABLE events_archived_events_removal_queue (

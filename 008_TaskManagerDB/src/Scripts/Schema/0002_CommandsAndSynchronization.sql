@@ -28,8 +28,8 @@ CREATE TABLE disabled_synchronization_notifications (
     UserId TEXT NOT NULL,
     IncidentId TEXT NOT NULL,
     CommandId INTEGER NULL,
-    CreatedAt DATETIME NOT NULL,
-    ProcessedAt DATETIME NULL
+    CreatedAt TEXT NOT NULL,
+    ProcessedAt TEXT NULL
 );
 
 CREATE TABLE stateChanges_ChangeLog (
@@ -75,6 +75,6 @@ CREATE TABLE migrations_collaborator_migration_map (
     CollaboratorOwnerUserId TEXT NOT NULL,
     OldCollaboratorId TEXT NOT NULL,
     NewCollaboratorId TEXT NOT NULL,
-    CollaboratorUserId TEXT NULL,
-    PRIMARY KEY (CollaboratorOwnerUserId, OldCollaboratorId)
+    CollaboratorUserId TEXT NULL
 );
+

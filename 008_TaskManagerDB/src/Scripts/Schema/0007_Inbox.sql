@@ -96,5 +96,5 @@ CREATE TABLE balloonNotifications_queue (
     NotificationDataId TEXT NULL,
     NotificationType TEXT NOT NULL,
     Data TEXT NULL,
-    CreatedAt DATETIME NOT NULL
+    CreatedAt TEXT NOT NULL
 );
