@@ -178,8 +178,8 @@ public readonly struct DateOnly : IEquatable<DateOnly>, IComparable<DateOnly>
 
     public override string ToString()
     {
-        // Uses the current culture's calendar digits; the pattern matches what Parse reads.
-        return _internalDate.ToString(DefaultDateTimeFormat);
+        // Invariant culture, so the year is the Gregorian one that Parse reads back.
+        return _internalDate.ToString(DefaultDateTimeFormat, System.Globalization.CultureInfo.InvariantCulture);
     }
     public static DateOnly Parse(string value)
     {

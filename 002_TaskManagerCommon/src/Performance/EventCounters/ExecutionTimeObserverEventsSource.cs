@@ -12,9 +12,6 @@ namespace TaskManager.Common.Performance.EventCounters
     {
         public const string COUNTERS_CALLS_COUNT = "Calls count";
         public const string COUNTERS_AVG_TIME_SPENT = "Average execution time";
-        /// <summary>
-        /// Never changed after construction, so every Increment adds 0.
-        /// </summary>
         protected double _callsCount;
         protected readonly IncrementingEventCounter _guardCallsCount;
         private readonly EventCounter _timeSpentCounter;
@@ -60,7 +57,7 @@ namespace TaskManager.Common.Performance.EventCounters
 
         protected void ReportExecutionTime(in double executionTimeInSeconds)
         {
-            _guardCallsCount.Increment(_callsCount);
+            _guardCallsCount.Increment();
             _timeSpentCounter.WriteMetric(executionTimeInSeconds);
             _timeSpentMetric.Write(executionTimeInSeconds);
         }
@@ -110,7 +107,7 @@ namespace TaskManager.Common.Performance.EventCounters
 
         private void ReportExecutionTime(string keyName, TKey key, double executionTimeInSeconds)
         {
-            _guardCallsCount.Increment(_callsCount);
+            _guardCallsCount.Increment();
 
             // The lookup first avoids allocating a closure. GetOrAdd may run the factory more than
             // once, but it keeps a single counter.
