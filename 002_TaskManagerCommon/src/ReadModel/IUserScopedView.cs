@@ -1,7 +1,7 @@
 namespace TaskManager.Common.ReadModel
 {
     /// <summary>
-    /// A view row owned by one user; the view repository stamps the owner on every write.
+    /// A view row owned by one user; the repository stamps OwnerUserId on every write.
     /// </summary>
     public interface IUserScopedView : IView
     {
