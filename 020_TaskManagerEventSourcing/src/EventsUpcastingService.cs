@@ -105,11 +105,10 @@ namespace TaskManager.EventSourcing
                     {
                         var count = upcastedEvents.Count();
 
-                        // Only one doubling is done, so a single upcast adding more than the
-                        // current size could overflow the buffer.
+                        // Grows at least enough for all the events of this upcast.
                         if (resultCounter + count >= bufferSize)
                         {
-                            bufferSize *= 2;
+                            bufferSize = Math.Max(bufferSize * 2, resultCounter + count + 1);
                             pool.Resize(ref buffer, bufferSize);
                         }
 
