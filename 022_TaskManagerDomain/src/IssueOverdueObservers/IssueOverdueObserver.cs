@@ -4,6 +4,7 @@ using TaskManager.Domain.IssueOverdueObservers.Events;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.Providers;
 using TaskManager.EventSourcing;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.IssueOverdueObservers;
 

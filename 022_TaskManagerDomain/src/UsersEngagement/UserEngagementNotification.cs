@@ -3,6 +3,7 @@ using TaskManager.Common.Types;
 using TaskManager.Domain.UsersEngagement.Events;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.UsersEngagement;
 

@@ -4,6 +4,7 @@ using TaskManager.EventSourcing;
 using TaskManager.Common;
 using TaskManager.Common.Date;
 using TaskManager.Common.Types;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.UsersEngagement;
 

@@ -6,6 +6,7 @@ using TaskManager.Domain.Users;
 using Id = TaskManager.Common.Id<TaskManager.Domain.IssueLifecycles.IssueLifecycle>;
 using IssueId = TaskManager.Common.Id<TaskManager.Domain.Issues.Issue>;
 using OwnerId = TaskManager.Common.Id<TaskManager.Domain.Users.User>;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.IssueLifecycles.IssueLifecycleLastIssueDueDateSet;
 

@@ -3,6 +3,7 @@ using TaskManager.EventSourcing.Events;
 using TaskManager.Domain.Users;
 using TaskManager.Common;
 using TaskManager.Common.Types;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.IssueOverdueObservers.Events;
 

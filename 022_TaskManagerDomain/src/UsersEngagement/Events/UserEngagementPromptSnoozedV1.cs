@@ -3,6 +3,7 @@ using TaskManager.Common.Types;
 using TaskManager.EventSourcing.Events;
 using TaskManager.EventSourcing;
 using TaskManager.Domain.Users;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.UsersEngagement.Events;
 

@@ -1,3 +1,5 @@
+using TaskManager.Common;
+using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
 
 namespace TaskManager.Domain.Cycles.Events.CycleOccurencePerformed;

@@ -1,4 +1,6 @@
+using TaskManager.Common;
 using TaskManager.Domain.Issues.Events;
+using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
 
 namespace TaskManager.Domain.Cycles.Events.CycleRepetitionOccured;

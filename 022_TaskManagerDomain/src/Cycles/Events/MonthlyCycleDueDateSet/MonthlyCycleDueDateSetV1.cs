@@ -1,4 +1,6 @@
+using TaskManager.Common;
 using TaskManager.Domain.Cycles.Events.CycleDueDateSet;
+using TaskManager.Domain.Users;
 using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.Cycles.Events.MonthlyCycleDueDateSet;

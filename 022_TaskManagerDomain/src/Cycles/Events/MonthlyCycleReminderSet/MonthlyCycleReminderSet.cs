@@ -1,4 +1,6 @@
+using TaskManager.Common;
 using TaskManager.Domain.Cycles.Events.CycleReminderSet;
+using TaskManager.Domain.Users;
 
 namespace TaskManager.Domain.Cycles.Events.MonthlyCycleReminderSet;
 

@@ -3,6 +3,7 @@ using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
 using TaskManager.Common.Types;
 using TaskManager.Common;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.Issues.Events.DueDateSet;
 

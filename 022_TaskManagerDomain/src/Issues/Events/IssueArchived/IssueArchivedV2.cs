@@ -7,6 +7,7 @@ using TaskManager.Domain.Cycles;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Workgroups;
 using TaskManager.Common;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.Issues.Events.IssueArchived;
 

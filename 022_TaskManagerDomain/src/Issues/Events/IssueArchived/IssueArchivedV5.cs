@@ -7,6 +7,7 @@ using TaskManager.Domain.Users;
 using TaskManager.Domain.Workgroups;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Events;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.Issues.Events.IssueArchived;
 

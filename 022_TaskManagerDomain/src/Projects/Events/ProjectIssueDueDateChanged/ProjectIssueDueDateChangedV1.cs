@@ -2,6 +2,7 @@ using TaskManager.Common;
 using TaskManager.Common.Types;
 using TaskManager.Domain.Issues;
 using TaskManager.EventSourcing.Events;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Domain.Projects.Events.ProjectIssueDueDateChanged;
 
