@@ -52,4 +52,19 @@ public static class Assert
         if (object1 == null)
             throw (T) Activator.CreateInstance(typeof(T), parameters)!;
     }
+
+    /// <summary>
+    /// Untyped forms: a failed check throws ArgumentRequired naming the argument.
+    /// </summary>
+    public static void ArgumentNotNull(object? object1, string? argumentName = null)
+    {
+        if (object1 == null)
+            throw new ArgumentRequired(argumentName ?? "Argument required");
+    }
+
+    public static void True(bool boolValue, string? argumentName = null)
+    {
+        if (!boolValue)
+            throw new ArgumentRequired(argumentName ?? "Argument required");
+    }
 }

@@ -210,9 +210,9 @@ public class MonthlyCycle : Cycle
 
 
         return BuildOccurence(
-            date: occurrenceDateWithDueDateForFirstGoal.Date,
-            nextOccurrenceDate: nextOccurrenceDateWithShift,
-            remindersDates: occurrenceDateWithDueDateForReminderDate,
+            occurenceDate: occurrenceDateWithDueDateForFirstGoal.Date,
+            nextOccurenceDate: nextOccurrenceDateWithShift,
+            reminders: occurrenceDateWithDueDateForReminderDate,
             dueDate: occurrenceDateWithDueDateForFirstGoal.DueDate);
 
     }

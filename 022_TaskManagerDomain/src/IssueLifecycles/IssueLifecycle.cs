@@ -48,12 +48,12 @@ public class IssueLifecycle : EventSourcedEntity<IssueLifecycle>, IAggregateRoot
         IProvideIssuesManagementMode? mode,
         IProvideIssueLockInfo @lock)
     {
-        // Without a mode provider, the lifecycle starts in Full mode.
+        // Without a mode provider, the lifecycle starts in Advanced mode.
         return new IssueLifecycle(
             id,
             issueId,
             ownerId,
-            mode?.CurrentManagementMode ?? ManagementMode.Full,
+            mode?.CurrentManagementMode ?? ManagementMode.Advanced,
             @lock);
     }
 
@@ -64,8 +64,8 @@ public class IssueLifecycle : EventSourcedEntity<IssueLifecycle>, IAggregateRoot
         ManagementMode mode,
         IProvideIssueLockInfo @lock)
     {
-        Assert.True<ArgumentRequired>(Id.IsSpecified(id), nameof(id));
-        Assert.True<ArgumentRequired>(Id.IsSpecified(issueId), nameof(issueId));
+        Assert.True<ArgumentRequired>(TaskManager.Common.Id.IsSpecified(id), nameof(id));
+        Assert.True<ArgumentRequired>(TaskManager.Common.Id.IsSpecified(issueId), nameof(issueId));
         Assert.True<ArgumentRequired>(@lock != null, nameof(@lock));
         // Every lifecycle starts at None and carries the issue's current project lock, if any.
         Apply(
@@ -716,7 +716,7 @@ public class IssueLifecycle : EventSourcedEntity<IssueLifecycle>, IAggregateRoot
                     editorId,
                     currentDate);
                 break;
-            case ManagementMode.Full:
+            case ManagementMode.Advanced:
                 // With a due date, the stage follows the due-date rules. Without one, the issue
                 // goes to Anytime unless it is excluded from planning.
                 if (issue.DueDate.HasValue)

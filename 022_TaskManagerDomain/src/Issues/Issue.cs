@@ -752,8 +752,8 @@ namespace TaskManager.Domain.Issues {
 
             Apply(new IssueAssigneeAcceptedV2(
                 Id,
-                AssigneeId: acceptorId,
-                InviterId: invitation.InviterId,
+                acceptorId: acceptorId,
+                requesterId: invitation.InviterId,
                 invitation.AcceptedUserId.Value,
                 invitation.Id));
         }
@@ -1063,11 +1063,11 @@ namespace TaskManager.Domain.Issues {
                 }
 
                 Apply(new IssueRepeatedV3(
-                    IssueId: Id,
-                    CycleOccurence: occurence,
-                    NextCycleOccurence: nextOccurence,
+                    issueId: Id,
+                    occurence: occurence,
+                    nextOccurence: nextOccurence,
                     IssueState.Open,
-                    DueDate: newDueDate));
+                    dueDate: newDueDate));
 
                 return new RepeatResult(true);
             }

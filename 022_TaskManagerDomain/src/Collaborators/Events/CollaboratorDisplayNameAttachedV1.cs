@@ -1,6 +1,5 @@
 using System;
 using TaskManager.Common;
-using TaskManager.Common.Serialization;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
 

@@ -1,6 +1,7 @@
 using TaskManager.Common;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
+using TaskManager.EventSourcing;
 
 namespace TaskManager.Domain.Collaborators.Events;
 

@@ -11,6 +11,7 @@ using TaskManager.Domain.Collaborators.Providers;
 using TaskManager.Domain.Issues.AssigneeInvitations.Events;
 using TaskManager.Domain.Issues.AssigneeInvitations.Events.UserAddedToIssueAssigneeInvitation;
 using TaskManager.Domain.Issues.AssigneeInvitations.Permissions;
+using TaskManager.Domain.Issues.Exceptions;
 using TaskManager.Domain.Issues.Providers;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing;

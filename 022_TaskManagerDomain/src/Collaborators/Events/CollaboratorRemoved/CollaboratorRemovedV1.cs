@@ -1,5 +1,4 @@
 using TaskManager.Common;
-using TaskManager.Common.Serialization;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
 

@@ -8,7 +8,7 @@ namespace TaskManager.Domain.Issues.AssigneeInvitations.Events;
 /// Event recording that a collaborator removed a user from an issue's assignee invitation; it
 /// carries no issue id, unlike the V2 form.
 /// </summary>
-public class UserRemovedFromIssueAssigneeInvitationV1 : DomainEvent, IChangeAssigneeInvitation
+public class UserRemovedFromIssueAssigneeInvitationV1 : DomainEvent, AssigneeInvitations.IChangeAssigneeInvitation
 {
     public Id<IssueAssigneeInvitation> AssigneeInvitationId { get; protected set; }
     public Id<Users.User> CollaboratorUserId { get; protected set; }

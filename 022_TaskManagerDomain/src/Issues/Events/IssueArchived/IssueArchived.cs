@@ -210,7 +210,7 @@ public class IssueArchivedV1 : DomainEvent, IArchiveStream
     public IReadOnlyCollection<long> AbortedAttachments { get; protected set; } = null!;
     public Id<User> IssueCreatorId { get; protected set; }
     public IReadOnlyCollection<IssueState> StatesHistory { get; protected set; } = null!;
-    public IssueState CurrentState { get; protected set; } = null!;
+    public IssueState CurrentState { get; protected set; }
     /// <summary>
     /// Null when the issue is not part of a cycle.
     /// </summary>

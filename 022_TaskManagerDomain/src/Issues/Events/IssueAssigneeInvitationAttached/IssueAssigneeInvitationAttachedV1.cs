@@ -66,7 +66,7 @@ public class IssueAssigneeInvitationAttachedV3
 
     public Id<IssueAssigneeInvitation> InvitationId { get; protected set; }
 
-    public IssueState State { get; protected set; } = null!;
+    public IssueState State { get; protected set; }
 
     protected IssueAssigneeInvitationAttachedV3()
     {
@@ -95,7 +95,7 @@ public class IssueAssigneeInvitationAttachedV4
     /// <summary>
     /// Null-forgiving default; the constructors assign whatever state is passed in.
     /// </summary>
-    public IssueState State { get; protected set; } = null!;
+    public IssueState State { get; protected set; }
 
     public IssueAssigneeInvitationAttachedV4(Id<Issue> issueId, Id<User> requesterId, Id<User> inviterUserId,
         Id<IssueAssigneeInvitation> invitationId, IssueState state)

@@ -17,10 +17,7 @@ public class IssueAssigneeInvitationCancelledV1 : DomainEvent, IIssueEvent, ICha
     public Id<User> InvitedAssigneeId { get; protected set; }
     public Id<User> NewAssigneeId { get; protected set; }
 
-    /// <summary>
-    /// Null-forgiving default; it relies on the deserializer filling State.
-    /// </summary>
-    public IssueState State { get; protected set; } = null!;
+    public IssueState State { get; protected set; }
 
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using TaskManager.Common;
-using TaskManager.Common.Dates;
 using TaskManager.Domain.IssueListsAssignations.Events;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;

@@ -1,5 +1,4 @@
 using TaskManager.Common;
-using TaskManager.Common.Dates;
 using TaskManager.Domain.IssueListsAssignations.Events;
 using TaskManager.Domain.IssueNotifications;
 using TaskManager.Domain.Users;

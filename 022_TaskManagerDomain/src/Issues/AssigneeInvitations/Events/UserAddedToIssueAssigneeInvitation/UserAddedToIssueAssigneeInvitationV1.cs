@@ -8,7 +8,7 @@ namespace TaskManager.Domain.Issues.AssigneeInvitations.Events.UserAddedToIssueA
 /// Event recording that a collaborator added a user to an assignee invitation; this first shape has
 /// no issue id.
 /// </summary>
-public class UserAddedToIssueAssigneeInvitationV1 : DomainEvent, IChangeAssigneeInvitation
+public class UserAddedToIssueAssigneeInvitationV1 : DomainEvent, AssigneeInvitations.IChangeAssigneeInvitation
 {
     public Id<IssueAssigneeInvitation> AssigneeInvitationId { get; protected set; }
     public Id<Users.User> CollaboratorUserId { get; protected set; }
