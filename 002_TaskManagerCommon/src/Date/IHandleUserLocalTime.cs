@@ -1,7 +1,7 @@
 namespace TaskManager.Common.Date;
 
 /// <summary>
-/// Converts between UTC and the signed-in user's local time.
+/// The user's clock: the current local time and conversions between UTC and the user's local time.
 /// </summary>
 public interface IHandleUserLocalTime
 {
