@@ -1,7 +1,6 @@
 using TaskManager.Common;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Events;
-using TaskManager.EventSourcing;
 
 namespace TaskManager.Domain.Collaborators.Events;
 

@@ -1,0 +1,119 @@
+using System.Linq;
+using TaskManager.Common;
+using TaskManager.Domain.Collaborators;
+using TaskManager.Domain.IssueActivities;
+using TaskManager.Domain.Issues;
+using TaskManager.Domain.Issues.AssigneeInvitations;
+using TaskManager.Domain.Issues.Events.DueDateSet;
+using TaskManager.Domain.Issues.Events.IssueAssigneeInvitationAttached;
+using TaskManager.Domain.Issues.Events.IssueCreated;
+using TaskManager.Domain.Issues.Events.IssueReopened;
+using TaskManager.Domain.Issues.Events.IssueResolved;
+using TaskManager.Domain.Issues.Exceptions;
+using TaskManager.Domain.Issues.Services;
+using TaskManager.Domain.Users;
+using TaskManager.Domain.Users.Avatars;
+using Xunit;
+using Assert = Xunit.Assert;
+using DateOnly = TaskManager.Common.Types.DateOnly;
+
+namespace TaskManager.Tests.Domain;
+
+public class IssueTests
+{
+    private static readonly Id<User> OwnerId = new("owner");
+    private static readonly Id<User> AssigneeUserId = new("assignee");
+
+    /// <summary>
+    /// The user's role on the issue, as the permissions repository hands it to the domain.
+    /// </summary>
+    private class Requester(Id<User> userId) : IAmIssueRequester
+    {
+        public Id<User> UserId { get; } = userId;
+    }
+
+    private static Collaborator CollaboratorOf(Id<User> userId, string name) =>
+        CollaboratorBuilder.WithId(new Id<Collaborator>("c-" + userId.Value))
+            .ForUser(userId)
+            .WithDisplayName(name, new CollaboratorsNamesRegistry.CollaboratorDisplayName(name, name.ToLower(), name[..1]))
+            .WithAvatar(null, new AvatarVariant("default"))
+            .WithEditor(OwnerId)
+            .Build();
+
+    private static Issue NewIssue()
+    {
+        var owner = CollaboratorOf(OwnerId, "Owner");
+        return new Issue(owner, new Issue.Requester(OwnerId), new Issue.Assignee(OwnerId), new Id<Issue>("i1"), Title.Create("Buy milk")!);
+    }
+
+    private static T Last<T>(Issue issue) => issue.MutatingEvents.OfType<T>().Last();
+
+    [Fact]
+    public void Creating_an_issue_raises_its_creation_and_opens_it()
+    {
+        var issue = NewIssue();
+
+        var created = Assert.Single(issue.MutatingEvents.OfType<IssueCreatedV3>());
+        Assert.Equal("Buy milk", created.Title);
+        Assert.Equal(IssueState.Open, issue.State);
+        Assert.Equal(OwnerId, issue.AssigneeId);
+    }
+
+    [Fact]
+    public void Setting_a_due_date_raises_due_date_set()
+    {
+        var issue = NewIssue();
+
+        issue.SetDueDate(CollaboratorOf(OwnerId, "Owner"), new DateOnly(2030, 5, 17));
+
+        Assert.Equal(new DateOnly(2030, 5, 17), DateOnly.ExtractFromDatetime(Last<DueDateSetV1>(issue).DueDate));
+        Assert.Equal(new DateOnly(2030, 5, 17), issue.DueDate);
+    }
+
+    [Fact]
+    public void Resolving_and_reopening_raise_their_events_and_restore_the_open_state()
+    {
+        var issue = NewIssue();
+        var requester = new Requester(OwnerId);
+
+        Assert.True(issue.Resolve(requester, ApplicationTime.UtcNow));
+        Assert.Equal(IssueState.Resolved, Last<IssueResolvedV4>(issue).State);
+        Assert.Equal(IssueState.Resolved, issue.State);
+        // A second resolve changes nothing.
+        Assert.False(issue.Resolve(requester, ApplicationTime.UtcNow));
+
+        Assert.True(issue.Reopen(requester));
+        Assert.Equal(IssueState.Open, Last<IssueReopenedV1>(issue).TargetState);
+        Assert.Equal(IssueState.Open, issue.State);
+    }
+
+    [Fact]
+    public void Delegating_attaches_an_invitation_to_the_designated_assignee()
+    {
+        var issue = NewIssue();
+        var stream = new IssueActivityStream(new Id<IssueActivityStream>("s1"), issue.Id);
+        var invitationId = new Id<IssueAssigneeInvitation>("inv1");
+
+        var invitation = new DelegateIssueService().Delegate(new Requester(OwnerId), issue, null!, stream, invitationId,
+            CollaboratorOf(AssigneeUserId, "Assignee"));
+
+        Assert.Equal(invitationId, Last<IssueAssigneeInvitationAttachedV4>(issue).InvitationId);
+        Assert.Equal(invitationId, issue.PendingAssigneeInvitationId);
+        Assert.Equal(AssigneeUserId, invitation.DesignatedAcceptorUserId);
+    }
+
+    [Fact]
+    public void An_issue_waiting_for_its_invited_assignee_cannot_be_resolved_or_delegated_again()
+    {
+        var issue = NewIssue();
+        var requester = new Requester(OwnerId);
+        var stream = new IssueActivityStream(new Id<IssueActivityStream>("s1"), issue.Id);
+        var service = new DelegateIssueService();
+        service.Delegate(requester, issue, null!, stream, new Id<IssueAssigneeInvitation>("inv1"), CollaboratorOf(AssigneeUserId, "Assignee"));
+
+        Assert.Throws<IssueWithoutPendingAssigneeInvitationRequired>(() => issue.Resolve(requester, ApplicationTime.UtcNow));
+        Assert.Throws<AssigneeAlreadyInvited>(() =>
+            service.Delegate(requester, issue, null!, stream, new Id<IssueAssigneeInvitation>("inv2"), CollaboratorOf(AssigneeUserId, "Assignee")));
+        Assert.Equal(IssueState.Open, issue.State);
+    }
+}
