@@ -1,5 +1,4 @@
 using TaskManager.Application.Collaborators;
-using TaskManager.Application.Lists;
 using TaskManager.Common;
 using TaskManager.EventSourcing.Commands;
 

@@ -1,6 +1,5 @@
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.Issues;
-using TaskManager.Application.Lists;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.IssueChangesIndicators;

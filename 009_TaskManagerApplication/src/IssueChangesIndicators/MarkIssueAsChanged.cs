@@ -1,7 +1,5 @@
 using TaskManager.Application.Collaborators;
-using TaskManager.Application.Collaborators.Model;
 using TaskManager.Common;
-using TaskManager.Domain.IssueChangesIndicators;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.IssueChangesIndicators;

@@ -1,8 +1,6 @@
 using TaskManager.Application.Collaborators;
-using TaskManager.Application.Collaborators.Model;
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
-using TaskManager.Domain.IssueChangesIndicators;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.IssueChangesIndicators;

@@ -1,11 +1,5 @@
 using TaskManager.Application.Collaborators;
-using TaskManager.Application.Files;
-using TaskManager.Application.IssueChangesIndicators._Mappers;
-using TaskManager.Application.IssueFollowUps;
 using TaskManager.Application.Issues;
-using TaskManager.Application.Lists;
-using TaskManager.Application.ReferenceSections;
-using TaskManager.Application.Tasks;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.IssueChangesIndicators;

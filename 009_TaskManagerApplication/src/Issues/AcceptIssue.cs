@@ -9,7 +9,6 @@ using TaskManager.Domain.Users;
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.IssueActivities;
 using TaskManager.Application.IssueListsAssignations;
-using TaskManager.Application.Lifecycles;
 using TaskManager.Application.Projects;
 
 namespace TaskManager.Application.Issues;

@@ -4,8 +4,6 @@ using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.IssueLifecycles;
-using TaskManager.Application.IssueChangeLog;
-using TaskManager.Application.IssueHierarchy.GlobalHierarchy;
 using TaskManager.Application.Projects;
 using TaskManager.EventSourcing.Commands;
 

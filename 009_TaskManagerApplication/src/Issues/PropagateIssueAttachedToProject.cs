@@ -2,7 +2,6 @@ using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Projects;
-using TaskManager.Application.IssueChangeLog;
 using TaskManager.Application.Projects;
 using TaskManager.EventSourcing.Commands;
 

@@ -7,8 +7,6 @@ using TaskManager.Application.IssueHelpRequests;
 using TaskManager.Application.IssueListsAssignations;
 using TaskManager.Application.Projects;
 using TaskManager.Application.Workgroups;
-using TaskManager.Application.Issues.AssigneeInvitation;
-using TaskManager.Application.Notifications.Services;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueHelpRequests;

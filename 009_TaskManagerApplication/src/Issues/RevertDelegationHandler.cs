@@ -1,4 +1,3 @@
-using TaskManager.Application.Issues.AssigneeInvitation;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Providers;

@@ -1,4 +1,3 @@
-using TaskManager.Application.Issues.Events;
 using TaskManager.Domain.Issues.AssigneeInvitations.Events;
 using TaskManager.Domain.Issues.Events.DueDateRemoved;
 using TaskManager.Domain.Issues.Events.DueDateSet;

@@ -1,0 +1,6 @@
+using TaskManager.Domain.IssueSummaries;
+namespace TaskManager.Application.IssueSummaries;
+public interface IIssueSummariesRepository
+  : IEventSourcedEntityRepository<IssueSummary>
+{
+}

@@ -1,0 +1,6 @@
+using TaskManager.Domain.Projects;
+namespace TaskManager.Application.Projects;
+public interface IProjectsRepository
+  : IEventSourcedEntityRepository<Project>
+{
+}

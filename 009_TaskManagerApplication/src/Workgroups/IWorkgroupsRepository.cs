@@ -1,0 +1,6 @@
+using TaskManager.Domain.Workgroups;
+namespace TaskManager.Application.Workgroups;
+public interface IWorkgroupsRepository
+  : IEventSourcedEntityRepository<Workgroup>
+{
+}
