@@ -1,6 +1,5 @@
 using TaskManager.Application.Attachments;
 using TaskManager.Domain.Users;
-using TaskManager.Domain.Users.Values;
 using TaskManager.Common;
 
 

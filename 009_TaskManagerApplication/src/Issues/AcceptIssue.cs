@@ -4,7 +4,6 @@ using TaskManager.Domain.Collaborators.Providers;
 using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
-using TaskManager.Domain.Lifecycles;
 using TaskManager.Domain.Users;
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.IssueActivities;

@@ -8,8 +8,6 @@ using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.EventSourcing.Events;
-using TaskManager.EventSourcing.TagProcessing;
-using TaskManager.EventSourcing.Validation;
 
 namespace TaskManager.Application.Issues;
 

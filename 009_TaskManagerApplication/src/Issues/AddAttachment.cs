@@ -7,7 +7,6 @@ using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.EventSourcing.Events;
-using TaskManager.EventSourcing.TagProcessing;
 
 namespace TaskManager.Application.Issues;
 

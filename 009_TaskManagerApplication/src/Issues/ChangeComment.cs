@@ -3,7 +3,6 @@ using TaskManager.Application.Collaborators;
 using TaskManager.Domain.Issues;
 using TaskManager.Common;
 using TaskManager.Domain.Issues.Comments;
-using TaskManager.Domain.LongTagText;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Commands;
 

@@ -14,7 +14,6 @@ using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Comments;
 using TaskManager.Domain.Issues.Providers;
-using TaskManager.Domain.Lifecycles;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Workgroups;
 

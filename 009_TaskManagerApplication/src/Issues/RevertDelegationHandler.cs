@@ -6,7 +6,6 @@ using TaskManager.Domain.Workgroups;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
-using TaskManager.Domain.Lifecycles;
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Application.Collaborators;
@@ -15,7 +14,6 @@ using TaskManager.Application.IssueListsAssignations;
 using TaskManager.Application.Projects;
 using TaskManager.Application.Workgroups;
 using TaskManager.Application.WorkgroupContexts;
-using TaskManager.Domain.Workgroups.Permissions;
 
 namespace TaskManager.Application.Issues;
 

@@ -12,8 +12,6 @@ using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Providers;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
-using TaskManager.Domain.Lifecycles;
-using TaskManager.Domain.Projects.Notifications;
 
 namespace TaskManager.Application.Issues;
 

@@ -11,8 +11,6 @@ using TaskManager.Application.IssueListsAssignations;
 using TaskManager.Application.Projects;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
-using TaskManager.Domain.Lifecycles;
-using TaskManager.Domain.Projects.Notifications;
 
 namespace TaskManager.Application.Issues;
 

@@ -14,7 +14,7 @@ using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Projects;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Workgroups;
-using TaskManager.Domain.Workgroups.PredefinedSections;
+using static TaskManager.Domain.Workgroups.PredefinedSections;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.Projects

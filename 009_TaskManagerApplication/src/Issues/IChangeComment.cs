@@ -1,0 +1,8 @@
+namespace TaskManager.Application.Issues;
+
+/// <summary>
+/// One change to a comment, carried in ChangeComment.Changes.
+/// </summary>
+public interface IChangeComment
+{
+}

@@ -1,0 +1,6 @@
+using TaskManager.Domain.Notifications;
+namespace TaskManager.Application.UserNotifications.CollaboratorConverted;
+public interface ICollaboratorConvertedNotificationsRepository
+  : IEventSourcedEntityRepository<CollaboratorConvertedNotification>
+{
+}

@@ -1,0 +1,6 @@
+using TaskManager.Domain.Notifications;
+namespace TaskManager.Application.UserNotifications;
+public interface IUserNotificationsRepository
+  : IEventSourcedEntityRepository<UserNotification>
+{
+}
