@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using System;
 using System.Collections.Generic;
 

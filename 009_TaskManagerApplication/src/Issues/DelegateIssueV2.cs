@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.Issues;

@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using TaskManager.Domain.Contexts;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Users;

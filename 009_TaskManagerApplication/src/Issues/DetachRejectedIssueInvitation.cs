@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using System;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;

@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Users;

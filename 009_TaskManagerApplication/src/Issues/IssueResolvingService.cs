@@ -18,7 +18,7 @@ public class IssueResolvingService : IResolveIssue
     /// </summary>
     public bool TryResolveIssue(Issue issue, DateTime resolvedAt, Collaborator editor,
         IAmIssueCollaborator editorCollaborationRole,
-        IssueHelpRequests helpRequest,
+        Domain.IssueHelpRequests.IssueHelpRequests helpRequest,
         ICanChangeHelpRequest helpRequestEditor, IssueActivityStream activityStream,
         IssueAssigneeInvitation assigneeInvitation, IssueWorkgroupAssociation workgroupAssociation)
     {
