@@ -9,6 +9,7 @@ using TaskManager.Common;
 using TaskManager.Common.Date;
 using TaskManager.Common.Exceptions;
 using TaskManager.Domain.Collaborators;
+using TaskManager.Domain.IssueLifecycles;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.Providers;
 using TaskManager.Domain.Users;
@@ -122,7 +123,7 @@ public class RequestHelpHandler : IHandleCommand<RequestHelp>, IHandleCommand<Re
 
         // A review request and a help request are not kept open together; the review is withdrawn
         // first.
-        if (issue.State == IssueState.ReviewRequested)
+        if (issue.State == IssueState.InReview)
         {
             issue.WithdrawReview(role);
             issueActivities.AddReviewWithdrawn(command.EditorId);
@@ -159,7 +160,7 @@ public class RequestHelpHandler : IHandleCommand<RequestHelp>, IHandleCommand<Re
 
         // Issues already in WorkNext keep their stage; others are moved toward Soon and saved only
         // if the stage changed.
-        if (lifecycle.Stage != IssueLifecycleStage.WorkNext)
+        if (lifecycle.Stage != IssueLifecycleStage.Soon)
         {
             var lifecycleStageChanged = lifecycle
                 .MoveToSoon(_userTimeService, command.EditorId, command.IssueId, issue, ApplicationTime.UtcNow);

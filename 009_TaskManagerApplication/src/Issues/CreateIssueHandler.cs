@@ -198,7 +198,7 @@ namespace TaskManager.Application.Issues
             if (!string.IsNullOrWhiteSpace(command.DescriptionTranscription?.Text))
             {
                 issue.SetDescription(creator, new TranscriptionContent(
-                    rawText: command.DescriptionTranscription.Text,
+                    text: command.DescriptionTranscription.Text,
                     confidence: command.DescriptionTranscription.Confidence));
             }
 
@@ -368,7 +368,8 @@ namespace TaskManager.Application.Issues
                         context = new Context(
                             _contextIdGenerator.GenerateNext(),
                             creator,
-                            contextName);
+                            contextName,
+                            color: null);
                     }
 
                     contexts.Add(context);
@@ -393,7 +394,8 @@ namespace TaskManager.Application.Issues
                             _workgroupContextIdGenerator.GenerateNext(),
                             command.WorkgroupId.Value,
                             creator.UserId,
-                            contextName);
+                            contextName,
+                            color: null);
                     }
 
                     workgroupContexts.Add(workgroupContext);
@@ -495,8 +497,8 @@ namespace TaskManager.Application.Issues
                 issue.SetCycle(issueCreator, cycle, creationTimeInUserLocalTime);
 
                 if (command.LifecycleStage != null
-                    && command.LifecycleStage != IssueLifecycleStage.Planned
-                    && issue.State == IssueState.Closed)
+                    && command.LifecycleStage != IssueLifecycleStage.None
+                    && issue.State == IssueState.Resolved)
                 {
                     issue.Reopen(issueCreator);
                 }
@@ -511,7 +513,7 @@ namespace TaskManager.Application.Issues
                 var dueDate = TaskManager.Common.Types.DateOnly.ExtractFromDatetime(command.DueDate.Value);
                 issue.SetDueDate(creator, dueDate);
 
-                activityStream.AddDueDateSet(issueCreator.UserId, dueDate);
+                activityStream.AddDueDateSet(issueCreator.UserId, dueDate, null);
             }
             else if (command.DueDate == null && cycleDueDateShifted)
             {
@@ -625,8 +627,8 @@ namespace TaskManager.Application.Issues
                 }
             }
 
-            // Quick-add notifications are raised only for the inbox and today quick-add sources.
-            if (command.CreateSource is IssueCreateSource.InboxQuickAdd or IssueCreateSource.TodayQuickAdd)
+            // Quick-add notifications are raised only for the quick-add source.
+            if (command.CreateSource is IssueCreateSource.QuickAdd)
             {
                 var issueNotifications = _issueNotificationsProvider.ProvideFor(command.CreatorId, issue.Id, issue);
                 issueNotifications.IssueCreatedFromQuickAdd();

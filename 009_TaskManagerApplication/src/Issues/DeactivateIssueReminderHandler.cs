@@ -1,4 +1,5 @@
 using TaskManager.Application.Collaborators;
+using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.EventSourcing.Commands;
 

@@ -1,6 +1,7 @@
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.IssueActivities;
 using TaskManager.Application.Projects;
+using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.EventSourcing.Commands;
 

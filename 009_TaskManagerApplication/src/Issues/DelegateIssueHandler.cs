@@ -7,6 +7,7 @@ using TaskManager.Application.Projects;
 using TaskManager.Application.Users;
 using TaskManager.Application.Workgroups;
 using TaskManager.Application.WorkgroupContexts;
+using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.Issues;

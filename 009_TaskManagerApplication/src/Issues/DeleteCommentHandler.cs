@@ -1,5 +1,6 @@
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.IssueActivities;
+using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.EventSourcing.Commands;
 

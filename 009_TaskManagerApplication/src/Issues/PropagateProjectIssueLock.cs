@@ -83,7 +83,7 @@ public class PropagateProjectIssueLockHandler : IHandleCommand<PropagateProjectI
         
         // Falls back to Unsorted when there is no lifecycle, so list assignation always receives a
         // stage.
-        _issueListsAssignationService.IssueLocked(command.EditorId, issue, lifecycle?.Stage ?? IssueLifecycleStage.Unsorted, command.LockedAt, command);
+        _issueListsAssignationService.IssueLocked(command.EditorId, issue, lifecycle?.Stage ?? IssueLifecycleStage.None, command.LockedAt, command);
 
         var notifications = _issuesNotifications.GetForIssue(command.EditorId, issue.Id);
 

@@ -9,6 +9,8 @@ using Domain.Users;
 using Domain.Users.Avatars;
 using Domain.Workgroups;
 using Services = Domain.Issues.Services;
+using AssigneeInvitations = Domain.Issues.AssigneeInvitations;
+using Exceptions = TaskManager.Common.Exceptions;
 using TaskManager.Common;
 using IssueListsAssignations;
 using Projects;
@@ -155,7 +157,7 @@ public class ReassignIssuesHandler : IHandleCommand<ReassignIssues>
         {
             var issue = this._issues.GetById(issueId);
 
-            if (issue != null && !issue.IsDeleted && issue.State != IssueState.Archived)
+            if (issue != null && !issue.IsDeleted && issue.State != IssueState.Resolved)
             {
                 var issueUser = this._userRoles.GetIssueCollaborator(this._userScope.UserId, issueId);
                 if (issueUser != null)
@@ -220,7 +222,7 @@ public class ReassignIssuesHandler : IHandleCommand<ReassignIssues>
                             // issue go into their lists.
                             if (_userScope.UserId == collaborator.UserId)
                             {
-                                _issueListsAssignation.IssueAccepted(editor.UserId, issue, ApplicationTime.UtcNow);
+                                _issueListsAssignation.IssueAccepted(editor.UserId, issue, ApplicationTime.UtcNow, command);
                             }
                         }
 

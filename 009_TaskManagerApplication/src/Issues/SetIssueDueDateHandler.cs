@@ -1,6 +1,7 @@
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Common.Types;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 using TaskManager.Domain;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.Providers;

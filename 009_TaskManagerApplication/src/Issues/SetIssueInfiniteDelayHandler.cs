@@ -6,6 +6,7 @@ using TaskManager.Application.Projects;
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Domain;
+using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Providers;
 using TaskManager.Domain.Users;
@@ -83,7 +84,7 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
                 _assigneeInvitations.Save(pendingAssigneeInvitation, command);
             }
             
-            if (issue.State == IssueState.WaitingForReview)
+            if (issue.State == IssueState.InReview)
             {
                 issue.DeclineReview(authenticatedRequester);
                 activityStream.AddReviewDeclined(authenticatedRequester.UserId, issue.AssigneeId);
@@ -91,7 +92,7 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
         }
         else
         {
-            if (issue.State == IssueState.WaitingForReview)
+            if (issue.State == IssueState.InReview)
             {
                 issue.WithdrawReview(editor);
                 activityStream.AddReviewWithdrawn(editor.UserId);
@@ -99,7 +100,7 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
         }
 
         // A done issue is reopened before the delay is set, so the delay applies to an open issue.
-        if (issue.State == IssueState.Done)
+        if (issue.State == IssueState.Resolved)
         {
             issue.Reopen(editor);
             activityStream.AddIssueReopened(editor.UserId);

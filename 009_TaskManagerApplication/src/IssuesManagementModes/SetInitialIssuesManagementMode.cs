@@ -21,7 +21,7 @@ public class SetInitialIssuesManagementMode : Command
         
     }
     public Id<User> UserId { get; set; } = default!;
-    public ManagementMode ManagementMode { get; set; } = ManagementMode.None;
+    public ManagementMode ManagementMode { get; set; } = default;
 }
 
 /// <summary>

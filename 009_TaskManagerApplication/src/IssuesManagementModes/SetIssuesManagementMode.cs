@@ -8,7 +8,7 @@ namespace TaskManager.Application.IssuesManagementModes;
 public class SetIssuesManagementMode : Command
 {
     public Id<User> UserId { get; set; } = default!;
-    public ManagementMode ManagementMode { get; set; } = ManagementMode.None;
+    public ManagementMode ManagementMode { get; set; } = default;
 }
 
 /// <summary>

@@ -115,7 +115,7 @@ public class PropagateProjectIssueLocksService : IPropagateProjectIssueLocks
         _issueListsAssignationService.IssueLocked(
             issueLocked.LockedBy,
             issue,
-            issueLifecycle?.Stage ?? IssueLifecycleStage.Distant,
+            issueLifecycle?.Stage ?? IssueLifecycleStage.None,
             issueLocked.OccuredAt,
             command
         );

@@ -93,9 +93,8 @@ public class TransferIssueBetweenProjectsHandler : IHandleCommand<TransferIssueB
             }
         }
 
-        // The result of AttachSubtree is discarded; issue links are updated below from the ids
-        // collected in the walk.
-        _ = toProject.AttachSubtree(
+        // Issue links are updated below from the ids collected in the walk.
+        toProject.AttachSubtree(
             command.EditorId,
             tree,
             issues);

@@ -24,12 +24,12 @@ public class RandomUserMobilizationMessagePool : IUserMobilizationMessagePool
 		var messageNumber = Rand.Next(1, 4);
 		switch (channel)
 		{
-			case UserEngagementNotificationChannel.InApp:
+			case UserEngagementNotificationChannel.Desktop:
 				return new UserMobilizationMessage($"desktop_{messageNumber}", $"D{messageNumber}");
 			case UserEngagementNotificationChannel.Mobile:
 				return new UserMobilizationMessage($"mobile_{messageNumber}", $"M{messageNumber}");
 			default:
-				// Any channel other than InApp or Mobile throws.
+				// Any channel other than Desktop or Mobile throws.
 				throw new InvalidEnumArgumentException($"No message pool defined for {channel}");
 		}
 	}

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using TaskManager.Common.Types;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.Application.UsersEngagement;

@@ -37,7 +37,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
     /// A minimal requester identity built from the substitution member's id, passed to domain calls
     /// that need ICanAcceptRequesterInvitation.
     /// </summary>
-    public class RequesterSubstitution: ICanAcceptRequesterInvitation
+    public class RequesterSubstitution: ICanAcceptRequesterInvitation, IAmIssueRequester, TaskManager.Domain.IssueHelpRequests.ICanChangeHelpRequest
     {
         public Id<User> UserId { get; }
 
@@ -178,7 +178,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                              {
                                  issue.DetachAssigneeInvitation(issueManager, invitation);
 
-                                 issueActivityStream.AddAssigneeInvitationCancelled(issueManager.UserId);
+                                 issueActivityStream.AddAssigneeInvitationCancelled(issueManager.UserId, null);
                              }
 
                              _assigneeInvitations.Save(invitation, command);
@@ -254,7 +254,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                     {
                         var newAssigneeInvitationId = _issueAssigneeInvitationIdGenerator.GenerateNext();
 
-                        issueAssigneeInvitation = _delegateIssueService.Delegate(requesterSubstitution, issue, workgroup, issueActivityStream, newAssigneeInvitationId);
+                        issueAssigneeInvitation = _delegateIssueService.Delegate(requesterSubstitution, issue, workgroup, issueActivityStream, newAssigneeInvitationId, null);
 
                         _assigneeInvitations.Save(issueAssigneeInvitation, command);
                     }
@@ -270,7 +270,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
 
                 // A reopened issue is reopened again under the new requester, so the reopen
                 // belongs to the substitute.
-                if (issue.State == IssueState.Reopened)
+                if (issue.State == IssueState.Resolved)
                 {
                     issue.Reopen(requesterSubstitution);
                 }
@@ -334,7 +334,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                 {
 
                     var issueRequester = _userRoles.GetIssueRequester(issue.RequesterId, issue.Id);
-                    var newIssueAssigneeInvitation = _delegateIssueService.Delegate(issueRequester, issue, workgroup, issueActivityStream, newAssigneeInvitationId);
+                    var newIssueAssigneeInvitation = _delegateIssueService.Delegate(issueRequester, issue, workgroup, issueActivityStream, newAssigneeInvitationId, null);
 
                     _activityStreams.Save(issueActivityStream, command);
                     
