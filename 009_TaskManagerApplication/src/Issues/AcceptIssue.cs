@@ -4,12 +4,10 @@ using TaskManager.Domain.Collaborators.Providers;
 using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
-using TaskManager.Domain.Lifecycles;
 using TaskManager.Domain.Users;
 using TaskManager.Application.Collaborators;
 using TaskManager.Application.IssueActivities;
 using TaskManager.Application.IssueListsAssignations;
-using TaskManager.Application.Lifecycles;
 using TaskManager.Application.Projects;
 
 namespace TaskManager.Application.Issues;
