@@ -7,7 +7,6 @@ using TaskManager.Domain.Contexts.Events.ContextColorSet;
 using TaskManager.Domain.Contexts.Events.ContextCreated;
 using TaskManager.Domain.Contexts.Events.ContextNameSet;
 using TaskManager.Domain.Contexts.Events.IssueAttachedToContext;
-using TaskManager.Electron.Contracts.Contexts;
 using TaskManager.EventSourcing;
 using TaskManager.Infrastructure.DomainEventsObservers.Specifications;
 using TaskManager.Infrastructure.Views;

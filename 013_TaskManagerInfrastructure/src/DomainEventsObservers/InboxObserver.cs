@@ -11,7 +11,7 @@ using TaskManager.Domain.Issues;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Events;
 using TaskManager.Infrastructure.DomainEventsObservers.Policies;
-using TaskManager.Infrastructure.DomainEventsObservers.Specifications.InboxVNextViews;
+using static TaskManager.Infrastructure.DomainEventsObservers.Specifications.InboxVNextViews;
 using TaskManager.Infrastructure.Views;
 using TaskManager.ReadModel.Inbox;
 

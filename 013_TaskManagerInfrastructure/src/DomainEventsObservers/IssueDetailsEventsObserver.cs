@@ -1,4 +1,4 @@
-using TaskManager.Infrastructure.DomainEventsObservers.Specifications.IssueDetailsViews;
+using static TaskManager.Infrastructure.DomainEventsObservers.Specifications.IssueDetailsViews;
 using TaskManager.Infrastructure.Views;
 using TaskManager.ReadModel.Issues;
 using TaskManager.ReadModel.Issues.Views;

@@ -1,6 +1,5 @@
 using TaskManager.Application;
 using TaskManager.Domain.Issues.Events.IssueArchived;
-using TaskManager.EventSourcing.Observing;
 using TaskManager.Infrastructure.DomainEventsObservers.Specifications;
 using TaskManager.Infrastructure.Views;
 using TaskManager.ReadModel.Issues.Views;

@@ -5,7 +5,6 @@ using TaskManager.Domain.Issues;
 using TaskManager.Domain.IssueListsAssignations;
 using TaskManager.Domain.IssueListsAssignations.Events;
 using TaskManager.Domain.Issues.Events.DelaySet;
-using TaskManager.EventSourcing.Observing;
 using TaskManager.Infrastructure.DomainEventsObservers.Specifications;
 using TaskManager.Infrastructure.Views;
 using TaskManager.ReadModel.Issues.Views;

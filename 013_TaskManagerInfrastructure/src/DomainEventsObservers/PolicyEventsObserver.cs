@@ -1,7 +1,5 @@
 using Microsoft.Extensions.Logging;
 using TaskManager.Application;
-using TaskManager.Domain.Errors;
-using TaskManager.Domain.Errors.ErrorCodes;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Events;
 using TaskManager.Infrastructure.Views;

@@ -4,8 +4,6 @@ using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.Common.ReadModel;
 using TaskManager.Common.Types;
-using TaskManager.Domain.Commenting;
-using TaskManager.Domain.MessageBoard.Messages;
 using TaskManager.Domain.Reactions;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.UserNotifications.Events;
@@ -13,11 +11,6 @@ using TaskManager.Extensions;
 using TaskManager.EventSourcing.Events;
 using TaskManager.EventSourcing.Store;
 using TaskManager.Infrastructure.Views;
-using TaskManager.ReadModel.Comments.Views.Comments;
-using TaskManager.ReadModel.Messages.Views.Messages;
-using TaskManager.ReadModel.Reactions.Views.Reactions;
-using TaskManager.ReadModel.User.Views.Users;
-using TaskManager.ReadModel.UserNotifications.Views;
 using Microsoft.Extensions.Logging;
 // ReSharper disable UnusedMember.Global
 

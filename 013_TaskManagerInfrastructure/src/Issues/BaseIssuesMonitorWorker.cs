@@ -4,7 +4,6 @@ using Autofac;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using TaskManager.Common;
-using TaskManager.Domain.RecurringIssues;
 using TaskManager.Domain.Users;
 using TaskManager.Extensions.Diagnostics.Tracing;
 using TaskManager.Extensions.Logging;

@@ -8,7 +8,6 @@ using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Common.Extensions.Exceptions;
 using TaskManager.Domain.Users;
-using TaskManager.Domain.Workspaces;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.EventSourcing.Events;

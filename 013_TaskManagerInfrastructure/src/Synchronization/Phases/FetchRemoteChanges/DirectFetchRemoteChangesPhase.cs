@@ -11,7 +11,6 @@ using TaskManager.Common.Extensions.Exceptions;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Store;
-using TaskManager.Infrastructure.Common.Logging;
 using TaskManager.Infrastructure.Remoting;
 using TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.LocalStreams;
 using TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.RemoteStreams;
