@@ -433,7 +433,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildDueDateRemoved(DueDateRemovedActivity dueDateRemovedActivity)
         {
-            return new ReadModel.Issues.Models.Activities.DueDateRemovedActivity { Collaborator = new CollaboratorData{ UserId = dueDateRemovedActivity.EditorUserId}};
+            return new TaskManager.ReadModel.Issues.Models.Activities.DueDateRemovedActivity { Collaborator = new CollaboratorData{ UserId = dueDateRemovedActivity.EditorUserId}};
         }
 
         private static IssueActivity BuildHelpRequested(HelpRequestedActivity helpRequestedActivity)
@@ -448,7 +448,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildHelpRequestCancelled(HelpRequestCancelledActivity helpRequestCancelledActivity)
         {
-            return new ReadModel.Issues.Models.Activities.HelpProvidedActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.HelpProvidedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = helpRequestCancelledActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = helpRequestCancelledActivity.AssigneeUserId},
@@ -478,7 +478,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueDelegationCancelled(IssueDelegationCancelledActivity issueDelegationCancelledActivity)
         {
-            return new ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueDelegationCancelledActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = issueDelegationCancelledActivity.AssigneeUserId}
@@ -488,7 +488,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         private static IssueActivity BuildIssueDelegationReverted(IssueDelegationRevertedActivity issueDelegationRevertedActivity)
         {
             // The assignee shown is the pending assignee recorded on the event.
-            return new ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueDelegationRevertedActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = issueDelegationRevertedActivity.PendingAssigneeUserId}
@@ -528,9 +528,9 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
             };
         }
 
-        private static ReadModel.Issues.Models.Activities.IssueResolvedActivity BuildIssueResolved(IssueResolvedActivity issueResolvedActivity)
+        private static TaskManager.ReadModel.Issues.Models.Activities.IssueResolvedActivity BuildIssueResolved(IssueResolvedActivity issueResolvedActivity)
         {
-            return new ReadModel.Issues.Models.Activities.IssueResolvedActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueResolvedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueResolvedActivity.EditorUserId}
             };
@@ -538,7 +538,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueReopened(IssueReopenedActivity issueReopenedActivity)
         {
-            return new ReadModel.Issues.Models.Activities.IssueReopenedActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReopenedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueReopenedActivity.EditorUserId}
             };
@@ -546,7 +546,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueReviewDeclined(IssueReviewDeclinedActivity reviewDeclinedActivity)
         {
-            return new ReadModel.Issues.Models.Activities.IssueReviewDeclinedActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReviewDeclinedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = reviewDeclinedActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = reviewDeclinedActivity.AssigneeUserId}
@@ -555,7 +555,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueReviewWithdrawn(IssueReviewWithdrawnActivity reviewWithdrawnActivity)
         {
-            return new ReadModel.Issues.Models.Activities.IssueReviewWithdrawnActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReviewWithdrawnActivity
             {
                 Collaborator = new CollaboratorData{ UserId = reviewWithdrawnActivity.EditorUserId}
             };
@@ -563,7 +563,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueRepeated()
         {
-            return new ReadModel.Issues.Models.Activities.IssueRepeatedActivity();
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueRepeatedActivity();
         }
 
         /// <summary>
@@ -759,7 +759,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         
         private static IssueActivity BuildIssueActivatedAfterDelay()
         {
-            return new ReadModel.Issues.Models.Activities.IssueActivatedAfterDelayActivity();
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueActivatedAfterDelayActivity();
         }
 
         private IssueActivity BuildAttachmentAdded(Id<Issue> issueId, AttachmentAddedActivity attachmentAddedActivity)
@@ -796,12 +796,12 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildReminderActivated()
         {
-            return new ReadModel.Issues.Models.Activities.IssueReminderActivatedActivity();
+            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReminderActivatedActivity();
         }
 
         private static IssueActivity BuildMailReceived()
         {
-            return new ReadModel.Issues.Models.Activities.MailReceivedActivity();
+            return new TaskManager.ReadModel.Issues.Models.Activities.MailReceivedActivity();
         }
 
         private static IssueActivity BuildChecklistItemChecked(ChecklistItemCheckedActivity checklistItemCheckedActivity)
@@ -848,7 +848,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildUserPingedPublicly(UserPingedPubliclyActivity userPingedPubliclyActivity)
         {
-            return new ReadModel.Issues.Models.Activities.UserPingedPubliclyActivity
+            return new TaskManager.ReadModel.Issues.Models.Activities.UserPingedPubliclyActivity
             {
                 Collaborator = new CollaboratorData() {UserId = userPingedPubliclyActivity.PingingUserUserId},
                 PingedCollaborator = new CollaboratorData() {UserId = userPingedPubliclyActivity.PingedUserUserId}

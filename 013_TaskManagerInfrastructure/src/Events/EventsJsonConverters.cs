@@ -5,8 +5,6 @@ namespace TaskManager.Infrastructure.Events
     using Common;
     using Domain.Collaborators;
     using Domain.Cycles;
-    using Domain.IssueNotifications.Activities;
-    using Domain.Issues.Model;
     using Domain.Users;
     using Infrastructure.Serialization.Converters;
     using Newtonsoft.Json;

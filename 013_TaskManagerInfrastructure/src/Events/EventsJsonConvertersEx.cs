@@ -4,8 +4,6 @@ namespace TaskManager.Infrastructure.Events
     using System.Collections.Generic;
     using Common;
     using Domain.Collaborators;
-    using Domain.IssueNotifications.Activities;
-    using Domain.Issues.Model;
     using Infrastructure.Serialization.Converters;
     using Newtonsoft.Json;
 
