@@ -1,14 +1,11 @@
-using System.IO;
-using System.Threading.Tasks;
+namespace TaskManager.Common.Avatars;
 
-namespace TaskManager.Common.Avatars
+/// <summary>
+/// Gives avatar urls and files from wherever avatars are stored.
+/// </summary>
+public interface IAvatarsProxy
 {
-    /// <summary>
-    /// Serves avatars through the local API: rewrites their paths and opens their files.
-    /// </summary>
-    public interface IAvatarsProxy
-    {
-        string RewriteUrl(string path);
-        Task<Stream?> Get(string avatarFileName);
-    }
+    string RewriteUrl(string path);
+
+    Task<Stream?> Get(string avatarFileName);
 }
