@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using TaskManager.Application;
 using TaskManager.Common;
+using TaskManager.Common.Collections;
 using TaskManager.Common.ReadModel;
 using TaskManager.Extensions.Diagnostics.Tracing;
 using TaskManager.Infrastructure.Synchronization.StateChanges.Model;

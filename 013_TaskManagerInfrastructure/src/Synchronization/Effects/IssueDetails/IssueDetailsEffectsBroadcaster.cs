@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TaskManager.Application;
 using TaskManager.Common;
+using TaskManager.Common.Collections;
 using TaskManager.Common.Messaging;
 using TaskManager.Messaging.Abstractions.Bus;
 using TaskManager.Infrastructure.Views;
