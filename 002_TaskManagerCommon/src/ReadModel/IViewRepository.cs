@@ -1,7 +1,7 @@
 namespace TaskManager.Common.ReadModel
 {
     /// <summary>
-    /// A repository of one view type whose pending changes can be handed to the storage.
+    /// A views repository whose view type is known only at run time.
     /// </summary>
     public interface IViewRepository
     {
