@@ -3,15 +3,19 @@ namespace TaskManager.Common.Extensions.ArrayPool;
 public static class ArrayPoolExtensions
 {
     /// <summary>
-    /// Rents an array of at least newSize, copies the items over and returns the old array to the pool.
+    /// Rents an array of at least newSize from the pool, copies the items of the current buffer
+    /// into it and returns the old buffer to the pool. A null buffer is only replaced.
     /// </summary>
-    public static void Resize<T>(this System.Buffers.ArrayPool<T> pool, ref T[] array, int newSize)
+    public static void Resize<T>(this System.Buffers.ArrayPool<T> pool, ref T[] buffer, int newSize)
     {
-        var newArray = pool.Rent(newSize);
+        var resized = pool.Rent(newSize);
 
-        Array.Copy(array, newArray, Math.Min(array.Length, newSize));
-        pool.Return(array);
+        if (buffer != null)
+        {
+            Array.Copy(buffer, resized, Math.Min(buffer.Length, resized.Length));
+            pool.Return(buffer);
+        }
 
-        array = newArray;
+        buffer = resized;
     }
 }
