@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Diagnostics;

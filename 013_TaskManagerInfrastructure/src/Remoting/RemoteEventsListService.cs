@@ -17,6 +17,7 @@ using Newtonsoft.Json.Linq;
 using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.EventSourcing;
+using TaskManager.EventSourcing.Events;
 using TaskManager.EventSourcing.Store;
 using TaskManager.Extensions;
 using TaskManager.Extensions.Http;

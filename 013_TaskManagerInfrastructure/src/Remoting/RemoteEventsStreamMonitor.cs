@@ -1,3 +1,4 @@
+using JetBrains.Annotations;
 using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.Domain.Users;

@@ -1,4 +1,5 @@
 using Lucene.Net.Store;
+using Directory = Lucene.Net.Store.Directory;
 using TaskManager.Infrastructure.Fulltext.Indexation;
 
 namespace TaskManager.Infrastructure.Fulltext.Common;

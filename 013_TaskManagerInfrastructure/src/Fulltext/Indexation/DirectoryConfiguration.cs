@@ -1,5 +1,6 @@
 using Lucene.Net.Analysis;
 using Lucene.Net.Store;
+using Directory = Lucene.Net.Store.Directory;
 
 namespace TaskManager.Infrastructure.Fulltext.Indexation
 {

@@ -16,7 +16,6 @@ using TaskManager.Domain.Issues;
 using TaskManager.Domain.Users;
 using TaskManager.Infrastructure.Http;
 using TaskManager.Infrastructure.Net.Http;
-using TaskManager.Infrastructure.Recognition.Issues.Parameters.Engines.FromPlain;
 using TaskManager.ReadModel.IssueParametersRecognition;
 
 namespace TaskManager.Infrastructure.Recognition.Issues.Parameters.Engines

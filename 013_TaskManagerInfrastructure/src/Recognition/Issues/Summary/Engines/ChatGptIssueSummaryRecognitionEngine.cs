@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using TaskManager.Application;
 using TaskManager.Infrastructure.Http;
 using TaskManager.Infrastructure.Net.Http;
-using TaskManager.Infrastructure.Recognition.Issues.Summary.Engines.Interfaces;
 
 namespace TaskManager.Infrastructure.Recognition.Issues.Summary.Engines;
 

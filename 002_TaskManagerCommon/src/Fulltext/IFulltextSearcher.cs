@@ -1,0 +1,9 @@
+namespace TaskManager.Common.Fulltext;
+
+/// <summary>
+/// Searches the full-text indexes of TEntity documents.
+/// </summary>
+public interface IFulltextSearcher<TEntity, in TQuery> where TQuery : IFulltextQuery
+{
+    Task<IFulltextQueryResult<TDocumentId>> QueryAsync<TDocumentId>(TQuery fulltextQuery);
+}

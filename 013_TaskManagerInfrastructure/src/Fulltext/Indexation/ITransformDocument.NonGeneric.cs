@@ -1,0 +1,8 @@
+namespace TaskManager.Infrastructure.Fulltext.Indexation;
+
+/// <summary>
+/// Marks a document transformer, whatever its entity type; the DI scan looks for it.
+/// </summary>
+public interface ITransformDocument
+{
+}
