@@ -1,8 +1,11 @@
-namespace TaskManager.Common.Fulltext;
+using System;
 
-/// <summary>
-/// Writes documents to a full-text index; disposing it releases the index writers.
-/// </summary>
-public interface IFulltextIndexer : IDisposable
+namespace TaskManager.Common.Fulltext
 {
+    /// <summary>
+    /// A per-user full-text indexer; disposing it releases its index writers.
+    /// </summary>
+    public interface IFulltextIndexer : IDisposable
+    {
+    }
 }

@@ -1,11 +1,12 @@
-namespace TaskManager.Common.Fulltext;
-
-/// <summary>
-/// A full-text query: the text to look for and the page of hits wanted.
-/// </summary>
-public interface IFulltextQuery
+namespace TaskManager.Common.Fulltext
 {
-    string QueryText { get; }
-    int PageIndex { get; }
-    int PageSize { get; }
+    /// <summary>
+    /// Text and page of a full-text search.
+    /// </summary>
+    public interface IFulltextQuery
+    {
+        string QueryText { get; }
+        int PageIndex { get; }
+        int PageSize { get; }
+    }
 }

@@ -1,10 +1,13 @@
-namespace TaskManager.Common.Fulltext;
+using System.Collections.Generic;
 
-/// <summary>
-/// One page of hits of a full-text query; TotalHits counts every match.
-/// </summary>
-public interface IFulltextQueryResult<out TDocumentId>
+namespace TaskManager.Common.Fulltext
 {
-    IEnumerable<IHit<TDocumentId>> Hits { get; }
-    int TotalHits { get; }
+    /// <summary>
+    /// One page of hits; TotalHits counts every match.
+    /// </summary>
+    public interface IFulltextQueryResult<out TDocumentId>
+    {
+        IEnumerable<IHit<TDocumentId>> Hits { get; }
+        int TotalHits { get; }
+    }
 }

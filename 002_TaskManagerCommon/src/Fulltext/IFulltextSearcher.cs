@@ -1,9 +1,12 @@
-namespace TaskManager.Common.Fulltext;
+using System.Threading.Tasks;
 
-/// <summary>
-/// Searches the full-text indexes of TEntity documents.
-/// </summary>
-public interface IFulltextSearcher<TEntity, in TQuery> where TQuery : IFulltextQuery
+namespace TaskManager.Common.Fulltext
 {
-    Task<IFulltextQueryResult<TDocumentId>> QueryAsync<TDocumentId>(TQuery fulltextQuery);
+    /// <summary>
+    /// Searches the full-text indexes of TEntity.
+    /// </summary>
+    public interface IFulltextSearcher<TEntity, in TQuery> where TQuery : IFulltextQuery
+    {
+        Task<IFulltextQueryResult<TDocumentId>> QueryAsync<TDocumentId>(TQuery fulltextQuery);
+    }
 }

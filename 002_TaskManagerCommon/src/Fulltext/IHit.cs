@@ -1,10 +1,8 @@
-namespace TaskManager.Common.Fulltext;
-
-/// <summary>
-/// One document found by a full-text query, with its relevance score.
-/// </summary>
-public interface IHit<out TDocumentId>
+namespace TaskManager.Common.Fulltext
 {
-    decimal Score { get; }
-    TDocumentId DocumentId { get; }
+    public interface IHit<out TDocumentId>
+    {
+        decimal Score { get; }
+        TDocumentId DocumentId { get; }
+    }
 }
