@@ -1,4 +1,3 @@
-using TaskManager.Application.Issues.AssigneeInvitation;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Providers;
@@ -7,7 +6,6 @@ using TaskManager.Domain.Workgroups;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
-using TaskManager.Domain.Lifecycles;
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Application.Collaborators;
@@ -16,7 +14,6 @@ using TaskManager.Application.IssueListsAssignations;
 using TaskManager.Application.Projects;
 using TaskManager.Application.Workgroups;
 using TaskManager.Application.WorkgroupContexts;
-using TaskManager.Domain.Workgroups.Permissions;
 
 namespace TaskManager.Application.Issues;
 
