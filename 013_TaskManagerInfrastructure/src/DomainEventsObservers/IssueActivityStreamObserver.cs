@@ -64,6 +64,8 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
             
             public Expression<Func<IssueActivityStreamView, bool>> Expression => 
                 view => view.ViewId == _activityStreamId.Value;
+
+            public ViewId ViewId => ViewId.FromEntityId(_activityStreamId);
         }
         
         /// <summary>

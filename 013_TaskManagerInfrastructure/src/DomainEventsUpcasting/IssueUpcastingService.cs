@@ -27,7 +27,6 @@ using TaskManager.Domain.Issues.Events.IssueRepeated;
 using TaskManager.Domain.Issues.Events.IssueRepetitionSkipped;
 using TaskManager.Domain.Issues.Events.IssueRequesterAccepted;
 using TaskManager.Domain.Issues.Events.IssueResolved;
-using TaskManager.Domain.Issues.Events.IssueWasAccepted;
 using TaskManager.Domain.Issues.Events.PendingAssigneeAttached;
 using TaskManager.Domain.Issues.Events.PendingAssigneeDetached;
 using TaskManager.Domain.Issues.Events.RequesterInvitationReverted;

@@ -7,6 +7,8 @@ namespace TaskManager.Infrastructure.SqlJobs.Messaging;
 /// </summary>
 public class JobExecutionSucceeded : Message
 {
+    private const string ReservedForDeserialization = "Reserved for deserialization";
+
     public string JobName { get; protected set; }
 
     public DateTime FinishedAt { get; protected set; }
