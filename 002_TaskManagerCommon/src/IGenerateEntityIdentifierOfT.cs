@@ -1,7 +1,7 @@
 namespace TaskManager.Common;
 
 /// <summary>
-/// Generates the next id for entities of type T.
+/// Generates the next id of an entity of type T.
 /// </summary>
 public interface IGenerateEntityIdentifier<T> : IGenerateEntityIdentifier
 {

@@ -1,7 +1,7 @@
-namespace TaskManager.EventSourcing
+namespace TaskManager.EventSourcing.Events
 {
     /// <summary>
-    /// Marks the event that opens an entity's stream.
+    /// Event that opens a stream.
     /// </summary>
     public interface IInitializeStream : IEvent
     {

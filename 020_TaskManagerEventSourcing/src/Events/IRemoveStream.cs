@@ -1,7 +1,7 @@
-namespace TaskManager.EventSourcing
+namespace TaskManager.EventSourcing.Events
 {
     /// <summary>
-    /// Marks the event that ends an entity's stream.
+    /// Event that ends a stream.
     /// </summary>
     public interface IRemoveStream : IEvent
     {
