@@ -1,12 +1,13 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using TaskManager.Common.Converters;
 using TaskManager.ReadModel.Cycles;
 
 namespace TaskManager.ReadModel.Issues.Models;
 
 public class CycleDetails
 {
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumAsStringConverter))]
     public CycleType CycleType { get; set; }
 
     /// <summary>
