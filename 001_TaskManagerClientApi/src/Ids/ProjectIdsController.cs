@@ -18,7 +18,7 @@ namespace TaskManager.Client.Api.Ids
         [HttpGet("available")]
         public ActionResult Next(int count = 1)
         {
-            var result = new List<Common.Id<Project>>();
+            var result = new List<TaskManager.Common.Id<Project>>();
 
             for (var i = 0; i < count; i++)
             {

@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Primitives;
 using TaskManager.Application;
 using TaskManager.Application.IssueSummaries;
-using TaskManager.Client.Api.Extensions;
 using TaskManager.Client.Api.ImagesRecognition.Model;
 using TaskManager.Common;
 using TaskManager.Common.IdGeneration;
@@ -17,6 +17,7 @@ using TaskManager.Infrastructure.Recognition.Issues.Parameters;
 using TaskManager.ReadModel.IssueSummaries;
 using TaskManager.ReadModel.Issues.Models;
 using IssueSummary = TaskManager.ReadModel.IssueSummaries.IssueSummary;
+using Attachment = TaskManager.ReadModel.Issues.Models.Attachment;
 
 namespace TaskManager.Client.Api.ImagesRecognition;
 

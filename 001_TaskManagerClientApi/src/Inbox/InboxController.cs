@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
 using TaskManager.ReadModel.Inbox.Dto;
-using TaskManager.ReadModel.Inbox.Queries;
 using TaskManager.Common.ReadModel;
 
 namespace TaskManager.Client.Api.Inbox

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using System.ComponentModel.DataAnnotations;
 using TaskManager.Client.Api.IssueAssistance.Infrastructure;
 using TaskManager.Client.Api.IssueAssistance.Model;
@@ -26,12 +27,12 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
     /// conversation, since only one conversation per issue is addressed.
     /// </summary>
     [HttpPost]
-    public async Task<ActionResult> InitializeConversation(Common.Id<Domain.Issues.Issue> issueId,
+    public async Task<ActionResult> InitializeConversation(TaskManager.Common.Id<Domain.Issues.Issue> issueId,
         [FromHeader(Name = "X-Ping-Language")] string? language)
     {
         // An unknown issue id is rejected before an assistant is built, so the factory never sees
         // it.
-        if (issueId == Common.Id<Domain.Issues.Issue>.Unknown)
+        if (issueId == TaskManager.Common.Id<Domain.Issues.Issue>.Unknown)
         {
             ModelState.AddModelError(nameof(issueId), "IssueId is required");
             return BadRequest();
@@ -49,10 +50,10 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
     }
 
     [HttpGet("default")]
-    public async Task<ActionResult> GetConversationHistory(Common.Id<Domain.Issues.Issue> issueId,
+    public async Task<ActionResult> GetConversationHistory(TaskManager.Common.Id<Domain.Issues.Issue> issueId,
         [FromHeader(Name = "X-Ping-Language")] string? language)
     {
-        if (issueId == Common.Id<Domain.Issues.Issue>.Unknown)
+        if (issueId == TaskManager.Common.Id<Domain.Issues.Issue>.Unknown)
         {
             ModelState.AddModelError(nameof(issueId), "IssueId is required");
             return BadRequest();
@@ -69,11 +70,11 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
     }
 
     [HttpPost("default/messages/user")]
-    public async Task<ActionResult> AddUserMessage(Common.Id<Domain.Issues.Issue> issueId,
+    public async Task<ActionResult> AddUserMessage(TaskManager.Common.Id<Domain.Issues.Issue> issueId,
         [FromHeader(Name = "X-Ping-Language")] string? language,
         [Required] UserMessageRequest userMessage)
     {
-        if (issueId == Common.Id<Domain.Issues.Issue>.Unknown)
+        if (issueId == TaskManager.Common.Id<Domain.Issues.Issue>.Unknown)
         {
             ModelState.AddModelError(nameof(issueId), "IssueId is required");
             return BadRequest();
@@ -119,6 +120,6 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
             EventName = nameof(CreatingFactory),
             Level = LogLevel.Debug,
             Message = "Creating factory with parameters userId: {UserId}, issueId: {IssueId}")]
-        public static partial void CreatingFactory(ILogger logger, Common.Id<Domain.Users.User> userId, Common.Id<Domain.Issues.Issue> issueId);
+        public static partial void CreatingFactory(ILogger logger, TaskManager.Common.Id<Domain.Users.User> userId, TaskManager.Common.Id<Domain.Issues.Issue> issueId);
     }
 }

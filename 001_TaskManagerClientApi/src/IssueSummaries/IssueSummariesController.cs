@@ -8,6 +8,7 @@ using TaskManager.Domain.Issues;
 using TaskManager.Domain.IssueSummaries;
 using TaskManager.Application.IssueSummaries;
 using TaskManager.ReadModel.IssueSummaries;
+using IssueSummary = TaskManager.Domain.IssueSummaries.IssueSummary;
 
 namespace TaskManager.Client.Api.IssueSummaries
 {

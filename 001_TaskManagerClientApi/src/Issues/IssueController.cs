@@ -10,7 +10,6 @@ using TaskManager.Application;
 using TaskManager.Application.Attachments;
 using TaskManager.Application.Issues;
 using TaskManager.Common;
-using TaskManager.Common.EntityIdentifiers;
 using TaskManager.Common.IdGeneration;
 using TaskManager.Common.ReadModel;
 using TaskManager.Common.Types;
@@ -101,7 +100,7 @@ namespace TaskManager.Client.Api.Issues
         [HttpPost]
         [ApiVersion("13.0")]
         [ApiVersion("13.1")]
-        public async Task<ActionResult> CreateVNext(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Default, [FromQuery] Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Default)
+        public async Task<ActionResult> CreateVNext(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Unknown, [FromQuery] TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Parser)
         {
             if (!ModelState.IsValid)
             {
@@ -119,7 +118,7 @@ namespace TaskManager.Client.Api.Issues
         }
 
         [HttpPost]
-        public async Task<ActionResult> CreateV14(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Default, [FromQuery] Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Default)
+        public async Task<ActionResult> CreateV14(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Unknown, [FromQuery] TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Parser)
         {
             if (!ModelState.IsValid)
             {
@@ -152,7 +151,7 @@ namespace TaskManager.Client.Api.Issues
         }
 
         [Obsolete]
-        public async Task<ActionResult> CreateIssueCore(ICreateIssueModel model, bool sendToWholeWorkgroup, Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
+        public async Task<ActionResult> CreateIssueCore(ICreateIssueModel model, bool sendToWholeWorkgroup, TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
         {
             var command = await BuildIssueCreateCommand(model, sendToWholeWorkgroup, parametersRecognitionEngine, createSource, cancellationToken);
             var id = await _commands.SendAsync(command);
@@ -171,14 +170,14 @@ namespace TaskManager.Client.Api.Issues
         }
 
         [Obsolete]
-        private async Task<CreateIssue> BuildIssueCreateCommand(ICreateIssueModel model, bool sendToWholeWorkgroup, Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
+        private async Task<CreateIssue> BuildIssueCreateCommand(ICreateIssueModel model, bool sendToWholeWorkgroup, TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
         {
             // A client-supplied id is kept so the client can refer to the task before the command
             // is processed. Otherwise a new one is generated. Recognition needs this id, so it
             // must be settled first.
             var issueId = model.Id ?? _issueIds.GenerateNext();
-            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
-            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
+            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
+            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new TaskManager.Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
 
             // Checklist items get fresh server-side ids. Null and empty lists both yield an empty
             // list, never null.
@@ -298,14 +297,14 @@ namespace TaskManager.Client.Api.Issues
             return command;
         }
 
-        private async Task<Application.Issues.CreateIssueV2> BuildIssueCreateCommandV2(ICreateIssueModel model, bool sendToWholeWorkgroup, Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
+        private async Task<Application.Issues.CreateIssueV2> BuildIssueCreateCommandV2(ICreateIssueModel model, bool sendToWholeWorkgroup, TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
         {
             // A client-supplied id is kept so the client can refer to the task before the command
             // is processed. Otherwise a new one is generated. Recognition needs this id, so it
             // must be settled first.
             var issueId = model.Id ?? _issueIds.GenerateNext();
-            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
-            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
+            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
+            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new TaskManager.Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
 
             // Checklist items get fresh server-side ids. Null and empty lists both yield an empty
             // list, never null.

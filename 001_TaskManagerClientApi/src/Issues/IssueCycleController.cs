@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using TaskManager.Application.Issues;
 using TaskManager.Client.Api.Issues.Models;
-using TaskManager.Client.Api.Security;
 using TaskManager.Common;
 using TaskManager.Domain.Cycles;
 using TaskManager.Domain.Issues;
@@ -9,6 +8,7 @@ using TaskManager.EventSourcing.Commands;
 using TaskManager.Identity;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using CycleType = TaskManager.Application.Issues.CycleType;
 
 namespace TaskManager.Client.Api.Issues;
 

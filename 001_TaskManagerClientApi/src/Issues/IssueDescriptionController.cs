@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using TaskManager.Application.Issues;
 using TaskManager.Client.Api.Issues.Models;
-using TaskManager.Client.Api.Security;
 using TaskManager.Client.Api.Speech;
 using TaskManager.Common;
 using TaskManager.Domain.Issues;

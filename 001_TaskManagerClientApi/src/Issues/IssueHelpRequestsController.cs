@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using TaskManager.Application.IssueHelpRequests;
 using TaskManager.Client.Api.Issues.Models;
-using TaskManager.Client.Api.Security;
 using TaskManager.Common;
 using TaskManager.Domain.Issues;
 using TaskManager.EventSourcing.Commands;

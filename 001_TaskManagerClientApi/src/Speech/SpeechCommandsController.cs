@@ -6,7 +6,6 @@ using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 using Google.Api.Gax;
-using Google.Cloud.Speech.V1;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using TaskManager.Application;
@@ -24,7 +23,6 @@ using TaskManager.Infrastructure.FilesStorage;
 using TaskManager.Infrastructure.Recognition.Issues.Parameters;
 using TaskManager.ReadModel.Collaborators;
 using TaskManager.ReadModel.Common;
-using TaskManager.ReadModel.Entities.Speech;
 using TaskManager.ReadModel.Issues;
 using TaskManager.ReadModel.Issues.Contract;
 namespace TaskManager.Client.Api.Speech
@@ -77,7 +75,7 @@ namespace TaskManager.Client.Api.Speech
         public async Task<ActionResult> ParseIssueParams(
             CreateIssueSpeechCommandRequest request,
             CancellationToken cancellationToken,
-            [FromQuery] RecognitionEngine parametersRecognitionEngine = RecognitionEngine.Openrouter)
+            [FromQuery] RecognitionEngine parametersRecognitionEngine = RecognitionEngine.Llm)
         {
             if (!ModelState.IsValid) return BadRequest(ModelState);
 

@@ -1,7 +1,5 @@
 using TaskManager.EventSourcing.Events;
 using TaskManager.EventSourcing;
-using TaskManager.Infrastructure.Synchronization.Logger;
-using TaskManager.Infrastructure.Synchronization.Messages;
 using TaskManager.Infrastructure.Synchronization.Views.Changelog;
 using TaskManager.Infrastructure.Views.Snapshots;
 using TaskManager.Infrastructure.DomainEventsObservers;

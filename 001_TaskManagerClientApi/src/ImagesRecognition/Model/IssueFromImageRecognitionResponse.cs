@@ -3,6 +3,7 @@ using TaskManager.Common;
 using TaskManager.Domain.Issues;
 using TaskManager.ReadModel.Issues.Models;
 using TaskManager.ReadModel.IssueSummaries;
+using Attachment = TaskManager.ReadModel.Issues.Models.Attachment;
 
 namespace TaskManager.Client.Api.ImagesRecognition.Model
 {

@@ -1,4 +1,5 @@
 using Autofac;
+using Microsoft.Extensions.Logging;
 using TaskManager.Common;
 using TaskManager.Common.Extensions.Enum;
 using TaskManager.Domain.Users;
@@ -260,14 +261,14 @@ public partial class IssueAssistant : IAssistWithIssue
             "Initializing conversation for issue {issueId}. Getting issue details to initialize",
             EventName = "InitializingConversation")]
         public static partial void InitializingConversation(Microsoft.Extensions.Logging.ILogger logger,
-            Common.Id<Domain_Issues.Issue> issueId);
+            TaskManager.Common.Id<Domain_Issues.Issue> issueId);
 
         [Microsoft.Extensions.Logging.LoggerMessage(
             1, Microsoft.Extensions.Logging.LogLevel.Debug,
             "Issue {issueId} not found for user {userId}",
             EventName = "IssueNotFound")]
         public static partial void IssueNotFound(Microsoft.Extensions.Logging.ILogger logger,
-            Common.Id<Domain_Issues.Issue> issueId,
-            Common.Id<User> userId);
+            TaskManager.Common.Id<Domain_Issues.Issue> issueId,
+            TaskManager.Common.Id<User> userId);
     }
 }

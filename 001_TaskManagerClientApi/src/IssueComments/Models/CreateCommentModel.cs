@@ -42,9 +42,9 @@ public class CreateCommentModel : IValidatableObject
     public class AttachmentModel
     {
         public string? Id { get; set; }
-        public Common.Id<Domain.Issues.Issue> IssueId { get; set; }
-        public Common.Id<Domain.Users.User> IssueOwnerId { get; set; }
-        public Common.Id<Domain.Users.User> CollaboratorUserId { get; set; }
+        public TaskManager.Common.Id<Domain.Issues.Issue> IssueId { get; set; }
+        public TaskManager.Common.Id<Domain.Users.User> IssueOwnerId { get; set; }
+        public TaskManager.Common.Id<Domain.Users.User> CollaboratorUserId { get; set; }
         public string? Name { get; set; }
         public string? Extension { get; set; }
         public long? Size { get; set; }

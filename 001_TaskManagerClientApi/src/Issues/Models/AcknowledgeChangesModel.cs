@@ -4,7 +4,6 @@ using TaskManager.Common;
 using TaskManager.Domain;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Users;
-using TaskManager.EventSourcing.Streams;
 using TaskManager.ReadModel.Issues.Contract;
 
 namespace TaskManager.Client.Api.Issues.Models;

@@ -1,5 +1,5 @@
 using TaskManager.ReadModel.Issues.Contract;
-using TaskManager.ReadModel.Issues.Contract.IssueData;
+using static TaskManager.ReadModel.Issues.Contract.IssueData;
 
 namespace TaskManager.Client.Api.Issues.Models;
 

@@ -46,7 +46,7 @@ namespace TaskManager.Client.Api.Migration.Steps
                 .GroupBy(x => x.IssueId)
                 .Select(x => new DismissIssueNotifications
                 {
-                    NotificationsIds = x.Select(y => new Common.Id<Domain.IssueNotifications.IssueNotification>(y.ViewId)).ToArray(),
+                    NotificationsIds = x.Select(y => new TaskManager.Common.Id<Domain.IssueNotifications.IssueNotification>(y.ViewId)).ToArray(),
                     IssueId = x.Key,
                     UserId = _userProfile.UserId
                 })

@@ -26,7 +26,7 @@ namespace TaskManager.Client.Api.Migration.Steps
         {
             // Runs only inside the Gateway application; every other application skips the step
             // entirely.
-            if (applicationInfo.Name != Common.PingApplications.Gateway)
+            if (applicationInfo.Name != TaskManager.Common.PingApplications.Gateway)
             {
                 return;
             }

@@ -2,7 +2,6 @@ using System.Linq;
 using Autofac;
 using TaskManager.Application;
 using TaskManager.Application.IssueListsAssignations;
-using TaskManager.Application.IssuePriorities;
 using TaskManager.Client.Api.Infrastructure;
 using TaskManager.Common;
 using TaskManager.Domain.Issues;

@@ -1,11 +1,9 @@
-using Google.Cloud.Speech.V1;
 using Microsoft.Extensions.Logging;
 
 namespace TaskManager.Client.Api.Speech.Middlewares;
 
 using global::TaskManager.Application;
 using global::TaskManager.ReadModel;
-using Grammar;
 using Identity;
 
 public partial class NormalizeGoogleLanguageCodeMiddleware : ISpeechCommandTranscriptionMiddleware

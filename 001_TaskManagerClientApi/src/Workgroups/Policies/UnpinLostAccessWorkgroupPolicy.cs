@@ -32,7 +32,7 @@ public class UnpinLostAccessWorkgroupPolicy :
         Unpin(domainEvent.WorkgroupId);
     }
 
-    private void Unpin(Common.Id<Domain.Workgroups.Workgroup> workgroupId)
+    private void Unpin(TaskManager.Common.Id<Domain.Workgroups.Workgroup> workgroupId)
     {
         _commands.SendAsync(new UnpinWorkgroup
         {

@@ -1,0 +1,8 @@
+// Stand-in for the Google.Cloud.Speech.V1 package (not served here): only the members this program calls.
+namespace Google.Cloud.Speech.V1;
+
+public class SpeechRecognitionAlternative
+{
+    public string Transcript { get; set; } = "";
+    public float Confidence { get; set; }
+}

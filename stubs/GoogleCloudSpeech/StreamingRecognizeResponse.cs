@@ -1,0 +1,9 @@
+// Stand-in for the Google.Cloud.Speech.V1 package (not served here): only the members this program calls.
+using Google.Protobuf.Collections;
+
+namespace Google.Cloud.Speech.V1;
+
+public class StreamingRecognizeResponse
+{
+    public RepeatedField<StreamingRecognitionResult> Results { get; } = new();
+}
