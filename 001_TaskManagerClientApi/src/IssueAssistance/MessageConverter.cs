@@ -25,7 +25,7 @@ public class MessageConverter : JsonConverter<Message>
         // responses, so options come back as a typed array instead of raw JSON.
         serializer.Populate(jsonObject.CreateReader(), message);
 
-        if (message.Type == MessageType.AssistantResponse)
+        if (message.Type == MessageType.ResponseProposal)
         {
             var data = new Dictionary<string,object>
             {

@@ -55,16 +55,15 @@ namespace TaskManager.Client.Api.IssuesManagementMode
 
         /// <summary>
         /// The request carries the read model's enum, which is turned into the domain enum here. A
-        /// value outside the three named ones throws, which the framework turns into a server
+        /// value outside the two named ones throws, which the framework turns into a server
         /// error.
         /// </summary>
         private Domain.IssuesManagementModes.ManagementMode Map(ReadModel.IssuesManagementModes.ManagementMode mode)
         {
             return mode switch
             {
-                ReadModel.IssuesManagementModes.ManagementMode.Single => Domain.IssuesManagementModes.ManagementMode.Single,
-                ReadModel.IssuesManagementModes.ManagementMode.Multiple => Domain.IssuesManagementModes.ManagementMode.Multiple,
-                ReadModel.IssuesManagementModes.ManagementMode.Completed => Domain.IssuesManagementModes.ManagementMode.Completed,
+                ReadModel.IssuesManagementModes.ManagementMode.Advanced => Domain.IssuesManagementModes.ManagementMode.Advanced,
+                ReadModel.IssuesManagementModes.ManagementMode.Simple => Domain.IssuesManagementModes.ManagementMode.Simple,
                 _ => throw new ArgumentOutOfRangeException(nameof(mode), mode, null)
             };
         }

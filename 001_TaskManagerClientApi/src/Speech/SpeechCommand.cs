@@ -9,7 +9,7 @@ public class SpeechCommand
 {
     public Stream CommandStream { get; set; } = null!;
     public int? SampleRate { get; set; } = null;
-    public AudioEncoding Encoding { get; set; } = null!;
+    public AudioEncoding Encoding { get; set; }
     public string? CommandLanguage { get; set; }
     public SpeechCommandContext? Context { get; set; } = null;
 }

@@ -43,8 +43,8 @@ public class WorkgroupsSectionsIssuesController : UserSpecificController
                 workgroupId,
                 sectionId,
                 UserId,
-                Skip: 0,
-                Top: ISSUES_TOP_COUNT));
+                pageIndex: 0,
+                pageSize: ISSUES_TOP_COUNT));
 
             return Ok(topNIssues);
         }
