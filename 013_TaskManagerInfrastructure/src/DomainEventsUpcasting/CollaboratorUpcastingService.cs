@@ -12,7 +12,6 @@ using TaskManager.Domain.Collaborators.Events.CollaboratorEmailRemoved;
 using TaskManager.Domain.Collaborators.Events.CollaboratorInvitationProposalSnoozed;
 using TaskManager.Domain.Collaborators.Events.CollaboratorInvited;
 using TaskManager.Domain.Collaborators.Events.EditorAdded;
-using TaskManager.Domain.Collaborators.Events.ReaderAdded;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Users.Avatars;
 using TaskManager.EventSourcing;
