@@ -1,4 +1,5 @@
 using System;
+using Autofac;
 using Autofac.Builder;
 using Autofac.Features.Scanning;
 

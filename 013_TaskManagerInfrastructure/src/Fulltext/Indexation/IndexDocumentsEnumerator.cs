@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.Store;
+using Directory = Lucene.Net.Store.Directory;
 using Lucene.Net.Search;
 
 using TaskManager.Infrastructure.Fulltext.Common;

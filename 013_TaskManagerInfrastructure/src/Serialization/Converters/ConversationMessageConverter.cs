@@ -30,9 +30,9 @@ public class ConversationMessageConverter : JsonConverter<ConversationMessage>
 
         serializer.Populate(jsonObject.CreateReader(), conversationMessage);
 
-        // Question data is rebuilt by hand so that "options" comes back as typed ResponseOption[]
+        // Response proposal data is rebuilt by hand so that "options" comes back as typed ResponseOption[]
         // rather than raw JSON. A missing array stores null under the key.
-        if (conversationMessage.Type == MessageType.Question)
+        if (conversationMessage.Type == MessageType.ResponseProposal)
         {
             var data = new Dictionary<string, object>
             {

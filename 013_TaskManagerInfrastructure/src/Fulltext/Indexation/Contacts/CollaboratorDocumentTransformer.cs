@@ -1,4 +1,5 @@
 using Lucene.Net.Documents;
+using Lucene.Net.Documents.Extensions;
 using TaskManager.ReadModel.Collaborators.Views;
 
 namespace TaskManager.Infrastructure.Fulltext.Indexation.Contacts;

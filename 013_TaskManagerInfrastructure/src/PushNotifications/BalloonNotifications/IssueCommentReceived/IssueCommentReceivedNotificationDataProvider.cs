@@ -40,16 +40,19 @@ namespace TaskManager.Infrastructure.PushNotifications.BalloonNotifications.Issu
 
             // CommentedAt is a bool. It tells whether the earliest CommentAdded activity on the
             // issue is this comment, and it is false when the issue has no comment activity.
+            var commentedAt = context.View<IssueActivityStreamView>()
+                                     .Where(r => r.IssueId == _item.IssueId.Value)
+                                     .Select(r => r.Items)
+                                     .FirstOrDefault()
+                                     ?.OfType<CommentAddedActivity>()
+                                     .OrderBy(r => r.Time)
+                                     .Select(r => r.CommentId == _item.CommentId.Value)
+                                     .FirstOrDefault() ?? false;
             var issue = context.View<IssueDetailsView>().Where(x => x.Id == _item.IssueId.Value).Select(x => new
                 {
                     Id = x.Id,
                     Title = x.Title,
-                    CommentedAt = context.View<IssueActivityView>()
-                                         .Where(r => r.IssueId == _item.IssueId.Value)
-                                         .Where(r => r.ActivityType == IssueActivityType.CommentAdded)
-                                         .OrderBy(r => r.Date)
-                                         .Select(r => ((CommentAddedActivity)r).CommentId == _item.CommentId.Value)
-                                         .FirstOrDefault()
+                    CommentedAt = commentedAt
                 }).FirstOrDefault();
 
             // A missing issue yields null, so no balloon is built even if the author was found.

@@ -45,7 +45,7 @@ namespace TaskManager.Infrastructure.PushNotifications.BalloonNotifications.Issu
                                                          Title = ri.issue.Title,
                                                          RemindAt = ri.reminderNotification.ReminderDate,
                                                          ActivatedAt = ri.reminderNotification.ActivatedAt.Value,
-                                                         CanBeResolved = ri.issue.RequesterId == _item.UserId.Value ? ri.issue.State != IssueState.Closed : ri.issue.State == IssueState.InProgress
+                                                         CanBeResolved = ri.issue.RequesterId == _item.UserId.Value ? ri.issue.State != IssueState.Resolved : ri.issue.State == IssueState.Open
                                                      })
                                                      .FirstOrDefault();
 
