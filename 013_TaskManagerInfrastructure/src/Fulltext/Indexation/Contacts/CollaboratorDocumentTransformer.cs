@@ -16,7 +16,7 @@ internal class CollaboratorDocumentTransformer : ITransformDocument<Collaborator
     {
         var d = new Document();
 
-        d.AddStringField("id", source.CollaboratorId, Field.Store.NO);
+        d.AddStringField("id", source.CollaboratorId, Field.Store.YES);
         d.AddTextField("displayName", source.DisplayName ?? "", Field.Store.YES);
         d.AddTextField("email", source.EmailAddress ?? "", Field.Store.YES);
         d.AddTextField("shortName", source.ShortName ?? "", Field.Store.YES);
@@ -25,7 +25,7 @@ internal class CollaboratorDocumentTransformer : ITransformDocument<Collaborator
         d.AddStringField("isConverted", source.IsConverted.ToString(), Field.Store.YES);
         d.AddStringField("isVirtualUser", source.IsVirtualUser.ToString(), Field.Store.YES);
         d.AddStringField("isRemoved", source.IsRemoved.ToString(), Field.Store.NO);
-        d.AddStringField(Discriminator.Key, Discriminator.Value, Field.Store.NO);
+        d.AddStringField(Discriminator.Key, Discriminator.Value, Field.Store.YES);
 
         // Extra addresses are joined with spaces so the email analyzer splits them into separate
         // terms; null gives an empty field.

@@ -14,7 +14,7 @@ internal class WorkgroupDocumentTransformer : ITransformDocument<WorkgroupView>
 
         // Workgroups fill every collaborator field, with empty or false values, so both kinds
         // share one field layout in the contacts index.
-        d.AddStringField("id", source.WorkgroupId, Field.Store.NO);
+        d.AddStringField("id", source.WorkgroupId, Field.Store.YES);
         d.AddTextField("displayName", source.Name ?? "", Field.Store.YES);
         // Written only for workgroups; collaborator documents have no alias field.
         d.AddTextField("alias", "", Field.Store.YES);
@@ -23,7 +23,7 @@ internal class WorkgroupDocumentTransformer : ITransformDocument<WorkgroupView>
         d.AddStringField("isConverted", false.ToString(), Field.Store.YES);
         d.AddStringField("isVirtualUser", false.ToString(), Field.Store.YES);
         d.AddStringField("isRemoved", false.ToString(), Field.Store.NO);
-        d.AddStringField(Discriminator.Key, Discriminator.Value, Field.Store.NO);
+        d.AddStringField(Discriminator.Key, Discriminator.Value, Field.Store.YES);
         d.AddTextField("additionalEmails", string.Empty, Field.Store.YES);
         d.AddStringField("ownerUserId", source.OwnerUserId, Field.Store.NO);
 

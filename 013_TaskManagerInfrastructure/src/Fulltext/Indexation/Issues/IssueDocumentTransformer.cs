@@ -12,7 +12,7 @@ public class IssueDocumentTransformer : ITransformDocument<IssueDetailsView>, II
 
         // The id is indexed as a single untokenized term so updates and deletes can match it
         // exactly.
-        d.AddStringField("id", GetDocumentId(source), Field.Store.NO);
+        d.AddStringField("id", GetDocumentId(source), Field.Store.YES);
         d.AddTextField("title", source.Title ?? "", Field.Store.YES);
         d.AddTextField("description", source.DescriptionText ?? "", Field.Store.YES);
         // Indexed as tokenized text, so the assignee id can be split into several terms by the
