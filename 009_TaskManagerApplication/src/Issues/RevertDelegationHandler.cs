@@ -89,12 +89,13 @@ public class RevertDelegationHandler : IHandleCommand<RevertDelegation>
             activityStream.AddDelegationCancelled(command.EditorId, issue.AssigneeId);
         }
         issue.RevertDelegation(issueDelegationManager);
-        // Detach must precede the context cleanup call, and WorkgroupId is read afterwards, so the
-        // id is assumed to survive DetachWorkgroup.
+        // Detach must precede the context cleanup call; DetachWorkgroup clears WorkgroupId, so the
+        // id is read before it.
         if (issue.WorkgroupId.HasValue)
         {
+            var workgroupId = issue.WorkgroupId.Value;
             issue.DetachWorkgroup(issueDelegationManager);
-            _detachIssueFromWorkgroupContextsService.DetachIssueFromAllWorkgroupContexts(issue.Id, issue.WorkgroupId.Value, command.EditorId, command);
+            _detachIssueFromWorkgroupContextsService.DetachIssueFromAllWorkgroupContexts(issue.Id, workgroupId, command.EditorId, command);
         }
         _issues.Save(issue, command);
         // Stage move runs after the save and feeds result.CurrentStage into the list assignation.

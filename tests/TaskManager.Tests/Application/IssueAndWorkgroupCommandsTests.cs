@@ -1,7 +1,9 @@
+using System;
 using System.Linq;
 using TaskManager.Application.Issues;
 using TaskManager.Application.Workgroups;
 using TaskManager.Common;
+using TaskManager.Common.Exceptions;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Workgroups;
@@ -14,20 +16,79 @@ public class IssueAndWorkgroupCommandsTests
 {
     private readonly ApplicationHarness _app = new();
 
-    private Issue CreateIssue(string id, string title)
-    {
-        _app.Send(new CreateIssue { Id = new Id<Issue>(id), CreatorId = ApplicationHarness.OwnerId, Title = title });
-        return _app.Resolve<IIssuesRepository>().GetById(new Id<Issue>(id));
-    }
+    private Issue GetIssue(string id) => _app.Resolve<IIssuesRepository>().GetById(new Id<Issue>(id));
+
+    private void CreateIssue(string id, string title, Id<Workgroup>? workgroupId = null) =>
+        _app.Send(new CreateIssue
+        {
+            Id = new Id<Issue>(id), CreatorId = ApplicationHarness.OwnerId, Title = title, WorkgroupId = workgroupId,
+            WorkgroupSectionId = workgroupId == null ? null : PredefinedSections.Defaults.ActiveSectionId
+        });
+
+    private void CreateWorkgroup(string id, string name) =>
+        _app.Send(new CreateWorkgroup { Id = new Id<Workgroup>(id), Name = name, CreatorUserId = ApplicationHarness.OwnerId });
+
+    private void Resolve(string id) =>
+        _app.Send(new ResolveIssue { Id = new Id<Issue>(id), EditorId = ApplicationHarness.OwnerId, ResolvedAt = ApplicationTime.UtcNow });
 
     [Fact]
     public void Create_issue_stores_an_open_issue_of_the_creator()
     {
-        var issue = CreateIssue("i1", "Buy milk");
+        CreateIssue("i1", "Buy milk");
 
+        var issue = GetIssue("i1");
         Assert.Equal("Buy milk", issue.Title.ToString());
         Assert.Equal(IssueState.Open, issue.State);
         Assert.Equal(ApplicationHarness.OwnerId, issue.RequesterId);
         Assert.Equal(ApplicationHarness.OwnerId, issue.AssigneeId);
+    }
+
+    [Fact]
+    public void Create_issue_refuses_an_id_already_in_use()
+    {
+        CreateIssue("i1", "Buy milk");
+
+        Assert.Throws<InvalidOperation>(() => CreateIssue("i1", "Buy bread"));
+        Assert.Equal("Buy milk", GetIssue("i1").Title.ToString());
+    }
+
+    [Fact]
+    public void Resolve_issue_resolves_it_once()
+    {
+        CreateIssue("i1", "Buy milk");
+
+        Resolve("i1");
+        var stored = GetIssue("i1");
+        Resolve("i1");
+
+        Assert.Equal(IssueState.Resolved, GetIssue("i1").State);
+        Assert.Equal(stored.UnmutatedVersion, GetIssue("i1").UnmutatedVersion);
+    }
+
+    [Fact]
+    public void Create_workgroup_stores_it_with_its_creator_and_predefined_sections()
+    {
+        CreateWorkgroup("w1", "Home");
+
+        var workgroup = _app.Resolve<IWorkgroupsRepository>().GetById(new Id<Workgroup>("w1"));
+        Assert.Equal("Home", workgroup.Name);
+        Assert.Equal([ApplicationHarness.OwnerId], workgroup.Members);
+        Assert.Equal(PredefinedSections.Defaults.ActiveSectionId, workgroup.ActiveSectionId);
+        Assert.Equal(PredefinedSections.Defaults.CompletedSectionId, workgroup.CompletedSectionId);
+    }
+
+    [Fact]
+    public void Resolving_a_workgroup_issue_takes_it_out_of_its_section()
+    {
+        CreateWorkgroup("w1", "Home");
+        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
+        Assert.Equal(PredefinedSections.Defaults.ActiveSectionId, GetIssue("i1").WorkgroupSectionId);
+
+        Resolve("i1");
+
+        var issue = GetIssue("i1");
+        Assert.Equal(IssueState.Resolved, issue.State);
+        Assert.Equal(new Id<Workgroup>("w1"), issue.WorkgroupId);
+        Assert.Null(issue.WorkgroupSectionId);
     }
 }
