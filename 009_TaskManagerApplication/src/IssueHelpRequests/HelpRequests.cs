@@ -158,7 +158,7 @@ public class RequestHelpHandler : IHandleCommand<RequestHelp>, IHandleCommand<Re
 
         var lifecycle = _issueLifecycleProvider.ProvideFor(command.EditorId, command.IssueId, issue);
 
-        // Issues already in WorkNext keep their stage; others are moved toward Soon and saved only
+        // Issues already in Soon keep their stage; others are moved toward Soon and saved only
         // if the stage changed.
         if (lifecycle.Stage != IssueLifecycleStage.Soon)
         {

@@ -111,7 +111,7 @@ public class PropagateProjectIssueLocksService : IPropagateProjectIssueLocks
             _issuesNotifications.Save(issueNotification, command);
         }
         
-        // With no lifecycle for that user, the issue is placed as if it were in the Distant stage.
+        // With no lifecycle for that user, the issue is placed as if it were in the None stage.
         _issueListsAssignationService.IssueLocked(
             issueLocked.LockedBy,
             issue,

@@ -268,8 +268,8 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                     _helpRequests.Save(helpRequests, command);
                 }
 
-                // A reopened issue is reopened again under the new requester, so the reopen
-                // belongs to the substitute.
+                // A resolved issue is reopened under the new requester, so the reopen belongs to
+                // the substitute.
                 if (issue.State == IssueState.Resolved)
                 {
                     issue.Reopen(requesterSubstitution);
