@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using System.Collections.ObjectModel;
 using TaskManager.Application;
 using TaskManager.Application.IssueNotifications;

@@ -70,5 +70,47 @@ namespace TaskManager.Infrastructure.Issues
                                          .Select(x => new Id<Issue>(x.Id))
                                          .ToList();
     }
+    /// <summary>
+    /// Issues of the workgroup whose attached assignee invitation names the member as designated
+    /// acceptor.
+    /// </summary>
+    public IReadOnlyCollection<Id<Issue>> SelectIssuesWhereMemberIsDesignatedAcceptor(Id<User> memberId, Id<Workgroup> workgroupId)
+    {
+      using var ctx = _contextFactory.Create();
+      return ctx.View<IssueDetailsView>()
+                .Join(ctx.View<IssueAssigneeInvitationsView>(),
+                      i => i.AssigneeInvitationId,
+                      inv => inv.Id,
+                      (i, inv) => new { Issue = i, Invitation = inv })
+                .Where(x => x.Issue.WorkgroupId == workgroupId.Value &&
+                            x.Invitation.DesignatedAcceptorId == memberId.Value)
+                .Select(x => new Id<Issue>(x.Issue.Id))
+                .ToList();
+    }
+
+    /// <summary>
+    /// Issues of the workgroup whose attached assignee invitation was sent by the member.
+    /// </summary>
+    public IReadOnlyCollection<Id<Issue>> SelectIssuesWhereMemberIsInviter(Id<User> memberId, Id<Workgroup> workgroupId)
+    {
+      using var ctx = _contextFactory.Create();
+      return ctx.View<IssueDetailsView>()
+                .Join(ctx.View<IssueAssigneeInvitationsView>(),
+                      i => i.AssigneeInvitationId,
+                      inv => inv.Id,
+                      (i, inv) => new { Issue = i, Invitation = inv })
+                .Where(x => x.Issue.WorkgroupId == workgroupId.Value &&
+                            x.Invitation.RequesterId == memberId.Value)
+                .Select(x => new Id<Issue>(x.Issue.Id))
+                .ToList();
+    }
+
+    public IReadOnlyCollection<Id<Issue>> SelectAllIssues(Id<Workgroup> workgroupId)
+    {
+      using var ctx = _contextFactory.Create();
+      return ctx.View<IssueDetailsView>().Where(x => x.WorkgroupId == workgroupId.Value)
+                                         .Select(x => new Id<Issue>(x.Id))
+                                         .ToList();
+    }
   }
 }

@@ -195,11 +195,18 @@ public abstract class EventSourcedEntityRepository<T> :
         // only exposes it as a settable property.
         if (_stream is IApplyAppendCorrelationEventMetadata appendCorrelationId)
             appendCorrelationId.AppendCorrelationMetadata = _correlationIdApplicator;
+        else
+            _correlationIdApplicator.Apply(entity, command);
+
+        _eventIdApplicator.Apply(entity);
 
         var stopwatch = Stopwatch.StartNew();
         try
         {
-            await _stream.Append(dbTransaction, entity, command);
+            var commandId = command?.CommandId ?? 0;
+            await (dbTransaction == null
+                ? _stream.Append(entity, entity.MutatingEvents, entity.UnmutatedVersion, entity.MutatedVersion, commandId)
+                : _stream.Append(dbTransaction, entity, entity.MutatingEvents, entity.UnmutatedVersion, entity.MutatedVersion, commandId));
         }
         finally
         {

@@ -1,3 +1,4 @@
+using TaskManager.Infrastructure.Commands;
 using System;
 using System.Linq;
 using System.Threading;

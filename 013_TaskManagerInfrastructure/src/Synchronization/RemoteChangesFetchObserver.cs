@@ -1,3 +1,4 @@
+using TaskManager.Infrastructure.Commands;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;

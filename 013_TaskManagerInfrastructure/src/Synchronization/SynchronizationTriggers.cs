@@ -1,3 +1,4 @@
+using TaskManager.Infrastructure.Commands;
 using System.Threading;
 
 namespace TaskManager.Infrastructure.Synchronization

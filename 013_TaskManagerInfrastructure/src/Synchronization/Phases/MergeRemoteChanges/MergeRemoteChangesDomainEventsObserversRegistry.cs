@@ -1,3 +1,4 @@
+using TaskManager.Common;
 using System.Collections.Generic;
 using System.Diagnostics.Tracing;
 using System.Linq;
