@@ -26,6 +26,7 @@ using TaskManager.Infrastructure.Synchronization.Phases.ExecutePendingCommands;
 using TaskManager.Infrastructure.Users;
 using TaskManager.ReadModel;
 using TaskManager.ReadModel.IssuesManagementModes;
+using ManagementMode = TaskManager.Domain.IssuesManagementModes.ManagementMode;
 using TaskManager.Infrastructure.Accounts;
 using TaskManager.Infrastructure.Synchronization;
 using TaskManager.Infrastructure.Synchronization.Effects;
@@ -226,7 +227,7 @@ public class UserProfileInitializer: IInitializeUserProfile
             await commandsQueue.EnqueueCommand(new SetInitialIssuesManagementMode(CommandsSource)
             {
                 UserId = userProfile.UserId,
-                ManagementMode = ManagementMode.Part
+                ManagementMode = ManagementMode.Simple
             });
         }
     }

@@ -17,6 +17,8 @@ using TaskManager.Infrastructure.Recognition.Issues.Parameters;
 using TaskManager.ReadModel.IssueSummaries;
 using TaskManager.ReadModel.Issues.Models;
 using IssueSummary = TaskManager.ReadModel.IssueSummaries.IssueSummary;
+using IssueSummaryContent = TaskManager.ReadModel.IssueSummaries.IssueSummaryContent;
+using IssueSummaryStatus = TaskManager.ReadModel.IssueSummaries.IssueSummaryStatus;
 using Attachment = TaskManager.ReadModel.Issues.Models.Attachment;
 
 namespace TaskManager.Client.Api.ImagesRecognition;
@@ -150,7 +152,7 @@ public class RecognizeIssueFromImageController : UserSpecificController
                 {
                     Text = issueParameters.SummaryText
                 },
-                Status = IssueSummaryStatus.Suggestion
+                Status = IssueSummaryStatus.Available
             };
         }
 

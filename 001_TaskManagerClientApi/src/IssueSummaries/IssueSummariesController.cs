@@ -9,6 +9,7 @@ using TaskManager.Domain.IssueSummaries;
 using TaskManager.Application.IssueSummaries;
 using TaskManager.ReadModel.IssueSummaries;
 using IssueSummary = TaskManager.Domain.IssueSummaries.IssueSummary;
+using IssueSummaryStatus = TaskManager.ReadModel.IssueSummaries.IssueSummaryStatus;
 
 namespace TaskManager.Client.Api.IssueSummaries
 {
@@ -42,9 +43,9 @@ namespace TaskManager.Client.Api.IssueSummaries
                 IssueParameters = Map(model.IssueParameters),
             });
             
-            // The reply is built locally as Pending with no content; the client polls or waits for
+            // The reply is built locally as Processing with no content; the client polls or waits for
             // the real summary under this id.
-            return Ok(new TaskManager.ReadModel.IssueSummaries.IssueSummary{SummaryId = summaryId, Content = null, Status = IssueSummaryStatus.Pending});
+            return Ok(new TaskManager.ReadModel.IssueSummaries.IssueSummary{SummaryId = summaryId, Content = null, Status = IssueSummaryStatus.Processing});
         }
 
         [HttpDelete("issues/summaries/{summaryId}")]

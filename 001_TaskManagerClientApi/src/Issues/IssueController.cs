@@ -10,6 +10,7 @@ using TaskManager.Application;
 using TaskManager.Application.Attachments;
 using TaskManager.Application.Issues;
 using TaskManager.Common;
+using static TaskManager.Common.EntityIdentifiers;
 using TaskManager.Common.IdGeneration;
 using TaskManager.Common.ReadModel;
 using TaskManager.Common.Types;
@@ -40,6 +41,7 @@ using TaskManager.Client.Api.Issues.Models;
 using Microsoft.AspNetCore.Http;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.IssueSummaries;
+using IssueSummaryStatus = TaskManager.ReadModel.IssueSummaries.IssueSummaryStatus;
 using IssueData = TaskManager.ReadModel.Issues.Contract.IssueData;
 using ActivitiesSeen = TaskManager.Application.Issues.ActivitiesSeen;
 
@@ -452,7 +454,7 @@ namespace TaskManager.Client.Api.Issues
         [HttpPut("{issuedId}/activities/seen/last")]
         public async Task ActivitiesSeen(Id<Domain.Issues.Issue> issuedId, [CanBeNull] LastSeenActivityModel model = null)
         {
-            var activitiesSeen = new ActivitiesSeen
+            var activitiesSeen = new ActivitiesSeen(false)
             {
                 IssueId = issuedId,
                 UserId = UserId,
@@ -673,7 +675,7 @@ namespace TaskManager.Client.Api.Issues
             var summary = (Summary?) null;
             // A summary is carried over only when its generation succeeded. It gets a new id, and
             // its text is reused rather than regenerated.
-            if (sourceIssue.Data.Summary is { Status: IssueSummaryStatus.Success })
+            if (sourceIssue.Data.Summary is { Status: IssueSummaryStatus.Available })
             {
                 Id<Domain.IssueSummaries.IssueSummary> summaryId = _summaryIdGenerator.GenerateNext();
                 summary = new Summary(summaryId, sourceIssue.Data.Summary.Content.Text);

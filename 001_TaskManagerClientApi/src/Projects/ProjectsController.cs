@@ -96,7 +96,7 @@ namespace TaskManager.Client.Api.Projects
 
                 // A missing management-mode record yields false, so the issue is then created as
                 // non-personal.
-                var personal = managementModeData?.CurrentManagementMode == ManagementMode.Personal.ToString();
+                var personal = managementModeData?.CurrentManagementMode == ManagementMode.Simple.ToString();
 
                 var apiCommandId = await _commands.SendAsync(new CreateProjectForNewIssue(
                     id,

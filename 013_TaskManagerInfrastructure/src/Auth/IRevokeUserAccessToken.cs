@@ -19,5 +19,7 @@ public enum RegistrationError
     Unknown,
     TooWeakPassword,
     InvalidPassword,
-    EmailAlreadyTaken
+    EmailAlreadyTaken,
+    InvalidEmail,
+    UserCreationNotAllowed
 }

@@ -21,7 +21,7 @@ namespace TaskManager.Client.Api.Common.ApplicationData
         {
             // The passed profile supplies the user, so the token and correlation reach the phase
             // unchanged.
-            var context = new Infrastructure.Synchronization.StateSynchronizationContext(cancellationToken, stateChangeCorrelationToken, userProfile.UserId);
+            var context = new TaskManager.Infrastructure.Synchronization.StateSynchronizationContext(cancellationToken, stateChangeCorrelationToken, userProfile.UserId);
 
             _executePendingCommandsPhase.Execute(context);
         }

@@ -233,7 +233,7 @@ public partial class IssueAssistant : IAssistWithIssue
         {
             case ReadModel_IssueAssistance.MessageType.UserText:
                 return Domain_IssueAssistance.ConversationMessage.UserText(message.Text, message.Time);
-            case ReadModel_IssueAssistance.MessageType.AssistantResponse:
+            case ReadModel_IssueAssistance.MessageType.ResponseProposal:
                 // Options are read from the "options" data entry; if it is absent or not a
                 // ResponseOption array, the proposal is recorded without options.
                 var options =
