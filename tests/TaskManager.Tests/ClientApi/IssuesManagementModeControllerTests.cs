@@ -1,0 +1,100 @@
+using System.Security.Claims;
+using Autofac;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
+using TaskManager.Application.IssuesManagementModes;
+using TaskManager.Client.Api.IssuesManagementMode;
+using TaskManager.Client.Api.IssuesManagementMode.Model;
+using TaskManager.Common.ReadModel;
+using TaskManager.EventSourcing.Commands;
+using TaskManager.Identity;
+using TaskManager.Infrastructure.ReadModel;
+using TaskManager.ReadModel;
+using TaskManager.ReadModel.IssuesManagementModes.Dto;
+using TaskManager.ReadModel.IssuesManagementModes.Views;
+using Xunit;
+using DomainManagementMode = TaskManager.Domain.IssuesManagementModes.ManagementMode;
+using ReadModelManagementMode = TaskManager.ReadModel.IssuesManagementModes.ManagementMode;
+
+namespace TaskManager.Tests.ClientApi;
+
+public class IssuesManagementModeControllerTests
+{
+    [Fact]
+    public async Task Get_answers_the_callers_stored_mode_from_sqlite_and_404_for_a_user_without_one()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        connection.Open();
+        using (var context = new ReadContext(connection))
+        {
+            context.Database.EnsureCreated();
+            context.Add(new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Simple", IsManagementModeChangePending = true, PendingManagementMode = "Advanced" });
+            context.SaveChanges();
+        }
+
+        var builder = new ContainerBuilder();
+        builder.Register(_ => new ReadContext(connection)).As<IMaterializedViewsReadContext>();
+        using var container = builder.Build();
+        var readModel = new QueryExecutor(NullLoggerFactory.Instance, new AutofacQueryScopeFactory(container));
+
+        var ok = Assert.IsType<OkObjectResult>(await Controller(readModel, "u1").Get());
+        var mode = Assert.IsType<IssuesManagementModeDto>(ok.Value);
+        Assert.Equal("Simple", mode.CurrentManagementMode);
+        Assert.True(mode.IsManagementModeChangePending);
+        Assert.Equal("Advanced", mode.PendingManagementMode);
+
+        Assert.IsType<NotFoundResult>(await Controller(readModel, "u2").Get());
+    }
+
+    [Fact]
+    public async Task Put_sends_the_domain_mode_of_the_same_name_for_the_caller()
+    {
+        var commands = new SentCommands();
+        var controller = Controller(null!, "u1", commands);
+
+        Assert.IsType<AcceptedResult>(await controller.SetManagementMode(new ManagementModeModel { Mode = ReadModelManagementMode.Advanced }));
+        await controller.SetManagementMode(new ManagementModeModel { Mode = ReadModelManagementMode.Simple });
+
+        Assert.Equal([DomainManagementMode.Advanced, DomainManagementMode.Simple], commands.Sent.Cast<SetIssuesManagementMode>().Select(x => x.ManagementMode));
+        Assert.All(commands.Sent.Cast<SetIssuesManagementMode>(), x => Assert.Equal("u1", x.UserId.Value));
+    }
+
+    private static IssuesManagementModeController Controller(IReadModel readModel, string userId, IDispatchCommand? commands = null)
+    {
+        var identity = new ClaimsIdentity([new Claim(TaskManagerClaims.UserId, userId)], "test");
+        return new IssuesManagementModeController(commands!, readModel)
+        {
+            ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(identity) } }
+        };
+    }
+
+    private class SentCommands : IDispatchCommand
+    {
+        public List<ICommand> Sent { get; } = [];
+
+        public Task<string> SendAsync<TCommand>(TCommand command) where TCommand : ICommand
+        {
+            Sent.Add(command);
+            return Task.FromResult("c" + Sent.Count);
+        }
+
+        public Task<string> SendAsync<TCommand>(IReadOnlyCollection<TCommand> commands) where TCommand : ICommand
+        {
+            Sent.AddRange(commands.Cast<ICommand>());
+            return Task.FromResult("c" + Sent.Count);
+        }
+    }
+
+    private class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
+    {
+        public IQueryable<TEntity> View<TEntity>() where TEntity : class => Set<TEntity>();
+
+        protected override void OnConfiguring(DbContextOptionsBuilder options) => options.UseSqlite(connection);
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder) =>
+            modelBuilder.Entity<IssuesManagementModeView>().HasKey(x => x.OwnerUserId);
+    }
+}
