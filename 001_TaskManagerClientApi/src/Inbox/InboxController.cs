@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using TaskManager.ReadModel.Inbox.Dto;
+using TaskManager.ReadModel.Inbox.Queries;
 using TaskManager.Common.ReadModel;
 
 namespace TaskManager.Client.Api.Inbox

@@ -8,6 +8,7 @@ using TaskManager.Domain.IssueNotifications;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Client.Api.Inbox.Models;
+using TaskManager.ReadModel.Inbox.Queries;
 
 namespace TaskManager.Client.Api.Inbox
 {

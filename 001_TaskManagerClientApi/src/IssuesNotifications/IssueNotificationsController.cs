@@ -9,6 +9,7 @@ using TaskManager.Common.ReadModel;
 using TaskManager.Application.IssueNotifications;
 using TaskManager.Common;
 using TaskManager.Domain.IssueNotifications;
+using TaskManager.ReadModel.Inbox.Queries;
 using UpdateLastSeenNotification = TaskManager.Application.IssueNotifications.UpdateLastSeenNotification;
 
 namespace TaskManager.Client.Api.IssuesNotifications
