@@ -18,6 +18,7 @@ using TaskManager.Domain.Users;
 using TaskManager.Extensions.Diagnostics.Tracing;
 using TaskManager.Extensions.Logging;
 using TaskManager.Infrastructure;
+using TaskManager.Infrastructure.Accounts;
 using TaskManager.Infrastructure.Auth;
 using TaskManager.Infrastructure.Mvc;
 using TaskManager.Infrastructure.Mvc.ClientInfo;
@@ -91,9 +92,9 @@ public class GoogleAccountsController: ControllerBase
             // failure redirect.
             try
             {
-                await _externalAuthNotifications.ExternalAuthFinished(new ExternalAuthNotifications.ExternalAuthResult
+                await _externalAuthNotifications.ExternalAuthFinished(new ExternalAuthResult
                 {
-                    Provider = ExternalAuthNotifications.ExternalAuthResult.ExternalLoginProvider.Google,
+                    Provider = ExternalAuthResult.ExternalLoginProvider.Google,
                     NewAccountCreated = !authData.UserCreated
                 });
             }
