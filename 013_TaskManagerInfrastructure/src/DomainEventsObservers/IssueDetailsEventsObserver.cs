@@ -464,9 +464,9 @@ public class IssueDetailsEventsObserver : UserDomainEventsObserver<IssueDetailsE
                 view.AssigneeInvitationId = null;
                 view.IsDeleted = false;
 
-                if (view.State == IssueState.New)
+                if (view.State == IssueState.Pending)
                 {
-                    view.State = IssueState.Todo;
+                    view.State = IssueState.Open;
                 }
             },
             assigneeAccepted
@@ -492,7 +492,7 @@ public class IssueDetailsEventsObserver : UserDomainEventsObserver<IssueDetailsE
             By.ViewId(issueMovedToReview.IssueId),
             (view, e) =>
             {
-                view.State = IssueState.ToReview;
+                view.State = IssueState.InReview;
                 // ResolvedAt is set when the issue goes to review, and it is overwritten with the
                 // actual resolution time if the issue is later resolved.
                 view.ResolvedAt = e.OccuredAt;

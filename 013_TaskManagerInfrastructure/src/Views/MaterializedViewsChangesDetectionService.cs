@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 using TaskManager.Common.ReadModel;
+using IView = TaskManager.Common.ReadModel.IView;
 
 namespace TaskManager.Infrastructure.Views;
 
