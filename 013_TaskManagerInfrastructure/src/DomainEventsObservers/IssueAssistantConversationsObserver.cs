@@ -5,6 +5,7 @@ using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.Common.ReadModel;
 using TaskManager.Domain.IssueAssistance;
+using MessageType = TaskManager.Domain.IssueAssistance.MessageType;
 using TaskManager.Domain.IssueAssistance.Events.MessageRecorded;
 using TaskManager.Infrastructure.Views;
 using TaskManager.ReadModel.IssueAssistance;

@@ -122,7 +122,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
                 CycleDetailsViews.By.ViewId(@event.CycleId),
                 (view, e) =>
                     {
-                        view.CycleType = CycleType.DayOfMonth;
+                        view.CycleType = CycleType.Month;
                         view.DayOfMonth = e.DayOfMonth;
                         // FirstDayOfMonth and LastDayOfMonth are derived from the day rather than
                         // stored in the event, so they must be recomputed whenever the day
@@ -143,7 +143,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
                 CycleDetailsViews.By.ViewId(@event.CycleId),
                 (view, e) =>
                     {
-                        view.CycleType = CycleType.DaysOfWeek;
+                        view.CycleType = CycleType.Week;
                         view.DaysOfWeek = e.DaysOfWeek;
                         view.Interval = e.Interval;
                         view.DueDateShift = e.DueDateShift;
@@ -159,7 +159,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
                     {
                         // A daily rule does not clear DayOfMonth, MonthOfYear or DaysOfWeek from
                         // an earlier rule, so CycleType decides which of those fields apply.
-                        view.CycleType = CycleType.Daily;
+                        view.CycleType = CycleType.Day;
                         view.Interval = e.Interval;
                         view.DueDateShift = e.DueDateShift;
                     },
@@ -172,7 +172,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
                 CycleDetailsViews.By.ViewId(@event.CycleId),
                 (view, e) =>
                     {
-                        view.CycleType = CycleType.DayAndMonth;
+                        view.CycleType = CycleType.Year;
                         view.DayOfMonth = e.Day;
                         view.MonthOfYear = e.Month;
                         // The same first/last rule as the monthly handler applies here: 1 sets

@@ -47,7 +47,7 @@ public class IssueLifecycleMonitorEventsObserver : UserDomainEventsObserver<Issu
             IssuesLifecycleMonitorViews.By.ViewId(issueArchived.Id),
             (view, e) =>
             {
-                view.LifecycleStage = IssueLifecycleStage.Archive;
+                view.LifecycleStage = IssueLifecycleStage.None;
                 view.IssueId = e.Id;
                 view.DueDate = e.DueDate?.ToDateTime();
                 // The lists observer writes CurrentList on this same row, so it may already be
@@ -75,7 +75,7 @@ public class IssueLifecycleMonitorEventsObserver : UserDomainEventsObserver<Issu
             IssuesLifecycleMonitorViews.By.ViewId(issueCreated.Id),
             (view, e) =>
             {
-                view.LifecycleStage = IssueLifecycleStage.Archive;
+                view.LifecycleStage = IssueLifecycleStage.None;
                 view.IssueId = e.Id;
                 view.CurrentList ??= string.Empty;
             },

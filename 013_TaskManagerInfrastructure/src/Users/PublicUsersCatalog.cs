@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using TaskManager.Application;
+using TaskManager.Common.ApiVersioning;
 using TaskManager.Infrastructure.Http;
 using TaskManager.Infrastructure.Net.Http;
 using TaskManager.Infrastructure.Users.Exceptions;
