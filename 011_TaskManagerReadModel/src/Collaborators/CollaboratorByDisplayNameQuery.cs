@@ -24,7 +24,7 @@ public class CollaboratorByDisplayNameQuery : IAsyncQuery<CollaboratorData>
     public async Task<CollaboratorData> ExecuteAsync(IMaterializedViewsReadContext context)
     {
         return await CollaboratorDto.Query(context.View<CollaboratorViewItem>(), context.View<UsersAliasesView>())
-            .Where(collaborator => collaborator.IsRemoved && !string.IsNullOrEmpty(_displayName) &&
+            .Where(collaborator => !collaborator.IsRemoved && !string.IsNullOrEmpty(_displayName) &&
                                    collaborator.DisplayName.ToLower() == _displayName)
             .Select(collaborator => CollaboratorDto.Map(collaborator))
             .FirstOrDefaultAsync();

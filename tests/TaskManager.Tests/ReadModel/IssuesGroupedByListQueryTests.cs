@@ -13,7 +13,10 @@ using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.IssuesManagementModes.Views;
 using TaskManager.ReadModel.IssueSummaries.Views;
 using TaskManager.ReadModel.Projects.Views;
+using TaskManager.ReadModel.Users.Views;
 using TaskManager.ReadModel.WorkgroupContexts.Views;
+using TaskManager.ReadModel.Workgroups.Views;
+using TaskManager.ReadModel.WorkgroupsOrders.Views;
 using Xunit;
 
 namespace TaskManager.Tests.ReadModel;
@@ -74,7 +77,7 @@ public class IssuesGroupedByListQueryTests
     /// <summary>
     /// Maps only the views the query reads; collections and dictionaries are stored as JSON text.
     /// </summary>
-    private class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
+    internal class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
     {
         private static readonly Dictionary<Type, string[]> Keys = new()
         {
@@ -98,6 +101,12 @@ public class IssuesGroupedByListQueryTests
             [typeof(CommentMentionsView)] = ["ViewId"],
             [typeof(IssueWatchersView)] = ["ViewId"],
             [typeof(IssuesManagementModeView)] = ["OwnerUserId"],
+            [typeof(CollaboratorViewItem)] = ["CollaboratorId"],
+            [typeof(UsersAliasesView)] = ["ViewId"],
+            [typeof(WorkgroupView)] = ["WorkgroupId"],
+            [typeof(WorkgroupMemberView)] = ["WorkgroupId", "MemberUserId"],
+            [typeof(WorkgroupSectionsView)] = ["WorkgroupId", "SectionId"],
+            [typeof(WorkgroupPinView)] = ["WorkgroupId"],
         };
 
         public IQueryable<TEntity> View<TEntity>() where TEntity : class => Set<TEntity>();
