@@ -1,10 +1,10 @@
 using System.ComponentModel.DataAnnotations;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Primitives;
 using TaskManager.Application;
 using TaskManager.Application.IssueSummaries;
-using TaskManager.Client.Api.Extensions;
 using TaskManager.Client.Api.ImagesRecognition.Model;
 using TaskManager.Common;
 using TaskManager.Common.IdGeneration;
@@ -17,6 +17,9 @@ using TaskManager.Infrastructure.Recognition.Issues.Parameters;
 using TaskManager.ReadModel.IssueSummaries;
 using TaskManager.ReadModel.Issues.Models;
 using IssueSummary = TaskManager.ReadModel.IssueSummaries.IssueSummary;
+using IssueSummaryContent = TaskManager.ReadModel.IssueSummaries.IssueSummaryContent;
+using IssueSummaryStatus = TaskManager.ReadModel.IssueSummaries.IssueSummaryStatus;
+using Attachment = TaskManager.ReadModel.Issues.Models.Attachment;
 
 namespace TaskManager.Client.Api.ImagesRecognition;
 
@@ -149,7 +152,7 @@ public class RecognizeIssueFromImageController : UserSpecificController
                 {
                     Text = issueParameters.SummaryText
                 },
-                Status = IssueSummaryStatus.Suggestion
+                Status = IssueSummaryStatus.Available
             };
         }
 
