@@ -7,8 +7,6 @@ using TaskManager.Application.IssueHelpRequests;
 using TaskManager.Application.IssueListsAssignations;
 using TaskManager.Application.Projects;
 using TaskManager.Application.Workgroups;
-using TaskManager.Application.Issues.AssigneeInvitation;
-using TaskManager.Application.Notifications.Services;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueHelpRequests;
@@ -16,7 +14,6 @@ using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Comments;
 using TaskManager.Domain.Issues.Providers;
-using TaskManager.Domain.Lifecycles;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Workgroups;
 
