@@ -21,7 +21,7 @@ public static class EventStreamsRoutes
             {
                 var value = entry.Property("Value")!.Value;
                 var events = value.Property("Events")?.EnumerateArray()
-                    .Select(e => (e.Text("Type")!, e.Property("Data")!.Value.GetRawText()))
+                    .Select(e => new PushedEvent(e.Text("Type")!, e.Property("Data")!.Value.GetRawText()))
                     .ToList() ?? [];
                 batch.Add(new PushedStream(entry.Text("StreamName")!, value.Text("StreamId")!, value.Text("TypeDiscriminator") ?? "",
                     value.Number("UnmutatedVersion"), value.Number("MutatedVersion"), events));

@@ -1,8 +1,10 @@
-// Stand-in for the central server: each user's event streams, kept in memory. Pushed events get
-// the versions after the stream's head; fetches return them by version range, and the heads are
-// grouped in partitions stamped the way the local API stamps its own.
+// Stand-in for the central server: each user's event streams, kept in memory and appended to a
+// file per user (read back on first use after a restart). Pushed events get the versions after
+// the stream's head; fetches return them by version range, and the heads are grouped in
+// partitions stamped the way the local API stamps its own.
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 
 namespace CentralServer;
 
@@ -17,8 +19,10 @@ public class StoredStream
     public List<StoredEvent> Events { get; } = new();
 }
 
+public record PushedEvent(string Type, string Data);
+
 public record PushedStream(string Name, string Id, string TypeDiscriminator, int UnmutatedVersion, int MutatedVersion,
-    IReadOnlyList<(string Type, string Data)> Events);
+    IReadOnlyList<PushedEvent> Events);
 
 public record VersionConflict(string StreamId, int? ExpectedUnmutatedVersion, int ProvidedUnmutatedVersion);
 
@@ -26,15 +30,32 @@ public record StreamHeadsPartition(int PartitionId, string Status, IReadOnlyList
 
 public record StreamHeadEntry(string Id, string TypeDescriptor, int Version);
 
-public class EventStreamsStore
+public class EventStreamsStore(FilesStore files)
 {
     private readonly Dictionary<string, Dictionary<string, StoredStream>> _streamsByUser = new();
 
     private Dictionary<string, StoredStream> StreamsOf(string userId)
     {
-        if (!_streamsByUser.TryGetValue(userId, out var streams))
-            _streamsByUser[userId] = streams = new Dictionary<string, StoredStream>();
+        if (_streamsByUser.TryGetValue(userId, out var streams))
+            return streams;
+        _streamsByUser[userId] = streams = new Dictionary<string, StoredStream>();
+        if (files.Exists("streams", userId))
+        {
+            foreach (var line in File.ReadLines(files.PathOf("streams", userId)))
+                Append(streams, JsonSerializer.Deserialize<PushedStream>(line)!);
+        }
         return streams;
+    }
+
+    private static void Append(Dictionary<string, StoredStream> streams, PushedStream pushed)
+    {
+        if (!streams.TryGetValue(pushed.Id, out var stream))
+            streams[pushed.Id] = stream = new StoredStream { Name = pushed.Name, Id = pushed.Id, TypeDiscriminator = pushed.TypeDiscriminator };
+        stream.TypeDiscriminator = pushed.TypeDiscriminator;
+        var version = pushed.UnmutatedVersion;
+        foreach (var e in pushed.Events)
+            stream.Events.Add(new StoredEvent(++version, e.Type, e.Data));
+        stream.Version = Math.Max(version, pushed.MutatedVersion);
     }
 
     /// <summary>
@@ -55,15 +76,9 @@ public class EventStreamsStore
                 return conflicts;
 
             foreach (var pushed in batch)
-            {
-                if (!streams.TryGetValue(pushed.Id, out var stream))
-                    streams[pushed.Id] = stream = new StoredStream { Name = pushed.Name, Id = pushed.Id, TypeDiscriminator = pushed.TypeDiscriminator };
-                stream.TypeDiscriminator = pushed.TypeDiscriminator;
-                var version = pushed.UnmutatedVersion;
-                foreach (var (type, data) in pushed.Events)
-                    stream.Events.Add(new StoredEvent(++version, type, data));
-                stream.Version = Math.Max(version, pushed.MutatedVersion);
-            }
+                Append(streams, pushed);
+            Directory.CreateDirectory(Path.GetDirectoryName(files.PathOf("streams", userId))!);
+            File.AppendAllLines(files.PathOf("streams", userId), batch.Select(pushed => JsonSerializer.Serialize(pushed)));
             return conflicts;
         }
     }

@@ -42,7 +42,7 @@ public class FilesStore(string root)
     /// <summary>
     /// Every segment is reduced to letters, digits, '-', '_' and '.', so no id can leave the root.
     /// </summary>
-    private string PathOf(string?[] path) =>
+    public string PathOf(params string?[] path) =>
         Path.Combine([Root, .. path.Select(segment =>
         {
             var safe = new string((segment ?? "").Select(c => char.IsAsciiLetterOrDigit(c) || c is '-' or '_' or '.' ? c : '_').ToArray());
