@@ -1,24 +1,63 @@
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
+using TaskManager.Application;
+using TaskManager.Common;
+using TaskManager.EventSourcing;
+using TaskManager.EventSourcing.Events;
+using TaskManager.EventSourcing.Store;
+using TaskManager.Infrastructure.ApiVersioning;
+using TaskManager.Infrastructure.Auth;
+using TaskManager.Infrastructure.Networking;
+using TaskManager.Infrastructure.Remoting;
+using TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.LocalStreams;
 using TaskManager.LogsCollector.Transport;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace TaskManager.Tests.CentralServer;
 
 /// <summary>
-/// The central server stand-in (stubs/CentralServer) started in-process on a free 127.0.0.1 port.
-/// 013's Remoting clients don't compile yet, so the event streams are driven with a plain
-/// HttpClient sending the same requests as RemoteBatchEventStream, RemoteEventStreamsHeads and
-/// RemoteEventsListService (gzip "text/json+gzip" bodies, the same property names).
+/// The central server stand-in (stubs/CentralServer) started in-process on a free 127.0.0.1 port,
+/// asked through 013's RemoteEventStreamsHttpClient (with its handlers) and RemoteEventStreamsHeads.
+/// RemoteBatchEventStream and RemoteEventsListService don't compile yet, so pushes and event
+/// fetches go through a plain HttpClient sending their requests (gzip "text/json+gzip" bodies, the
+/// same property names).
 /// </summary>
 public class CentralServerStandInTests : IAsyncLifetime
 {
+    public class Chore;
+
+    private class ChoresMapper : EventStreamMapper<Chore>
+    {
+        public ChoresMapper() => HasName("chores");
+    }
+
+    private record RemoteEventStreams(Uri BaseAddress, string ApiVersion) : IConfigureRemoteEventStreams;
+
+    private record CorrelationToken(string Value) : IStateChangeCorrelationToken;
+
+    private record LogsClientConfiguration(Uri BaseAddress) : IConfigureFilesStorageLogsClient;
+
+    /// <summary>
+    /// A collaborator the handlers hold but call only on 401, 403 or 412, which don't happen here.
+    /// </summary>
+    public class UnusedProxy : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo? targetMethod, object?[]? args) =>
+            throw new NotSupportedException(targetMethod?.Name);
+    }
+
+    private static T Unused<T>() where T : class => DispatchProxy.Create<T, UnusedProxy>();
+
     private readonly string _storage = Directory.CreateTempSubdirectory().FullName;
     private WebApplication _app = null!;
     private HttpClient _http = null!;
@@ -37,17 +76,44 @@ public class CentralServerStandInTests : IAsyncLifetime
         Directory.Delete(_storage, true);
     }
 
-    private async Task<string> SignIn(string email)
+    private async Task<UserProfile> SignIn(string email)
     {
         using var response = await _http.PostAsync("connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
         {
             ["client_id"] = "desktop", ["grant_type"] = "password", ["username"] = email, ["password"] = "any",
         }));
-        response.EnsureSuccessStatusCode();
-        return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"]!;
+        var auth = JObject.Parse(await response.Content.ReadAsStringAsync());
+        return new UserProfile(new Id<TaskManager.Domain.Users.User>((string)auth["user_id"]!), email, _storage, "", (string)auth["access_token"]!,
+            (string)auth["refresh_token"]!, (string)auth["token_type"]!, DateTime.UtcNow.AddHours(1));
     }
 
-    private async Task<HttpResponseMessage> Send(HttpMethod method, string uri, string token, string json)
+    private async Task<IHttpClientFactory> RemoteEventStreamsClients()
+    {
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+        services.AddSingleton<IConfigureRemoteEventStreams>(new RemoteEventStreams(_http.BaseAddress!, "16.0"));
+        services.AddSingleton(Unused<IRefreshUserAccessToken>());
+        services.AddSingleton(Unused<IRevokeUserAccessToken>());
+        services.AddSingleton(Unused<IUserProfilesService>());
+        services.AddSingleton(Unused<ISystemWebProxy>());
+        services.AddTransient<UserAuthorizationHttpMessageHandler>();
+        services.AddTransient<RevokeForbiddenAccessTokenHttpMessageHandler>();
+        services.AddTransient<AppendApplicationNameHttpMessageHandler>();
+        services.AddTransient<AppendInstanceIdHttpMessageHandler>();
+        services.AddTransient<OfflineServerHttpMessageHandler>();
+        services.AddTransient<RemoteEventStreamsSupportedApiVersionHttpMessageHandler>();
+        services.AddTransient<UnsupportedApiVersionHttpMessageHandler>();
+        services.AddRemoteEventStreamsHttpClient();
+
+        // OfflineServerHttpMessageHandler lets requests through once the heartbeat hub's first
+        // pulse has reported the server online.
+        for (var i = 0; i < 100 && await ServerMonitor.CheckIsOnline(_http.BaseAddress!, NullLoggerFactory.Instance, Unused<ISystemWebProxy>()) != true; i++)
+            await Task.Delay(100);
+        return services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+    }
+
+    private async Task<HttpResponseMessage> Send(HttpMethod method, string uri, UserProfile user, string json)
     {
         var body = new MemoryStream();
         await using (var gzip = new GZipStream(body, CompressionMode.Compress, leaveOpen: true))
@@ -55,55 +121,66 @@ public class CentralServerStandInTests : IAsyncLifetime
         body.Position = 0;
         var request = new HttpRequestMessage(method, uri) { Content = new StreamContent(body) };
         request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("text/json+gzip; v=16.0");
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", user.AccessToken);
         return await _http.SendAsync(request);
     }
 
     private static string Push(int unmutatedVersion, params string[] titles) =>
         new JArray(new JObject
         {
-            ["StreamName"] = "issues",
+            ["StreamName"] = "chores",
             ["Value"] = new JObject
             {
                 ["StreamId"] = "1001", ["UnmutatedVersion"] = unmutatedVersion, ["MutatedVersion"] = unmutatedVersion + titles.Length,
-                ["TypeDiscriminator"] = "Issue",
-                ["Events"] = new JArray(titles.Select(t => new JObject { ["Type"] = "IssueTitleChanged", ["Data"] = new JObject { ["Title"] = t } })),
+                ["TypeDiscriminator"] = "chores",
+                ["Events"] = new JArray(titles.Select(t => new JObject { ["Type"] = "chore-titled", ["Data"] = new JObject { ["Title"] = t } })),
             },
         }).ToString();
 
-    [Fact]
-    public async Task PushedEvents_AreAnnounced_RaiseTheHead_AndComeBackByVersionRange_WhileStaleVersionsConflict()
+    private static LocalStreamsState LocalState(IMapEventStream mapper, params StreamHead[] heads)
     {
-        var token = await SignIn("ann@example.test");
+        using var stamp = new Md5StreamPartitionStampCalculator();
+        foreach (var head in heads)
+            stamp.AppendStreamHead(head);
+        return new LocalStreamsState(25, new Dictionary<IMapEventStream, LocalStreamState>
+        {
+            [mapper] = new([new StreamHeadsPartition(1, stamp.Stamp, heads)]),
+        });
+    }
+
+    [Fact]
+    public async Task PushedEvents_AreAnnounced_MoveTheStreamHead_AndComeBackByVersionRange_WhileStaleVersionsConflict()
+    {
+        var user = await SignIn("ann@example.test");
         var accepted = new TaskCompletionSource();
         await using var monitor = new HubConnectionBuilder()
-            .WithUrl(_app.Urls.Single() + "/notifications/eventsStreams", o => o.AccessTokenProvider = () => Task.FromResult<string?>(token))
+            .WithUrl(_app.Urls.Single() + "/notifications/eventsStreams", o => o.AccessTokenProvider = () => Task.FromResult<string?>(user.AccessToken))
             .Build();
         monitor.On("EventsAccepted", () => accepted.TrySetResult());
         await monitor.StartAsync();
 
-        Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Put, "streams?activityId=", token, Push(0, "one", "two"))).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Put, "streams?activityId=", token, Push(2, "three"))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Put, "streams?activityId=", user, Push(0, "one", "two"))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Put, "streams?activityId=", user, Push(2, "three"))).StatusCode);
         await accepted.Task.WaitAsync(TimeSpan.FromSeconds(10));
-
-        var conflict = await Send(HttpMethod.Put, "streams?activityId=", token, Push(1, "stale"));
+        var conflict = await Send(HttpMethod.Put, "streams?activityId=", user, Push(1, "stale"));
         Assert.Equal(HttpStatusCode.Conflict, conflict.StatusCode);
         Assert.Equal(3, (int)JArray.Parse(await conflict.Content.ReadAsStringAsync())[0]["ExpectedUnmutatedVersion"]!);
 
-        var heads = JObject.Parse(await (await Send(HttpMethod.Post, "streams/heads?activityId=", token,
-            "{\"PartitionSize\":25,\"StreamsPartitionsStamps\":{\"issues\":[\"stale-stamp\"]}}")).Content.ReadAsStringAsync());
-        var head = heads["issues"]!["1"]!;
-        Assert.Equal("Changed", (string)head["Status"]!);
-        Assert.Equal(3, (int)head["StreamsHeads"]![0]!["Version"]!);
+        var mapper = new ChoresMapper();
+        var heads = new RemoteEventStreamsHeads(await RemoteEventStreamsClients(), user);
+        var fromScratch = (await heads.GetStreamsChangeStatus(LocalState(mapper), new CorrelationToken("sync-1"), CancellationToken.None))["chores"];
+        var change = Assert.Single(fromScratch.ChangedStreamsHeads!);
+        Assert.Equal(("1001", 0, 3), (change.StreamHead.StreamKey.Value, change.LocalVersion, change.RemoteVersion));
+        var current = LocalState(mapper, new StreamHead(new Id<Chore>("1001"), typeof(Chore), 3));
+        Assert.True((await heads.GetStreamsChangeStatus(current, new CorrelationToken("sync-2"), CancellationToken.None))["chores"].IsUpToDate);
 
-        var events = JArray.Parse(await (await Send(HttpMethod.Post, "events-list?transaction=t&activityId=", token,
+        var events = JArray.Parse(await (await Send(HttpMethod.Post, "events-list?transaction=0&activityId=", user,
             "[{\"streamId\":\"1001\",\"fromVersion\":2,\"toVersion\":3}]")).Content.ReadAsStringAsync());
-        Assert.Equal("issues", (string)events[0]["streamName"]!);
-        Assert.Equal(new[] { "two", "three" }, events[0]["events"]!.Select(e => (string)e["data"]!["Title"]!));
-
+        Assert.Equal("chores", (string)events[0]["streamName"]!);
+        Assert.Equal(["two", "three"], events[0]["events"]!.Select(e => (string)e["data"]!["Title"]!));
         var otherUser = await SignIn("bob@example.test");
-        var othersEvents = await Send(HttpMethod.Post, "events-list?transaction=t&activityId=", otherUser, "[{\"streamId\":\"1001\",\"fromVersion\":1,\"toVersion\":3}]");
-        Assert.Equal("[]", await othersEvents.Content.ReadAsStringAsync());
+        Assert.Equal("[]", await (await Send(HttpMethod.Post, "events-list?transaction=0&activityId=", otherUser,
+            "[{\"streamId\":\"1001\",\"fromVersion\":1,\"toVersion\":3}]")).Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -121,6 +198,4 @@ public class CentralServerStandInTests : IAsyncLifetime
         Assert.Equal("zip bytes", await (await _http.SendAsync(download)).Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.Unauthorized, (await _http.GetAsync("logs/client/packages/package-1.zip")).StatusCode);
     }
-
-    private record LogsClientConfiguration(Uri BaseAddress) : IConfigureFilesStorageLogsClient;
 }
