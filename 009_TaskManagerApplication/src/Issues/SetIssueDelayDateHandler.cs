@@ -12,8 +12,6 @@ using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Providers;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
-using TaskManager.Domain.Lifecycles;
-using TaskManager.Domain.Projects.Notifications;
 
 namespace TaskManager.Application.Issues;
 
@@ -91,7 +89,7 @@ public class SetIssueDelayDateHandler : IHandleCommand<SetIssueDelayDate>
             var assignee = _userRoles.GetIssueAssignee(command.EditorId, command.Id);
             editor = assignee;
 
-            if (issue.State == IssueState.ReviewPending)
+            if (issue.State == IssueState.InReview)
             {
                 issue.WithdrawReview(assignee);
                 activityStream.AddReviewWithdrawn(assignee.UserId);

@@ -1,6 +1,7 @@
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Common.Types;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 using TaskManager.Domain;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.Providers;
@@ -11,8 +12,6 @@ using TaskManager.Application.IssueListsAssignations;
 using TaskManager.Application.Projects;
 using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
-using TaskManager.Domain.Lifecycles;
-using TaskManager.Domain.Projects.Notifications;
 
 namespace TaskManager.Application.Issues;
 

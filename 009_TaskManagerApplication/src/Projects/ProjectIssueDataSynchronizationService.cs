@@ -1,4 +1,3 @@
-using TaskManager.Application.Issues.Events;
 using TaskManager.Domain.Issues.AssigneeInvitations.Events;
 using TaskManager.Domain.Issues.Events.DueDateRemoved;
 using TaskManager.Domain.Issues.Events.DueDateSet;
@@ -189,7 +188,7 @@ public class ProjectIssueDataSynchronizationService : ISynchronizeProjectIssueDa
 
                 // This event carries no state, so the review state is set directly.
                 case IssueMovedToReviewV2:
-                    project.IssueStateChanged(_userProfile.UserId, issue.Id, TaskManager.Domain.Issues.IssueState.Review);
+                    project.IssueStateChanged(_userProfile.UserId, issue.Id, TaskManager.Domain.Issues.IssueState.InReview);
                     break;
 
                 case IssueResolvedV4 resolved:
