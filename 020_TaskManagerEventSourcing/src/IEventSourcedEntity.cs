@@ -18,7 +18,7 @@ namespace TaskManager.EventSourcing
     /// <summary>
     /// Entity whose stream is keyed by its typed id.
     /// </summary>
-    public interface IEventSourcedEntity<T> : IEventSourcedEntity
+    public interface IEventSourcedEntity<T> : IEventSourcedEntity, IEntity<T>
     {
         Id<T> Id { get; }
     }

@@ -1,6 +1,5 @@
 using TaskManager.Client.Api.Attachments;
 using TaskManager.Common;
-using TaskManager.Common.EntityIdentifiers;
 using TaskManager.Domain.Issues;
 
 namespace TaskManager.Local.Api.Attachments;

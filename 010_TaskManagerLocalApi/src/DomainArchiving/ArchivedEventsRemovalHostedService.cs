@@ -1,3 +1,4 @@
+using Autofac;
 using Microsoft.Extensions.Logging;
 using TaskManager.Application;
 using TaskManager.Application.DomainArchiving;

@@ -19,7 +19,7 @@ namespace TaskManager.Local.Api.Maintenance;
 /// Every five minutes, processes remote logs-collection and database-reset requests for each user
 /// profile in turn.
 /// </summary>
-public class RemoteRequestsHostedService : IntervalJobHostedService
+public partial class RemoteRequestsHostedService : IntervalJobHostedService
 {
 	private readonly ILogger<RemoteRequestsHostedService> _logger;
 	private readonly IUserProfilesService _userProfiles;

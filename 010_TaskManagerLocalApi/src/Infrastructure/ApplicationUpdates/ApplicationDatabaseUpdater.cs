@@ -18,7 +18,6 @@ using TaskManager.Domain.Users;
 using TaskManager.Extensions.Diagnostics.Tracing;
 using TaskManager.Infrastructure.DI;
 using TaskManager.Local.Api.Infrastructure.Users;
-using TaskManager.Local.AspNet.Infrastructure.Users;
 
 namespace TaskManager.Local.Api.Infrastructure.ApplicationUpdates;
 

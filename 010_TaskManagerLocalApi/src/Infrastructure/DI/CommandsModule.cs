@@ -1,5 +1,4 @@
 using Autofac;
-using System.Reflection;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Infrastructure;
 using TaskManager.Infrastructure.Commands;

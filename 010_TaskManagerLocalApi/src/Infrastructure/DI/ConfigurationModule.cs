@@ -1,8 +1,6 @@
 using Autofac;
 using TaskManager.Infrastructure.DI;
-using TaskManager.Local.Api.Infrastructure.IdentityManagement;
 using TaskManager.Local.Api.Infrastructure.Users;
-using TaskManager.Local.Api.NetCore.Infrastructure.Client;
 
 namespace TaskManager.Local.Api.Infrastructure.DI;
 

@@ -11,7 +11,6 @@ using TaskManager.Common;
 using TaskManager.EventSourcing.Store;
 using TaskManager.Infrastructure.Commands;
 using TaskManager.Infrastructure.DataAccess;
-using TaskManager.Infrastructure.DomainArchiving;
 using TaskManager.Infrastructure.EF;
 using TaskManager.Infrastructure.Issues;
 using TaskManager.Infrastructure.Profiles.Disposal;

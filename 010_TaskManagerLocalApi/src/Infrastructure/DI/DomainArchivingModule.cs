@@ -1,5 +1,4 @@
 using Autofac;
-using TaskManager.Infrastructure.DomainArchiving;
 using TaskManager.Local.Api.DomainArchiving;
 
 namespace TaskManager.Local.Api.Infrastructure.DI;

@@ -18,7 +18,6 @@ using TaskManager.Infrastructure.EventsQueue;
 using TaskManager.Infrastructure.EventsStore;
 using TaskManager.Local.Api.Infrastructure.EventsSourcing;
 using TaskManager.Local.Api.Infrastructure.EventsSourcing.Mappers;
-using TaskManager.Local.Api.UseCases.Tasks.Events.MaterializedView.Handlers;
 
 namespace TaskManager.Local.Api.Infrastructure.DI;
 

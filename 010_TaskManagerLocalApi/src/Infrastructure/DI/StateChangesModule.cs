@@ -10,7 +10,6 @@ using TaskManager.EventSourcing.Store;
 using TaskManager.Infrastructure.PushNotifications.StateChangedNotifications;
 using TaskManager.Infrastructure.Synchronization.StateChanges;
 using TaskManager.Infrastructure.Synchronization.StateChanges.Model;
-using TaskManager.Infrastructure.Synchronization.Store;
 
 namespace TaskManager.Local.Api.Infrastructure.DI;
 

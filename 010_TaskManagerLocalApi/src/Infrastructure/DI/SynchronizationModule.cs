@@ -31,7 +31,6 @@ using TaskManager.Infrastructure.Synchronization.SynchronizationLimits;
 using TaskManager.Infrastructure.Synchronization.Views.Changelog;
 using TaskManager.Infrastructure.Synchronization.Views.Snapshots;
 using TaskManager.Infrastructure.Users;
-using TaskManager.Infrastructure.Views.ChangelogEntries;
 using TaskManager.Infrastructure.Views.Snapshots;
 using TaskManager.Local.Api.Infrastructure.DataAccess;
 using TaskManager.Local.Api.Infrastructure.Synchronization;

@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Infrastructure.Sql;
-using TaskManager.Infrastructure.Synchronization.Synchronize;
 using TaskManager.Infrastructure.Synchronization.Views.Changelog;
 
 namespace TaskManager.Local.Api.Infrastructure.DataAccess;

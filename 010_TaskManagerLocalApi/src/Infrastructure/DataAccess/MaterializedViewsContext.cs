@@ -35,6 +35,7 @@ using TaskManager.ReadModel.UserEngagement.Views;
 using TaskManager.ReadModel.UserEntitlements.Views;
 using TaskManager.ReadModel.UserRemovals.Views;
 using TaskManager.ReadModel.Users.Views;
+using IView = TaskManager.Common.ReadModel.IView;
 
 namespace TaskManager.Local.Api.Infrastructure.DataAccess;
 

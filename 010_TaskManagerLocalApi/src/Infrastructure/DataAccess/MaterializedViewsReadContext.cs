@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
-using TaskManager.Domain.Issues.Views;
 using TaskManager.Infrastructure.DataAccess.EF;
 using TaskManager.Local.Api.Infrastructure.DataAccess.Mappers;
 using TaskManager.ReadModel;

@@ -8,7 +8,6 @@ using TaskManager.Domain.Issues;
 using TaskManager.Infrastructure.Issues;
 using TaskManager.Infrastructure.Issues.Lifecycle;
 using TaskManager.Infrastructure.DI;
-using TaskManager.Infrastructure.Issues.Lifecycle.QueryTextBuilders;
 
 namespace TaskManager.Local.Api.Infrastructure.DataAccess
 {

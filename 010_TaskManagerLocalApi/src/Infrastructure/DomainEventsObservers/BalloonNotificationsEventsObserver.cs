@@ -1,5 +1,4 @@
 using TaskManager.Application;
-using TaskManager.Application.IssueNotifications.Views;
 using TaskManager.Common;
 using TaskManager.Common.IdGeneration;
 using TaskManager.Common.Messaging;

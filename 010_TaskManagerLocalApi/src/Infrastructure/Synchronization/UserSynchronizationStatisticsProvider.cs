@@ -2,7 +2,6 @@ using System;
 using Dapper;
 using TaskManager.Application;
 using TaskManager.Infrastructure.Synchronization;
-using TaskManager.Local.Api.ApiClients.Api;
 
 namespace TaskManager.Local.Api.Infrastructure.Synchronization;
 

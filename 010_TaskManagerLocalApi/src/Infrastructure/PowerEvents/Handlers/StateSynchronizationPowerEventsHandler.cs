@@ -3,7 +3,6 @@ using TaskManager.Common;
 using TaskManager.Domain.Users;
 using TaskManager.Infrastructure.Remoting;
 using TaskManager.Infrastructure.Synchronization;
-using TaskManager.Local.Api.ApiClients.Api;
 using Microsoft.Extensions.Logging;
 
 namespace TaskManager.Local.Api.Infrastructure.PowerEvents.Handlers;
