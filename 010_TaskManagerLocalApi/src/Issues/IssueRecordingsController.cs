@@ -1,5 +1,6 @@
 using System.Net;
 using Microsoft.AspNetCore.Mvc;
+using TaskManager.Application;
 using TaskManager.Application.Attachments;
 using TaskManager.Client.Api;
 using TaskManager.Common;
