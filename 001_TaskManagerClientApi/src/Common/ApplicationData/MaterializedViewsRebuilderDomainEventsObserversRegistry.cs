@@ -29,8 +29,9 @@ namespace TaskManager.Client.Api.Common.ApplicationData
 
         public void Apply(IEnumerable<IEvent> domainEvents, EventOrigin origin)
         {
-            // Always forwards History whatever origin the caller passed.
-            _innerRegistry.Apply(domainEvents, EventOrigin.History);
+            // Always forwards Remote whatever origin the caller passed, so replayed events start no
+            // local policies.
+            _innerRegistry.Apply(domainEvents, EventOrigin.Remote);
         }
 
         public void Revert(IEnumerable<IEvent> domainEvents)
