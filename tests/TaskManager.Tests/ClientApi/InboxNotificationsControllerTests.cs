@@ -1,0 +1,97 @@
+using System.Security.Claims;
+using Autofac;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging.Abstractions;
+using TaskManager.Application.IssueNotifications;
+using TaskManager.Client.Api.Inbox;
+using TaskManager.Client.Api.Inbox.Models;
+using TaskManager.Common.ReadModel;
+using TaskManager.EventSourcing.Commands;
+using TaskManager.Identity;
+using TaskManager.Infrastructure.ReadModel;
+using TaskManager.ReadModel;
+using TaskManager.ReadModel.Inbox;
+using Xunit;
+
+namespace TaskManager.Tests.ClientApi;
+
+public class InboxNotificationsControllerTests
+{
+    [Fact]
+    public async Task Dismissing_inbox_items_dismisses_their_notifications_issue_by_issue()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        connection.Open();
+        using (var context = new ReadContext(connection))
+        {
+            context.Database.EnsureCreated();
+            context.AddRange(
+                Notification("n1", "i1", "iar:i1"),
+                Notification("n2", "i1", "iar:i1"),
+                Notification("n3", "i2", "icr:c7"),
+                Notification("n4", "i3", "iar:i3"));
+            context.SaveChanges();
+        }
+
+        var builder = new ContainerBuilder();
+        builder.Register(_ => new ReadContext(connection)).As<IMaterializedViewsReadContext>();
+        using var container = builder.Build();
+        var readModel = new QueryExecutor(NullLoggerFactory.Instance, new AutofacQueryScopeFactory(container));
+        var commands = new SentCommands();
+        var controller = new InboxNotificationsController(commands, readModel)
+        {
+            ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(TaskManagerClaims.UserId, "u1")], "test")) } }
+        };
+
+        Assert.IsType<AcceptedResult>(await controller.DismissNotifications(new DismissNotificationsModel { Ids = ["iar:i1", "icr:c7", "unknown"] }));
+        await controller.DismissCommentReceived("i2", "c7");
+        await controller.DismissCommentReceived("i2", "c8");
+
+        var sent = commands.Sent.Cast<DismissIssueNotifications>().ToList();
+        Assert.Equal(["i1", "i2", "i2"], sent.Select(x => x.IssueId.Value));
+        Assert.Equal(["n1", "n2"], sent[0].NotificationsIds.Select(x => x.Value).Order());
+        Assert.Equal(["n3"], sent[1].NotificationsIds.Select(x => x.Value));
+        Assert.Equal(["n3"], sent[2].NotificationsIds.Select(x => x.Value));
+        Assert.All(sent, x => Assert.Equal("u1", x.UserId.Value));
+    }
+
+    private static InboxItemVNextView Notification(string id, string issueId, string inboxItemId) => new()
+    {
+        ViewId = id, IssueId = issueId, InboxItemId = inboxItemId, OwnerUserId = "u1", Category = "Issue",
+        Subcategory = "Assign", CreatedAt = new DateTime(2026, 1, 1)
+    };
+
+    private class SentCommands : IDispatchCommand
+    {
+        public List<ICommand> Sent { get; } = [];
+
+        public Task<string> SendAsync<TCommand>(TCommand command) where TCommand : ICommand
+        {
+            Sent.Add(command);
+            return Task.FromResult("c" + Sent.Count);
+        }
+
+        public Task<string> SendAsync<TCommand>(IReadOnlyCollection<TCommand> commands) where TCommand : ICommand
+        {
+            Sent.AddRange(commands.Cast<ICommand>());
+            return Task.FromResult("c" + Sent.Count);
+        }
+    }
+
+    private class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
+    {
+        public IQueryable<TEntity> View<TEntity>() where TEntity : class => Set<TEntity>();
+
+        protected override void OnConfiguring(DbContextOptionsBuilder options) => options.UseSqlite(connection);
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            var inbox = modelBuilder.Entity<InboxItemVNextView>();
+            inbox.HasKey(x => x.ViewId);
+            inbox.Ignore(x => x.Data);
+        }
+    }
+}
