@@ -69,7 +69,7 @@ public class InboxObserver : UserDomainEventsObserver<InboxObserver>
         // one derived from this event. If any single new notification is quick-add, the whole
         // batch is treated that way.
         var changeSource =
-            notificationsChanged.NewNotifications.Any(x => x.Type == IssueNotificationType.QuickAddIssue)
+            notificationsChanged.NewNotifications.Any(x => x.Type == IssueNotificationType.QuickAdd)
                 ? _changeSourceFactory.CreateExternalChangeSource()
                 : _changeSourceFactory.CreateEventBasedChangeSource(notificationsChanged);
 
@@ -182,11 +182,9 @@ public class InboxObserver : UserDomainEventsObserver<InboxObserver>
     private void DismissNotExistingNotifications(Id<Issue> issueId, IssueNotification notification,
         IEvent @event, EventOrigin eventOrigin)
     {
-        // Only these three kinds mark older notifications of the issue as ones to dismiss. They
-        // also get an empty inbox item key from BuildInboxItemId.
-        if (notification.Type is IssueNotificationType.IssueDeleted or
-            IssueNotificationType.AssigneeInvitationAccepted or
-            IssueNotificationType.MailArchived)
+        // Only this kind marks older notifications of the issue as ones to dismiss. It
+        // also gets an empty inbox item key from BuildInboxItemId.
+        if (notification.Type is IssueNotificationType.AssigneeInvitationAccepted)
         {
             if (!_notificationsToDismiss.TryGetValue(issueId, out var notificationsToDismiss))
             {
@@ -209,31 +207,29 @@ public class InboxObserver : UserDomainEventsObserver<InboxObserver>
         // issue shares its item key. An unlisted enum value throws ArgumentOutOfRangeException.
         return notificationType switch
         {
-            IssueNotificationType.IssueDraft => CreateIssueDraftItemId(issueId),
-            IssueNotificationType.RequesterInvitation => CreateRequesterInvitationItemId(issueId),
-            IssueNotificationType.Assign => CreateAssigneeInvitationItemId(issueId),
-            IssueNotificationType.RejectInvitation => CreateAssigneeInvitationRejectedItemId(issueId),
-            IssueNotificationType.IssueActivatedAfterDelay => CreateIssueActivatedAfterDelayItemId(issueId),
-            IssueNotificationType.IssueRepeat => CreateIssueRepeatedItemId(issueId),
-            IssueNotificationType.IssueReopened => CreateIssueReopenedItemId(issueId),
-            IssueNotificationType.IssueAvailable => CreateIssueAvailableItemId(issueId),
-            IssueNotificationType.IssueMovedToReview => CreateIssueMovedToReviewItemId(issueId),
-            IssueNotificationType.IssueReviewDeclined => CreateIssueReviewDeclinedItemId(issueId),
-            IssueNotificationType.IssueResolved => CreateIssueResolvedItemId(issueId),
+            IssueNotificationType.Draft => CreateIssueDraftItemId(issueId),
+            IssueNotificationType.RequesterInvitationReceived => CreateRequesterInvitationItemId(issueId),
+            IssueNotificationType.AssigneeInvitationReceived => CreateAssigneeInvitationItemId(issueId),
+            IssueNotificationType.AssigneeInvitationRejected => CreateAssigneeInvitationRejectedItemId(issueId),
+            IssueNotificationType.ActivatedAfterDelay => CreateIssueActivatedAfterDelayItemId(issueId),
+            IssueNotificationType.CycleOccurred => CreateIssueRepeatedItemId(issueId),
+            IssueNotificationType.Reopened => CreateIssueReopenedItemId(issueId),
+            IssueNotificationType.Available => CreateIssueAvailableItemId(issueId),
+            IssueNotificationType.MovedToReview => CreateIssueMovedToReviewItemId(issueId),
+            IssueNotificationType.ReviewDeclined => CreateIssueReviewDeclinedItemId(issueId),
+            IssueNotificationType.Resolved => CreateIssueResolvedItemId(issueId),
             IssueNotificationType.HelpRequested => CreateIssueHelpRequestedItemId(issueId),
             IssueNotificationType.HelpProvided => CreateIssueHelpProvidedItemId(issueId),
             IssueNotificationType.CommentReceived => CreateCommentReceivedItemId(data),
             IssueNotificationType.ManualPingReceived => CreateManualPingReceivedItemId(issueId),
-            IssueNotificationType.CommentReaction => CreateCommentReactionItemId(data),
+            IssueNotificationType.CommentReactionAdded => CreateCommentReactionItemId(data),
             IssueNotificationType.MailStarred => CreateMailStarredItemId(issueId),
             IssueNotificationType.SlackIssue => CreateSlackIssueItemId(issueId),
-            IssueNotificationType.QuickAddIssue => CreateQuickAddIssueItemId(issueId),
+            IssueNotificationType.QuickAdd => CreateQuickAddIssueItemId(issueId),
             IssueNotificationType.UserSetAsRequester => CreateUserSetAsRequesterItemId(issueId),
             IssueNotificationType.UserAddedAsWatcher => CreateUserAddedAsWatcherItemId(issueId),
             IssueNotificationType.Unknown => "",
-            IssueNotificationType.IssueDeleted => "",
             IssueNotificationType.AssigneeInvitationAccepted => "",
-            IssueNotificationType.MailArchived => "",
             _ => throw new ArgumentOutOfRangeException(nameof(notificationType), notificationType, null)
         };
     }

@@ -47,6 +47,8 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         view => view.IssueId == _issueId.Value;
 
       public Func<IssueReceivedNotificationView, bool> Filter => view => IsSatisfiedBy(view);
+
+      private bool IsSatisfiedBy(IssueReceivedNotificationView view) => Expression.Compile().Invoke(view);
     }
 
     private readonly MaterializedViewProjectionWriter<IssueReceivedNotificationView> _writer;

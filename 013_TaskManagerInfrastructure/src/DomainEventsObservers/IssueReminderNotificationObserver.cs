@@ -293,6 +293,8 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         view => view.IssueId == _issueId.Value && view.OwnerUserId == _userId.Value && view.RemovedAt.HasValue == false;
 
       public Func<IssueReminderNotificationView, bool> Filter => view => IsSatisfiedBy(view);
+
+      private bool IsSatisfiedBy(IssueReminderNotificationView view) => Expression.Compile().Invoke(view);
     }
   }
 }

@@ -26,8 +26,8 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
     public void When(IssueSummaryCreatedV1 @event)
     {
         _writer.Initialize(
-            spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
-            applyEvent: (view, e) =>
+            IssueSummaryViews.By.ViewId(@event.SummaryId),
+            (view, e) =>
             {
                 // A new summary always starts as New with no text and no issue, whatever the view
                 // held before.
@@ -35,12 +35,12 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
                 view.Status = IssueSummaryStatus.New;
                 view.Text = null;
             },
-            storedEvent: @event);
+            @event);
     }
 
     public void Revert(IssueSummaryCreatedV1 @event)
     {
-        _writer.Remove(spec: IssueSummaryViews.By.ViewId(@event.SummaryId), storedEvent: @event);
+        _writer.Remove(IssueSummaryViews.By.ViewId(@event.SummaryId), @event);
     }
 
     /// <summary>
@@ -50,62 +50,62 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
     public void Revert(IssueCreatedV3 @event)
     {
         _writer.Remove(
-            spec: IssueSummaryViews.By.IssueId(@event.Id),
-            storedEvent: @event);
+            IssueSummaryViews.By.IssueId(@event.Id),
+            @event);
     }
     
     public void Revert(IssueArchivedV5 @event)
     {
         _writer.Remove(
-            spec: IssueSummaryViews.By.IssueId(@event.Id),
-            storedEvent: @event);
+            IssueSummaryViews.By.IssueId(@event.Id),
+            @event);
     }
 
     public void When(IssueSummaryStatusChangedV1 @event)
     {
-        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
-            applyEvent: (view, e) => { view.Status = Map(e.Status); },
-            storedEvent: @event);
+        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
+            (view, e) => { view.Status = Map(e.Status); },
+            @event);
     }
 
     public void When(IssueSummaryContentChangedV1 @event)
     {
         // A null Content clears the text instead of leaving the previous value.
-        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
-            applyEvent: (view, e) => { view.Text = e.Content?.Text; },
-            storedEvent: @event);
+        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
+            (view, e) => { view.Text = e.Content?.Text; },
+            @event);
     }
 
     public void When(IssueSummaryIssueAttachedV1 @event)
     {
-        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
-            applyEvent: (view, e) => { view.IssueId = e.IssueId; },
-            storedEvent: @event);
+        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
+            (view, e) => { view.IssueId = e.IssueId; },
+            @event);
     }
 
     public void Revert(IssueSummaryIssueAttachedV1 @event)
     {
         // Reverting an attach leaves the summary with no issue, the same state as a detach.
-        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
-            applyEvent: (view, e) => { view.IssueId = null; },
-            storedEvent: @event);
+        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
+            (view, e) => { view.IssueId = null; },
+            @event);
     }
 
     public void When(IssueSummaryIssueDetachedV1 @event)
     {
-        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
-            applyEvent: (view, e) => { view.IssueId = null; },
-            storedEvent: @event);
+        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
+            (view, e) => { view.IssueId = null; },
+            @event);
     }
 
     public void When(IssueSummaryDeletedV1 @event)
     {
-        _writer.Remove(spec: IssueSummaryViews.By.ViewId(@event.SummaryId), storedEvent: @event);
+        _writer.Remove(IssueSummaryViews.By.ViewId(@event.SummaryId), @event);
     }
 
     public void When(IssueDeletedEvent @event)
     {
-        _writer.Remove(spec: IssueSummaryViews.By.IssueId(@event.IssueId), storedEvent: @event);
+        _writer.Remove(IssueSummaryViews.By.IssueId(@event.IssueId), @event);
     }
 
     /// <summary>
@@ -116,10 +116,10 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
     {
         switch (status)
         {
-            case Domain.IssueSummaries.IssueSummaryStatus.New: return IssueSummaryStatus.New;
-            case Domain.IssueSummaries.IssueSummaryStatus.Analyzing: return IssueSummaryStatus.Analyzing;
-            case Domain.IssueSummaries.IssueSummaryStatus.Completed: return IssueSummaryStatus.Completed;
-            case Domain.IssueSummaries.IssueSummaryStatus.Archived: return IssueSummaryStatus.Archived;
+            case Domain.IssueSummaries.IssueSummaryStatus.Processing: return IssueSummaryStatus.Processing;
+            case Domain.IssueSummaries.IssueSummaryStatus.NotAvailable: return IssueSummaryStatus.NotAvailable;
+            case Domain.IssueSummaries.IssueSummaryStatus.Available: return IssueSummaryStatus.Available;
+            case Domain.IssueSummaries.IssueSummaryStatus.ProcessingError: return IssueSummaryStatus.ProcessingError;
             default:
                 throw new ArgumentOutOfRangeException(nameof(status), status, null);
         }

@@ -33,14 +33,14 @@ public class IssuesManagementModeEventsObserver : UserDomainEventsObserver<Issue
         // Initialize with an external change source; the view starts with no pending change so a
         // later request is the only thing that sets the flag.
         _writer.Initialize(
-            spec: new IssuesManagementModeByViewId(managementModeCreated.UserId),
-            applyEvent: (view, e) =>
+            new IssuesManagementModeByViewId(managementModeCreated.UserId),
+            (view, e) =>
             {
                 view.CurrentManagementMode = e.Mode.ToString();
                 view.IsManagementModeChangePending = false;
             },
-            storedEvent: managementModeCreated,
-            changeSource: _changeSourceFactory.CreateExternalChangeSource());
+            managementModeCreated,
+            _changeSourceFactory.CreateExternalChangeSource());
     }
 
     /// <summary>
@@ -54,28 +54,28 @@ public class IssuesManagementModeEventsObserver : UserDomainEventsObserver<Issue
     public void When(IssuesManagementModeChangeRequestedV1 managementModeChangeRequested)
     {
         _writer.Update(
-            spec: new IssuesManagementModeByViewId(managementModeChangeRequested.UserId),
-            applyEvent: (view, e) =>
+            new IssuesManagementModeByViewId(managementModeChangeRequested.UserId),
+            (view, e) =>
             {
                 // The pending flag and PendingManagementMode are set together;
                 // IssuesManagementModeChangedV1 clears both, so they stay in step.
                 view.IsManagementModeChangePending = true;
                 view.PendingManagementMode = e.RequestedManagementMode.ToString();
             },
-            storedEvent: managementModeChangeRequested);
+            managementModeChangeRequested);
     }
 
     public void When(IssuesManagementModeChangedV1 managementModeChanged)
     {
         _writer.Update(
-            spec: new IssuesManagementModeByViewId(managementModeChanged.UserId),
-            applyEvent: (view, e) =>
+            new IssuesManagementModeByViewId(managementModeChanged.UserId),
+            (view, e) =>
             {
                 view.CurrentManagementMode = e.NewManagementMode.ToString();
                 view.IsManagementModeChangePending = false;
                 view.PendingManagementMode = null;
             },
-            storedEvent: managementModeChanged);
+            managementModeChanged);
     }
 
     /// <summary>

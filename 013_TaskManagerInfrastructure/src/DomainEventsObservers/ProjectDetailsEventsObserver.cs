@@ -320,13 +320,9 @@ public class ProjectDetailsEventsObserver: UserDomainEventsObserver<ProjectDetai
     private static ProjectIssueState Map(Domain.Projects.ProjectIssueState domainState) =>
         domainState switch
         {
-            Domain.Projects.ProjectIssueState.New          => ProjectIssueState.New,
-            Domain.Projects.ProjectIssueState.Blocked      => ProjectIssueState.Blocked,
-            Domain.Projects.ProjectIssueState.Deferred     => ProjectIssueState.Deferred,
-            Domain.Projects.ProjectIssueState.InProgress   => ProjectIssueState.InProgress,
-            Domain.Projects.ProjectIssueState.Completed    => ProjectIssueState.Completed,
-            Domain.Projects.ProjectIssueState.Unsuccessful => ProjectIssueState.Unsuccessful,
-            Domain.Projects.ProjectIssueState.Archived     => ProjectIssueState.Archived,
+            Domain.Projects.ProjectIssueState.Open         => ProjectIssueState.Open,
+            Domain.Projects.ProjectIssueState.InReview     => ProjectIssueState.InReview,
+            Domain.Projects.ProjectIssueState.Resolved     => ProjectIssueState.Resolved,
             _ => throw new ArgumentOutOfRangeException(
                     nameof(domainState), domainState, "Unknown project issue state")
         };
