@@ -81,7 +81,7 @@ namespace TaskManager.Infrastructure.Commands
                 sourceId: command.SourceId,
                 sourceDeviceId: command.SourceDeviceId,
                 data: serializedCommand,
-                enqueuedAt: ApplicationTime.UtcNow,
+                createdAt: ApplicationTime.UtcNow,
                 sourceCommandId,
                 removeDuringReversal: reverseCommand);
 
@@ -211,7 +211,8 @@ WHERE [Id] = @commandId
                     unexecutedCommand.SourceId!,
                     unexecutedCommand.SourceDeviceId!,
                     unexecutedCommand.GroupId,
-                    unexecutedCommand.RemoveDuringReversal);
+                    unexecutedCommand.RemoveDuringReversal,
+                    Array.Empty<CommandEventsStream>());
         }
 
         /// <summary>
@@ -246,7 +247,7 @@ WHERE [Id] = @commandId
                 .Where(c => commandIdsArray.Contains(c.Id))
                 .Select(c => new CommandInfo(
                     c.Id.ToString(),
-                    c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? c.Errored ? CommandStatus.Errored : CommandStatus.Removed : CommandStatus.Queued))
+                    c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? CommandStatus.Failed : CommandStatus.Pending))
                 .ToListAsync();
 
             var commandInfos = new List<CommandInfo>(dbCommands);
@@ -265,7 +266,7 @@ WHERE [Id] = @commandId
                     .Where(c => c.SourceCommandId.HasValue && c.SourceCommandId.Value == parentCommandId)
                     .Select(c => new CommandInfo(
                         c.Id.ToString(),
-                        c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? c.Errored ? CommandStatus.Errored : CommandStatus.Removed : CommandStatus.Queued))
+                        c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? CommandStatus.Failed : CommandStatus.Pending))
                     .ToListAsync();
 
                 foreach (var commandInfo in nestedCommands)

@@ -89,7 +89,7 @@ public class IssueHelpRequestsObserver : LocalChangesBasedPolicyEventsObserver<I
 
 		foreach (var issueId in _changedIssues)
 		{
-			commands.Add(new ResetHelpRequests(setAsSolved: true) { IssueId = issueId, EditorId = UserProfile.UserId });
+			commands.Add(new ResetHelpRequests(removeDuringReversal: true) { IssueId = issueId, EditorId = UserProfile.UserId });
 		}
 
 		// With no changed issues the command list is empty but it is still sent.

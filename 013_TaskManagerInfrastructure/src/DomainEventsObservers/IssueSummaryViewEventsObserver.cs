@@ -29,10 +29,10 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
             IssueSummaryViews.By.ViewId(@event.SummaryId),
             (view, e) =>
             {
-                // A new summary always starts as New with no text and no issue, whatever the view
+                // A new summary always starts as Processing with no text and no issue, whatever the view
                 // held before.
                 view.SummaryId = e.SummaryId.Value;
-                view.Status = IssueSummaryStatus.New;
+                view.Status = IssueSummaryStatus.Processing;
                 view.Text = null;
             },
             @event);

@@ -19,7 +19,7 @@ internal static class UserNotificationsObserverLog
                 "All required data not found in notification {NotificationId} of type {NotificationType}");
 
     public static void AllRequiredDataNotFoundInNotification(
-        ILogger logger,
+        this ILogger logger,
         Id<UserNotification> id,
         string type)
     {
@@ -39,7 +39,7 @@ internal static class UserNotificationsObserverLog
             "Error processing notification {NotificationId} of type {NotificationType}");
 
     public static void ErrorProcessingNotification(
-        ILogger logger,
+        this ILogger logger,
         Id<UserNotification> notificationId,
         string notificationType,
         Exception exc)

@@ -3,6 +3,7 @@ using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Application;
 using TaskManager.Domain.IssueListsAssignations.Events;
+using IssueBecameAvailable = TaskManager.Domain.IssueListsAssignations.Events.IssueBecameAvailable;
 using TaskManager.Common;
 
 namespace TaskManager.Infrastructure.DomainEventsObservers.Policies;

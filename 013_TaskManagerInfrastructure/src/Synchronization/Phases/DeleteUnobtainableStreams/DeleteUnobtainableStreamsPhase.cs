@@ -144,7 +144,7 @@ public class DeleteUnobtainableStreamsPhase : IDeleteUnobtainableStreamsPhase
         Log.RemovingStream(_logger, localStreamKeyToDelete);
 
         // Blocks on the async read. The key that comes back with the events is discarded.
-        var (_, localStreamEvents) = localStream.GetAllEvents(localStreamKeyToDelete).Result;
+        var (_, localStreamEvents, _) = localStream.GetAllEvents(localStreamKeyToDelete).Result;
         if (localStreamEvents != null && localStreamEvents.Any())
         {
             // Events are upcast to their current shape before reverting, because the observers

@@ -300,7 +300,7 @@ namespace TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges
 
         private PhaseResult<StreamTypesRemoteChanges> Cancelled()
         {
-            return new PhaseResult<StreamTypesRemoteChanges>(PhaseExecutionStatus.Cancelled);
+            return PhaseResult.Cancelled<StreamTypesRemoteChanges>();
         }
 
         private PhaseResult<StreamTypesRemoteChanges> Success(StreamTypesRemoteChanges result)

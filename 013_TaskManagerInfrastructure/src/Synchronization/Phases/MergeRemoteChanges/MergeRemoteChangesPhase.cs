@@ -17,6 +17,7 @@ using TaskManager.Infrastructure.Commands;
 using TaskManager.Infrastructure.Repositories;
 using TaskManager.Application;
 using TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges;
+using RemoteStreams = TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.RemoteStreams;
 using IsReadOnlyAttribute = System.Runtime.CompilerServices.IsReadOnlyAttribute;
 using System.Data;
 using TaskManager.Common;
