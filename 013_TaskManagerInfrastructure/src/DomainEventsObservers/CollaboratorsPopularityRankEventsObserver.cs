@@ -188,7 +188,7 @@ public class CollaboratorsPopularityRankEventsObserver : UserDomainEventsObserve
         var actorId = @event switch
         {
             IssueDelegatedV3 issueDelegated => issueDelegated.CollaboratorId,
-            DesignatedAcceptorSetV1 designatedAcceptorSet => designatedAcceptorSet.CorrelationId.CreatorUserId,
+            DesignatedAcceptorSetV1 designatedAcceptorSet => new Id<User>(designatedAcceptorSet.CorrelationId.CreatorUserId),
             IssueCreatedV3 issueCreated => issueCreated.CreatorId,
             CollaboratorAddedV1 collaboratorAdded => collaboratorAdded.CreatorUserId,
             CollaboratorConvertedToRealV2 => UserProfile.UserId,

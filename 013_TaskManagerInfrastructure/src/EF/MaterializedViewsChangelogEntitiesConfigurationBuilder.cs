@@ -32,7 +32,7 @@ namespace TaskManager.Infrastructure.EF
                 var changelogKeys = new HashSet<string>();
                 if (primaryKey != null)
                 {
-                    changelogKeys.Add(nameof(IDomainEventWithMetadata.CommandId));
+                    changelogKeys.Add(nameof(IViewChangelogEntry.CommandId));
                     foreach (var key in (primaryKey.Properties).Select(x => x.Name).ToArray())
                     {
                         changelogKeys.Add(key);
