@@ -9,41 +9,24 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx;
 using TaskManager.Application;
-using TaskManager.Application.Applications;
-using TaskManager.Application.Estimates;
 using TaskManager.Application.IssuesManagementModes;
 using TaskManager.Application.Users;
-using TaskManager.Application.Users.ReadModels;
 using TaskManager.Common;
-using TaskManager.Domain.Applications;
-using TaskManager.Domain.Attachments;
 using TaskManager.Client.Api.Profiles;
-using TaskManager.Domain.AccessRequests;
-using TaskManager.Domain.InvitationToProject;
 using TaskManager.Domain.IssuesManagementModes;
-using TaskManager.Domain.Located;
-using TaskManager.Domain.LoginChallenges;
-using TaskManager.Domain.ProjectInvitations;
 using TaskManager.Domain.Users;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Commands;
-using TaskManager.EventSourcing.Common;
 using TaskManager.EventSourcing.Events;
-using TaskManager.EventSourcing.Processes;
-using TaskManager.Extensions.EventSourcing.Projections.Services;
 using TaskManager.Infrastructure;
 using TaskManager.Infrastructure.Auth;
 using TaskManager.Infrastructure.Commands;
 using TaskManager.Infrastructure.DI;
-using TaskManager.Infrastructure.EventSourcing.ReadModels;
-using TaskManager.Infrastructure.Persistence;
-using TaskManager.Infrastructure.Platform;
 using TaskManager.Infrastructure.Synchronization.Phases.ExecutePendingCommands;
 using TaskManager.Infrastructure.Users;
 using TaskManager.ReadModel;
-using TaskManager.ReadModel.Applications;
 using TaskManager.ReadModel.IssuesManagementModes;
-using TaskManager.ReadModel.Texts;
+using ManagementMode = TaskManager.Domain.IssuesManagementModes.ManagementMode;
 using TaskManager.Infrastructure.Accounts;
 using TaskManager.Infrastructure.Synchronization;
 using TaskManager.Infrastructure.Synchronization.Effects;
@@ -244,7 +227,7 @@ public class UserProfileInitializer: IInitializeUserProfile
             await commandsQueue.EnqueueCommand(new SetInitialIssuesManagementMode(CommandsSource)
             {
                 UserId = userProfile.UserId,
-                ManagementMode = ManagementMode.Part
+                ManagementMode = ManagementMode.Simple
             });
         }
     }

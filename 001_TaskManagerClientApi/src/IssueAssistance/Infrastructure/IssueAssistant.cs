@@ -1,4 +1,5 @@
 using Autofac;
+using Microsoft.Extensions.Logging;
 using TaskManager.Common;
 using TaskManager.Common.Extensions.Enum;
 using TaskManager.Domain.Users;
@@ -232,7 +233,7 @@ public partial class IssueAssistant : IAssistWithIssue
         {
             case ReadModel_IssueAssistance.MessageType.UserText:
                 return Domain_IssueAssistance.ConversationMessage.UserText(message.Text, message.Time);
-            case ReadModel_IssueAssistance.MessageType.AssistantResponse:
+            case ReadModel_IssueAssistance.MessageType.ResponseProposal:
                 // Options are read from the "options" data entry; if it is absent or not a
                 // ResponseOption array, the proposal is recorded without options.
                 var options =
@@ -260,14 +261,14 @@ public partial class IssueAssistant : IAssistWithIssue
             "Initializing conversation for issue {issueId}. Getting issue details to initialize",
             EventName = "InitializingConversation")]
         public static partial void InitializingConversation(Microsoft.Extensions.Logging.ILogger logger,
-            Common.Id<Domain_Issues.Issue> issueId);
+            TaskManager.Common.Id<Domain_Issues.Issue> issueId);
 
         [Microsoft.Extensions.Logging.LoggerMessage(
             1, Microsoft.Extensions.Logging.LogLevel.Debug,
             "Issue {issueId} not found for user {userId}",
             EventName = "IssueNotFound")]
         public static partial void IssueNotFound(Microsoft.Extensions.Logging.ILogger logger,
-            Common.Id<Domain_Issues.Issue> issueId,
-            Common.Id<User> userId);
+            TaskManager.Common.Id<Domain_Issues.Issue> issueId,
+            TaskManager.Common.Id<User> userId);
     }
 }
