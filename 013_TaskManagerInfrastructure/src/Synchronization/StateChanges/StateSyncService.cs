@@ -29,6 +29,14 @@ using TaskManager.ReadModel.Projects.Views;
 using TaskManager.ReadModel.WorkgroupContexts;
 using TaskManager.ReadModel.Workgroups;
 using TaskManager.ReadModel.Workgroups.Views;
+using TaskManager.ReadModel.IssueComments.Views;
+using TaskManager.ReadModel.IssueSummaries.Views;
+using TaskManager.ReadModel.Users.Views;
+using TaskManager.ReadModel.Contexts.Views;
+using TaskManager.ReadModel.WorkgroupContexts.Views;
+using TaskManager.ReadModel.WorkgroupsOrders.Views;
+using TaskManager.ReadModel.IssuesManagementModes.Views;
+using TaskManager.ReadModel.PersistentNotifications.Views;
 
 namespace TaskManager.Infrastructure.Synchronization.StateChanges;
 
@@ -364,7 +372,7 @@ public partial class StateSyncService
         // With no changed summaries, both lists are set to empty and nothing is queried.
         if (!changedIssueSummariesIds.Any())
         {
-            model.Data.IssuesSummaries = Array.Empty<ReadModel.IssueSummaries.IssueSummary>();
+            model.Data.IssuesSummaries = Array.Empty<TaskManager.ReadModel.IssueSummaries.IssueSummary>();
             model.Data.DeletedIssuesSummariesIds = Array.Empty<string>();
 
             return Task.CompletedTask;
@@ -597,7 +605,7 @@ public partial class StateSyncService
     {
         if (!changedWorkgroupContextsIds.Any())
         {
-            model.Data.WorkgroupContexts = Array.Empty<ReadModel.WorkgroupContexts.WorkgroupContextListItem>();
+            model.Data.WorkgroupContexts = Array.Empty<TaskManager.ReadModel.WorkgroupContexts.WorkgroupContextListItem>();
             return;
         }
 
@@ -679,7 +687,7 @@ public partial class StateSyncService
 
         if (!changedWorkgroupsIds.Any())
         {
-            model.Data.Workgroups = Array.Empty<ReadModel.Workgroups.Dto.WorkgroupDetailsItem>();
+            model.Data.Workgroups = Array.Empty<TaskManager.ReadModel.Workgroups.Dto.WorkgroupDetailsItem>();
             model.Data.DeletedWorkgroupsIds = Array.Empty<string>();
             return;
         }
