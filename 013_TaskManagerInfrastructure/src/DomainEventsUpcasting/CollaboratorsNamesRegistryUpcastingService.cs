@@ -20,6 +20,13 @@ public partial class CollaboratorsNamesRegistryUpcastingService : EventsUpcastin
 		};
 	}
 
+	private IReadOnlyCollection<IEvent> Upcast(CollaboratorsNamesRegistryCreatedV1 namesRegistryCreated)
+	{
+		var entityId = BuildBackwardCompatibleId(namesRegistryCreated.OwnerId);
+
+		return new[] { new CollaboratorsNamesRegistryCreatedV2(entityId, namesRegistryCreated) };
+	}
+
 	private IReadOnlyCollection<IEvent> Upcast(CollaboratorDisplayNameAssignedV1 displayNameAssigned)
 	{
 		var entityId = BuildBackwardCompatibleId(displayNameAssigned.OwnerId);

@@ -17,7 +17,7 @@ public class IssuesManagementModesUpcastingService : EventsUpcastingService<Issu
         };
 
     /// <summary>
-    /// V1 recorded no mode, so every old record is given ManagementMode.Table as its default when
+    /// V1 recorded no mode, so every old record is given ManagementMode.Advanced as its default when
     /// it is replayed.
     /// </summary>
     private IReadOnlyCollection<IEvent> Upcast(IssuesManagementModeCreatedV1 managementModeCreated) =>
@@ -26,7 +26,7 @@ public class IssuesManagementModesUpcastingService : EventsUpcastingService<Issu
             new IssuesManagementModeCreatedV2(
                 managementModeCreated.Id,
                 managementModeCreated.UserId,
-                ManagementMode.Table,
+                ManagementMode.Advanced,
                 managementModeCreated
             )
         };
