@@ -283,10 +283,9 @@ public class IssueListsAssignation : EventSourcedEntity<IssueListsAssignation>, 
 			return null;
 		}
 		
-		// The event's NewListNames holds only the added names, while the returned change holds the
-		// full set. The When handler then sets AssignedLists to the added names only.
-		Apply(new IssueListsAssignationUpdatedV2(Id, IssueId, oldLists, newListNames,
-			[new IssueListsAssignationChange(oldLists, newListNames, changeTime)], changeTime));
+		// The event carries the full new set, which the When handler puts in AssignedLists.
+		Apply(new IssueListsAssignationUpdatedV2(Id, IssueId, oldLists, issueLists.ListNames,
+			[new IssueListsAssignationChange(oldLists, issueLists.ListNames, changeTime)], changeTime));
 		
 		// Raised after the update so consumers see the new lists first.
 		if (becameAvailable)

@@ -40,7 +40,7 @@ public static class IssuesListsFilters
         get
         {
             return (x, userId, stage) =>
-                x.ManagementMode == ManagementMode.Simple &&
+                x.ManagementMode == ManagementMode.Advanced &&
                 !x.IsLocked &&
                 x.State == IssueState.Open &&
                 x.AssigneeId == userId &&
@@ -66,7 +66,7 @@ public static class IssuesListsFilters
         get
         {
             return (x, userId, stage) =>
-                x.ManagementMode == ManagementMode.Simple &&
+                x.ManagementMode == ManagementMode.Advanced &&
                 !x.IsLocked &&
                 x.State == IssueState.Open &&
                 x.AssigneeId == userId &&

@@ -375,7 +375,7 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
         Assert.True<InvalidOperation>(issueWorkgroup?.WorkgroupId == Id, "Invalid workgroup");
         
         Id<WorkgroupSection>? sectionId = issueWorkgroup.WorkgroupSectionId
-                                          ?? (issueWorkgroup.State == IssueState.Resolved ? ActiveSectionId : CompletedSectionId);
+                                          ?? (issueWorkgroup.State == IssueState.Resolved ? CompletedSectionId : ActiveSectionId);
         return GetSectionOrderListId(sectionId.Value);
     }
     

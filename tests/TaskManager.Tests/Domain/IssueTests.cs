@@ -11,8 +11,12 @@ using TaskManager.Domain.Issues.Events.IssueReopened;
 using TaskManager.Domain.Issues.Events.IssueResolved;
 using TaskManager.Domain.Issues.Exceptions;
 using TaskManager.Domain.Issues.Services;
+using TaskManager.Domain.IssueLifecycles;
+using TaskManager.Domain.IssueListsAssignations;
+using TaskManager.Domain.IssuesManagementModes;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Users.Avatars;
+using TaskManager.Domain.Workgroups;
 using Xunit;
 using Assert = Xunit.Assert;
 using DateOnly = TaskManager.Common.Types.DateOnly;
@@ -115,5 +119,33 @@ public class IssueTests
         Assert.Throws<AssigneeAlreadyInvited>(() =>
             service.Delegate(requester, issue, null!, stream, new Id<IssueAssigneeInvitation>("inv2"), CollaboratorOf(AssigneeUserId, "Assignee")));
         Assert.Equal(IssueState.Open, issue.State);
+    }
+
+    [Theory]
+    [InlineData(ManagementMode.Simple, IssueLifecycleStage.None, "MyIssues")]
+    [InlineData(ManagementMode.Advanced, IssueLifecycleStage.None, "Unplanned")]
+    [InlineData(ManagementMode.Advanced, IssueLifecycleStage.Today, "Today")]
+    [InlineData(ManagementMode.Advanced, IssueLifecycleStage.Anytime, "Later")]
+    public void An_open_own_issue_goes_on_the_list_of_its_mode_and_stage(ManagementMode mode, IssueLifecycleStage stage, string list)
+    {
+        var issue = NewIssue();
+        var assignation = IssueListsAssignation.Create(new Id<IssueListsAssignation>("l1"), issue.Id, OwnerId, null!, issue);
+
+        assignation.TryUpdateListsAssignation(OwnerId, mode, issue, stage, null, ApplicationTime.UtcNow);
+
+        Assert.Equal([list], assignation.AssignedLists);
+    }
+
+    [Fact]
+    public void A_workgroup_issue_without_a_section_is_ordered_in_the_predefined_section_of_its_state()
+    {
+        var workgroup = new Workgroup(CollaboratorOf(OwnerId, "Owner"), new Id<Workgroup>("w1"), "Home", "",
+            PredefinedSections.Create(PredefinedSections.Defaults, ApplicationTime.UtcNow));
+        var issue = NewIssue();
+        issue.AttachWorkgroup(new Requester(OwnerId), workgroup.Id, null);
+
+        Assert.Equal(workgroup.GetSectionOrderListId(workgroup.ActiveSectionId), workgroup.GetIssueOrderListId(issue));
+        issue.Resolve(new Requester(OwnerId), ApplicationTime.UtcNow);
+        Assert.Equal(workgroup.GetSectionOrderListId(workgroup.CompletedSectionId), workgroup.GetIssueOrderListId(issue));
     }
 }
