@@ -91,12 +91,11 @@ namespace TaskManager.Application.Workgroups
             // The manager role is resolved per issue with the same editor and workgroup each time.
             var editor = _userRoles.GetWorkgroupMembersManager(command.EditorUserId, command.Id);
             var activityStream = _activityStreams.GetForIssue(issue.Id);
-            issue.DetachWorkgroup(editor);
-            // WorkgroupId is read after DetachWorkgroup, so context cleanup runs only if the issue
-            // still has a workgroup id at that point.
+            // WorkgroupId is read before DetachWorkgroup clears it.
             if (issue.WorkgroupId != null) {
                 _detachIssueFromWorkgroupContextsService.DetachIssueFromAllWorkgroupContexts(issue.Id, issue.WorkgroupId.Value, command.EditorUserId, command);
             }
+            issue.DetachWorkgroup(editor);
             // A pending assignee invitation is cancelled: the activity entry is added only when a
             // designated acceptor exists, then the invitation is reverted and unlinked from the
             // issue.

@@ -385,9 +385,8 @@ namespace TaskManager.Domain.Projects
             Assert.False<NotResolvedIssueRequired>(issue.State == ProjectIssueState.Resolved, issue.Id);
             Assert.True<ParentRequired>(Tree.FindIssue(parentIssueId) != null);
 
-            // The sort order is taken from the root's child count even though the issue is
-            // attached under parentIssueId.
-            issue.SortOrder = Tree.Root.Children.Count;
+            // The new issue is appended after the parent's existing children.
+            issue.SortOrder = Tree.FindIssue(parentIssueId)!.Children.Count;
             AttachIssueToTree(editorId, issue, parentIssueId);
 
             UpdateProjectMembersList();

@@ -98,6 +98,7 @@ public sealed class ApplicationHarness : IDisposable
         }
 
         builder.RegisterType<Roles>().As<IUserRolesRepository>();
+        builder.RegisterType<WorkgroupIssues>().As<IWorkgroupIssuesSelector>();
         builder.RegisterType<ExecutingQueue>().As<IEnqueueCommand>();
         builder.Register(c => new Factories(c.Resolve<ILifetimeScope>())).AsImplementedInterfaces();
         builder.RegisterType<CommandsBus>().As<ICommandsBus>();
@@ -315,7 +316,7 @@ public sealed class ApplicationHarness : IDisposable
     /// The permissions the read model grants: the requester and the accepted assignee collaborate
     /// on an issue, and an unused issue id may be created by anyone.
     /// </summary>
-    private class Roles(IIssuesRepository issues) : IUserRolesRepository
+    private class Roles(IIssuesRepository issues, IWorkgroupsRepository workgroups) : IUserRolesRepository
     {
         private Role? For(Id<User> userId, Id<Issue> issueId, bool requesterOnly = false)
         {
@@ -327,7 +328,8 @@ public sealed class ApplicationHarness : IDisposable
 
         public ICanCommentIssue GetIssueCommentator(Id<User> userId, Id<Issue> issueId) => For(userId, issueId)!;
         public ICanManageIssueDelegation GetIssueDelegationManager(Id<User> userId, Id<Issue> issueId) => For(userId, issueId, true)!;
-        public ICanManageWorkgroupMembers GetWorkgroupMembersManager(Id<User> userId, Id<Workgroup> workgroupId) => null!;
+        public ICanManageWorkgroupMembers GetWorkgroupMembersManager(Id<User> userId, Id<Workgroup> workgroupId) =>
+            workgroups.GetById(workgroupId)?.IsUserMember(userId) == true ? new Member(userId, workgroupId) : null!;
         public ICreateIssue GetIssueCreatorRole(Id<User> userId, Id<Issue> issueId) => issues.GetById(issueId) == null ? new Role(userId) : null!;
         public ICanPingCollaborators GetIssuePingsSender(Id<User> userId, Id<Issue> issueId) => For(userId, issueId)!;
         public ICanEditIssue GetIssueEditor(Id<User> userId, Id<Issue> issueId) => For(userId, issueId)!;
@@ -337,6 +339,27 @@ public sealed class ApplicationHarness : IDisposable
         public IAmIssueCollaborator GetIssueCollaborator(Id<User> userId, Id<Issue> issueId) => For(userId, issueId)!;
         public ICanChangeHelpRequest GetHelpRequestEditor(Id<User> userId, Id<Issue> issueId) => For(userId, issueId)!;
         public ICanManageIssueWatchers GetIssueWatchersManager(Id<User> userId, Id<Issue> issueId) => For(userId, issueId)!;
+    }
+
+    private class Member(Id<User> userId, Id<Workgroup> workgroupId) : ICanManageWorkgroupMembers
+    {
+        public Id<User> UserId { get; } = userId;
+        public Id<Workgroup> WorkgroupId { get; } = workgroupId;
+    }
+
+    /// <summary>
+    /// The workgroup issues the read model selects, found among the stored issues.
+    /// </summary>
+    private class WorkgroupIssues(IIssuesRepository issues) : IWorkgroupIssuesSelector
+    {
+        public IReadOnlyCollection<Id<Issue>> SelectAllIssues(Id<Workgroup> workgroupId) =>
+            issues.GetAll().Where(x => x.WorkgroupId == workgroupId).Select(x => x.Id).ToList();
+
+        public bool HasMemberRelatedIssues(Id<User> memberId, Id<Workgroup> workgroupId) => throw new NotSupportedException();
+        public IReadOnlyCollection<Id<Issue>> SelectIssuesAssignedToMember(Id<User> memberId, Id<Workgroup> workgroupId) => throw new NotSupportedException();
+        public IReadOnlyCollection<Id<Issue>> SelectIssuesRequestedByMember(Id<User> memberId, Id<Workgroup> workgroupId) => throw new NotSupportedException();
+        public IReadOnlyCollection<Id<Issue>> SelectIssuesWhereMemberIsDesignatedAcceptor(Id<User> memberId, Id<Workgroup> workgroupId) => throw new NotSupportedException();
+        public IReadOnlyCollection<Id<Issue>> SelectIssuesWhereMemberIsInviter(Id<User> memberId, Id<Workgroup> workgroupId) => throw new NotSupportedException();
     }
 
     private class Role(Id<User> userId) : IAmIssueRequester, IAmIssueAssignee, ICreateIssue, ICanCommentIssue,

@@ -1,11 +1,13 @@
 using System;
 using System.Linq;
 using TaskManager.Application.Issues;
+using TaskManager.Application.WorkgroupContexts;
 using TaskManager.Application.Workgroups;
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Users;
+using TaskManager.Domain.WorkgroupContexts;
 using TaskManager.Domain.Workgroups;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -90,5 +92,23 @@ public class IssueAndWorkgroupCommandsTests
         Assert.Equal(IssueState.Resolved, issue.State);
         Assert.Equal(new Id<Workgroup>("w1"), issue.WorkgroupId);
         Assert.Null(issue.WorkgroupSectionId);
+    }
+
+    [Fact]
+    public void Deleting_a_workgroup_detaches_its_issues_from_the_workgroup_and_its_tags()
+    {
+        CreateWorkgroup("w1", "Home");
+        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
+        var tagId = new Id<WorkgroupContext>("t1");
+        _app.Resolve<IWorkgroupContextsRepository>().Save(new WorkgroupContext(tagId, new Id<Workgroup>("w1"), ApplicationHarness.OwnerId, "Shop", ""), null!);
+        _app.Send(new AttachWorkgroupContext { ContextId = tagId, IssueId = new Id<Issue>("i1"), EditorId = ApplicationHarness.OwnerId });
+
+        _app.Send(new DeleteWorkgroup { Id = new Id<Workgroup>("w1"), EditorUserId = ApplicationHarness.OwnerId });
+
+        Assert.Null(GetIssue("i1").WorkgroupId);
+        // A tag that no longer holds the issue has nothing to detach when it is deleted.
+        var tag = _app.Resolve<IWorkgroupContextsRepository>().GetById(tagId);
+        tag.Delete(ApplicationHarness.OwnerId);
+        Assert.Empty(tag.MutatingEvents.OfType<TaskManager.Domain.WorkgroupContexts.Events.IssueDetachedFromWorkgroupContextV1>());
     }
 }
