@@ -99,12 +99,11 @@ public class IssueHelpRequests: EventSourcedEntity<IssueHelpRequests>, IAggregat
     public bool ProvideHelp(ICanChangeHelpRequest editor)
     {
         Assert.ArgumentNotNull<ArgumentRequired>(editor, nameof(editor));
-        // Runs before the pending check. When nothing is pending, HelperUserId is null, so the
-        // check fails and this throws instead of returning false.
-        Assert.True<UserIsNotARequestedHelper>(editor.UserId == HelperUserId, IssueId, editor.UserId);
 
         if (!HelpRequested)
             return false;
+
+        Assert.True<UserIsNotARequestedHelper>(editor.UserId == HelperUserId, IssueId, editor.UserId);
 
         Apply(new IssueHelpProvidedV2(editor.UserId, IssueId));
 

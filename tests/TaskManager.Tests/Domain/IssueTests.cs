@@ -11,6 +11,8 @@ using TaskManager.Domain.Issues.Events.IssueReopened;
 using TaskManager.Domain.Issues.Events.IssueResolved;
 using TaskManager.Domain.Issues.Exceptions;
 using TaskManager.Domain.Issues.Services;
+using TaskManager.Domain.IssueHelpRequests;
+using TaskManager.Domain.IssueHelpRequests.Exceptions;
 using TaskManager.Domain.IssueLifecycles;
 using TaskManager.Domain.IssueListsAssignations;
 using TaskManager.Domain.IssuesManagementModes;
@@ -32,6 +34,11 @@ public class IssueTests
     /// The user's role on the issue, as the permissions repository hands it to the domain.
     /// </summary>
     private class Requester(Id<User> userId) : IAmIssueRequester
+    {
+        public Id<User> UserId { get; } = userId;
+    }
+
+    private class Helper(Id<User> userId) : ICanChangeHelpRequest
     {
         public Id<User> UserId { get; } = userId;
     }
@@ -147,5 +154,18 @@ public class IssueTests
         Assert.Equal(workgroup.GetSectionOrderListId(workgroup.ActiveSectionId), workgroup.GetIssueOrderListId(issue));
         issue.Resolve(new Requester(OwnerId), ApplicationTime.UtcNow);
         Assert.Equal(workgroup.GetSectionOrderListId(workgroup.CompletedSectionId), workgroup.GetIssueOrderListId(issue));
+    }
+
+    [Fact]
+    public void Only_the_requested_helper_provides_help_and_a_repeat_changes_nothing()
+    {
+        var issue = NewIssue();
+        var helpRequests = new TaskManager.Domain.IssueHelpRequests.IssueHelpRequests(new("h1"), issue.Id);
+        helpRequests.RequestHelp(issue, OwnerId, CollaboratorOf(AssigneeUserId, "Helper"));
+
+        Assert.Throws<UserIsNotARequestedHelper>(() => helpRequests.ProvideHelp(new Helper(OwnerId)));
+        Assert.True(helpRequests.ProvideHelp(new Helper(AssigneeUserId)));
+        Assert.False(helpRequests.HelpRequested);
+        Assert.False(helpRequests.ProvideHelp(new Helper(AssigneeUserId)));
     }
 }
