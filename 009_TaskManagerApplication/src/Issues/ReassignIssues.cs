@@ -187,16 +187,13 @@ public class ReassignIssuesHandler : IHandleCommand<ReassignIssues>
                         }
 
                         // Virtual users cannot respond themselves, so the invitation is accepted
-                        // on their behalf when allowed.
+                        // on their behalf when allowed; a real user accepts it themselves.
                         if (collaborator.IsVirtualUser && invitation.CanBeAcceptedBy(collaborator.UserId))
                         {
                             invitation.Accept(collaborator);
+                            issue.AcceptAssignee(issueUser.UserId, invitation);
+                            issueStream.AddAcceptedByAssignee(issueUser.UserId, invitation.AcceptedUserId.Value, issue.RequesterId);
                         }
-
-                        // Assumes the invitation is accepted at this point; AcceptedUserId.Value
-                        // throws when it is not.
-                        issue.AcceptAssignee(issueUser.UserId, invitation);
-                        issueStream.AddAcceptedByAssignee(issueUser.UserId, invitation.AcceptedUserId.Value, issue.RequesterId);
 
                         this._assigneeInvitations.Save(invitation, command);
                     }

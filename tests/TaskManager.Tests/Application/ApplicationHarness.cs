@@ -80,6 +80,7 @@ public sealed class ApplicationHarness : IDisposable
         builder.RegisterType<PropagateProjectIssueLocksService>().As<IPropagateProjectIssueLocks>();
         builder.RegisterType<ProjectIssueDataSynchronizationService>().As<ISynchronizeProjectIssueData>();
         builder.RegisterType<DetachIssueFromWorkgroupContextsService>().As<IDetachIssueFromWorkgroupContextsService>();
+        builder.RegisterType<TaskManager.Domain.Issues.Services.DelegateIssueService>().AsImplementedInterfaces();
 
         builder.RegisterType<ShortNameBuilderService>().AsImplementedInterfaces();
         builder.RegisterType<AvatarVariantSelector>().AsImplementedInterfaces();

@@ -111,4 +111,25 @@ public class IssueAndWorkgroupCommandsTests
         tag.Delete(ApplicationHarness.OwnerId);
         Assert.Empty(tag.MutatingEvents.OfType<TaskManager.Domain.WorkgroupContexts.Events.IssueDetachedFromWorkgroupContextV1>());
     }
+
+    [Fact]
+    public void Reassigning_an_invitation_to_a_real_user_leaves_it_pending_for_that_user()
+    {
+        _app.Send(new CreateIssueV2
+        {
+            Id = new Id<Issue>("i1"), CreatorId = ApplicationHarness.OwnerId, Title = "Buy milk",
+            AssigneeId = new Id<User>("ann"), AssigneeDisplayName = "Ann"
+        });
+
+        _app.Send(new ReassignIssues
+        {
+            FromUser = new Id<User>("ann"), ToUserId = new Id<User>("bob"), ToUserDisplayName = "Bob", IssuesIds = [new Id<Issue>("i1")]
+        });
+
+        var issue = GetIssue("i1");
+        Assert.Equal(ApplicationHarness.OwnerId, issue.AssigneeId);
+        var invitation = _app.Resolve<IIssueAssigneeInvitationRepository>().GetById(issue.PendingAssigneeInvitationId!.Value);
+        Assert.Equal(new Id<User>("bob"), invitation.DesignatedAcceptorUserId);
+        Assert.True(invitation.IsPending);
+    }
 }
