@@ -206,6 +206,7 @@ public class DelegateIssueHandler(
                 var beforeOrderList = issuesLists.GetById(beforeOrderListId);
                 // A missing order list is skipped.
                 beforeOrderList?.RemoveOrderForIssue(owner, issue.Id);
+                return beforeOrderList;
             }
         }
 

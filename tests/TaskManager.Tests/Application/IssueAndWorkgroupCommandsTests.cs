@@ -132,4 +132,28 @@ public class IssueAndWorkgroupCommandsTests
         Assert.Equal(new Id<User>("bob"), invitation.DesignatedAcceptorUserId);
         Assert.True(invitation.IsPending);
     }
+
+    [Fact]
+    public void Delegating_an_issue_to_another_workgroup_takes_it_out_of_the_old_sections_order()
+    {
+        CreateWorkgroup("w1", "Home");
+        CreateWorkgroup("w2", "Work");
+        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
+        var active = PredefinedSections.Defaults.ActiveSectionId;
+        _app.Send(new SetSectionIssuesOrder
+        {
+            WorkgroupId = new Id<Workgroup>("w1"), SectionId = active, EditorUserId = ApplicationHarness.OwnerId,
+            OrderedIssues = [new Id<Issue>("i1")], SetAt = ApplicationTime.UtcNow
+        });
+
+        _app.Send(new DelegateIssue
+        {
+            IssueId = new Id<Issue>("i1"), EditorId = ApplicationHarness.OwnerId, IssueAssigneeInvitationId = new("inv1"),
+            WorkgroupId = new Id<Workgroup>("w2"), WorkgroupSectionId = active
+        });
+
+        Assert.Equal(new Id<Workgroup>("w2"), GetIssue("i1").WorkgroupId);
+        var listId = _app.Resolve<IWorkgroupsRepository>().GetById(new Id<Workgroup>("w1")).GetSectionOrderListId(active);
+        Assert.Empty(_app.Resolve<IIssuesListRepository>().GetById(listId).IssuesOrder);
+    }
 }
