@@ -59,7 +59,7 @@ public class IssueCollaboratorsService
                 .WithId(_collaboratorsIds.GenerateFor(userId))
                 .ForUser(userId)
                 .WithEmail(collaboratorCreationData.Email)
-                .WithDisplayName(collaboratorCreationData.RequestedDisplayName, displayName)
+                .WithDisplayName(collaboratorCreationData.OriginalDisplayName, displayName)
                 .WithAvatar(collaboratorCreationData.AvatarPath, avatarVariant)
                 .AsVerified(user?.IsVerified ?? true)
                 .AsVirtual(collaboratorCreationData.IsVirtual)

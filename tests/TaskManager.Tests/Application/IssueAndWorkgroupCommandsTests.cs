@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using TaskManager.Application.Collaborators;
 using TaskManager.Application.Issues;
 using TaskManager.Application.WorkgroupContexts;
 using TaskManager.Application.Workgroups;
@@ -113,13 +114,14 @@ public class IssueAndWorkgroupCommandsTests
     }
 
     [Fact]
-    public void Reassigning_an_invitation_to_a_real_user_leaves_it_pending_for_that_user()
+    public void A_new_assignee_keeps_their_original_name_and_a_reassigned_invitation_stays_pending_for_a_real_user()
     {
         _app.Send(new CreateIssueV2
         {
             Id = new Id<Issue>("i1"), CreatorId = ApplicationHarness.OwnerId, Title = "Buy milk",
-            AssigneeId = new Id<User>("ann"), AssigneeDisplayName = "Ann"
+            AssigneeId = new Id<User>("ann"), AssigneeDisplayName = "Ann", AssigneeOriginalDisplayName = "Ann Smith"
         });
+        Assert.Equal("Ann Smith", _app.Resolve<ICollaboratorsRepository>().GetByUserId(new Id<User>("ann")).OriginalDisplayName);
 
         _app.Send(new ReassignIssues
         {
