@@ -1,8 +1,6 @@
-using System.IO.Compression;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Reflection;
-using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
@@ -12,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.EventSourcing;
+using TaskManager.EventSourcing.Commands;
 using TaskManager.EventSourcing.Events;
 using TaskManager.EventSourcing.Store;
 using TaskManager.Infrastructure.ApiVersioning;
@@ -27,14 +26,19 @@ namespace TaskManager.Tests.CentralServer;
 
 /// <summary>
 /// The central server stand-in (stubs/CentralServer) started in-process on a free 127.0.0.1 port,
-/// asked through 013's RemoteEventStreamsHttpClient (with its handlers) and RemoteEventStreamsHeads.
-/// RemoteBatchEventStream and RemoteEventsListService don't compile yet, so pushes and event
-/// fetches go through a plain HttpClient sending their requests (gzip "text/json+gzip" bodies, the
-/// same property names).
+/// driven by 013's own clients: RemoteBatchEventStream, RemoteEventStreamsHeads and
+/// RemoteEventsListService over the RemoteEventStreamsHttpClient registration with its handlers,
+/// and 003's logs packages client.
 /// </summary>
 public class CentralServerStandInTests : IAsyncLifetime
 {
     public class Chore;
+
+    [EventName("chore-titled")]
+    public class ChoreTitled : DomainEvent
+    {
+        public string Title { get; set; } = "";
+    }
 
     private class ChoresMapper : EventStreamMapper<Chore>
     {
@@ -44,6 +48,11 @@ public class CentralServerStandInTests : IAsyncLifetime
     private record RemoteEventStreams(Uri BaseAddress, string ApiVersion) : IConfigureRemoteEventStreams;
 
     private record CorrelationToken(string Value) : IStateChangeCorrelationToken;
+
+    private class ServerObserver(Uri address) : IMonitorRemoteEventsServer
+    {
+        public Task<bool?> IsOnline() => ServerMonitor.CheckIsOnline(address, NullLoggerFactory.Instance, Unused<ISystemWebProxy>());
+    }
 
     private record LogsClientConfiguration(Uri BaseAddress) : IConfigureFilesStorageLogsClient;
 
@@ -113,30 +122,6 @@ public class CentralServerStandInTests : IAsyncLifetime
         return services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
     }
 
-    private async Task<HttpResponseMessage> Send(HttpMethod method, string uri, UserProfile user, string json)
-    {
-        var body = new MemoryStream();
-        await using (var gzip = new GZipStream(body, CompressionMode.Compress, leaveOpen: true))
-            await gzip.WriteAsync(Encoding.UTF8.GetBytes(json));
-        body.Position = 0;
-        var request = new HttpRequestMessage(method, uri) { Content = new StreamContent(body) };
-        request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("text/json+gzip; v=16.0");
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", user.AccessToken);
-        return await _http.SendAsync(request);
-    }
-
-    private static string Push(int unmutatedVersion, params string[] titles) =>
-        new JArray(new JObject
-        {
-            ["StreamName"] = "chores",
-            ["Value"] = new JObject
-            {
-                ["StreamId"] = "1001", ["UnmutatedVersion"] = unmutatedVersion, ["MutatedVersion"] = unmutatedVersion + titles.Length,
-                ["TypeDiscriminator"] = "chores",
-                ["Events"] = new JArray(titles.Select(t => new JObject { ["Type"] = "chore-titled", ["Data"] = new JObject { ["Title"] = t } })),
-            },
-        }).ToString();
-
     private static LocalStreamsState LocalState(IMapEventStream mapper, params StreamHead[] heads)
     {
         using var stamp = new Md5StreamPartitionStampCalculator();
@@ -159,28 +144,35 @@ public class CentralServerStandInTests : IAsyncLifetime
         monitor.On("EventsAccepted", () => accepted.TrySetResult());
         await monitor.StartAsync();
 
-        Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Put, "streams?activityId=", user, Push(0, "one", "two"))).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await Send(HttpMethod.Put, "streams?activityId=", user, Push(2, "three"))).StatusCode);
+        var clients = await RemoteEventStreamsClients();
+        var registry = EventsTypesRegistryBuilder.Build([typeof(ChoreTitled)], _ => { });
+        var token = new CorrelationToken("sync-1");
+        var streamId = new Id<Chore>("1001");
+        CommandEventsStream Push(int version, params string[] titles) =>
+            new(streamId, "chores", "chores", titles.Select(t => new ChoreTitled { Title = t }).ToList(), version, version + titles.Length);
+
+        var push = new RemoteBatchEventStream(clients, user, registry);
+        await push.Push([Push(0, "one", "two")], token, CancellationToken.None);
+        await push.Push([Push(2, "three")], token, CancellationToken.None);
         await accepted.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        var conflict = await Send(HttpMethod.Put, "streams?activityId=", user, Push(1, "stale"));
-        Assert.Equal(HttpStatusCode.Conflict, conflict.StatusCode);
-        Assert.Equal(3, (int)JArray.Parse(await conflict.Content.ReadAsStringAsync())[0]["ExpectedUnmutatedVersion"]!);
+        var conflict = await Assert.ThrowsAsync<EventsStreamsVersionChanged>(() => push.Push([Push(1, "stale")], token, CancellationToken.None));
+        Assert.Equal(3, Assert.Single(conflict.Errors).ExpectedUnmutatedVersion);
 
         var mapper = new ChoresMapper();
-        var heads = new RemoteEventStreamsHeads(await RemoteEventStreamsClients(), user);
-        var fromScratch = (await heads.GetStreamsChangeStatus(LocalState(mapper), new CorrelationToken("sync-1"), CancellationToken.None))["chores"];
+        var heads = new RemoteEventStreamsHeads(clients, user);
+        var fromScratch = (await heads.GetStreamsChangeStatus(LocalState(mapper), token, CancellationToken.None))["chores"];
         var change = Assert.Single(fromScratch.ChangedStreamsHeads!);
         Assert.Equal(("1001", 0, 3), (change.StreamHead.StreamKey.Value, change.LocalVersion, change.RemoteVersion));
-        var current = LocalState(mapper, new StreamHead(new Id<Chore>("1001"), typeof(Chore), 3));
-        Assert.True((await heads.GetStreamsChangeStatus(current, new CorrelationToken("sync-2"), CancellationToken.None))["chores"].IsUpToDate);
+        var current = LocalState(mapper, new StreamHead(streamId, typeof(Chore), 3));
+        Assert.True((await heads.GetStreamsChangeStatus(current, token, CancellationToken.None))["chores"].IsUpToDate);
 
-        var events = JArray.Parse(await (await Send(HttpMethod.Post, "events-list?transaction=0&activityId=", user,
-            "[{\"streamId\":\"1001\",\"fromVersion\":2,\"toVersion\":3}]")).Content.ReadAsStringAsync());
-        Assert.Equal("chores", (string)events[0]["streamName"]!);
-        Assert.Equal(["two", "three"], events[0]["events"]!.Select(e => (string)e["data"]!["Title"]!));
-        var otherUser = await SignIn("bob@example.test");
-        Assert.Equal("[]", await (await Send(HttpMethod.Post, "events-list?transaction=0&activityId=", otherUser,
-            "[{\"streamId\":\"1001\",\"fromVersion\":1,\"toVersion\":3}]")).Content.ReadAsStringAsync());
+        RemoteEventsListService EventsList(UserProfile profile) => new(clients, new NoRemoteEventsStreamTransaction(),
+            EventStreamMappersRegistry.Create([mapper]), new ServerObserver(_http.BaseAddress!), profile, NullLoggerFactory.Instance, registry,
+            new DefaultRemoteEventStreamServerUnavailableHandler());
+        RequestedStreamEventsVersionRange[] range = [new() { StreamId = streamId, FromVersion = 2, ToVersion = 3 }];
+        var fetched = await EventsList(user).GetEventsRanges(range, token, CancellationToken.None);
+        Assert.Equal(["two", "three"], Assert.Single(fetched).Value.Cast<ChoreTitled>().Select(e => e.Title));
+        Assert.Empty(await EventsList(await SignIn("bob@example.test")).GetEventsRanges(range, token, CancellationToken.None));
     }
 
     [Fact]
