@@ -8,7 +8,7 @@ public class UnspecifiedVersionMatchesAllConvention : IControllerConvention
 {
     private readonly Version[] _implementedApiVersions;
 
-    public UnspecifiedVersionMatchesAllConvention(Version[] implementedApiVersions)
+    public UnspecifiedVersionMatchesAllConvention(params Version[] implementedApiVersions)
     {
         _implementedApiVersions = implementedApiVersions;
     }

@@ -1,5 +1,6 @@
 using TaskManager.Client.Api.Attachments;
 using TaskManager.Common;
+using static TaskManager.Common.EntityIdentifiers;
 using TaskManager.Domain.Issues;
 
 namespace TaskManager.Local.Api.Attachments;

@@ -2,6 +2,7 @@ using Autofac;
 using TaskManager.Infrastructure.SqlJobs;
 using TaskManager.Infrastructure.SqlJobs.Messaging;
 using TaskManager.Local.Api.Infrastructure.SqlJobs;
+using SqlJobsHostedService = TaskManager.Local.Api.Infrastructure.SqlJobs.SqlJobsHostedService;
 
 namespace TaskManager.Local.Api.Infrastructure.DI {
 

@@ -4,6 +4,7 @@ using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.Domain.Users;
 using TaskManager.Infrastructure.Http;
+using JsonContent = TaskManager.Infrastructure.Http.JsonContent;
 using TaskManager.Infrastructure.Net.Http;
 using TaskManager.Local.Api.Maintenance;
 

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using TaskManager.Common;
 using TaskManager.Domain.Users;
 using TaskManager.Infrastructure.Http;
+using JsonContent = TaskManager.Infrastructure.Http.JsonContent;
 
 namespace TaskManager.Local.Api.Maintenance.Database;
 

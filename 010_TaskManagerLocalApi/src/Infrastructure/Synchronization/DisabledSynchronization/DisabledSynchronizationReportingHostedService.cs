@@ -21,7 +21,7 @@ public class DisabledSynchronizationReportingHostedService : CurrentUserScopedJo
         loggerFactory.CreateLogger("DisabledSynchronizationReporting.Service"),
         userProfiles,
         scope,
-        repeatsEvery: TimeSpan.FromMinutes(2))
+        waitTimeout: TimeSpan.FromMinutes(2))
     {
     }
 
@@ -48,9 +48,9 @@ public class DisabledSynchronizationReportingHostedService : CurrentUserScopedJo
                     ApplicationDescriptor.Instance.Version,
                     ApplicationDescriptor.Instance.ApplicationName,
                     userProfile,
-                    notification).Wait(CancellationToken.None);
+                    notification).Wait(System.Threading.CancellationToken.None);
 
-                ((IDequeueDisabledSynchronizationNotification)notificationQueue).Dequeue(notification.UserId, notification.IncidentId).Wait(CancellationToken.None);
+                ((IDequeueDisabledSynchronizationNotification)notificationQueue).Dequeue(notification.UserId, notification.IncidentId).Wait(System.Threading.CancellationToken.None);
             }
             catch (Exception exc)
             {
