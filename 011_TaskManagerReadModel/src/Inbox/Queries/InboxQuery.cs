@@ -5,47 +5,65 @@ using TaskManager.ReadModel.Inbox.Mappers;
 using TaskManager.ReadModel.Inbox.Queryable.Data;
 using TaskManager.ReadModel.IssueComments.Queryable;
 using TaskManager.ReadModel.IssueComments.Views;
-using TaskManager.ReadModel.IssueWatchers.Queryable;
 using TaskManager.ReadModel.Issues;
+using TaskManager.ReadModel.Issues.Queryable.Data;
 using TaskManager.ReadModel.Issues.Views;
+using TaskManager.ReadModel.IssueWatchers.Queryable;
+using TaskManager.ReadModel.WorkgroupContexts.Calculators;
 
 namespace TaskManager.ReadModel.Inbox.Queries;
 
 /// <summary>
-/// The user's inbox items, each with the data of its issue; items whose issue has no details view
-/// are left out.
+/// The inbox of the user whose read model is queried: one item per inbox item id, carrying its
+/// newest notification and the issue's data as seen by the given user, newest first.
 /// </summary>
-public class InboxQuery(string userId) : IAsyncQuery<IReadOnlyCollection<InboxItem>>
+public class InboxQuery : IAsyncQuery<IReadOnlyCollection<InboxItem>>
 {
-    public async Task<IReadOnlyCollection<InboxItem>> ExecuteAsync(
-        IMaterializedViewsReadContext readContext,
+    private readonly string _userId;
+
+    public InboxQuery(string userId)
+    {
+        _userId = userId;
+    }
+
+    public async Task<IReadOnlyCollection<InboxItem>> ExecuteAsync(IMaterializedViewsReadContext readContext,
         ICreateAttachmentThumbnailUrl attachmentThumbnailsUrlGenerator)
     {
-        var inboxItems = await readContext.View<InboxItemVNextView>().ToListAsync();
+        // Notifications that open no inbox item carry an empty item id.
+        var notifications = await readContext.View<InboxItemVNextView>()
+            .Where(x => x.IssueId != null && x.InboxItemId != null && x.InboxItemId != "")
+            .ToListAsync();
 
-        var issueIds = inboxItems.Select(x => x.IssueId).Distinct().ToArray();
-        var selectedIssues = readContext.View<IssueDetailsView>().Where(x => issueIds.Contains(x.Id));
-        var query = Issues.Queryable.Queryable.IssuesWithDefaultListsAssignationsIfEmpty(
-            selectedIssues, readContext.View<IssueListsAssignationsView>());
+        var items = notifications
+            .GroupBy(x => x.InboxItemId)
+            .Select(x => x.OrderByDescending(y => y.CreatedAt).First())
+            .ToList();
 
-        var issuesData = (await Issues.Queryable.Queryable.IssuesRelatedData(readContext, query).ToListAsync())
-            .GroupBy(x => x.Issue.Id)
-            .ToDictionary(x => x.Key, x => x.ToList());
+        var issuesIds = items.Select(x => x.IssueId).Distinct().ToArray();
+        var issueListAssignationQuery = readContext.View<IssueDetailsView>()
+            .Where(x => issuesIds.Contains(x.Id))
+            .Select(x => new IssueListAssignation
+            {
+                IssueId = x.Id,
+                ListName = WorkgroupContextCalculator.NullContextName
+            });
 
-        var commentReactionsByIssues = await IssueComments.Queryable.Queryable.IssuesCommentsReactions(
-                query, readContext.View<CommentReactionsView>())
-            .ToLookupByIssueIdAsync();
-        var commentMentionsByIssues = await IssueComments.Queryable.Queryable.IssuesCommentsMentions(
-                query, readContext.View<CommentMentionsView>())
-            .ToLookupByIssueIdAsync();
-        var watchersByIssues = await IssueWatchers.Queryable.Queryable.IssuesWatchers(
-                query, readContext.View<IssueWatchersView>())
-            .ToLookupByIssueIdAsync();
+        var commentReactionsByIssues = await IssueComments.Queryable.Queryable
+            .IssuesCommentsReactions(issueListAssignationQuery, readContext.View<CommentReactionsView>()).ToLookupByIssueIdAsync();
+        var commentMentionsByIssues = await IssueComments.Queryable.Queryable
+            .IssuesCommentsMentions(issueListAssignationQuery, readContext.View<CommentMentionsView>()).ToLookupByIssueIdAsync();
+        var watchersByIssues = await IssueWatchers.Queryable.Queryable
+            .IssuesWatchers(issueListAssignationQuery, readContext.View<IssueWatchersView>()).ToLookupByIssueIdAsync();
 
-        return inboxItems
-            .Where(x => x.IssueId != null && issuesData.ContainsKey(x.IssueId))
+        var issuesRelatedData = (await Issues.Queryable.Queryable.IssuesRelatedData(readContext, issueListAssignationQuery).ToListAsync())
+            .ToDictionary(x => x.Issue!.Id);
+
+        // An item whose issue has no details row is left out, since the mapper needs the issue.
+        return items
+            .Where(x => issuesRelatedData.ContainsKey(x.IssueId))
+            .OrderByDescending(x => x.CreatedAt)
             .Select(x => InboxItemMapper.BuildIssueData(
-                userId,
+                _userId,
                 attachmentThumbnailsUrlGenerator,
                 new InboxItemWithIssueData
                 {
@@ -53,8 +71,8 @@ public class InboxQuery(string userId) : IAsyncQuery<IReadOnlyCollection<InboxIt
                     Category = x.Category,
                     Subcategory = x.Subcategory,
                     CreatedAt = x.CreatedAt,
-                    Data = x.Data,
-                    IssuesRelatedData = issuesData[x.IssueId],
+                    Data = x.Data ?? new Dictionary<string, object>(),
+                    IssuesRelatedData = [issuesRelatedData[x.IssueId]]
                 },
                 commentReactionsByIssues[x.IssueId],
                 commentMentionsByIssues[x.IssueId],
