@@ -27,6 +27,17 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
         };
     }
 
+    private IReadOnlyCollection<IEvent> Upcast(IssuesOrderListCreatedV1 issuesOrderListCreated)
+    {
+        // V1 had no list id either, so the same owner-and-name id is used as for its order events.
+        var listId = BuildBackwardCompatibleListId(issuesOrderListCreated.UserId, issuesOrderListCreated.Name);
+
+        return new IEvent[]
+        {
+            new IssuesOrderListCreatedV2(listId, issuesOrderListCreated.UserId, issuesOrderListCreated.Name, issuesOrderListCreated)
+        };
+    }
+
     private IReadOnlyCollection<IEvent> Upcast(IssueOrderChangedV1 issueOrderChanged)
     {
         // V1 and V2 events have no list id, so one is derived from the owner and the list name.
@@ -45,7 +56,7 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
                 userId: issueOrderChanged.UserId,
                 name: issueOrderChanged.Name,
                 issuesOrder: issuesOrder,
-                sourceEvent: issueOrderChanged
+                originalEvent: issueOrderChanged
             )
         };
     }
@@ -64,7 +75,7 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
                 userId: issueOrderChanged.UserId,
                 name: issueOrderChanged.Name,
                 issuesOrder: issuesOrder,
-                sourceEvent: issueOrderChanged
+                originalEvent: issueOrderChanged
             )
         };
     }
@@ -80,7 +91,7 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
                 userId: issueOrderChanged.UserId,
                 name: issueOrderChanged.Name,
                 issuesOrder: issuesOrder,
-                sourceEvent: issueOrderChanged
+                originalEvent: issueOrderChanged
             )
         };
     }
