@@ -42,7 +42,7 @@ public class IssueHelpRequestsController : UserSpecificController
                     UserId = model.Helper.UserId,
                     AvatarVariant = model.Helper.AvatarVariant,
                     AvatarPath = model.Helper.AvatarPath,
-                    OriginalDisplayName = model.Helper.DisplayName,
+                    OriginalDisplayName = model.Helper.OriginalDisplayName,
                     Email = model.Helper.Email,
                     DisplayName = model.Helper.DisplayName
                 }
@@ -68,7 +68,7 @@ public class IssueHelpRequestsController : UserSpecificController
                     UserId = model.Helper.UserId,
                     AvatarVariant = model.Helper.AvatarVariant,
                     AvatarPath = model.Helper.AvatarPath,
-                    OriginalDisplayName = model.Helper.DisplayName,
+                    OriginalDisplayName = model.Helper.OriginalDisplayName,
                     Email = model.Helper.Email,
                     DisplayName = model.Helper.DisplayName,
                     IsVirtual = model.Helper.IsVirtualUser

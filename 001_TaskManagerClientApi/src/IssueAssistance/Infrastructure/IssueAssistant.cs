@@ -46,7 +46,7 @@ public partial class IssueAssistant : IAssistWithIssue
         Domain_IssueAssistance.IGenerateIssueAssistantConversationId assistantConversationIds, IReadModel readModel, Domain_Projects.IGenerateProjectId projectsIds,
         Autofac.ILifetimeScope scope, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
     {
-        if (_issueId == Id<Domain_Issues.Issue>.Unknown)
+        if (issueId == Id<Domain_Issues.Issue>.Unknown)
         {
             throw new ArgumentException("IssueId cannot be null", nameof(issueId));
         }
