@@ -350,12 +350,11 @@ public class AuthClient : IAuthClient
             if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
             {
                 var responseMessage = await response.Content.ReadAsStringAsync();
-                // Both passwordTooWeak and invalidPassword map to InvalidPassword; matching is a
-                // plain substring test on the raw body, so order only matters if a body contains
-                // several codes.
+                // Matching is a plain substring test on the raw body, so order only matters if a
+                // body contains several codes.
                 if (responseMessage.Contains("passwordTooWeak"))
                 {
-                    return AccountRegistrationResult.Fail(RegistrationError.InvalidPassword);
+                    return AccountRegistrationResult.Fail(RegistrationError.TooWeakPassword);
                 }
                 if (responseMessage.Contains("emailTaken"))
                 {
