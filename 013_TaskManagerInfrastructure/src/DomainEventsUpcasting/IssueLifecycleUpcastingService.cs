@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TaskManager.Common.Types;
+using DateOnly = TaskManager.Common.Types.DateOnly;
 using TaskManager.Domain.IssueLifecycles;
 using TaskManager.Domain.IssueLifecycles.Events;
 using TaskManager.Domain.IssueLifecycles.IssueLifecycleCreated;
@@ -60,7 +61,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: issueLifecycleStageChanged.Stage,
                 changedAt: issueLifecycleStageChanged.ChangedAt,
                 issueDueDate: DateOnly.ExtractFromDatetime(issueLifecycleStageChanged.IssueDueDate),
-                expireAt: issueLifecycleStageChanged.ChangedAt.AddDays(1),
+                nextStageTransitionDate: issueLifecycleStageChanged.ChangedAt.AddDays(1),
                 sourceEvent: (IDomainEvent)issueLifecycleStageChanged
             )
         };
@@ -77,7 +78,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: sourceEvent.Stage,
                 changedAt: sourceEvent.ChangedAt,
                 issueDueDate: DateOnly.ExtractFromDatetime(sourceEvent.IssueDueDate),
-                expireAt: sourceEvent.ChangedAt.AddDays(1),
+                nextStageTransitionDate: sourceEvent.ChangedAt.AddDays(1),
                 sourceEvent: sourceEvent
             )
         };
@@ -94,14 +95,14 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: sourceEvent.Stage,
                 changedAt: sourceEvent.ChangedAt,
                 issueDueDate: DateOnly.ExtractFromDatetime(sourceEvent.IssueDueDate),
-                expireAt: sourceEvent.ChangedAt.AddDays(1),
+                nextStageTransitionDate: sourceEvent.ChangedAt.AddDays(1),
                 sourceEvent: sourceEvent
             )
         };
     }
 
     /// <summary>
-    /// V1 creation events had no management mode, so they get ManagementMode.Default.
+    /// V1 creation events had no management mode, so they get ManagementMode.Advanced, the default.
     /// </summary>
     private IReadOnlyCollection<IEvent> Upcast(IssueLifecycleCreatedV1 lifecycleCreated)
     {
@@ -112,9 +113,9 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: lifecycleCreated.IssueId,
                 ownerId: lifecycleCreated.OwnerId,
                 stage: lifecycleCreated.Stage,
-                mode: ManagementMode.Default,
+                mode: ManagementMode.Advanced,
                 @lock: null,
-                sourceEvent: lifecycleCreated
+                @event: lifecycleCreated
             )
         };
     }
@@ -130,7 +131,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: lifecycleCreated.Stage,
                 mode: lifecycleCreated.Mode,
                 @lock: null,
-                sourceEvent: lifecycleCreated
+                @event: lifecycleCreated
             )
         };
     }
@@ -147,7 +148,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: stageRefreshedV1.IssueId,
                 editorId: stageRefreshedV1.EditorId,
                 refreshedAt: stageRefreshedV1.RefreshedAt,
-                expireAt: stageRefreshedV1.RefreshedAt.AddDays(1),
+                nextStageTransitionDate: stageRefreshedV1.RefreshedAt.AddDays(1),
                 sourceEvent: stageRefreshedV1
             )
         };
@@ -165,7 +166,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToAnytimeStageV1.IssueId,
                 editorId: movedToAnytimeStageV1.EditorId,
                 movedAt: movedToAnytimeStageV1.MovedAt,
-                expireAt: movedToAnytimeStageV1.MovedAt.AddDays(1),
+                nextStageTransitionDate: movedToAnytimeStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToAnytimeStageV1
             )
         };
@@ -180,7 +181,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToSoonStageV1.IssueId,
                 editorId: movedToSoonStageV1.EditorId,
                 movedAt: movedToSoonStageV1.MovedAt,
-                expireAt: movedToSoonStageV1.MovedAt.AddDays(1),
+                nextStageTransitionDate: movedToSoonStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToSoonStageV1
             )
         };
@@ -195,7 +196,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToTodayStageV1.IssueId,
                 editorId: movedToTodayStageV1.EditorId,
                 movedAt: movedToTodayStageV1.MovedAt,
-                expireAt: movedToTodayStageV1.MovedAt.AddDays(1),
+                nextStageTransitionDate: movedToTodayStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToTodayStageV1
             )
         };
@@ -210,7 +211,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToTomorrowStageV1.IssueId,
                 editorId: movedToTomorrowStageV1.EditorId,
                 movedAt: movedToTomorrowStageV1.MovedAt,
-                expireAt: movedToTomorrowStageV1.MovedAt.AddDays(1),
+                nextStageTransitionDate: movedToTomorrowStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToTomorrowStageV1
             )
         };
@@ -231,11 +232,11 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 ownerId: issueLifecycleArchivedV1.OwnerId,
                 stage: issueLifecycleArchivedV1.Stage,
                 mode: issueLifecycleArchivedV1.Mode,
-                @lock: issueLifecycleArchivedV1.Lock,
+                projectIssueLock: issueLifecycleArchivedV1.Lock,
                 movedToCurrentStageDate: issueLifecycleArchivedV1.MovedToCurrentStageDate,
                 lastIssueDueDate: issueLifecycleArchivedV1.LastIssueDueDate,
                 alreadyDisposedLocks: issueLifecycleArchivedV1.AlreadyDisposedLocks,
-                expireAt: issueLifecycleArchivedV1.MovedToCurrentStageDate,
+                nextStageTransitionDate: issueLifecycleArchivedV1.MovedToCurrentStageDate,
                 sourceEvent: issueLifecycleArchivedV1
             )
         };
