@@ -21,6 +21,7 @@ using TaskManager.Domain.Issues.Events.IssueCycleRemoved;
 using TaskManager.Domain.Issues.Events.IssueCycleSet;
 using TaskManager.Domain.Issues.Events.IssueDelegationReverted;
 using TaskManager.Domain.Issues.Events.IssueMarkedAsActive;
+using IssueMarkedAsActive = TaskManager.Domain.Issues.Events.IssueMarkedAsActive;
 using TaskManager.Domain.Issues.Events.IssueMarkedAsMaybe;
 using TaskManager.Domain.Issues.Events.IssueMovedToReview;
 using TaskManager.Domain.Issues.Events.IssueRepeated;
@@ -32,6 +33,7 @@ using TaskManager.Domain.Issues.Events.PendingAssigneeDetached;
 using TaskManager.Domain.Issues.Events.RequesterInvitationReverted;
 using TaskManager.Domain.Issues.Events.RequesterInvited;
 using TaskManager.Domain.Issues.Events.RequesterSet;
+using RequesterSet = TaskManager.Domain.Issues.Events.RequesterSet;
 using TaskManager.EventSourcing;
 using TaskManager.EventSourcing.Events;
 using TaskManager.Domain.Users;
@@ -127,7 +129,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
                                   attachmentAdded.AttachmentId,
                                   attachmentAdded.Name,
                                   extension,
-                                  expireAtSeconds: null,
+                                  null,
                                   attachmentAdded.ThumbnailAvailable,
                                   true,
                                   attachmentAdded),
@@ -386,7 +388,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
                 commentAddedV1.IssueId,
                 commentAddedV1.CommentId,
                 textContent,
-                Mentions: null,
+                null,
                 attachments,
                 commentAddedV1.DateCreated,
                 commentAddedV1),
@@ -407,7 +409,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
                 commentCreatedV1.IssueId,
                 commentCreatedV1.CommentId,
                 textContent,
-                Mentions: null,
+                null,
                 attachments,
                 commentCreatedV1.DateCreated,
                 commentCreatedV1),
@@ -427,7 +429,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
                 commentCreatedV2.IssueId,
                 commentCreatedV2.CommentId,
                 textContent,
-                Mentions: null,
+                null,
                 attachments,
                 commentCreatedV2.DateCreated,
                 commentCreatedV2),
@@ -449,7 +451,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
                 commentCreatedV3.IssueId,
                 commentCreatedV3.CommentId,
                 commentCreatedV3.Contents,
-                Mentions: null,
+                null,
                 attachments,
                 commentCreatedV3.DateCreated,
                 commentCreatedV3),
@@ -467,7 +469,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
                 Id<User>.Unknown,
                 commentCreated.IssueId,
                 commentCreated.CommentId, commentCreated.Contents,
-                Mentions: null,
+                null,
                 attachments,
                 commentCreated.DateCreated,
                 commentCreated),
@@ -631,7 +633,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
             new IssueCycleRemovedV3(issueCycleRemovedV1.CollaboratorUserId,
                 issueCycleRemovedV1.IssueId,
                 issueCycleRemovedV1.CycleId,
-                IssueState.Draft, IssueState.Draft, issueCycleRemovedV1),
+                IssueState.Open, IssueState.Open, issueCycleRemovedV1),
         };
     }
     private IReadOnlyCollection<IEvent> Upcast(IssueCycleRemovedV2 issueCycleRemovedV2)
@@ -641,7 +643,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
             new IssueCycleRemovedV3(issueCycleRemovedV2.CollaboratorUserId,
                 issueCycleRemovedV2.IssueId,
                 issueCycleRemovedV2.CycleId,
-                IssueState.Draft, IssueState.Draft, issueCycleRemovedV2),
+                IssueState.Open, IssueState.Open, issueCycleRemovedV2),
         };
     }
 
@@ -713,7 +715,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
         {
             new IssueResolvedV4(issueResolvedV1.IssueId,
                                  issueResolvedV1.CollaboratorId,
-                                 IssueState.Completed,
+                                 IssueState.Resolved,
                                  false,
                                  ((DomainEvent)issueResolvedV1).OccuredAt,
                                  issueResolvedV1),
@@ -755,13 +757,28 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
     /// <summary>
     /// V1 never recorded a chosen requester, so it is null.
     /// </summary>
+    /// <summary>
+    /// V1 did not record the assignee; the inviting collaborator is taken as the assignee.
+    /// </summary>
+    private IReadOnlyCollection<IEvent> Upcast(RequesterInvitedV1 requesterInvited)
+    {
+        return new List<IEvent>
+        {
+            new RequesterInvitedV2(requesterInvited.IssueId,
+                requesterInvited.CollaboratorId,
+                requesterInvited.NewRequesterId,
+                requesterInvited.CollaboratorId,
+                requesterInvited),
+        };
+    }
+
     private IReadOnlyCollection<IEvent> Upcast(RequesterInvitationRevertedV1 requesterInvitationReverted)
     {
         return new List<IEvent>
         {
             new RequesterInvitationRevertedV2(requesterInvitationReverted.IssueId,
                 requesterInvitationReverted.CollaboratorId,
-                ChosenRequesterId: null,
+                null,
                 requesterInvitationReverted),
         };
     }
@@ -789,7 +806,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
     {
         return new List<IEvent>
         {
-            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Draft, assigneeInvitationAttached),
+            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Open, assigneeInvitationAttached),
             new PendingAssigneeAttachedV1(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.AssigneeId, assigneeInvitationAttached, eventIdGenerator.GetNextId(assigneeInvitationAttached)),
         };
     }
@@ -802,7 +819,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
     {
         return new List<IEvent>
         {
-            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Draft, assigneeInvitationAttached),
+            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Open, assigneeInvitationAttached),
         };
     }
     /// <summary>
