@@ -117,7 +117,7 @@ public class IssueStorageAndViewsTests : IDisposable
         _stream = new EventsStream<Issue>(_storage, EventsSerializer.Instance, EventsSerializer.Instance, mapper, null,
             NullLoggerFactory.Instance, _storage, _storage, eventsIds, eventsTypes, NoopStoredEventsTracker.Instance);
         _issues = new IssuesRepository(_stream, eventsIds, new EventsCorrelationIdApplicator(), mapper,
-            new NoopEventsUpcastingService<Issue>(), NullLoggerFactory.Instance);
+            new IssueUpcastingService(), NullLoggerFactory.Instance);
     }
 
     public void Dispose() => _keepAlive.Dispose();
