@@ -7,7 +7,7 @@ namespace TaskManager.Infrastructure.Synchronization
     {
         public WaitHandle[] SynchronizationSignals { get; }
 
-        public SynchronizationTriggers(WaitHandle[] waitHandles)
+        public SynchronizationTriggers(params WaitHandle[] waitHandles)
         {
             SynchronizationSignals = waitHandles ?? new WaitHandle[] {};
         }

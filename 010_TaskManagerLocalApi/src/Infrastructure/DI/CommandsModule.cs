@@ -4,6 +4,7 @@ using TaskManager.Infrastructure;
 using TaskManager.Infrastructure.Commands;
 using TaskManager.Infrastructure.DomainEventsObservers.Policies;
 using TaskManager.Infrastructure.EventsStore;
+using TaskManager.Infrastructure.Synchronization;
 using TaskManager.Local.Api.Infrastructure.Commands;
 
 
