@@ -1,11 +1,14 @@
 using System;
 using System.Linq;
+using TaskManager.Application.Collaborators;
 using TaskManager.Application.Issues;
+using TaskManager.Application.WorkgroupContexts;
 using TaskManager.Application.Workgroups;
 using TaskManager.Common;
 using TaskManager.Common.Exceptions;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Users;
+using TaskManager.Domain.WorkgroupContexts;
 using TaskManager.Domain.Workgroups;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -90,5 +93,69 @@ public class IssueAndWorkgroupCommandsTests
         Assert.Equal(IssueState.Resolved, issue.State);
         Assert.Equal(new Id<Workgroup>("w1"), issue.WorkgroupId);
         Assert.Null(issue.WorkgroupSectionId);
+    }
+
+    [Fact]
+    public void Deleting_a_workgroup_detaches_its_issues_from_the_workgroup_and_its_tags()
+    {
+        CreateWorkgroup("w1", "Home");
+        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
+        var tagId = new Id<WorkgroupContext>("t1");
+        _app.Resolve<IWorkgroupContextsRepository>().Save(new WorkgroupContext(tagId, new Id<Workgroup>("w1"), ApplicationHarness.OwnerId, "Shop", ""), null!);
+        _app.Send(new AttachWorkgroupContext { ContextId = tagId, IssueId = new Id<Issue>("i1"), EditorId = ApplicationHarness.OwnerId });
+
+        _app.Send(new DeleteWorkgroup { Id = new Id<Workgroup>("w1"), EditorUserId = ApplicationHarness.OwnerId });
+
+        Assert.Null(GetIssue("i1").WorkgroupId);
+        // A tag that no longer holds the issue has nothing to detach when it is deleted.
+        var tag = _app.Resolve<IWorkgroupContextsRepository>().GetById(tagId);
+        tag.Delete(ApplicationHarness.OwnerId);
+        Assert.Empty(tag.MutatingEvents.OfType<TaskManager.Domain.WorkgroupContexts.Events.IssueDetachedFromWorkgroupContextV1>());
+    }
+
+    [Fact]
+    public void A_new_assignee_keeps_their_original_name_and_a_reassigned_invitation_stays_pending_for_a_real_user()
+    {
+        _app.Send(new CreateIssueV2
+        {
+            Id = new Id<Issue>("i1"), CreatorId = ApplicationHarness.OwnerId, Title = "Buy milk",
+            AssigneeId = new Id<User>("ann"), AssigneeDisplayName = "Ann", AssigneeOriginalDisplayName = "Ann Smith"
+        });
+        Assert.Equal("Ann Smith", _app.Resolve<ICollaboratorsRepository>().GetByUserId(new Id<User>("ann")).OriginalDisplayName);
+
+        _app.Send(new ReassignIssues
+        {
+            FromUser = new Id<User>("ann"), ToUserId = new Id<User>("bob"), ToUserDisplayName = "Bob", IssuesIds = [new Id<Issue>("i1")]
+        });
+
+        var issue = GetIssue("i1");
+        Assert.Equal(ApplicationHarness.OwnerId, issue.AssigneeId);
+        var invitation = _app.Resolve<IIssueAssigneeInvitationRepository>().GetById(issue.PendingAssigneeInvitationId!.Value);
+        Assert.Equal(new Id<User>("bob"), invitation.DesignatedAcceptorUserId);
+        Assert.True(invitation.IsPending);
+    }
+
+    [Fact]
+    public void Delegating_an_issue_to_another_workgroup_takes_it_out_of_the_old_sections_order()
+    {
+        CreateWorkgroup("w1", "Home");
+        CreateWorkgroup("w2", "Work");
+        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
+        var active = PredefinedSections.Defaults.ActiveSectionId;
+        _app.Send(new SetSectionIssuesOrder
+        {
+            WorkgroupId = new Id<Workgroup>("w1"), SectionId = active, EditorUserId = ApplicationHarness.OwnerId,
+            OrderedIssues = [new Id<Issue>("i1")], SetAt = ApplicationTime.UtcNow
+        });
+
+        _app.Send(new DelegateIssue
+        {
+            IssueId = new Id<Issue>("i1"), EditorId = ApplicationHarness.OwnerId, IssueAssigneeInvitationId = new("inv1"),
+            WorkgroupId = new Id<Workgroup>("w2"), WorkgroupSectionId = active
+        });
+
+        Assert.Equal(new Id<Workgroup>("w2"), GetIssue("i1").WorkgroupId);
+        var listId = _app.Resolve<IWorkgroupsRepository>().GetById(new Id<Workgroup>("w1")).GetSectionOrderListId(active);
+        Assert.Empty(_app.Resolve<IIssuesListRepository>().GetById(listId).IssuesOrder);
     }
 }
