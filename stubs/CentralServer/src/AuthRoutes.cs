@@ -39,7 +39,9 @@ public static class AuthRoutes
             user.KnownLanguage ??= Value("known_language") ?? Value("knownLanguage");
             if (Value("password") != null)
                 user.HasPassword = true;
-            return Results.Json(users.AuthData(user, created: false));
+            var created = user.SignedIn;
+            user.SignedIn = true;
+            return Results.Json(users.AuthData(user, created));
         });
 
         app.MapPost("/accounts", async (HttpRequest request, UsersCatalog users) =>
@@ -69,6 +71,6 @@ public static class AuthRoutes
         user.Registered = true;
         user.HasPassword = withPassword;
         user.KnownLanguage = body?.Text("KnownLanguage");
-        return Results.Json(users.AuthData(user, created: true));
+        return Results.Json(users.AuthData(user, created: false));
     }
 }

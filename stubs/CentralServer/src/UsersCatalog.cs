@@ -16,6 +16,8 @@ public class UserAccount
     public string? KnownLanguage { get; set; }
     public bool Registered { get; set; }
     public bool HasPassword { get; set; }
+    /// <summary>The user's own records were made at an earlier sign-in: the auth api's user_created.</summary>
+    public bool SignedIn { get; set; }
 }
 
 public class UsersCatalog
