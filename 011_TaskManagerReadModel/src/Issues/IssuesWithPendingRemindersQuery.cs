@@ -21,7 +21,7 @@ public class IssuesWithPendingRemindersQuery : IQuery<IReadOnlyCollection<IssueW
         // can use it without embedding a clock value.
         var queryParameters = new
         {
-            CurrentTime = currentTimeProvider.GetCurrentTime()
+            now = currentTimeProvider.GetCurrentTime()
         };
 
         var result = dbConnection.Query<IssueWithPendingReminders>(queryText, queryParameters);

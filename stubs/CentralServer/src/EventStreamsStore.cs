@@ -1,6 +1,6 @@
 // Stand-in for the central server: each user's event streams, kept in memory and appended to a
-// file per user (read back on first use after a restart). Pushed events get the versions after
-// the stream's head; fetches return them by version range, and the heads are grouped in
+// file per user (read back on first use after a restart). Pushed events keep the versions their
+// event ids carry; fetches return them by version range, and the heads are grouped in
 // partitions stamped the way the local API stamps its own.
 using System.Security.Cryptography;
 using System.Text;
@@ -54,7 +54,13 @@ public class EventStreamsStore(FilesStore files)
         stream.TypeDiscriminator = pushed.TypeDiscriminator;
         var version = pushed.UnmutatedVersion;
         foreach (var e in pushed.Events)
-            stream.Events.Add(new StoredEvent(++version, e.Type, e.Data));
+        {
+            // An event id is its version times 2^32 plus its place within that version, so the
+            // events of one version share it.
+            using var data = JsonDocument.Parse(e.Data);
+            version = data.RootElement.TryGetProperty("EventId", out var id) && id.GetInt64() > 0 ? (int)(id.GetInt64() >> 32) : version + 1;
+            stream.Events.Add(new StoredEvent(version, e.Type, e.Data));
+        }
         stream.Version = Math.Max(version, pushed.MutatedVersion);
     }
 

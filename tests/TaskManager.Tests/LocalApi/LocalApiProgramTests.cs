@@ -1,6 +1,9 @@
 using System.Diagnostics;
 using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TaskManager.Tests.LocalApi;
@@ -114,5 +117,48 @@ public class LocalApiProgramTests : IDisposable
 
         Assert.Equal(0, program.ExitCode);
         Assert.True(File.Exists(Path.Combine(_appData, "local", "profiles.db")));
+    }
+
+    [Fact]
+    public async Task SignIn_ThenCreatedIssueIsReadBackAndListed()
+    {
+        await using var central = global::CentralServer.CentralServerApp.Create(["--urls", "http://127.0.0.1:0", "--storage_path", Path.Combine(_appData, "central")]);
+        await central.StartAsync();
+        var remote = central.Urls.Single();
+        var api = $"http://127.0.0.1:{FreePort()}";
+        var program = Start("--urls", api,
+            $"--auth_api:base_address={remote}", $"--files_storage:base_address={remote}",
+            $"--events_stream:remote:base_address={remote}", $"--statistics:remote:base_address={remote}",
+            $"--users_removal:base_address={remote}", $"--maintenance_requests:remote:base_address={remote}");
+        using (await GetWhenListening(program, $"{api}/health/check"))
+        {
+        }
+
+        using var http = new HttpClient();
+        using var login = await http.PostAsJsonAsync($"{api}/accounts/login", new { userName = "alice@example.com", password = "pw", timeZone = "UTC" });
+        Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(await login.Content.ReadAsStringAsync())["access_token"]!);
+
+        using var created = await http.PostAsJsonAsync($"{api}/issues?api-version=14.0", new { title = "Buy milk" });
+        Assert.Equal(HttpStatusCode.Accepted, created.StatusCode);
+        var id = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+
+        // The create command is accepted and then executed, so the issue shows up shortly after.
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        HttpResponseMessage read;
+        while ((read = await http.GetAsync($"{api}/issues/{id}?api-version=14.0")).StatusCode == HttpStatusCode.NotFound && DateTime.UtcNow < deadline)
+        {
+            read.Dispose();
+            await Task.Delay(100);
+        }
+
+        using (read)
+        {
+            Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+            Assert.Equal("Buy milk", (string)JObject.Parse(await read.Content.ReadAsStringAsync())["data"]!["title"]!);
+        }
+
+        var lists = JObject.Parse(await http.GetStringAsync($"{api}/issues/active?api-version=14.0"));
+        Assert.Contains(lists["MyIssues"]!, listed => (string)listed["data"]!["id"]! == id);
     }
 }

@@ -107,7 +107,7 @@ public class StateChangesModule : Module
                 WHERE ChangeId = @changeId
                   AND UserId = @userId
                 """,
-                new { UserId = userId, changeId = changeId.Value, finishedAt = DateTime.UtcNow }
+                new { userId = userId.Value, changeId = changeId.Value, finishedAt = DateTime.UtcNow }
             );
         }
 
