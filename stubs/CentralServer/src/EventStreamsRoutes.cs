@@ -59,9 +59,13 @@ public static class EventStreamsRoutes
             context.Response.ContentType = "application/json";
             await using var writer = new Utf8JsonWriter(context.Response.Body);
             writer.WriteStartArray();
-            foreach (var range in body.Items())
+            // A first sync sends no ranges at all and gets every stream of the user whole.
+            var ranges = body == null
+                ? store.StreamIds(user.UserId).Select(id => (Id: id, From: 1, To: int.MaxValue))
+                : body.Items().Select(range => (Id: range.Text("streamId")!, From: range.Number("fromVersion"), To: range.Number("toVersion")));
+            foreach (var range in ranges)
             {
-                if (store.Range(user.UserId, range.Text("streamId")!, range.Number("fromVersion"), range.Number("toVersion")) is not { } found)
+                if (store.Range(user.UserId, range.Id, range.From, range.To) is not { } found)
                     continue;
                 var (stream, events) = found;
                 writer.WriteStartObject();

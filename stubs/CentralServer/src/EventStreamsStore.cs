@@ -73,11 +73,17 @@ public class EventStreamsStore(FilesStore files)
         lock (_streamsByUser)
         {
             var streams = StreamsOf(userId);
-            var conflicts = batch
-                .Select(s => (Pushed: s, Head: streams.GetValueOrDefault(s.Id)?.Version ?? 0))
-                .Where(x => x.Head != x.Pushed.UnmutatedVersion)
-                .Select(x => new VersionConflict(x.Pushed.Id, x.Head, x.Pushed.UnmutatedVersion))
-                .ToList();
+            // A batch holds one entry a command, so a stream changed by several commands comes in
+            // entries that each start where the one before it ended.
+            var heads = new Dictionary<string, int>();
+            var conflicts = new List<VersionConflict>();
+            foreach (var pushed in batch)
+            {
+                var head = heads.TryGetValue(pushed.Id, out var moved) ? moved : streams.GetValueOrDefault(pushed.Id)?.Version ?? 0;
+                if (head != pushed.UnmutatedVersion)
+                    conflicts.Add(new VersionConflict(pushed.Id, head, pushed.UnmutatedVersion));
+                heads[pushed.Id] = Math.Max(head, pushed.MutatedVersion);
+            }
             if (conflicts.Count > 0)
                 return conflicts;
 
@@ -87,6 +93,15 @@ public class EventStreamsStore(FilesStore files)
             File.AppendAllLines(files.PathOf("streams", userId), batch.Select(pushed => JsonSerializer.Serialize(pushed)));
             return conflicts;
         }
+    }
+
+    /// <summary>
+    /// The ids of all the user's streams.
+    /// </summary>
+    public IReadOnlyList<string> StreamIds(string userId)
+    {
+        lock (_streamsByUser)
+            return StreamsOf(userId).Keys.ToList();
     }
 
     /// <summary>

@@ -216,7 +216,7 @@ public class LocalCommandEventsReversalQueryBuilder : CommandEventsReversalQuery
                 transaction);
 
             // Execute reversal query
-            var param = new { UserId = _userProfile.UserId.Value };
+            var param = new { userId = _userProfile.UserId.Value };
             // The query is expected to yield StreamName and StreamId pairs; a StreamName with no
             // entry in the stream type map throws KeyNotFoundException.
             var affectedStreamKeys = db.Query<AffectedStreamKey>(_query, param, transaction)

@@ -47,7 +47,7 @@ public abstract class UserProfilesDestructionQueue : IUserProfilesDestructionQue
 
         using var db = CreateDbConnection();
 
-        await db.ExecuteAsync(EnqueueCommandText, new { UserId = userId });
+        await db.ExecuteAsync(EnqueueCommandText, new { userId });
 
         // Wakes the worker at once instead of waiting out its timeout.
         ChangeSignal.Set();
@@ -64,7 +64,7 @@ public abstract class UserProfilesDestructionQueue : IUserProfilesDestructionQue
     public async Task Dequeue(UserProfileDestructionRequest request)
     {
         using var db = CreateDbConnection();
-        await db.ExecuteAsync(DequeueCommandText, new { request.RequestId });
+        await db.ExecuteAsync(DequeueCommandText, new { requestId = request.RequestId });
     }
 
     public WaitHandle Signal => ChangeSignal;

@@ -61,9 +61,9 @@ namespace TaskManager.Infrastructure.Synchronization.DisabledNotifications
                 {
                     await db.ExecuteAsync(query, new
                     {
-                        UserId = userId.Value,
-                        IncidentId = incidentId,
-                        CommandId = commandId
+                        userId = userId.Value,
+                        incidentId = incidentId,
+                        commandId = commandId
                     });
                 }
             }
@@ -132,8 +132,8 @@ namespace TaskManager.Infrastructure.Synchronization.DisabledNotifications
             {
                 await db.ExecuteAsync(query, new
                 {
-                    UserId = userId,
-                    IncidentId = incidentId,
+                    userId = userId,
+                    incidentId = incidentId,
                 });
             }
         }
