@@ -47,9 +47,10 @@ public class ProjectDetailsQuery : IAsyncQuery<ProjectDetails>
         var groupedByIssueCommentMentions = await IssueComments.Queryable.Queryable.IssuesCommentsMentions(issueListAssignations, context.View<CommentMentionsView>()).ToLookupByIssueIdAsync();
         var groupedByIssuesWatchers = await IssueWatchers.Queryable.Queryable.IssuesWatchers(issueListAssignations, context.View<IssueWatchersView>()).ToLookupByIssueIdAsync();
 
-        // GroupJoin with DefaultIfEmpty acts as a left join, so a project row whose issue has no
-        // related data still yields an item, with IssueData left null.
-        var projectItems = (await projects.GroupJoin(issuesRelatedData, x => x.IssueId, issue => issue.Issue.Id, (projectItem, il) => new
+        // The issues' related data holds collections, which EF cannot left-join; both sides are
+        // loaded and joined in memory. GroupJoin with DefaultIfEmpty acts as a left join, so a
+        // project row whose issue has no related data still yields an item, with IssueData null.
+        var projectItems = (await projects.ToListAsync()).GroupJoin(await issuesRelatedData.ToListAsync(), x => x.IssueId, issue => issue.Issue.Id, (projectItem, il) => new
         {
             projectItem,
             il = il.DefaultIfEmpty()
@@ -59,7 +60,6 @@ public class ProjectDetailsQuery : IAsyncQuery<ProjectDetails>
             ProjectData = x.projectItem,
             IssueData = issue
         })
-        .ToListAsync())
         .Select(projectItem => new ProjectDetails.ProjectDetailsItem
         {
             IssueId = projectItem.ProjectData.IssueId,

@@ -193,6 +193,15 @@ CREATE TABLE "view_users_devices" (
     CONSTRAINT "PK_view_users_devices" PRIMARY KEY ("UserId", "DeviceCategory", "ClientType", "OwnerUserId")
 );
 
+CREATE TABLE "view_users_known_languages" (
+    "UserId" TEXT NOT NULL,
+    "Language" TEXT NOT NULL,
+    "OwnerUserId" TEXT NOT NULL,
+    "LastUsed" TEXT NOT NULL,
+    "Version" INTEGER NOT NULL,
+    CONSTRAINT "PK_view_users_known_languages" PRIMARY KEY ("UserId", "Language", "OwnerUserId")
+);
+
 CREATE TABLE "view_users_settings" (
     "UserId" TEXT NOT NULL,
     "OwnerUserId" TEXT NOT NULL,

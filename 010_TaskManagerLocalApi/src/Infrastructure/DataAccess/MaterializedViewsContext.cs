@@ -153,6 +153,8 @@ public class MaterializedViewsContext :
         modelBuilder
             .ApplyConfiguration(new UsersDevicesViewConfiguration());
         modelBuilder
+            .ApplyConfiguration(new UsersKnownLanguagesViewConfiguration());
+        modelBuilder
             .ApplyConfiguration(new WorkgroupViewConfiguration());
         modelBuilder
             .ApplyConfiguration(new WorkgroupMembersViewConfiguration());
