@@ -6,28 +6,43 @@ using Microsoft.Extensions.Logging.Abstractions;
 using TaskManager.Application;
 using TaskManager.Common;
 using TaskManager.DB;
+using TaskManager.Domain.Users.Events.UserKnownLanguageSaved;
+using TaskManager.EventSourcing.Events;
+using TaskManager.Infrastructure.DomainEventsObservers;
+using TaskManager.Infrastructure.Views;
 using TaskManager.Infrastructure.EF;
 using TaskManager.Local.Api.Infrastructure.Attachments;
 using TaskManager.Local.Api.Infrastructure.DataAccess;
 using TaskManager.ReadModel.Collaborators;
+using TaskManager.ReadModel.Collaborators.Views;
+using TaskManager.ReadModel.Contexts.Views;
+using TaskManager.ReadModel.Inbox;
+using TaskManager.ReadModel.Issues;
+using TaskManager.ReadModel.Issues.Views;
+using TaskManager.ReadModel.IssuesManagementModes.Views;
+using TaskManager.ReadModel.Workgroups.Views;
 using TaskManager.ReadModel.Contexts;
 using TaskManager.ReadModel.Inbox.Queries;
 using TaskManager.ReadModel.Issues.Queries;
 using TaskManager.ReadModel.Projects;
+using TaskManager.ReadModel.Projects.Views;
 using TaskManager.ReadModel.Users;
+using TaskManager.ReadModel.Users.Views;
 using TaskManager.ReadModel.Workgroups;
 using Xunit;
 
 namespace TaskManager.Tests.Schema;
 
 /// <summary>
-/// Runs the read model queries through 010's read context, built as its DatabaseModule builds it,
-/// on a database that 008's migrator made.
+/// On a database that 008's migrator made: 010's EF model finds every table and column, and rows
+/// written through 010's write context are read back by the 011 queries through 010's read context,
+/// both built as 010's DatabaseModule builds them.
 /// </summary>
 public class ReadModelOnMigratedDatabaseTests : IDisposable
 {
     private readonly string _dbPath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():n}.db");
     private readonly MaterializedViewsReadContext _context;
+    private readonly UserProfile _profile;
 
     public ReadModelOnMigratedDatabaseTests()
     {
@@ -40,28 +55,51 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
             .UseSqlite(connectionString)
             .UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking)
             .Options;
-        var profile = new UserProfile("u1", "Me", Path.GetTempPath(), connectionString, "", "", "", DateTime.MaxValue);
-        _context = new MaterializedViewsReadContext(options, profile);
+        _profile = new UserProfile("u1", "Me", Path.GetTempPath(), connectionString, "", "", "", DateTime.MaxValue);
+        _context = new MaterializedViewsReadContext(options, _profile);
     }
 
     [Fact]
-    public async Task Issues() =>
-        await new IssuesGroupedByListQuery("u1", ["Today", "Later"]).ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator());
+    public async Task Rows_written_through_the_write_context_are_read_back_by_each_area_query()
+    {
+        var options = new DbContextOptionsBuilder<MaterializedViewsContext>()
+            .ReplaceService<IValueConverterSelector, ValueConverterSelectorRegistry>()
+            .UseSqlite($"Data Source={_dbPath};Pooling=False")
+            .Options;
+        using (var writeContext = new MaterializedViewsContext(options, _profile))
+        {
+            writeContext.AddRange(
+                new IssueDetailsView { Id = "i1", OwnerUserId = "u1", CreatorId = "u1", RequesterId = "u1", AssigneeId = "u1",
+                    Title = "Issue", State = IssueState.Open, CreatedAt = new DateTime(2026, 1, 1) },
+                new IssueListsAssignationsView { IssueId = "i1", OwnerUserId = "u1", ListName = "Today" },
+                new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Advanced" },
+                new WorkgroupView { WorkgroupId = "w1", OwnerUserId = "u1", Name = "Team", ActiveSectionId = "s1" },
+                new WorkgroupMemberView { WorkgroupId = "w1", OwnerUserId = "u1", MemberUserId = "u2" },
+                new WorkgroupSectionsView { ViewId = "v1", WorkgroupId = "w1", OwnerUserId = "u1", SectionId = "s1", Name = "Active" },
+                new ContextDetailsView { ContextId = "c1", OwnerUserId = "u1", Name = "Home" },
+                new CollaboratorViewItem { CollaboratorId = "k1", UserId = "u2", OwnerUserId = "u1", DisplayName = "Sam", AdditionalEmails = [] },
+                new InboxItemVNextView { ViewId = "n1", OwnerUserId = "u1", IssueId = "i1", InboxItemId = "b1", Category = "Issue" },
+                new ProjectDetailsView { ProjectId = "p1", IssueId = "i1", OwnerUserId = "u1", Title = "Issue" });
+            // The known language goes through its observer and the projection writer.
+            var views = new UserScopedViewRepository<UsersKnownLanguagesView>(_profile, writeContext, new ViewRepositoryOptions(),
+                NullLoggerFactory.Instance);
+            var changeSources = new MaterializedViewChangeSourceFactory(_profile);
+            var writer = new MaterializedViewProjectionWriter<UsersKnownLanguagesView>(views, new MaterializedViewsChangeTracker(), changeSources);
+            new DomainEventsObserversRegistry([new UsersKnownLanguagesEventsObserver(writer, _profile)])
+                .Apply([new UserKnownLanguageSavedV1("u1", "en", new DateTime(2026, 1, 1))], EventOrigin.Local);
+            views.DetectChanges();
+            writeContext.SaveChanges();
+        }
 
-    [Fact]
-    public async Task Workgroups() => await new WorkgroupsListQuery().ExecuteAsync(_context);
-
-    [Fact]
-    public void Contexts() => new ContextsListQuery("u1").Execute(_context).ToList();
-
-    [Fact]
-    public async Task Collaborators() => await new CollaboratorsListQuery("a", "u1", 10).ExecuteAsync(_context);
-
-    [Fact]
-    public async Task Inbox() => await new InboxQuery("u1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator());
-
-    [Fact]
-    public async Task Users() => await new UserKnownLanguagesQuery("u1").ExecuteAsync(_context);
+        Xunit.Assert.Single((await new IssuesGroupedByListQuery("u1", ["Today"]).ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()))["Today"]);
+        Xunit.Assert.Single(await new WorkgroupsListQuery().ExecuteAsync(_context));
+        Xunit.Assert.Single(new ContextsListQuery("u1").Execute(_context));
+        Xunit.Assert.Single(await new CollaboratorsListQuery("sam", "u1", 10).ExecuteAsync(_context));
+        Xunit.Assert.Single(await new InboxQuery("u1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()));
+        var project = await new ProjectDetailsQuery("u1", "p1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator());
+        Xunit.Assert.Equal("Issue", Xunit.Assert.Single(project.Tree).IssueData!.Title);
+        Xunit.Assert.Equal("en", Xunit.Assert.Single(await new UserKnownLanguagesQuery("u1").ExecuteAsync(_context)).Language);
+    }
 
     [Fact]
     public void Every_table_and_column_of_the_read_context_model_is_in_the_schema()
@@ -86,9 +124,6 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
 
         Xunit.Assert.Empty(missing);
     }
-
-    [Fact]
-    public async Task Projects() => await new ProjectDetailsQuery("u1", "p1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator());
 
     public void Dispose()
     {
