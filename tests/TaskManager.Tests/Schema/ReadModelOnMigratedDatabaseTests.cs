@@ -1,0 +1,133 @@
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Microsoft.Extensions.Logging.Abstractions;
+using TaskManager.Application;
+using TaskManager.Common;
+using TaskManager.DB;
+using TaskManager.Domain.Users.Events.UserKnownLanguageSaved;
+using TaskManager.EventSourcing.Events;
+using TaskManager.Infrastructure.DomainEventsObservers;
+using TaskManager.Infrastructure.Views;
+using TaskManager.Infrastructure.EF;
+using TaskManager.Local.Api.Infrastructure.Attachments;
+using TaskManager.Local.Api.Infrastructure.DataAccess;
+using TaskManager.ReadModel.Collaborators;
+using TaskManager.ReadModel.Collaborators.Views;
+using TaskManager.ReadModel.Contexts.Views;
+using TaskManager.ReadModel.Inbox;
+using TaskManager.ReadModel.Issues;
+using TaskManager.ReadModel.Issues.Views;
+using TaskManager.ReadModel.IssuesManagementModes.Views;
+using TaskManager.ReadModel.Workgroups.Views;
+using TaskManager.ReadModel.Contexts;
+using TaskManager.ReadModel.Inbox.Queries;
+using TaskManager.ReadModel.Issues.Queries;
+using TaskManager.ReadModel.Projects;
+using TaskManager.ReadModel.Projects.Views;
+using TaskManager.ReadModel.Users;
+using TaskManager.ReadModel.Users.Views;
+using TaskManager.ReadModel.Workgroups;
+using Xunit;
+
+namespace TaskManager.Tests.Schema;
+
+/// <summary>
+/// On a database that 008's migrator made: 010's EF model finds every table and column, and rows
+/// written through 010's write context are read back by the 011 queries through 010's read context,
+/// both built as 010's DatabaseModule builds them.
+/// </summary>
+public class ReadModelOnMigratedDatabaseTests : IDisposable
+{
+    private readonly string _dbPath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():n}.db");
+    private readonly MaterializedViewsReadContext _context;
+    private readonly UserProfile _profile;
+
+    public ReadModelOnMigratedDatabaseTests()
+    {
+        var connectionString = $"Data Source={_dbPath};Pooling=False";
+        new DbMigrator(connectionString, NullLogger.Instance).PerformSchemaMigration();
+
+        ValueConverterSelectorRegistry.RegisterGenericConverter(typeof(Id<>), typeof(IdValueConverter<>));
+        var options = new DbContextOptionsBuilder<MaterializedViewsReadContext>()
+            .ReplaceService<IValueConverterSelector, ValueConverterSelectorRegistry>()
+            .UseSqlite(connectionString)
+            .UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking)
+            .Options;
+        _profile = new UserProfile("u1", "Me", Path.GetTempPath(), connectionString, "", "", "", DateTime.MaxValue);
+        _context = new MaterializedViewsReadContext(options, _profile);
+    }
+
+    [Fact]
+    public async Task Rows_written_through_the_write_context_are_read_back_by_each_area_query()
+    {
+        var options = new DbContextOptionsBuilder<MaterializedViewsContext>()
+            .ReplaceService<IValueConverterSelector, ValueConverterSelectorRegistry>()
+            .UseSqlite($"Data Source={_dbPath};Pooling=False")
+            .Options;
+        using (var writeContext = new MaterializedViewsContext(options, _profile))
+        {
+            writeContext.AddRange(
+                new IssueDetailsView { Id = "i1", OwnerUserId = "u1", CreatorId = "u1", RequesterId = "u1", AssigneeId = "u1",
+                    Title = "Issue", State = IssueState.Open, CreatedAt = new DateTime(2026, 1, 1) },
+                new IssueListsAssignationsView { IssueId = "i1", OwnerUserId = "u1", ListName = "Today" },
+                new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Advanced" },
+                new WorkgroupView { WorkgroupId = "w1", OwnerUserId = "u1", Name = "Team", ActiveSectionId = "s1" },
+                new WorkgroupMemberView { WorkgroupId = "w1", OwnerUserId = "u1", MemberUserId = "u2" },
+                new WorkgroupSectionsView { ViewId = "v1", WorkgroupId = "w1", OwnerUserId = "u1", SectionId = "s1", Name = "Active" },
+                new ContextDetailsView { ContextId = "c1", OwnerUserId = "u1", Name = "Home" },
+                new CollaboratorViewItem { CollaboratorId = "k1", UserId = "u2", OwnerUserId = "u1", DisplayName = "Sam", AdditionalEmails = [] },
+                new InboxItemVNextView { ViewId = "n1", OwnerUserId = "u1", IssueId = "i1", InboxItemId = "b1", Category = "Issue" },
+                new ProjectDetailsView { ProjectId = "p1", IssueId = "i1", OwnerUserId = "u1", Title = "Issue" });
+            // The known language goes through its observer and the projection writer.
+            var views = new UserScopedViewRepository<UsersKnownLanguagesView>(_profile, writeContext, new ViewRepositoryOptions(),
+                NullLoggerFactory.Instance);
+            var changeSources = new MaterializedViewChangeSourceFactory(_profile);
+            var writer = new MaterializedViewProjectionWriter<UsersKnownLanguagesView>(views, new MaterializedViewsChangeTracker(), changeSources);
+            new DomainEventsObserversRegistry([new UsersKnownLanguagesEventsObserver(writer, _profile)])
+                .Apply([new UserKnownLanguageSavedV1("u1", "en", new DateTime(2026, 1, 1))], EventOrigin.Local);
+            views.DetectChanges();
+            writeContext.SaveChanges();
+        }
+
+        Xunit.Assert.Single((await new IssuesGroupedByListQuery("u1", ["Today"]).ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()))["Today"]);
+        Xunit.Assert.Single(await new WorkgroupsListQuery().ExecuteAsync(_context));
+        Xunit.Assert.Single(new ContextsListQuery("u1").Execute(_context));
+        Xunit.Assert.Single(await new CollaboratorsListQuery("sam", "u1", 10).ExecuteAsync(_context));
+        Xunit.Assert.Single(await new InboxQuery("u1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()));
+        var project = await new ProjectDetailsQuery("u1", "p1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator());
+        Xunit.Assert.Equal("Issue", Xunit.Assert.Single(project.Tree).IssueData!.Title);
+        Xunit.Assert.Equal("en", Xunit.Assert.Single(await new UserKnownLanguagesQuery("u1").ExecuteAsync(_context)).Language);
+    }
+
+    [Fact]
+    public void Every_table_and_column_of_the_read_context_model_is_in_the_schema()
+    {
+        using var connection = new SqliteConnection($"Data Source={_dbPath};Pooling=False");
+        connection.Open();
+        var missing = new List<string>();
+        foreach (var entity in _context.Model.GetEntityTypes())
+        {
+            var table = entity.GetTableName()!;
+            using var command = connection.CreateCommand();
+            command.CommandText = "select name from pragma_table_info($table)";
+            command.Parameters.AddWithValue("$table", table);
+            var columns = new HashSet<string>();
+            using (var reader = command.ExecuteReader())
+                while (reader.Read())
+                    columns.Add(reader.GetString(0));
+            var store = StoreObjectIdentifier.Table(table, entity.GetSchema());
+            missing.AddRange(entity.GetProperties().Select(x => x.GetColumnName(store)!)
+                .Where(x => !columns.Contains(x)).Select(x => $"{table}.{x}"));
+        }
+
+        Xunit.Assert.Empty(missing);
+    }
+
+    public void Dispose()
+    {
+        _context.Dispose();
+        File.Delete(_dbPath);
+    }
+}
