@@ -64,23 +64,6 @@ public class InboxNotificationsControllerTests
         Subcategory = "Assign", CreatedAt = new DateTime(2026, 1, 1)
     };
 
-    private class SentCommands : IDispatchCommand
-    {
-        public List<ICommand> Sent { get; } = [];
-
-        public Task<string> SendAsync<TCommand>(TCommand command) where TCommand : ICommand
-        {
-            Sent.Add(command);
-            return Task.FromResult("c" + Sent.Count);
-        }
-
-        public Task<string> SendAsync<TCommand>(IReadOnlyCollection<TCommand> commands) where TCommand : ICommand
-        {
-            Sent.AddRange(commands.Cast<ICommand>());
-            return Task.FromResult("c" + Sent.Count);
-        }
-    }
-
     private class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
     {
         public IQueryable<TEntity> View<TEntity>() where TEntity : class => Set<TEntity>();

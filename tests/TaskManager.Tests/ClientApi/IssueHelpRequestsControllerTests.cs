@@ -34,21 +34,4 @@ public class IssueHelpRequestsControllerTests
         Assert.Equal(("Robert Smith", "Bob"), (v2.Helper.OriginalDisplayName, v2.Helper.DisplayName));
         Assert.Equal("u1", v2.EditorId.Value);
     }
-
-    private class SentCommands : IDispatchCommand
-    {
-        public List<ICommand> Sent { get; } = [];
-
-        public Task<string> SendAsync<TCommand>(TCommand command) where TCommand : ICommand
-        {
-            Sent.Add(command);
-            return Task.FromResult("c" + Sent.Count);
-        }
-
-        public Task<string> SendAsync<TCommand>(IReadOnlyCollection<TCommand> commands) where TCommand : ICommand
-        {
-            Sent.AddRange(commands.Cast<ICommand>());
-            return Task.FromResult("c" + Sent.Count);
-        }
-    }
 }
