@@ -46,14 +46,15 @@ public class RequestIssueSummaryHandler : IHandleCommand<RequestIssueSummary>
     }
 
     /// <summary>
-    /// Copies the issue parameters field by field into the message's own parameter type.
+    /// Copies the issue parameters field by field into the message's own parameter type; a request
+    /// for no existing issue has none and gets empty ones.
     /// </summary>
-    private RequestIssueSummaryMessage.ExistingIssueParameters Map(IssueParameters parameters) => new()
+    private RequestIssueSummaryMessage.ExistingIssueParameters Map(IssueParameters? parameters) => new()
     {
-        Title = parameters.Title,
-        AssigneeName = parameters.AssigneeName,
-        ProjectName = parameters.ProjectName,
-        DueDate = parameters.DueDate,
-        Reminder = parameters.Reminder
+        Title = parameters?.Title,
+        AssigneeName = parameters?.AssigneeName,
+        ProjectName = parameters?.ProjectName,
+        DueDate = parameters?.DueDate,
+        Reminder = parameters?.Reminder
     };
 }

@@ -191,10 +191,9 @@ namespace TaskManager.Client.Api.Common.ApplicationData
 
                 foreach (var entity in _contextModel.GetEntitiesModel().GetEntityTypes())
                 {
-                    // Only views that are both user-scoped and built from events are deleted;
+                    // Every user-scoped view is deleted, since the replay fills them all again;
                     // other tables survive a rebuild.
-                    if (typeof(IUserScopedView).IsAssignableFrom(entity.ClrType) &&
-                        typeof(IEventsBasedView).IsAssignableFrom(entity.ClrType))
+                    if (typeof(IUserScopedView).IsAssignableFrom(entity.ClrType))
                     {
                         // Throws if such an entity has no mapped property named OwnerUserId.
                         var ownerIdProperty = entity.GetProperties().First(property => property.PropertyInfo.Name == userIdPropertyName);
