@@ -161,4 +161,40 @@ public class LocalApiProgramTests : IDisposable
         var lists = JObject.Parse(await http.GetStringAsync($"{api}/issues/active?api-version=14.0"));
         Assert.Contains(lists["MyIssues"]!, listed => (string)listed["data"]!["id"]! == id);
     }
+
+    [Fact]
+    public async Task RebuildViews_WithASignedInProfile_ReplaysTheViewsAndStarts()
+    {
+        await using var central = global::CentralServer.CentralServerApp.Create(["--urls", "http://127.0.0.1:0", "--storage_path", Path.Combine(_appData, "central")]);
+        await central.StartAsync();
+        var remote = central.Urls.Single();
+        string[] settings = [$"--auth_api:base_address={remote}", $"--files_storage:base_address={remote}", $"--events_stream:remote:base_address={remote}"];
+        var api = $"http://127.0.0.1:{FreePort()}";
+        var program = Start(["--urls", api, .. settings]);
+        using (await GetWhenListening(program, $"{api}/health/check"))
+        {
+        }
+
+        using var http = new HttpClient();
+        using var login = await http.PostAsJsonAsync($"{api}/accounts/login", new { userName = "alice@example.com", password = "pw", timeZone = "UTC" });
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(await login.Content.ReadAsStringAsync())["access_token"]!);
+        (await http.PostAsJsonAsync($"{api}/collaborators?api-version=14.0", new { userId = "1234567", displayName = "Bob", originalDisplayName = "Bob", email = "bob@example.com" })).Dispose();
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!(await http.GetStringAsync($"{api}/collaborators?api-version=14.0")).Contains("1234567") && DateTime.UtcNow < deadline)
+        {
+            await Task.Delay(100);
+        }
+
+        program.Kill(entireProcessTree: true);
+        await program.WaitForExitAsync();
+
+        // The views already hold the collaborators, so the rebuild must empty them before the replay.
+        var rebuilt = Start(["--urls", api, .. settings, "--rebuildViews"]);
+        using (await GetWhenListening(rebuilt, $"{api}/health/check"))
+        {
+        }
+
+        Assert.False(rebuilt.HasExited);
+        Assert.Contains("1234567", await http.GetStringAsync($"{api}/collaborators?api-version=14.0"));
+    }
 }
