@@ -1,0 +1,162 @@
+using System.Diagnostics;
+using Microsoft.AspNetCore.Builder;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TaskManager.Tests.LocalApi;
+
+/// <summary>
+/// Class fixture: starts the central server stand-in and the local API program (010's built
+/// TaskManager.Local.Api.dll in its own process, application data in a temp folder) once for a test
+/// class, signs a user in, and hands the tests an <see cref="HttpClient"/> carrying the user's token.
+/// </summary>
+public sealed class SignedInProgram : IAsyncLifetime
+{
+    public const string ApiVersion = "api-version=14.0";
+
+    public string AppData { get; } = Directory.CreateTempSubdirectory().FullName;
+    public WebApplication Central { get; private set; } = null!;
+    public string Remote { get; private set; } = null!;
+    public string Api { get; private set; } = null!;
+    public Process Program { get; private set; } = null!;
+    public HttpClient Http { get; private set; } = null!;
+    public string UserId { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        Central = global::CentralServer.CentralServerApp.Create(["--urls", "http://127.0.0.1:0", "--storage_path", Path.Combine(AppData, "central")]);
+        await Central.StartAsync();
+        Remote = Central.Urls.Single();
+        Api = $"http://127.0.0.1:{FreePort()}";
+        Program = Start(AppData, ["--urls", Api, .. RemoteSettings(Remote)]);
+        using (await GetWhenListening(Program, $"{Api}/health/check"))
+        {
+        }
+
+        Http = new HttpClient { BaseAddress = new Uri(Api) };
+        using var login = await Http.PostAsJsonAsync("accounts/login", new { userName = "alice@example.com", password = "pw", timeZone = "UTC" });
+        login.EnsureSuccessStatusCode();
+        var auth = JObject.Parse(await login.Content.ReadAsStringAsync());
+        Http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)auth["access_token"]!);
+        UserId = (string)(await GetJson("users/current"))["userId"]!;
+    }
+
+    public async Task DisposeAsync()
+    {
+        Http?.Dispose();
+        if (Program is { HasExited: false })
+        {
+            Program.Kill(entireProcessTree: true);
+            await Program.WaitForExitAsync();
+        }
+
+        Program?.Dispose();
+        if (Central != null)
+        {
+            await Central.DisposeAsync();
+        }
+
+        try
+        {
+            Directory.Delete(AppData, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+
+    /// <summary>The settings that point every remote client of the local API at the stand-in.</summary>
+    public static string[] RemoteSettings(string remote) =>
+    [
+        $"--auth_api:base_address={remote}", $"--files_storage:base_address={remote}",
+        $"--events_stream:remote:base_address={remote}", $"--statistics:remote:base_address={remote}",
+        $"--users_removal:base_address={remote}", $"--maintenance_requests:remote:base_address={remote}",
+    ];
+
+    public static int FreePort()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
+
+    /// <summary>Starts the local API program with its application data under <paramref name="appData"/>.</summary>
+    public static Process Start(string appData, params string[] args)
+    {
+        var info = new ProcessStartInfo("dotnet")
+        {
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "TaskManager.Local.Api.dll"));
+        info.ArgumentList.Add($"--application:app_data_directory_name={appData}");
+        foreach (var arg in args)
+        {
+            info.ArgumentList.Add(arg);
+        }
+
+        info.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
+        var process = System.Diagnostics.Process.Start(info)!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        return process;
+    }
+
+    public static async Task<HttpResponseMessage> GetWhenListening(Process process, string url)
+    {
+        using var http = new HttpClient();
+        var deadline = DateTime.UtcNow.AddMinutes(2);
+        while (true)
+        {
+            try
+            {
+                return await http.GetAsync(url);
+            }
+            catch (HttpRequestException) when (DateTime.UtcNow < deadline && !process.HasExited)
+            {
+                await Task.Delay(250);
+            }
+        }
+    }
+
+    /// <summary>Adds the API version to a relative path.</summary>
+    public static string Versioned(string path) => path + (path.Contains('?') ? "&" : "?") + ApiVersion;
+
+    public async Task<JToken> GetJson(string path) => JToken.Parse(await Http.GetStringAsync(Versioned(path)));
+
+    /// <summary>
+    /// Commands are accepted and then run in the background: reads <paramref name="path"/> until
+    /// <paramref name="done"/> holds (a 404 counts as not yet), and returns the last answer.
+    /// </summary>
+    public async Task<JToken?> Until(string path, Func<JToken, bool> done, int seconds = 15)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        JToken? last = null;
+        while (true)
+        {
+            using var response = await Http.GetAsync(Versioned(path));
+            if (response.StatusCode != HttpStatusCode.NotFound)
+            {
+                response.EnsureSuccessStatusCode();
+                var text = await response.Content.ReadAsStringAsync();
+                last = string.IsNullOrEmpty(text) ? JValue.CreateNull() : JToken.Parse(text);
+                if (done(last))
+                {
+                    return last;
+                }
+            }
+
+            if (DateTime.UtcNow > deadline)
+            {
+                return last;
+            }
+
+            await Task.Delay(100);
+        }
+    }
+}
