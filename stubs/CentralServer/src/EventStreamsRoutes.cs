@@ -1,6 +1,7 @@
 // Stand-in for the central server's event streams: push (PUT streams), heads (POST streams/heads)
 // and events fetch (POST events-list), in the wire shapes of RemoteBatchEventStream,
-// RemoteEventStreamsHeads and RemoteEventsListService. Accepted pushes are announced on the
+// RemoteEventStreamsHeads and RemoteEventsListService. Accepted pushes, with the management mode
+// changes the server finishes (ManagementModeChanges), are announced on the
 // notifications/eventsStreams hub.
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR;
@@ -30,6 +31,7 @@ public static class EventStreamsRoutes
             var conflicts = store.Push(user.UserId, batch);
             if (conflicts.Count > 0)
                 return Results.Json(conflicts, statusCode: StatusCodes.Status409Conflict);
+            ManagementModeChanges.Finish(user.UserId, batch, store);
             await hub.Clients.Group(user.UserId).SendAsync("EventsAccepted");
             return Results.Ok();
         });

@@ -20,6 +20,7 @@ public class Records
 {
     private readonly ConcurrentDictionary<string, (string UserId, string KeyName)> _apiKeys = new();
     private readonly ConcurrentDictionary<string, List<RemoteRequest>> _remoteRequests = new();
+    private long _lastRequestId;
 
     public ConcurrentQueue<Report> Reports { get; } = new();
     public ConcurrentDictionary<string, DateTime> RemovalRequests { get; } = new();
@@ -40,4 +41,16 @@ public class Records
     /// </summary>
     public List<RemoteRequest> RemoteRequests(string userId, string kind) =>
         _remoteRequests.GetOrAdd(userId + "/" + kind, _ => new List<RemoteRequest>());
+
+    /// <summary>
+    /// Queues a new request of one kind for one user, as the server's operators would.
+    /// </summary>
+    public RemoteRequest Queue(string userId, string kind)
+    {
+        var request = new RemoteRequest { RequestId = Interlocked.Increment(ref _lastRequestId) };
+        var requests = RemoteRequests(userId, kind);
+        lock (requests)
+            requests.Add(request);
+        return request;
+    }
 }

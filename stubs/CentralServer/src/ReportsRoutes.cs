@@ -1,5 +1,6 @@
 // Stand-in for the central server's report routes: client statistics, disabled synchronization
-// incidents, and the remote requests (logs packages, database resets) each client polls for.
+// incidents, and the remote requests (logs packages, database resets) each client polls for, queued
+// with POST {prefix}/requests (the server's operators' part) and kept with what the client reports.
 namespace CentralServer;
 
 public static class ReportsRoutes
@@ -24,11 +25,15 @@ public static class ReportsRoutes
     }
 
     /// <summary>
-    /// pending-requests answers the oldest request not yet acknowledged (404 when there is none);
-    /// acknowledged-requests and completed-requests move a request on.
+    /// requests queues a new request and answers its id; pending-requests answers the oldest
+    /// request not yet acknowledged (404 when there is none); acknowledged-requests and
+    /// completed-requests move a request on.
     /// </summary>
     private static void MapRemoteRequests(WebApplication app, string prefix, Func<string, string?, string> kindOf)
     {
+        app.MapPost(prefix + "/requests", (string userId, string? instanceId, Records records) =>
+            Results.Json(new { records.Queue(userId, kindOf(userId, instanceId)).RequestId }));
+
         app.MapGet(prefix + "/pending-requests", (string userId, string? instanceId, Records records) =>
         {
             var requests = records.RemoteRequests(userId, kindOf(userId, instanceId));
