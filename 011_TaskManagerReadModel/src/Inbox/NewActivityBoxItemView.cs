@@ -8,7 +8,7 @@ namespace TaskManager.ReadModel.Inbox;
 /// </summary>
 public class NewActivityBoxItemView : IUserScopedView
 {
-    public string ViewId { get; set; }
+    public string ViewId => NotificationId;
     public string NotificationId { get; set; }
     public string Category { get; set; }
     public string Subcategory { get; set; }
