@@ -25,7 +25,7 @@ public class CommentReactionData
         {
             ["commentId"] = commentId.Value,
             ["userId"] = userId.Value,
-            ["reactionType"] = reactionType
+            ["reactionType"] = reactionType.ToString()
         };
     }
 
