@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using TaskManager.Common;
+using TaskManager.EventSourcing.Commands;
 
 namespace TaskManager.EventSourcing
 {
@@ -54,5 +55,10 @@ namespace TaskManager.EventSourcing
         Task Append(IEventSourcedEntity<TEntity> entity, IEnumerable<IEvent> events, int unmutatedVersion, int mutatedVersion, long commandId);
 
         Task Append(IDbTransaction transaction, IEventSourcedEntity<TEntity> entity, IEnumerable<IEvent> events, int unmutatedVersion, int mutatedVersion, long commandId);
+
+        /// <summary>
+        /// Appends the entity's mutating events for the command; a null transaction opens one of its own.
+        /// </summary>
+        Task Append(IDbTransaction transaction, IEventSourcedEntity<TEntity> entity, ICommand command);
     }
 }

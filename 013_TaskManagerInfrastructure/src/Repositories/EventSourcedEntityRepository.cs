@@ -203,10 +203,7 @@ public abstract class EventSourcedEntityRepository<T> :
         var stopwatch = Stopwatch.StartNew();
         try
         {
-            var commandId = command?.CommandId ?? 0;
-            await (dbTransaction == null
-                ? _stream.Append(entity, entity.MutatingEvents, entity.UnmutatedVersion, entity.MutatedVersion, commandId)
-                : _stream.Append(dbTransaction, entity, entity.MutatingEvents, entity.UnmutatedVersion, entity.MutatedVersion, commandId));
+            await _stream.Append(dbTransaction, entity, command);
         }
         finally
         {

@@ -6,6 +6,7 @@ using System.Text;
 using TaskManager.Common;
 using TaskManager.Common.DataAccess;
 using TaskManager.Common.Exceptions;
+using TaskManager.EventSourcing.Commands;
 using TaskManager.EventSourcing.Events;
 using TaskManager.EventSourcing.Queue;
 using TaskManager.EventSourcing.StreamsSubscriptions;
@@ -297,6 +298,16 @@ public class EventsStream<TEntity> : IEventsStream<TEntity> where TEntity : IEve
         int unmutatedVersion, int mutatedVersion, long commandId)
     {
         return Append(dbTransaction, entity.Id, _mapper.GetStreamDiscriminatorValue(entity.GetType()), events, unmutatedVersion, mutatedVersion, null, commandId);
+    }
+
+    public Task Append(IDbTransaction dbTransaction, IEventSourcedEntity<TEntity> entity, ICommand command)
+    {
+        // An entity that applied no event keeps its loaded version, so nothing is appended.
+        var mutatedVersion = entity.MutatingEvents.Any() ? entity.MutatedVersion : entity.UnmutatedVersion;
+        var commandId = command?.CommandId ?? 0;
+        return dbTransaction == null
+            ? Append(entity, entity.MutatingEvents, entity.UnmutatedVersion, mutatedVersion, commandId)
+            : Append(dbTransaction, entity, entity.MutatingEvents, entity.UnmutatedVersion, mutatedVersion, commandId);
     }
 
     public async Task Append(IIdentityEntity entityId, string typeDescriptor, IEnumerable<IEvent> events, int unmutatedVersion, int mutatedVersion, int? committedVersion, long commandId)
