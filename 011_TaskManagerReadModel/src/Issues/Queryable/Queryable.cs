@@ -430,8 +430,9 @@ internal static class Queryable
         issues.Where(issue => issuesIds.Contains(issue.Id));
             
     /// <summary>
-    /// Sections are matched to workgroups by WorkgroupId, then to assignations by SectionId alone.
-    /// The WorkgroupId filter therefore comes only from the first join.
+    /// Assignations are matched to sections by workgroup and section. An issue with no section
+    /// (null or UnassignedSectionId) goes to its workgroup's CompletedSectionId when resolved and
+    /// to its ActiveSectionId otherwise.
     /// </summary>
     internal static readonly SelectIssuesSectionAssignationsFunc SelectIssuesSectionAssignations = 
         (issues, workgroups, sections, sectionAssignations) =>
@@ -440,24 +441,32 @@ internal static class Queryable
                     sections, 
                     workgroup => new { workgroup.WorkgroupId },
                     section => new { section.WorkgroupId },
-                    (_, section) => section
+                    (workgroup, section) => new { workgroup, section }
                 )
                 .Join(
                     sectionAssignations, 
-                    section => new { section.SectionId },
-                    sectionAssignation => new { sectionAssignation.SectionId },
-                    (section, sectionAssignation) => new { section, sectionAssignation })
+                    workgroupSection => new { workgroupSection.section.WorkgroupId },
+                    sectionAssignation => new { sectionAssignation.WorkgroupId },
+                    (workgroupSection, sectionAssignation) => new { workgroupSection.workgroup, workgroupSection.section, sectionAssignation })
                 .Join(
                     issues,
                     workgroupHasSectionIssueAssignation => new { workgroupHasSectionIssueAssignation.sectionAssignation.IssueId },
                     issue => new { IssueId = issue.Id },
-                    (workgroupHasSectionIssueAssignation, issue) => new WorkgroupIssueSectionAssignationData
+                    (workgroupHasSectionIssueAssignation, issue) => new { workgroupHasSectionIssueAssignation, issue })
+                .Where(x =>
+                    x.workgroupHasSectionIssueAssignation.sectionAssignation.SectionId == x.workgroupHasSectionIssueAssignation.section.SectionId ||
+                    (x.workgroupHasSectionIssueAssignation.sectionAssignation.SectionId == null ||
+                     x.workgroupHasSectionIssueAssignation.sectionAssignation.SectionId == UnassignedSectionId) &&
+                    x.workgroupHasSectionIssueAssignation.section.SectionId == (x.issue.State == IssueState.Resolved
+                        ? x.workgroupHasSectionIssueAssignation.workgroup.CompletedSectionId
+                        : x.workgroupHasSectionIssueAssignation.workgroup.ActiveSectionId))
+                .Select(x => new WorkgroupIssueSectionAssignationData
                     {
-                        WorkgroupId = workgroupHasSectionIssueAssignation.section.WorkgroupId,
-                        SectionId = workgroupHasSectionIssueAssignation.section.SectionId,
-                        IssueId = issue.Id,
-                        IssuesListName = workgroupHasSectionIssueAssignation.section.IssuesListName,
-                        AttachedAt = workgroupHasSectionIssueAssignation.sectionAssignation.AttachedAt
+                        WorkgroupId = x.workgroupHasSectionIssueAssignation.section.WorkgroupId,
+                        SectionId = x.workgroupHasSectionIssueAssignation.section.SectionId,
+                        IssueId = x.issue.Id,
+                        IssuesListName = x.workgroupHasSectionIssueAssignation.section.IssuesListName,
+                        AttachedAt = x.workgroupHasSectionIssueAssignation.sectionAssignation.AttachedAt
                     });
     
     internal delegate IQueryable<IssueListAssignation> WorkgroupIssuesListAssignationsFunc(
