@@ -239,7 +239,7 @@ public partial class IssueCommentsController : UserSpecificController
 
             IssueId = issueId,
             EditorId = UserId,
-            Changes = [new ChangeComment.TextContentChange { Text = model.Text }]
+            Changes = new[] { new ChangeComment.TextContentChange { Text = model.Text } }
         });
     }
 

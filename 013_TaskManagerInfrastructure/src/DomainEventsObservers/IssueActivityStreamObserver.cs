@@ -658,7 +658,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
             if (comment != null)
             {
-                var collaborator = new CollaboratorData {UserId = commentTextChanged.CommentId};
+                var collaborator = new CollaboratorData {UserId = commentTextChanged.EditorUserId};
                 comment.Text = commentTextChanged.Text;
                 comment.Editor = collaborator;
                 comment.LastEditAt = commentTextChangedAt;

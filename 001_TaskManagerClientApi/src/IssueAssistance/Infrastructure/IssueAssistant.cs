@@ -88,7 +88,7 @@ public partial class IssueAssistant : IAssistWithIssue
         {
             IssueId = _issueId,
             UserId = _userId,
-            Messages = [Map(message), Map(assistantMessage)]
+            Messages = new[] { Map(message), Map(assistantMessage) }
         });
         
         return new AssistantResponse
@@ -123,7 +123,7 @@ public partial class IssueAssistant : IAssistWithIssue
 
         await _userCommands.SendAsync(new Application_IssueAssistance.RecordConversationMessages
         {
-            Messages = [Map(message)],
+            Messages = new[] { Map(message) },
             IssueId = _issueId,
             UserId = _userId
         });

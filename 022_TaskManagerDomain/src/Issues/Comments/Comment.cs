@@ -152,7 +152,7 @@ namespace TaskManager.Domain.Issues.Comments
 
       if (this.HasReaction(reactionType, userId))
       {
-        this.Apply(new CommentReactionRemovedV1(this.Id, this.IssueId, userId, reactionType));
+        this.Apply(new CommentReactionRemovedV1(this.Id, this.IssueId, this.AuthorUserId, userId, reactionType));
       }
     }
 

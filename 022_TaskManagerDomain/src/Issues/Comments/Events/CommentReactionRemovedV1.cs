@@ -15,13 +15,10 @@ namespace TaskManager.Domain.Issues.Comments.Events
     {
     }
 
-    /// <summary>
-    /// AuthorUserId is never set here, so on events built by this constructor it keeps its default
-    /// value.
-    /// </summary>
-    public CommentReactionRemovedV1(Id<Comment> commentId, Id<Issue> issueId, Id<User> userId, ReactionType reactionType)
+    public CommentReactionRemovedV1(Id<Comment> commentId, Id<Issue> issueId, Id<User> authorUserId, Id<User> userId, ReactionType reactionType)
     {
       this.CommentId = commentId;
+      this.AuthorUserId = authorUserId;
       this.UserId = userId;
       this.ReactionType = reactionType;
       this.IssueId = issueId;
