@@ -1,18 +1,17 @@
+using Autofac;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
-using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Microsoft.Extensions.Logging.Abstractions;
 using TaskManager.Application;
 using TaskManager.Common;
-using TaskManager.DB;
 using TaskManager.Domain.Users.Events.UserKnownLanguageSaved;
 using TaskManager.EventSourcing.Events;
 using TaskManager.Infrastructure.DomainEventsObservers;
 using TaskManager.Infrastructure.Views;
-using TaskManager.Infrastructure.EF;
 using TaskManager.Local.Api.Infrastructure.Attachments;
 using TaskManager.Local.Api.Infrastructure.DataAccess;
+using TaskManager.ReadModel;
 using TaskManager.ReadModel.Collaborators;
 using TaskManager.ReadModel.Collaborators.Views;
 using TaskManager.ReadModel.Contexts.Views;
@@ -36,48 +35,46 @@ namespace TaskManager.Tests.Schema;
 /// <summary>
 /// On a database that 008's migrator made: 010's EF model finds every table and column, and rows
 /// written through 010's write context are read back by the 011 queries through 010's read context,
-/// both built as 010's DatabaseModule builds them.
+/// both from 010's DatabaseModule.
 /// </summary>
 public class ReadModelOnMigratedDatabaseTests : IDisposable
 {
-    private readonly string _dbPath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():n}.db");
+    private readonly MigratedUserDatabase _db = new();
     private readonly MaterializedViewsReadContext _context;
     private readonly UserProfile _profile;
 
     public ReadModelOnMigratedDatabaseTests()
     {
-        var connectionString = $"Data Source={_dbPath};Pooling=False";
-        new DbMigrator(connectionString, NullLogger.Instance).PerformSchemaMigration();
-
-        ValueConverterSelectorRegistry.RegisterGenericConverter(typeof(Id<>), typeof(IdValueConverter<>));
-        var options = new DbContextOptionsBuilder<MaterializedViewsReadContext>()
-            .ReplaceService<IValueConverterSelector, ValueConverterSelectorRegistry>()
-            .UseSqlite(connectionString)
-            .UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking)
-            .Options;
-        _profile = new UserProfile("u1", "Me", Path.GetTempPath(), connectionString, "", "", "", DateTime.MaxValue);
-        _context = new MaterializedViewsReadContext(options, _profile);
+        _profile = _db.Profile;
+        _context = (MaterializedViewsReadContext)_db.Container.Resolve<IMaterializedViewsReadContext>();
     }
 
     [Fact]
     public async Task Rows_written_through_the_write_context_are_read_back_by_each_area_query()
     {
-        var options = new DbContextOptionsBuilder<MaterializedViewsContext>()
-            .ReplaceService<IValueConverterSelector, ValueConverterSelectorRegistry>()
-            .UseSqlite($"Data Source={_dbPath};Pooling=False")
-            .Options;
-        using (var writeContext = new MaterializedViewsContext(options, _profile))
+        using (var scope = _db.Container.BeginLifetimeScope())
         {
+            var writeContext = scope.Resolve<MaterializedViewsContext>();
             writeContext.AddRange(
                 new IssueDetailsView { Id = "i1", OwnerUserId = "u1", CreatorId = "u1", RequesterId = "u1", AssigneeId = "u1",
                     Title = "Issue", State = IssueState.Open, CreatedAt = new DateTime(2026, 1, 1) },
+                new IssueDetailsView { Id = "i2", OwnerUserId = "u1", CreatorId = "u1", RequesterId = "u1", AssigneeId = "u1",
+                    Title = "Old", State = IssueState.Open, CreatedAt = new DateTime(2026, 1, 1) },
                 new IssueListsAssignationsView { IssueId = "i1", OwnerUserId = "u1", ListName = "Today" },
+                // In the Advanced mode the retired NewThings list is shown as Today.
+                new IssueListsAssignationsView { IssueId = "i2", OwnerUserId = "u1", ListName = "NewThings" },
+                new IssueOrderListItemView { Id = "o1", OwnerUserId = "u1", IssueId = "i1", ListName = "Today", SortOrder = 2 },
+                new ContextIssuesView { ContextId = "c1", OwnerUserId = "u1", IssueId = "i1" },
+                new IssueAttachmentView { Id = 5, OwnerUserId = "u1", IssueId = "i1", Name = "a.png", AuthorUserId = "u2" },
+                new IssueWatchersView { ViewId = "iw1", OwnerUserId = "u1", IssueId = "i1", WatcherUserId = "u2" },
                 new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Advanced" },
                 new WorkgroupView { WorkgroupId = "w1", OwnerUserId = "u1", Name = "Team", ActiveSectionId = "s1" },
                 new WorkgroupMemberView { WorkgroupId = "w1", OwnerUserId = "u1", MemberUserId = "u2" },
                 new WorkgroupSectionsView { ViewId = "v1", WorkgroupId = "w1", OwnerUserId = "u1", SectionId = "s1", Name = "Active" },
+                new WorkgroupSectionsView { ViewId = "v2", WorkgroupId = "w1", OwnerUserId = "u1", SectionId = "s2", Name = "Two", Order = 1 },
                 new ContextDetailsView { ContextId = "c1", OwnerUserId = "u1", Name = "Home" },
                 new CollaboratorViewItem { CollaboratorId = "k1", UserId = "u2", OwnerUserId = "u1", DisplayName = "Sam", AdditionalEmails = [] },
+                new CollaboratorViewItem { CollaboratorId = "k2", UserId = "u3", OwnerUserId = "u1", DisplayName = "Old Pal", IsRemoved = true, AdditionalEmails = [] },
                 new InboxItemVNextView { ViewId = "n1", OwnerUserId = "u1", IssueId = "i1", InboxItemId = "b1", Category = "Issue" },
                 new ProjectDetailsView { ProjectId = "p1", IssueId = "i1", OwnerUserId = "u1", Title = "Issue" });
             // The known language goes through its observer and the projection writer.
@@ -91,10 +88,20 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
             writeContext.SaveChanges();
         }
 
-        Xunit.Assert.Single((await new IssuesGroupedByListQuery("u1", ["Today"]).ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()))["Today"]);
-        Xunit.Assert.Single(await new WorkgroupsListQuery().ExecuteAsync(_context));
+        var today = (await new IssuesGroupedByListQuery("u1", ["Today"]).ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()))["Today"]
+            .ToDictionary(x => x.Data.Id);
+        Xunit.Assert.Equal(["i1", "i2"], today.Keys.Order());
+        var i1 = today["i1"];
+        Xunit.Assert.Equal((2, "c1", "5", "u2"), (i1.SortOrder, Xunit.Assert.Single(i1.Data.Contexts).Id,
+            Xunit.Assert.Single(i1.Data.Attachments).Id, Xunit.Assert.Single(i1.Data.Watchers).UserId));
+        var workgroup = Xunit.Assert.Single(await new WorkgroupsListQuery().ExecuteAsync(_context));
+        Xunit.Assert.Equal("u2", Xunit.Assert.Single(workgroup.Members!).Collaborator.UserId);
+        Xunit.Assert.Equal(["s2"], workgroup.SectionsOrder);
         Xunit.Assert.Single(new ContextsListQuery("u1").Execute(_context));
         Xunit.Assert.Single(await new CollaboratorsListQuery("sam", "u1", 10).ExecuteAsync(_context));
+        // A removed collaborator is not found by its display name.
+        Xunit.Assert.Equal("u2", (await new CollaboratorByDisplayNameQuery("SAM").ExecuteAsync(_context)).UserId);
+        Xunit.Assert.Null(await new CollaboratorByDisplayNameQuery("Old Pal").ExecuteAsync(_context));
         Xunit.Assert.Single(await new InboxQuery("u1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator()));
         var project = await new ProjectDetailsQuery("u1", "p1").ExecuteAsync(_context, new AttachmentThumbnailUrlGenerator());
         Xunit.Assert.Equal("Issue", Xunit.Assert.Single(project.Tree).IssueData!.Title);
@@ -104,7 +111,7 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
     [Fact]
     public void Every_table_and_column_of_the_read_context_model_is_in_the_schema()
     {
-        using var connection = new SqliteConnection($"Data Source={_dbPath};Pooling=False");
+        using var connection = new SqliteConnection(_profile.ConnectionString);
         connection.Open();
         var missing = new List<string>();
         foreach (var entity in _context.Model.GetEntityTypes())
@@ -125,9 +132,5 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
         Xunit.Assert.Empty(missing);
     }
 
-    public void Dispose()
-    {
-        _context.Dispose();
-        File.Delete(_dbPath);
-    }
+    public void Dispose() => _db.Dispose();
 }
