@@ -2,18 +2,14 @@ using System.Security.Claims;
 using Autofac;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Logging.Abstractions;
 using TaskManager.Application.IssueNotifications;
 using TaskManager.Client.Api.Inbox;
 using TaskManager.Client.Api.Inbox.Models;
 using TaskManager.Common.ReadModel;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Identity;
-using TaskManager.Infrastructure.ReadModel;
-using TaskManager.ReadModel;
 using TaskManager.ReadModel.Inbox;
+using TaskManager.Tests.Schema;
 using Xunit;
 
 namespace TaskManager.Tests.ClientApi;
@@ -23,23 +19,14 @@ public class InboxNotificationsControllerTests
     [Fact]
     public async Task Dismissing_inbox_items_dismisses_their_notifications_issue_by_issue()
     {
-        using var connection = new SqliteConnection("Data Source=:memory:");
-        connection.Open();
-        using (var context = new ReadContext(connection))
-        {
-            context.Database.EnsureCreated();
-            context.AddRange(
-                Notification("n1", "i1", "iar:i1"),
-                Notification("n2", "i1", "iar:i1"),
-                Notification("n3", "i2", "icr:c7"),
-                Notification("n4", "i3", "iar:i3"));
-            context.SaveChanges();
-        }
+        using var db = new MigratedUserDatabase();
+        db.Write(
+            Notification("n1", "i1", "iar:i1"),
+            Notification("n2", "i1", "iar:i1"),
+            Notification("n3", "i2", "icr:c7"),
+            Notification("n4", "i3", "iar:i3"));
 
-        var builder = new ContainerBuilder();
-        builder.Register(_ => new ReadContext(connection)).As<IMaterializedViewsReadContext>();
-        using var container = builder.Build();
-        var readModel = new QueryExecutor(NullLoggerFactory.Instance, new AutofacQueryScopeFactory(container));
+        var readModel = db.Container.Resolve<IReadModel>();
         var commands = new SentCommands();
         var controller = new InboxNotificationsController(commands, readModel)
         {
@@ -63,18 +50,4 @@ public class InboxNotificationsControllerTests
         ViewId = id, IssueId = issueId, InboxItemId = inboxItemId, OwnerUserId = "u1", Category = "Issue",
         Subcategory = "Assign", CreatedAt = new DateTime(2026, 1, 1)
     };
-
-    private class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
-    {
-        public IQueryable<TEntity> View<TEntity>() where TEntity : class => Set<TEntity>();
-
-        protected override void OnConfiguring(DbContextOptionsBuilder options) => options.UseSqlite(connection);
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
-        {
-            var inbox = modelBuilder.Entity<InboxItemVNextView>();
-            inbox.HasKey(x => x.ViewId);
-            inbox.Ignore(x => x.Data);
-        }
-    }
 }

@@ -2,19 +2,15 @@ using System.Security.Claims;
 using Autofac;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Logging.Abstractions;
 using TaskManager.Application.IssuesManagementModes;
 using TaskManager.Client.Api.IssuesManagementMode;
 using TaskManager.Client.Api.IssuesManagementMode.Model;
 using TaskManager.Common.ReadModel;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Identity;
-using TaskManager.Infrastructure.ReadModel;
-using TaskManager.ReadModel;
 using TaskManager.ReadModel.IssuesManagementModes.Dto;
 using TaskManager.ReadModel.IssuesManagementModes.Views;
+using TaskManager.Tests.Schema;
 using Xunit;
 using DomainManagementMode = TaskManager.Domain.IssuesManagementModes.ManagementMode;
 using ReadModelManagementMode = TaskManager.ReadModel.IssuesManagementModes.ManagementMode;
@@ -26,19 +22,9 @@ public class IssuesManagementModeControllerTests
     [Fact]
     public async Task Get_answers_the_callers_stored_mode_from_sqlite_and_404_for_a_user_without_one()
     {
-        using var connection = new SqliteConnection("Data Source=:memory:");
-        connection.Open();
-        using (var context = new ReadContext(connection))
-        {
-            context.Database.EnsureCreated();
-            context.Add(new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Simple", IsManagementModeChangePending = true, PendingManagementMode = "Advanced" });
-            context.SaveChanges();
-        }
-
-        var builder = new ContainerBuilder();
-        builder.Register(_ => new ReadContext(connection)).As<IMaterializedViewsReadContext>();
-        using var container = builder.Build();
-        var readModel = new QueryExecutor(NullLoggerFactory.Instance, new AutofacQueryScopeFactory(container));
+        using var db = new MigratedUserDatabase();
+        db.Write(new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Simple", IsManagementModeChangePending = true, PendingManagementMode = "Advanced" });
+        var readModel = db.Container.Resolve<IReadModel>();
 
         var ok = Assert.IsType<OkObjectResult>(await Controller(readModel, "u1").Get());
         var mode = Assert.IsType<IssuesManagementModeDto>(ok.Value);
@@ -69,15 +55,5 @@ public class IssuesManagementModeControllerTests
         {
             ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(identity) } }
         };
-    }
-
-    private class ReadContext(SqliteConnection connection) : DbContext, IMaterializedViewsReadContext
-    {
-        public IQueryable<TEntity> View<TEntity>() where TEntity : class => Set<TEntity>();
-
-        protected override void OnConfiguring(DbContextOptionsBuilder options) => options.UseSqlite(connection);
-
-        protected override void OnModelCreating(ModelBuilder modelBuilder) =>
-            modelBuilder.Entity<IssuesManagementModeView>().HasKey(x => x.OwnerUserId);
     }
 }
