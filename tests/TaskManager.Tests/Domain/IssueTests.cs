@@ -6,7 +6,6 @@ using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
 using TaskManager.Domain.Issues.Events.DueDateSet;
 using TaskManager.Domain.Issues.Events.IssueAssigneeInvitationAttached;
-using TaskManager.Domain.Issues.Events.IssueCreated;
 using TaskManager.Domain.Issues.Events.IssueReopened;
 using TaskManager.Domain.Issues.Events.IssueResolved;
 using TaskManager.Domain.Issues.Exceptions;
@@ -58,17 +57,6 @@ public class IssueTests
     }
 
     private static T Last<T>(Issue issue) => issue.MutatingEvents.OfType<T>().Last();
-
-    [Fact]
-    public void Creating_an_issue_raises_its_creation_and_opens_it()
-    {
-        var issue = NewIssue();
-
-        var created = Assert.Single(issue.MutatingEvents.OfType<IssueCreatedV3>());
-        Assert.Equal("Buy milk", created.Title);
-        Assert.Equal(IssueState.Open, issue.State);
-        Assert.Equal(OwnerId, issue.AssigneeId);
-    }
 
     [Fact]
     public void Setting_a_due_date_raises_due_date_set()

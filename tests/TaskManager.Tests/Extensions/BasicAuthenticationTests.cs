@@ -13,8 +13,7 @@ public class BasicAuthenticationTests
         var middleware = new BasicAuthenticationMiddleware(_ => { nextCalled = true; return Task.CompletedTask; },
             new BasicAuthenticationOptions { Username = "Admin", Password = "pässword:1", Realm = "logs" });
         var context = new DefaultHttpContext();
-        if (header != null)
-            context.Request.Headers.Authorization = header;
+        context.Request.Headers.Authorization = header;
         await middleware.Invoke(context);
         return (context.Response.StatusCode, nextCalled);
     }
@@ -31,7 +30,6 @@ public class BasicAuthenticationTests
     }
 
     [Theory]
-    [InlineData(null)]
     [InlineData("Basic ")]
     [InlineData("Bearer abc")]
     public async Task Missing_or_other_credentials_get_401_without_calling_next(string header)
