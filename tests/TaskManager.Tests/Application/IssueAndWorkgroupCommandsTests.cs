@@ -1,161 +1,150 @@
-using System;
-using System.Linq;
-using TaskManager.Application.Collaborators;
-using TaskManager.Application.Issues;
-using TaskManager.Application.WorkgroupContexts;
-using TaskManager.Application.Workgroups;
-using TaskManager.Common;
-using TaskManager.Common.Exceptions;
-using TaskManager.Domain.Issues;
-using TaskManager.Domain.Users;
-using TaskManager.Domain.WorkgroupContexts;
-using TaskManager.Domain.Workgroups;
+using System.Net.Http.Json;
+using Autofac;
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
+using TaskManager.Application;
+using TaskManager.Local.Api.Infrastructure.DI;
+using TaskManager.ReadModel;
+using TaskManager.ReadModel.Issues.Views;
+using TaskManager.Tests.LocalApi;
 using Xunit;
-using Assert = Xunit.Assert;
 
 namespace TaskManager.Tests.Application;
 
-public class IssueAndWorkgroupCommandsTests
+/// <summary>
+/// Issue and workgroup commands sent to the running local API with a signed-in user; each command
+/// runs through the program's own handlers, permissions, repositories and SQLite store, and its
+/// effect is read back from the API (or, where the API shows none, from the user's database
+/// through 010's read context).
+/// </summary>
+public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFixture<SignedInProgram>
 {
-    private readonly ApplicationHarness _app = new();
+    private async Task<string> CreateWorkgroup(string name)
+    {
+        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("workgroups"), new { name });
+        var id = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        await program.Until($"workgroups/{id}", x => x.HasValues);
+        return id;
+    }
 
-    private Issue GetIssue(string id) => _app.Resolve<IIssuesRepository>().GetById(new Id<Issue>(id));
+    private async Task CreateIssue(string id, string title, string? workgroupId = null, object? assignee = null)
+    {
+        var workgroup = workgroupId == null ? null : new { workgroupId, sectionId = "active" };
+        (await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { id, title, workgroup, assignee })).Dispose();
+        await program.Until($"issues/{id}", x => x.HasValues);
+    }
 
-    private void CreateIssue(string id, string title, Id<Workgroup>? workgroupId = null) =>
-        _app.Send(new CreateIssue
+    private async Task Send(HttpMethod method, string path, object? body = null)
+    {
+        using var response = await program.Http.SendAsync(new HttpRequestMessage(method, SignedInProgram.Versioned(path))
         {
-            Id = new Id<Issue>(id), CreatorId = ApplicationHarness.OwnerId, Title = title, WorkgroupId = workgroupId,
-            WorkgroupSectionId = workgroupId == null ? null : PredefinedSections.Defaults.ActiveSectionId
+            Content = body == null ? null : JsonContent.Create(body)
         });
+        response.EnsureSuccessStatusCode();
+    }
 
-    private void CreateWorkgroup(string id, string name) =>
-        _app.Send(new CreateWorkgroup { Id = new Id<Workgroup>(id), Name = name, CreatorUserId = ApplicationHarness.OwnerId });
-
-    private void Resolve(string id) =>
-        _app.Send(new ResolveIssue { Id = new Id<Issue>(id), EditorId = ApplicationHarness.OwnerId, ResolvedAt = ApplicationTime.UtcNow });
+    private static IEnumerable<string> SectionIssues(JToken sections, string sectionId) =>
+        sections[sectionId]!.Select(x => (string)x["data"]!["id"]!);
 
     [Fact]
-    public void Create_issue_stores_an_open_issue_of_the_creator()
+    public async Task CreateWorkgroup_ThenItIsReadBackWithItsCreatorAndPredefinedSections()
     {
-        CreateIssue("i1", "Buy milk");
+        var id = await CreateWorkgroup("Home");
 
-        var issue = GetIssue("i1");
-        Assert.Equal("Buy milk", issue.Title.ToString());
-        Assert.Equal(IssueState.Open, issue.State);
-        Assert.Equal(ApplicationHarness.OwnerId, issue.RequesterId);
-        Assert.Equal(ApplicationHarness.OwnerId, issue.AssigneeId);
+        var workgroup = await program.GetJson($"workgroups/{id}");
+        Assert.Equal("Home", (string)workgroup["name"]!);
+        Assert.Equal([program.UserId], workgroup["members"]!.Select(x => (string)x["collaborator"]!["userId"]!));
+        Assert.Equal(["active", "resolved"], workgroup["sections"]!.Select(x => (string)x["id"]!));
     }
 
     [Fact]
-    public void Create_issue_refuses_an_id_already_in_use()
+    public async Task ResolvingAWorkgroupIssue_TakesItOutOfItsSection_ButNotOutOfTheWorkgroup()
     {
-        CreateIssue("i1", "Buy milk");
+        var workgroupId = await CreateWorkgroup("Shop");
+        await CreateIssue("res-1", "Buy milk", workgroupId);
+        var active = $"workgroups/{workgroupId}/sections/active/issues";
+        await program.Until(active, x => SectionIssues(x, "active").Contains("res-1"));
 
-        Assert.Throws<InvalidOperation>(() => CreateIssue("i1", "Buy bread"));
-        Assert.Equal("Buy milk", GetIssue("i1").Title.ToString());
+        await Send(HttpMethod.Put, "issues/res-1/resolve");
+
+        Assert.DoesNotContain("res-1", SectionIssues((await program.Until(active, x => !SectionIssues(x, "active").Contains("res-1")))!, "active"));
+        var issue = (await program.GetJson("issues/res-1"))["data"]!;
+        Assert.Equal((IssueState.Resolved, workgroupId), ((IssueState)(int)issue["state"]!, (string?)issue["workgroupId"]));
     }
 
     [Fact]
-    public void Resolve_issue_resolves_it_once()
+    public async Task DeletingAWorkgroup_DetachesItsIssuesFromTheWorkgroupAndItsContexts()
     {
-        CreateIssue("i1", "Buy milk");
+        var workgroupId = await CreateWorkgroup("Garden");
+        using var context = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned($"workgroups/{workgroupId}/contexts"), new { name = "Tools" });
+        var contextId = (string)JObject.Parse(await context.Content.ReadAsStringAsync())["id"]!;
+        await CreateIssue("del-1", "Buy a rake", workgroupId);
+        await Send(HttpMethod.Post, $"issues/del-1/workgroup-contexts/{contextId}");
+        await program.Until("issues/del-1", x => x["data"]!["workgroupContexts"]!.HasValues);
 
-        Resolve("i1");
-        var stored = GetIssue("i1");
-        Resolve("i1");
+        await Send(HttpMethod.Delete, $"workgroups/{workgroupId}");
 
-        Assert.Equal(IssueState.Resolved, GetIssue("i1").State);
-        Assert.Equal(stored.UnmutatedVersion, GetIssue("i1").UnmutatedVersion);
+        var issue = (await program.Until("issues/del-1", x => x["data"]!["workgroupId"]!.Type == JTokenType.Null))!["data"]!;
+        Assert.Equal(JTokenType.Null, issue["workgroupId"]!.Type);
+        Assert.Empty(issue["workgroupContexts"]!);
     }
 
     [Fact]
-    public void Create_workgroup_stores_it_with_its_creator_and_predefined_sections()
+    public async Task ReassigningAVirtualUsersIssues_ToARealUser_LeavesThemPendingForThatUser()
     {
-        CreateWorkgroup("w1", "Home");
+        var virtualUser = new { id = "3001", displayName = "Vic", originalDisplayName = "Victor Vale", isVirtualUser = true };
+        await CreateIssue("re-1", "Call Vic", assignee: virtualUser);
+        await program.Until("issues/re-1", x => (string?)x["data"]!["assigneeUserId"] == "3001");
+        // The new collaborator keeps the original display name it was given.
+        var collaborators = await program.GetJson("collaborators");
+        Assert.Equal("Victor Vale", (string?)collaborators.Single(x => (string?)x["userId"] == "3001")["originalDisplayName"]);
 
-        var workgroup = _app.Resolve<IWorkgroupsRepository>().GetById(new Id<Workgroup>("w1"));
-        Assert.Equal("Home", workgroup.Name);
-        Assert.Equal([ApplicationHarness.OwnerId], workgroup.Members);
-        Assert.Equal(PredefinedSections.Defaults.ActiveSectionId, workgroup.ActiveSectionId);
-        Assert.Equal(PredefinedSections.Defaults.CompletedSectionId, workgroup.CompletedSectionId);
+        await Send(HttpMethod.Post, "issues/reassignation",
+            new { fromUser = new { userId = "3001" }, toUser = new { userId = "3002", displayName = "Bob", email = "bob@example.com" } });
+
+        var issue = (await program.Until("issues/re-1", x => (string?)x["data"]!["assigneeUserId"] != "3001"))!["data"]!;
+        Assert.Equal(program.UserId, (string?)issue["assigneeUserId"]);
+        Assert.Equal("3002", (string?)issue.SelectToken("assigneeInvitation.pendingAssigneeUserId"));
     }
 
     [Fact]
-    public void Resolving_a_workgroup_issue_takes_it_out_of_its_section()
+    public async Task DelegatingAnIssueToAnotherWorkgroup_RemovesItFromTheOldSectionsOrder()
     {
-        CreateWorkgroup("w1", "Home");
-        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
-        Assert.Equal(PredefinedSections.Defaults.ActiveSectionId, GetIssue("i1").WorkgroupSectionId);
+        var from = await CreateWorkgroup("Team A");
+        var to = await CreateWorkgroup("Team B");
+        await CreateIssue("dlg-1", "Plan", from);
+        await Send(HttpMethod.Put, $"workgroups/{from}/sections/active/issues/order", new { orderedIssues = new[] { "dlg-1" } });
+        Assert.True(await OrderedInWorkgroup("dlg-1", from, expected: true));
 
-        Resolve("i1");
+        await Send(HttpMethod.Put, "issues/dlg-1/collaboration/delegate", new { workgroup = new { workgroupId = to, sectionId = "active" } });
 
-        var issue = GetIssue("i1");
-        Assert.Equal(IssueState.Resolved, issue.State);
-        Assert.Equal(new Id<Workgroup>("w1"), issue.WorkgroupId);
-        Assert.Null(issue.WorkgroupSectionId);
+        await program.Until("issues/dlg-1", x => (string?)x["data"]!["workgroupId"] == to);
+        Assert.False(await OrderedInWorkgroup("dlg-1", from, expected: false));
     }
 
-    [Fact]
-    public void Deleting_a_workgroup_detaches_its_issues_from_the_workgroup_and_its_tags()
+    /// <summary>
+    /// Whether the user's database holds an order entry of the issue in one of the workgroup's
+    /// sections, read through 010's read context; waits a while for the expected answer.
+    /// </summary>
+    private async Task<bool> OrderedInWorkgroup(string issueId, string workgroupId, bool expected)
     {
-        CreateWorkgroup("w1", "Home");
-        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
-        var tagId = new Id<WorkgroupContext>("t1");
-        _app.Resolve<IWorkgroupContextsRepository>().Save(new WorkgroupContext(tagId, new Id<Workgroup>("w1"), ApplicationHarness.OwnerId, "Shop", ""), null!);
-        _app.Send(new AttachWorkgroupContext { ContextId = tagId, IssueId = new Id<Issue>("i1"), EditorId = ApplicationHarness.OwnerId });
-
-        _app.Send(new DeleteWorkgroup { Id = new Id<Workgroup>("w1"), EditorUserId = ApplicationHarness.OwnerId });
-
-        Assert.Null(GetIssue("i1").WorkgroupId);
-        // A tag that no longer holds the issue has nothing to detach when it is deleted.
-        var tag = _app.Resolve<IWorkgroupContextsRepository>().GetById(tagId);
-        tag.Delete(ApplicationHarness.OwnerId);
-        Assert.Empty(tag.MutatingEvents.OfType<TaskManager.Domain.WorkgroupContexts.Events.IssueDetachedFromWorkgroupContextV1>());
-    }
-
-    [Fact]
-    public void A_new_assignee_keeps_their_original_name_and_a_reassigned_invitation_stays_pending_for_a_real_user()
-    {
-        _app.Send(new CreateIssueV2
+        var database = Path.Combine(program.AppData, "local", "profiles", program.UserId, "local.db");
+        var builder = new ContainerBuilder();
+        builder.RegisterModule<DatabaseModule>();
+        builder.RegisterInstance(new UserProfile(program.UserId, "", "", $"Data Source={database}", "", "", "", DateTime.MaxValue));
+        await using var container = builder.Build();
+        var deadline = DateTime.UtcNow.AddSeconds(15);
+        while (true)
         {
-            Id = new Id<Issue>("i1"), CreatorId = ApplicationHarness.OwnerId, Title = "Buy milk",
-            AssigneeId = new Id<User>("ann"), AssigneeDisplayName = "Ann", AssigneeOriginalDisplayName = "Ann Smith"
-        });
-        Assert.Equal("Ann Smith", _app.Resolve<ICollaboratorsRepository>().GetByUserId(new Id<User>("ann")).OriginalDisplayName);
+            using var scope = container.BeginLifetimeScope();
+            var ordered = await scope.Resolve<IMaterializedViewsReadContext>().View<IssueOrderListItemView>()
+                .AnyAsync(x => x.IssueId == issueId && x.ListName.EndsWith("@w:" + workgroupId));
+            if (ordered == expected || DateTime.UtcNow > deadline)
+            {
+                return ordered;
+            }
 
-        _app.Send(new ReassignIssues
-        {
-            FromUser = new Id<User>("ann"), ToUserId = new Id<User>("bob"), ToUserDisplayName = "Bob", IssuesIds = [new Id<Issue>("i1")]
-        });
-
-        var issue = GetIssue("i1");
-        Assert.Equal(ApplicationHarness.OwnerId, issue.AssigneeId);
-        var invitation = _app.Resolve<IIssueAssigneeInvitationRepository>().GetById(issue.PendingAssigneeInvitationId!.Value);
-        Assert.Equal(new Id<User>("bob"), invitation.DesignatedAcceptorUserId);
-        Assert.True(invitation.IsPending);
-    }
-
-    [Fact]
-    public void Delegating_an_issue_to_another_workgroup_takes_it_out_of_the_old_sections_order()
-    {
-        CreateWorkgroup("w1", "Home");
-        CreateWorkgroup("w2", "Work");
-        CreateIssue("i1", "Buy milk", new Id<Workgroup>("w1"));
-        var active = PredefinedSections.Defaults.ActiveSectionId;
-        _app.Send(new SetSectionIssuesOrder
-        {
-            WorkgroupId = new Id<Workgroup>("w1"), SectionId = active, EditorUserId = ApplicationHarness.OwnerId,
-            OrderedIssues = [new Id<Issue>("i1")], SetAt = ApplicationTime.UtcNow
-        });
-
-        _app.Send(new DelegateIssue
-        {
-            IssueId = new Id<Issue>("i1"), EditorId = ApplicationHarness.OwnerId, IssueAssigneeInvitationId = new("inv1"),
-            WorkgroupId = new Id<Workgroup>("w2"), WorkgroupSectionId = active
-        });
-
-        Assert.Equal(new Id<Workgroup>("w2"), GetIssue("i1").WorkgroupId);
-        var listId = _app.Resolve<IWorkgroupsRepository>().GetById(new Id<Workgroup>("w1")).GetSectionOrderListId(active);
-        Assert.Empty(_app.Resolve<IIssuesListRepository>().GetById(listId).IssuesOrder);
+            await Task.Delay(100);
+        }
     }
 }

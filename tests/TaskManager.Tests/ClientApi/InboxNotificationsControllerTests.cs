@@ -17,7 +17,7 @@ namespace TaskManager.Tests.ClientApi;
 public class InboxNotificationsControllerTests
 {
     [Fact]
-    public async Task Dismissing_inbox_items_dismisses_their_notifications_issue_by_issue()
+    public async Task DismissingInboxItems_DismissesTheirNotifications_IssueByIssue()
     {
         using var db = new MigratedUserDatabase();
         db.Write(

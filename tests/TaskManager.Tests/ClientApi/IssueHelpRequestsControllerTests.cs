@@ -13,7 +13,7 @@ namespace TaskManager.Tests.ClientApi;
 public class IssueHelpRequestsControllerTests
 {
     [Fact]
-    public async Task Help_requests_carry_the_helpers_own_original_name_beside_the_callers_display_name()
+    public async Task HelpRequests_CarryTheHelpersOriginalName_BesideTheCallersDisplayName()
     {
         var commands = new SentCommands();
         var controller = new IssueHelpRequestsController(commands)

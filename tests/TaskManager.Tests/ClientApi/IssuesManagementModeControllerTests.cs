@@ -20,7 +20,7 @@ namespace TaskManager.Tests.ClientApi;
 public class IssuesManagementModeControllerTests
 {
     [Fact]
-    public async Task Get_answers_the_callers_stored_mode_from_sqlite_and_404_for_a_user_without_one()
+    public async Task Get_AnswersTheCallersStoredMode_And404ForAUserWithoutOne()
     {
         using var db = new MigratedUserDatabase();
         db.Write(new IssuesManagementModeView { OwnerUserId = "u1", CurrentManagementMode = "Simple", IsManagementModeChangePending = true, PendingManagementMode = "Advanced" });
@@ -36,7 +36,7 @@ public class IssuesManagementModeControllerTests
     }
 
     [Fact]
-    public async Task Put_sends_the_domain_mode_of_the_same_name_for_the_caller()
+    public async Task Put_SendsTheDomainModeOfTheSameName_ForTheCaller()
     {
         var commands = new SentCommands();
         var controller = Controller(null!, "u1", commands);

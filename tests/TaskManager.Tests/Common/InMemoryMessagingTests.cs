@@ -16,7 +16,7 @@ public class InMemoryMessagingTests
     }
 
     [Fact]
-    public async Task A_published_message_reaches_the_subscriber_until_it_unsubscribes()
+    public async Task PublishedMessage_ReachesTheSubscriber_UntilItUnsubscribes()
     {
         // As Program.cs registers messaging.
         using var services = new ServiceCollection().AddInMemoryMessaging().BuildServiceProvider();

@@ -59,7 +59,7 @@ public class IssueTests
     private static T Last<T>(Issue issue) => issue.MutatingEvents.OfType<T>().Last();
 
     [Fact]
-    public void Setting_a_due_date_raises_due_date_set()
+    public void SetDueDate_RaisesDueDateSet()
     {
         var issue = NewIssue();
 
@@ -70,7 +70,7 @@ public class IssueTests
     }
 
     [Fact]
-    public void Resolving_and_reopening_raise_their_events_and_restore_the_open_state()
+    public void ResolveAndReopen_RaiseTheirEvents_AndASecondResolveChangesNothing()
     {
         var issue = NewIssue();
         var requester = new Requester(OwnerId);
@@ -87,7 +87,7 @@ public class IssueTests
     }
 
     [Fact]
-    public void Delegating_attaches_an_invitation_to_the_designated_assignee()
+    public void Delegate_AttachesAnInvitationToTheDesignatedAssignee()
     {
         var issue = NewIssue();
         var stream = new IssueActivityStream(new Id<IssueActivityStream>("s1"), issue.Id);
@@ -102,7 +102,7 @@ public class IssueTests
     }
 
     [Fact]
-    public void An_issue_waiting_for_its_invited_assignee_cannot_be_resolved_or_delegated_again()
+    public void IssueWaitingForItsInvitedAssignee_CannotBeResolvedOrDelegatedAgain()
     {
         var issue = NewIssue();
         var requester = new Requester(OwnerId);
@@ -121,7 +121,7 @@ public class IssueTests
     [InlineData(ManagementMode.Advanced, IssueLifecycleStage.None, "Unplanned")]
     [InlineData(ManagementMode.Advanced, IssueLifecycleStage.Today, "Today")]
     [InlineData(ManagementMode.Advanced, IssueLifecycleStage.Anytime, "Later")]
-    public void An_open_own_issue_goes_on_the_list_of_its_mode_and_stage(ManagementMode mode, IssueLifecycleStage stage, string list)
+    public void OpenOwnIssue_GoesOnTheListOfItsModeAndStage(ManagementMode mode, IssueLifecycleStage stage, string list)
     {
         var issue = NewIssue();
         var assignation = IssueListsAssignation.Create(new Id<IssueListsAssignation>("l1"), issue.Id, OwnerId, null!, issue);
@@ -132,7 +132,7 @@ public class IssueTests
     }
 
     [Fact]
-    public void A_workgroup_issue_without_a_section_is_ordered_in_the_predefined_section_of_its_state()
+    public void WorkgroupIssueWithoutASection_IsOrderedInThePredefinedSectionOfItsState()
     {
         var workgroup = new Workgroup(CollaboratorOf(OwnerId, "Owner"), new Id<Workgroup>("w1"), "Home", "",
             PredefinedSections.Create(PredefinedSections.Defaults, ApplicationTime.UtcNow));
@@ -145,7 +145,7 @@ public class IssueTests
     }
 
     [Fact]
-    public void Only_the_requested_helper_provides_help_and_a_repeat_changes_nothing()
+    public void ProvideHelp_OnlyByTheRequestedHelper_AndARepeatChangesNothing()
     {
         var issue = NewIssue();
         var helpRequests = new TaskManager.Domain.IssueHelpRequests.IssueHelpRequests(new("h1"), issue.Id);

@@ -19,7 +19,7 @@ public class ProjectTests
     };
 
     [Fact]
-    public void An_issue_attached_under_a_parent_is_placed_after_that_parents_children()
+    public void IssueAttachedUnderAParent_IsPlacedAfterThatParentsChildren()
     {
         var project = new Project(new Id<Project>("p1"), OwnerId, Data("root"));
         project.AttachIssue(OwnerId, Data("a"));

@@ -71,7 +71,7 @@ public class CommandsBusTests
     }
 
     [Fact]
-    public async Task Sent_command_is_validated_then_handled_with_the_source_stamped_on_it()
+    public async Task SentCommand_IsValidatedThenHandled_WithTheSourceStampedOnIt()
     {
         var (bus, log) = CreateBus();
 
@@ -82,7 +82,7 @@ public class CommandsBusTests
     }
 
     [Fact]
-    public async Task A_failing_validator_stops_the_whole_batch_before_any_command_is_handled()
+    public async Task FailingValidator_StopsTheWholeBatch_BeforeAnyCommandIsHandled()
     {
         var (bus, log) = CreateBus();
 

@@ -31,7 +31,7 @@ public class DomainEventsObserversRegistryTests
     }
 
     [Fact]
-    public void Events_reach_the_observer_handler_of_their_type_and_are_reverted_newest_first()
+    public void Events_ReachTheObserverHandlerOfTheirType_AndAreRevertedNewestFirst()
     {
         var observer = new Recorder();
         var registry = new DomainEventsObserversRegistry([observer]);

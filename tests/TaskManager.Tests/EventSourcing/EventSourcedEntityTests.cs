@@ -40,7 +40,7 @@ public class EventSourcedEntityTests
     }
 
     [Fact]
-    public void Applied_events_change_state_through_private_handlers_and_are_versioned_one_above_the_stream()
+    public void AppliedEvents_ChangeStateThroughPrivateHandlers_AndAreVersionedOneAboveTheStream()
     {
         var restored = new Note([new Renamed("a"), new Renamed("b")], 4);
 
@@ -57,7 +57,7 @@ public class EventSourcedEntityTests
     }
 
     [Fact]
-    public void Restoring_fails_on_an_event_without_handler_and_on_an_empty_stream()
+    public void Restoring_AnEventWithoutHandlerOrAnEmptyStream_Fails()
     {
         Assert.Throws<UnknownEvent>(() => new Note([new Renamed("a"), new Unhandled()], 2));
         Assert.Throws<ArgumentRequired>(() => new Note([], 0));

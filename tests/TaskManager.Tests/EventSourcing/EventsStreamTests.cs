@@ -86,7 +86,7 @@ public class EventsStreamTests : IDisposable
     }
 
     [Fact]
-    public async Task Appended_events_are_read_back_with_the_stream_version_and_type()
+    public async Task AppendedEvents_AreReadBack_WithTheStreamVersionAndType()
     {
         var memo = new Memo();
         await _stream.Append(memo, [Event(1, 0, "a"), Event(1, 1, "b")], 0, 1, 7);
@@ -100,7 +100,7 @@ public class EventsStreamTests : IDisposable
     }
 
     [Fact]
-    public async Task Appends_against_a_moved_version_without_events_or_with_foreign_ids_are_refused()
+    public async Task Append_AgainstAMovedVersionWithoutEventsOrWithForeignIds_IsRefused()
     {
         var memo = new Memo();
         await _stream.Append(memo, [Event(1, 0, "a")], 0, 1, 1);

@@ -33,7 +33,7 @@ public class EventsTypesRegistryTests
         EventsTypesRegistryBuilder.Build(types, o => o.EventNameConventions = [new VersionSuffixConvention()]);
 
     [Fact]
-    public void Events_are_named_by_attribute_or_convention_both_ways()
+    public void Events_AreNamedByAttributeOrConvention_BothWays()
     {
         var registry = Build(typeof(TaskCreated), typeof(TaskClosedV1));
 
@@ -43,7 +43,7 @@ public class EventsTypesRegistryTests
     }
 
     [Fact]
-    public void An_event_without_a_name_or_with_a_taken_name_is_refused()
+    public void Event_WithoutANameOrWithATakenName_IsRefused()
     {
         var unnamed = Assert.Throws<EventsWithUndefinedNamesFound>(() => Build(typeof(TaskCreated), typeof(Nameless)));
         Assert.Equal([typeof(Nameless)], unnamed.Types);

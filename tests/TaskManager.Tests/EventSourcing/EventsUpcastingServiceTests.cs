@@ -34,7 +34,7 @@ public class EventsUpcastingServiceTests
     private const long Version2 = 2L << 32;
 
     [Fact]
-    public void Events_are_upcast_per_version_and_new_events_get_ids_of_their_version()
+    public void Events_AreUpcastPerVersion_AndNewEventsGetIdsOfTheirVersion()
     {
         var result = new SplittingUpcaster().Upcast([new Kept((1L << 32) + 1), new Kept(Version2 + 1), new Split(Version2 + 2)]);
 

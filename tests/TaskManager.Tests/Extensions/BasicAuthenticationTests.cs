@@ -19,7 +19,7 @@ public class BasicAuthenticationTests
     }
 
     [Fact]
-    public async Task Header_built_for_outgoing_calls_passes_the_middleware_even_with_non_ascii_password()
+    public async Task OutgoingCallsHeader_WithNonAsciiPassword_PassesTheMiddleware()
     {
         var header = BasicAuthenticationHeader.Create("admin", "pässword:1").ToString();
 
@@ -32,7 +32,7 @@ public class BasicAuthenticationTests
     [Theory]
     [InlineData("Basic ")]
     [InlineData("Bearer abc")]
-    public async Task Missing_or_other_credentials_get_401_without_calling_next(string header)
+    public async Task EmptyOrOtherCredentials_Get401_WithoutCallingNext(string header)
     {
         var (status, nextCalled) = await Send(header);
 
@@ -41,7 +41,7 @@ public class BasicAuthenticationTests
     }
 
     [Fact]
-    public async Task Wrong_password_gets_401()
+    public async Task WrongPassword_Gets401()
     {
         var (status, nextCalled) = await Send(BasicAuthenticationHeader.Create("admin", "PÄSSWORD:1").ToString());
 

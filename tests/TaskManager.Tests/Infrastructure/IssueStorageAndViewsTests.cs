@@ -134,7 +134,7 @@ public class IssueStorageAndViewsTests : IDisposable
             .Build();
 
     [Fact]
-    public async Task Stored_issue_events_rebuild_the_issue_and_the_observers_write_its_details_view()
+    public async Task StoredIssueEvents_RebuildTheIssue_AndTheObserversWriteItsDetailsView()
     {
         var issue = new Issue(Owner(), new Issue.Requester(OwnerId), new Issue.Assignee(OwnerId), new Id<Issue>("i1"), Title.Create("Buy milk")!);
         _issues.Save(issue, null);

@@ -20,7 +20,7 @@ public class WorkgroupUpcastingTests
     private static IEvent Stored(Type type, string json) => EventsSerializer.Instance.Deserialize(type, json);
 
     [Fact]
-    public void Old_workgroup_stream_is_upcast_and_rebuilds_the_workgroup_with_default_sections()
+    public void OldWorkgroupStream_IsUpcast_AndRebuildsTheWorkgroupWithDefaultSections()
     {
         const long version1 = 1L << 32;
         IEvent[] stored =

@@ -50,7 +50,7 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
     }
 
     [Fact]
-    public async Task Rows_written_through_the_write_context_are_read_back_by_each_area_query()
+    public async Task RowsWrittenThroughTheWriteContext_AreReadBackByEachAreaQuery()
     {
         using (var scope = _db.Container.BeginLifetimeScope())
         {
@@ -109,7 +109,7 @@ public class ReadModelOnMigratedDatabaseTests : IDisposable
     }
 
     [Fact]
-    public void Every_table_and_column_of_the_read_context_model_is_in_the_schema()
+    public void ReadContextModel_EveryTableAndColumn_IsInTheSchema()
     {
         using var connection = new SqliteConnection(_profile.ConnectionString);
         connection.Open();
