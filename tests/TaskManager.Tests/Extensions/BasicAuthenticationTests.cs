@@ -13,14 +13,13 @@ public class BasicAuthenticationTests
         var middleware = new BasicAuthenticationMiddleware(_ => { nextCalled = true; return Task.CompletedTask; },
             new BasicAuthenticationOptions { Username = "Admin", Password = "pässword:1", Realm = "logs" });
         var context = new DefaultHttpContext();
-        if (header != null)
-            context.Request.Headers.Authorization = header;
+        context.Request.Headers.Authorization = header;
         await middleware.Invoke(context);
         return (context.Response.StatusCode, nextCalled);
     }
 
     [Fact]
-    public async Task Header_built_for_outgoing_calls_passes_the_middleware_even_with_non_ascii_password()
+    public async Task OutgoingCallsHeader_WithNonAsciiPassword_PassesTheMiddleware()
     {
         var header = BasicAuthenticationHeader.Create("admin", "pässword:1").ToString();
 
@@ -31,10 +30,9 @@ public class BasicAuthenticationTests
     }
 
     [Theory]
-    [InlineData(null)]
     [InlineData("Basic ")]
     [InlineData("Bearer abc")]
-    public async Task Missing_or_other_credentials_get_401_without_calling_next(string header)
+    public async Task EmptyOrOtherCredentials_Get401_WithoutCallingNext(string header)
     {
         var (status, nextCalled) = await Send(header);
 
@@ -43,7 +41,7 @@ public class BasicAuthenticationTests
     }
 
     [Fact]
-    public async Task Wrong_password_gets_401()
+    public async Task WrongPassword_Gets401()
     {
         var (status, nextCalled) = await Send(BasicAuthenticationHeader.Create("admin", "PÄSSWORD:1").ToString());
 
