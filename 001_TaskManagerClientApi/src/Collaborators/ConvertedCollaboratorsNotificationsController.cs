@@ -45,6 +45,8 @@ public class ConvertedCollaboratorsNotificationsController : UserSpecificControl
         {
             notification.SeenAt = ApplicationTime.UtcNow;
         }
+
+        _context.Update(notification);
     
         // The change is recorded before saving so the correlation token can be attached to the
         // saved view changes.

@@ -47,6 +47,8 @@ public class IssueRemindersNotificationsController : UserSpecificController
             view.SeenAt = ApplicationTime.UtcNow;
         }
 
+        _context.Update(view);
+
         var changeToken = _stateChangesLog.RecordChangeForUser(UserId, "issue-reminder-notification-controller");
 
         _materializedViewsUnitOfWork.SaveChanges(new MaterializedViewsChangeDescriptor()
