@@ -53,6 +53,11 @@ public class PersistentNotificationsObserver : UserDomainEventsObserver<Persiste
         _writer.Remove(new PersistentNotificationViewById(notificationCreated.Id), notificationCreated);
     }
 
+    public void When(UserNotificationDismissedV1 notificationDismissed)
+    {
+        _writer.Remove(new PersistentNotificationViewById(notificationDismissed.Id), notificationDismissed);
+    }
+
     private class PersistentNotificationViewById : IViewByIdSpecification<PersistentNotificationsView>
     {
         private readonly Common.Id<UserNotification> _notificationId;
