@@ -1,0 +1,79 @@
+using System.Diagnostics;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TaskManager.Tests.LocalApi;
+
+/// <summary>
+/// Synchronization between two devices of one user: a second local API program, with application
+/// data of its own, signs the same user in against the same central server stand-in.
+/// </summary>
+public class SynchronizationTests(SignedInProgram program) : IClassFixture<SignedInProgram>, IAsyncLifetime
+{
+    private readonly string _secondAppData = Directory.CreateTempSubdirectory().FullName;
+    private Process? _second;
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync()
+    {
+        if (_second is { HasExited: false })
+        {
+            _second.Kill(entireProcessTree: true);
+            await _second.WaitForExitAsync();
+        }
+
+        _second?.Dispose();
+        try
+        {
+            Directory.Delete(_secondAppData, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+
+    [Fact]
+    public async Task IssuesCreatedOnEitherDevice_ReachTheOtherDevice()
+    {
+        using var first = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Made on the first device" });
+        var firstId = (string)JObject.Parse(await first.Content.ReadAsStringAsync())["id"]!;
+        await program.Until($"issues/{firstId}", issue => issue.Type == JTokenType.Object);
+
+        var api = $"http://127.0.0.1:{SignedInProgram.FreePort()}";
+        _second = SignedInProgram.Start(_secondAppData, ["--urls", api, .. SignedInProgram.RemoteSettings(program.Remote)]);
+        using (await SignedInProgram.GetWhenListening(_second, $"{api}/health/check"))
+        {
+        }
+
+        using var http = new HttpClient { BaseAddress = new Uri(api) };
+        using var login = await http.PostAsJsonAsync("accounts/login", new { userName = "alice@example.com", password = "pw", timeZone = "UTC" });
+        login.EnsureSuccessStatusCode();
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(await login.Content.ReadAsStringAsync())["access_token"]!);
+
+        Assert.Equal("Made on the first device", (string?)(await Read(http, $"issues/{firstId}"))?["data"]?["title"]);
+
+        using var second = await http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Made on the second device" });
+        var secondId = (string)JObject.Parse(await second.Content.ReadAsStringAsync())["id"]!;
+        var onFirst = await program.Until($"issues/{secondId}", issue => issue.Type == JTokenType.Object, 30);
+        Assert.Equal("Made on the second device", (string?)onFirst?["data"]?["title"]);
+    }
+
+    /// <summary>Reads <paramref name="path"/> from the second device until it is found.</summary>
+    private static async Task<JToken?> Read(HttpClient http, string path)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (true)
+        {
+            using var response = await http.GetAsync(SignedInProgram.Versioned(path));
+            if (response.IsSuccessStatusCode || DateTime.UtcNow > deadline)
+            {
+                return response.IsSuccessStatusCode ? JToken.Parse(await response.Content.ReadAsStringAsync()) : null;
+            }
+
+            await Task.Delay(200);
+        }
+    }
+}
