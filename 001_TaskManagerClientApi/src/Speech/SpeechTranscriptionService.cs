@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Google.Cloud.Speech.V1;
 using Microsoft.Extensions.Logging;
 using TaskManager.Client.Api.Speech.Middlewares;
 namespace TaskManager.Client.Api.Speech

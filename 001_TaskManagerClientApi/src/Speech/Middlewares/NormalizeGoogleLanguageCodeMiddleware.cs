@@ -1,3 +1,4 @@
+using Google.Cloud.Speech.V1;
 using Microsoft.Extensions.Logging;
 
 namespace TaskManager.Client.Api.Speech.Middlewares;

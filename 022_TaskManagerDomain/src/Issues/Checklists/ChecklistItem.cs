@@ -71,6 +71,15 @@ namespace TaskManager.Domain.Issues.Checklists
       return new ChecklistItemCreatedV1(id, issue.Id, editorUserId, title, sortOrder, isChecked);
     }
 
+    /// <summary>
+    /// An archive event resets the state by restoring it from the events that the archive event
+    /// carries.
+    /// </summary>
+    private void When(IArchiveStream @event)
+    {
+      this.RestoreStateFromEvents(@event);
+    }
+
     private void When(ChecklistItemCreatedV1 checklistItemCreated)
     {
       this.Id = checklistItemCreated.Id;
