@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using TaskManager.Common.ReadModel;
 using TaskManager.ReadModel.Issues.Queryable;
 using TaskManager.ReadModel.Projects.Models;
-using TaskManager.ReadModel.Projects.Views;
+using TaskManager.ReadModel.Projects.Queryable;
 
 namespace TaskManager.ReadModel.Projects;
 
@@ -30,17 +30,17 @@ public class BasicProjectsInfoQuery : IAsyncQuery<IReadOnlyCollection<BasicProje
     }
 
     public async Task<IReadOnlyCollection<BasicProjectInfo>> ExecuteAsync(IMaterializedViewsReadContext context)
-        => (await context.View<ProjectDetailsView>()
-                .Where(x => x.ParentIssueId == null)
-                .Where(x => _projectIds == null || _projectIds.Length == 0 || _projectIds.Contains(x.ProjectId))
-                .Where(x => _rootIssueIds == null || _rootIssueIds.Length == 0 || _rootIssueIds.Contains(x.IssueId))
+        => (await QueryableProject.DefaultQuery(context.OwnerUserId, context.Queryable)
+                .WhereIf(_projectIds != null && _projectIds.Length > 0, x => _projectIds!.Contains(x.ProjectId))
+                .WhereIf(_rootIssueIds != null && _rootIssueIds.Length > 0, x => _rootIssueIds!.Contains(x.IssueId))
+                .WithProjectRelatedData(x => x.IssueId, context.OwnerUserId, context.Queryable)
                 .ToListAsync())
             .Select(rootIssue => new BasicProjectInfo
             {
-                Id = rootIssue.ProjectId,
-                IssueId = rootIssue.IssueId,
-                Title = rootIssue.Title,
-                IsClosed = rootIssue.IsProjectClosed
+                Id = rootIssue.ProjectData.ProjectId,
+                IssueId = rootIssue.ProjectData.IssueId,
+                Title = rootIssue.ProjectData.Title,
+                IsClosed = rootIssue.ProjectData.IsProjectClosed
             })
             .OrderBy(x => x.Title)
             .ToList();

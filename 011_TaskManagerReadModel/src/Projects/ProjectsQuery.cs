@@ -9,7 +9,8 @@ using TaskManager.ReadModel.Issues.Queryable;
 using TaskManager.ReadModel.Issues.Queryable.Data;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.IssueComments.Queryable;
-using TaskManager.ReadModel.IssueComments.Views;
+using IssueCommentReactionView = TaskManager.ReadModel.IssueComments.Views.CommentReactionsView;
+using IssueCommentMentionsView = TaskManager.ReadModel.IssueComments.Views.CommentMentionsView;
 using TaskManager.ReadModel.IssueWatchers.Queryable;
 using TaskManager.ReadModel.Projects.Models;
 using TaskManager.ReadModel.Projects.Views;
@@ -59,11 +60,11 @@ namespace TaskManager.ReadModel.Projects
             // watcher queries take.
             var issueData = SelectIssueDataForProjectItems(projectsItems);
 
-            var commentReactionsByIssues = await IssueComments.Queryable.Queryable.IssuesCommentsReactions(issueData,
-                context.View<CommentReactionsView>()).ToLookupByIssueIdAsync();
+            var commentReactionsByIssues = await IssueCommentReactionsQuery.IssuesCommentsReactions(issueData,
+                context.View<IssueCommentReactionView>()).ToLookupByIssueIdAsync();
 
-            var commentMentionsByIssues = await IssueComments.Queryable.Queryable.IssuesCommentsMentions(issueData,
-                context.View<CommentMentionsView>()).ToLookupByIssueIdAsync();
+            var commentMentionsByIssues = await IssueCommentMentionsQuery.IssuesCommentMentions(issueData,
+                context.View<IssueCommentMentionsView>()).ToLookupByIssueIdAsync();
 
             var watchersByIssues = await IssueWatchers.Queryable.Queryable.IssuesWatchers(issueData,
                 context.View<IssueWatchersView>()).ToLookupByIssueIdAsync();

@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using TaskManager.Common.ReadModel;
 using TaskManager.ReadModel.Collaborators;
-using TaskManager.ReadModel.Collaborators.Views;
-using TaskManager.ReadModel.Users.Views;
 using TaskManager.ReadModel.Workgroups.Dto;
 using TaskManager.ReadModel.Workgroups.Views;
 using TaskManager.ReadModel.WorkgroupsOrders.Views;
@@ -28,37 +26,21 @@ public class WorkgroupsDetailsQuery
     {
         // DefaultIfEmpty keeps workgroups without collaborators as one row with a null
         // collaborator, so they still appear with an empty member list.
-        var workgroups = await context.View<WorkgroupView>()
+        var rows = await context.Set<WorkgroupView>()
             .Where(x => _workgroupsIds.Contains(x.WorkgroupId))
-            .ToListAsync();
-
-        var workgroupsSections = await context.View<WorkgroupSectionsView>()
-            .Where(x => _workgroupsIds.Contains(x.WorkgroupId))
-            .ToListAsync();
-
-        var workgroupsMembers = await context.View<WorkgroupMemberView>()
-            .Where(x => _workgroupsIds.Contains(x.WorkgroupId))
-            .Join(
-                CollaboratorDto.Query(context.View<CollaboratorViewItem>(), context.View<UsersAliasesView>()),
-                member => member.MemberUserId,
-                collaborator => collaborator.UserId,
-                (member, collaborator) => new { member.WorkgroupId, collaborator })
-            .ToListAsync();
-
-        var rows = workgroups
             .SelectMany(
-                x => workgroupsMembers.Where(m => m.WorkgroupId == x.WorkgroupId).Select(m => m.collaborator).DefaultIfEmpty(),
+                x => x.Collaborators!.DefaultIfEmpty(),
                 (x, c) => new
                 {
                     workgroup = x,
                     collaborator = c,
-                    sections = (IEnumerable<WorkgroupSectionsView>?)workgroupsSections.Where(s => s.WorkgroupId == x.WorkgroupId).ToList()
+                    sections = (IEnumerable<WorkgroupSectionsView>?)x.Sections
                 })
-            .ToList();
+            .ToListAsync();
 
         // Loads every pin row rather than only the requested workgroups, then matches them in
         // memory by id.
-        var pins = await context.View<WorkgroupPinView>()
+        var pins = await context.Set<WorkgroupPinView>()
             .ToDictionaryAsync(x => x.WorkgroupId, x => x.PinnedAt);
 
         return rows.GroupBy(x => x.workgroup.WorkgroupId)

@@ -1,4 +1,5 @@
 using TaskManager.Common.ReadModel;
+using TaskManager.ReadModel.Collaborators;
 
 namespace TaskManager.ReadModel.Workgroups.Views;
 
@@ -28,6 +29,14 @@ public class WorkgroupView : IUserScopedView, IEventsBasedView
     public string? AvatarColor { get; set; }
 
     public string? AvatarPath { get; set; }
+
+    /// <summary>
+    /// The members as collaborators, and the sections; both are mapped by the read context only and
+    /// are null outside its queries. Without setters they stay out of the views' snapshot types.
+    /// </summary>
+    public ICollection<CollaboratorDto>? Collaborators { get; }
+
+    public ICollection<WorkgroupSectionsView>? Sections { get; }
 
     public string? RelatedIssueId { get; }
 
