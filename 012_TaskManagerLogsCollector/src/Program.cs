@@ -43,8 +43,9 @@ internal static class Program
         var logs_server_url = pingEnvironment.Name == "Ping"
             ? new Uri("https://storage.logs-service.example")
             : new Uri("https://alpha-storage.logs-service.example");
-        // The local API's files_storage:base_address setting, given as an environment variable,
-        // points the upload at another server (such as the local stand-in).
+        // The files storage address, the local API's files_storage:base_address setting given as an
+        // environment variable, replaces the logs server above as the address the package is
+        // uploaded to.
         var logsServerOverride = Environment.GetEnvironmentVariable("files_storage__base_address");
         if (!string.IsNullOrEmpty(logsServerOverride))
             logs_server_url = new Uri(logsServerOverride);
