@@ -86,7 +86,7 @@ internal static class IssueDataMapper
         return new AssigneeData(issueAssigneeId, assigneeInvitationDetails);
     }
 
-    public static IssueData BuildIssueData(string userId, ICreateAttachmentThumbnailUrl attachmentThumbnailsUrlGenerator, IssueRelatedData issueData,
+    public static IssueData BuildIssueData(this string userId, ICreateAttachmentThumbnailUrl attachmentThumbnailsUrlGenerator, IssueRelatedData issueData,
                                            IEnumerable<IssueCommentReaction> commentReactions, IEnumerable<IssueCommentMentions> commentMentions, IEnumerable<IssueWatcher> observers)
     {
         return BuildIssueData(userId, attachmentThumbnailsUrlGenerator, issueData, commentReactions, commentMentions, observers, BuildAssigneeData, CalculateRequesterUserId,

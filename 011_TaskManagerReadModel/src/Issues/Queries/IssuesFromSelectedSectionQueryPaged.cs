@@ -11,6 +11,7 @@ using TaskManager.ReadModel.Issues.Queryable.Data;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.Projects.Views;
 using TaskManager.ReadModel.Workgroups.Views;
+using static TaskManager.ReadModel.Issues.Queryable.Queryable;
 
 namespace TaskManager.ReadModel.Issues.Queries;
 
@@ -53,7 +54,7 @@ public partial class IssuesFromSelectedSectionQueryPaged : IAsyncQuery<IssuesByS
 
         // Issues of locked projects are removed before the section assignments are built, so they
         // never appear on any page.
-        var openIssues = Queryable.Queryable.NotLockedIssues(issues, projects);
+        var openIssues = NotLockedIssues(issues, projects);
 
         var issuesSectionsAssignation = Queryable.Queryable.SelectIssuesSectionAssignations(
             openIssues,
@@ -67,7 +68,7 @@ public partial class IssuesFromSelectedSectionQueryPaged : IAsyncQuery<IssuesByS
         var selectedIssuesListAssignations =
             Queryable.Queryable.WorkgroupIssuesListAssignations(selectedIssuesSectionsAssignation);
 
-        var selectedIssuesListAssignationsPagedAndSorted = Queryable.Queryable.PagedListAssignations(
+        var selectedIssuesListAssignationsPagedAndSorted = PagedListAssignations(
             selectedIssuesListAssignations,
             issues,
             readContext.View<IssueOrderListItemView>(),

@@ -94,8 +94,8 @@ namespace TaskManager.ReadModel.Issues.Queries
                 .AsParallel()
                 .AsOrdered()
                 .Select( issueRelatedData =>
-                    new OrderedIssueListItem( IssueDataMapper
-                        .BuildIssueData( _userId, attachmentThumbnailsUrlGenerator, issueRelatedData,
+                    new OrderedIssueListItem( _userId
+                        .BuildIssueData( attachmentThumbnailsUrlGenerator, issueRelatedData,
                             commentReactionsByIssues[issueRelatedData.Issue.Id],
                             commentMentionsByIssues[issueRelatedData.Issue.Id],
                             watchersByIssues[issueRelatedData.Issue.Id] ),

@@ -77,8 +77,8 @@ namespace TaskManager.ReadModel.Issues.Queries
             var resolvedTodayIssues = sorteable
                 .AsParallel()
                 .Select( issueRelatedData =>
-                    new OrderedIssueListItem( IssueDataMapper
-                        .BuildIssueData( _userId, attachmentThumbnailsUrlGenerator, issueRelatedData,
+                    new OrderedIssueListItem( _userId
+                        .BuildIssueData( attachmentThumbnailsUrlGenerator, issueRelatedData,
                             commentReactionsByIssues[issueRelatedData.Issue.Id],
                             commentMentionsByIssues[issueRelatedData.Issue.Id],
                             watchersByIssues[issueRelatedData.Issue.Id] ),

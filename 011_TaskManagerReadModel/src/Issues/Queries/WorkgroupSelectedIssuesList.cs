@@ -32,23 +32,23 @@ public class WorkgroupSelectedIssuesList(
         var issuesDetails = readContext.View<IssueDetailsView>();
         var projectDetails = readContext.View<ProjectDetailsView>();
 
-        var notLockedIssues = Queryable.Queryable.NotLockedIssues(issuesDetails, projectDetails);
+        var notLockedIssues = issuesDetails.NotLockedIssues(projectDetails);
         // Issues are restricted to this workgroup and to the selected ids after the lock filter.
-        var activeWorkgroupIssues = Queryable.Queryable.SelectedWorkgroupIssues(notLockedIssues, _workgroupId, _selectedItemsIds);
+        var activeWorkgroupIssues = notLockedIssues.SelectedWorkgroupIssues(_workgroupId, _selectedItemsIds);
 
         // Related data is built from the same filtered set as the lookups below, so every key that
         // is read belongs to an issue in this result.
-        var activeWorkgroupIssuesQuery = Queryable.Queryable.IssuesRelatedData(readContext, activeWorkgroupIssues);
+        var activeWorkgroupIssuesQuery = readContext.IssuesRelatedData(activeWorkgroupIssues);
 
-        var issuesCommentsReactions = IssueComments.Queryable.Queryable.IssuesCommentsReactions(activeWorkgroupIssues, readContext.View<CommentReactionsView>());
+        var issuesCommentsReactions = activeWorkgroupIssues.IssuesCommentsReactions(readContext.View<CommentReactionsView>());
         // Each lookup is awaited in turn because one read context is shared and does not allow
         // concurrent queries.
         var commentReactionsByIssues = await issuesCommentsReactions.ToLookupByIssueIdAsync();
 
-        var issuesCommentsMentions = IssueComments.Queryable.Queryable.IssuesCommentsMentions(activeWorkgroupIssues, readContext.View<CommentMentionsView>());
+        var issuesCommentsMentions = activeWorkgroupIssues.IssuesCommentsMentions(readContext.View<CommentMentionsView>());
         var commentMentionsByIssues = await issuesCommentsMentions.ToLookupByIssueIdAsync();
 
-        var issuesWatchers = IssueWatchers.Queryable.Queryable.IssuesWatchers(activeWorkgroupIssues, readContext.View<IssueWatchersView>());
+        var issuesWatchers = activeWorkgroupIssues.IssuesWatchers(readContext.View<IssueWatchersView>());
         var watchersByIssues = await issuesWatchers.ToLookupByIssueIdAsync();
 
         // The query is materialized first; the parallel mapping then runs in memory and does not

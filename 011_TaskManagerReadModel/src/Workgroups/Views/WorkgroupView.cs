@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using TaskManager.Common.ReadModel;
 using TaskManager.ReadModel.Collaborators;
 
@@ -34,8 +35,10 @@ public class WorkgroupView : IUserScopedView, IEventsBasedView
     /// The members as collaborators, and the sections; both are mapped by the read context only and
     /// are null outside its queries. Without setters they stay out of the views' snapshot types.
     /// </summary>
+    [NotMapped]
     public ICollection<CollaboratorDto>? Collaborators { get; }
 
+    [NotMapped]
     public ICollection<WorkgroupSectionsView>? Sections { get; }
 
     public string? RelatedIssueId { get; }

@@ -11,8 +11,5 @@ public class WorkgroupViewConfiguration : IEntityTypeConfiguration<WorkgroupView
         builder.ToTable("view_workgroups");
         // One row per workgroup.
         builder.HasKey(x => x.WorkgroupId);
-        // The read context maps these for its queries; views are written without them.
-        builder.Ignore(x => x.Collaborators);
-        builder.Ignore(x => x.Sections);
     }
 }
