@@ -1,0 +1,49 @@
+using System.Net.Http.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TaskManager.Tests.LocalApi;
+
+/// <summary>
+/// The workgroup and project reads through the running program: a workgroup's details read its
+/// members and sections through the workgroup view, and the projects list holds each project's
+/// issues as a tree.
+/// </summary>
+public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClassFixture<SignedInProgram>
+{
+    [Fact]
+    public async Task WorkgroupDetails_AfterACoworkerIsAdded_ListsBothMembersAndTheSections()
+    {
+        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("workgroups"),
+            new { name = "Team", avatarColor = "green" });
+        var workgroupId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        await program.Until($"workgroups/{workgroupId}", x => x.Type == JTokenType.Object);
+        using var added = await program.Http.PutAsJsonAsync(SignedInProgram.Versioned($"workgroups/{workgroupId}/members/coworkers"),
+            new { member = new { userId = "bob-1", email = "bob@example.com", displayName = "Bob" } });
+        added.EnsureSuccessStatusCode();
+
+        var details = await program.Until($"workgroups/{workgroupId}", x => x["members"]!.Count() == 2);
+
+        Assert.Equal([program.UserId, "bob-1"], details!["members"]!.Select(x => (string)x["collaborator"]!["userId"]!).Order());
+        Assert.Equal(["active", "resolved"], details["sections"]!.Select(x => (string)x["id"]!).Order());
+    }
+
+    [Fact]
+    public async Task ProjectsList_AfterAnIssueIsAttached_HoldsItUnderTheProjectsRootIssue()
+    {
+        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("projects"), new { title = "Plan" });
+        var project = JObject.Parse(await created.Content.ReadAsStringAsync());
+        using var issue = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Step" });
+        var issueId = (string)JObject.Parse(await issue.Content.ReadAsStringAsync())["id"]!;
+        await program.Until($"issues/{issueId}", x => x.Type == JTokenType.Object);
+        using var attached = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned($"projects/{project["id"]}/issues"), new { issueId });
+        attached.EnsureSuccessStatusCode();
+
+        var projects = await program.Until("projects",
+            x => x.Any(p => (string)p["id"]! == (string)project["id"]! && p["tree"]!.Count() == 2));
+
+        var tree = projects!.Single(p => (string)p["id"]! == (string)project["id"]!)["tree"]!;
+        Assert.Equal((string)project["issueId"]!, (string)tree.Single(x => (string)x["issueId"]! == issueId)["parentIssueId"]!);
+        Assert.Equal("Step", (string)tree.Single(x => (string)x["issueId"]! == issueId)["issueData"]!["title"]!);
+    }
+}
