@@ -73,7 +73,7 @@ public class AccountsController : ControllerBase
             // problem; any other error becomes 500.
             return result.Error switch
             {
-                RegistrationError.EmailAlreadyTaken      => BadRequest(new { emailRegistered = true }),
+                RegistrationError.UserExists             => BadRequest(new { emailRegistered = true }),
                 RegistrationError.InvalidEmail           => BadRequest(new { invalidEmail = true }),
                 RegistrationError.UserCreationNotAllowed => BadRequest(new { invalidEmail = true }),
                 _ => StatusCode(500),
@@ -183,7 +183,7 @@ public class AccountsController : ControllerBase
         var deviceId = Request.GetDeviceId();
         var knownLanguage = model.KnownLanguage ?? authData.KnownLanguage;
         // No time zone is passed here, unlike the other sign-in paths.
-        var userProfile = await _userProfileInitializer.InitializeUserProfile(authData, deviceId, knownLanguage, null);
+        var userProfile = await _userProfileInitializer.InitializeUserProfile(authData, deviceId, knownLanguage);
 
         ReportClientVersion(authData.UserId, Request);
 
@@ -251,7 +251,7 @@ public class AccountsController : ControllerBase
             var knownLanguage = model.KnownLanguage;
 
             var deviceId = Request.GetDeviceId();
-            userProfile = await _userProfileInitializer.InitializeUserProfile(loginData, deviceId, knownLanguage, null);
+            userProfile = await _userProfileInitializer.InitializeUserProfile(loginData, deviceId, knownLanguage);
 
             // This response also fills ClientName, HasPasswordSet and CreatedAt but not ExpiresIn,
             // unlike the other sign-in responses.
@@ -379,6 +379,6 @@ public class AccountsController : ControllerBase
         var clientAppVersion = request.GetClientAppVersion();
         var platform         = request.GetClientPlatform();
         // Not awaited, so reporting never delays or fails the sign-in response.
-        _clientAppReporter.ReportClientVersion(userId, platform, clientAppVersion, CancellationToken.None).FireAndForget();
+        _clientAppReporter.ReportClientVersion(userId, platform, clientAppVersion).FireAndForget();
     }
 }

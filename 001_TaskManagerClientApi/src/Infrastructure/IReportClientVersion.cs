@@ -12,5 +12,11 @@ namespace TaskManager.Client.Api.Infrastructure
         /// Platform is a plain string, so nothing here checks it against a fixed set.
         /// </summary>
         Task ReportClientVersion(Id<User> userId, string platform, ClientAppVersions versions, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// The same with no cancellation.
+        /// </summary>
+        Task ReportClientVersion(Id<User> userId, string platform, ClientAppVersions versions)
+            => ReportClientVersion(userId, platform, versions, CancellationToken.None);
     }
 }

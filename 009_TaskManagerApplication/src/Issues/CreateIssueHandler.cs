@@ -513,7 +513,7 @@ namespace TaskManager.Application.Issues
                 var dueDate = TaskManager.Common.Types.DateOnly.ExtractFromDatetime(command.DueDate.Value);
                 issue.SetDueDate(creator, dueDate);
 
-                activityStream.AddDueDateSet(issueCreator.UserId, dueDate, null);
+                activityStream.AddDueDateSet(issueCreator.UserId, dueDate);
             }
             else if (command.DueDate == null && cycleDueDateShifted)
             {

@@ -178,7 +178,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                              {
                                  issue.DetachAssigneeInvitation(issueManager, invitation);
 
-                                 issueActivityStream.AddAssigneeInvitationCancelled(issueManager.UserId, null);
+                                 issueActivityStream.AddAssigneeInvitationCancelled(issueManager.UserId);
                              }
 
                              _assigneeInvitations.Save(invitation, command);
@@ -254,7 +254,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                     {
                         var newAssigneeInvitationId = _issueAssigneeInvitationIdGenerator.GenerateNext();
 
-                        issueAssigneeInvitation = _delegateIssueService.Delegate(requesterSubstitution, issue, workgroup, issueActivityStream, newAssigneeInvitationId, null);
+                        issueAssigneeInvitation = _delegateIssueService.Delegate(requesterSubstitution, issue, workgroup, issueActivityStream, newAssigneeInvitationId);
 
                         _assigneeInvitations.Save(issueAssigneeInvitation, command);
                     }
@@ -334,7 +334,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                 {
 
                     var issueRequester = _userRoles.GetIssueRequester(issue.RequesterId, issue.Id);
-                    var newIssueAssigneeInvitation = _delegateIssueService.Delegate(issueRequester, issue, workgroup, issueActivityStream, newAssigneeInvitationId, null);
+                    var newIssueAssigneeInvitation = _delegateIssueService.Delegate(issueRequester, issue, workgroup, issueActivityStream, newAssigneeInvitationId);
 
                     _activityStreams.Save(issueActivityStream, command);
                     

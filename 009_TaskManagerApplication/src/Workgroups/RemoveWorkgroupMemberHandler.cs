@@ -105,7 +105,7 @@ public class RemoveWorkgroupMemberHandler : IHandleCommand<RemoveWorkgroupMember
 			if (!assigneeInvitation.IsPending)
 			{
 				issue.DetachAssigneeInvitation(issueManager, assigneeInvitation);
-				activityStream.AddAssigneeInvitationCancelled(issueManager.UserId, null);
+				activityStream.AddAssigneeInvitationCancelled(issueManager.UserId);
 			}
 
 			// The invitation is saved before the issue moves to its next stage. Synchronization

@@ -11,4 +11,10 @@ public interface IInitializeUserProfile
     /// </summary>
     Task<UserProfile> InitializeUserProfile(
         AuthData authData, DeviceId deviceId, string knownLanguage, string timeZone);
+
+    /// <summary>
+    /// The same with no time zone from the client.
+    /// </summary>
+    Task<UserProfile> InitializeUserProfile(AuthData authData, DeviceId deviceId, string knownLanguage)
+        => InitializeUserProfile(authData, deviceId, knownLanguage, null!);
 }

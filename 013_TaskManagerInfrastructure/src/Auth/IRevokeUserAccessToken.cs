@@ -20,6 +20,10 @@ public enum RegistrationError
     TooWeakPassword,
     InvalidPassword,
     EmailAlreadyTaken,
+    /// <summary>
+    /// The name the sign-up answer gives an address that is already taken.
+    /// </summary>
+    UserExists = EmailAlreadyTaken,
     InvalidEmail,
     UserCreationNotAllowed
 }

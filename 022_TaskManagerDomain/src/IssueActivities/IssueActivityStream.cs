@@ -114,6 +114,12 @@ public sealed class IssueActivityStream : EventSourcedEntity<IssueActivityStream
             , newTitle));
     }
 
+    /// <summary>
+    /// A due date set where there was none before.
+    /// </summary>
+    public void AddDueDateSet(Id<User> editorUserId, DateOnly dueDate)
+        => AddDueDateSet(editorUserId, dueDate, null);
+
     public void AddDueDateSet(Id<User> editorUserId, DateOnly dueDate, DateOnly? previousDueDate)
     {
         var activityId = GenerateActivityId();
@@ -167,6 +173,12 @@ public sealed class IssueActivityStream : EventSourcedEntity<IssueActivityStream
         Id<IIssueActivity> activityId = GenerateActivityId();
         ApplyActivityAppended(new IssueDelegationRevertedActivity(activityId, IssueId, editorUserId, pendingAssigneeUserId));
     }
+
+    /// <summary>
+    /// An invitation cancelled with no assignee pending.
+    /// </summary>
+    public void AddAssigneeInvitationCancelled(Id<User> editorUserId)
+        => AddAssigneeInvitationCancelled(editorUserId, null);
 
     /// <summary>
     /// If an assignee was still pending, the entry is recorded as a reverted delegation instead of

@@ -14,4 +14,11 @@ public interface IDelegateIssueService
     /// </summary>
     IssueAssigneeInvitation Delegate(IAmIssueCollaborator collaborator, Issue issue, Workgroup workgroup, IssueActivityStream activityStream,
         Id<IssueAssigneeInvitation> assigneeInvitationId, Collaborator assignee);
+
+    /// <summary>
+    /// The same with no collaborator named as the assignee.
+    /// </summary>
+    IssueAssigneeInvitation Delegate(IAmIssueCollaborator collaborator, Issue issue, Workgroup workgroup, IssueActivityStream activityStream,
+        Id<IssueAssigneeInvitation> assigneeInvitationId)
+        => Delegate(collaborator, issue, workgroup, activityStream, assigneeInvitationId, null!);
 }
