@@ -93,7 +93,7 @@ public class AttachmentUploadInitializer : IInitializeAttachmentUpload
         // For example, "report.pdf" gives "pdf". A name with no extension gives an empty string.
         var extension = Path.GetExtension(name).TrimStart('.');
 
-        var queueItem = new AttachmentsUploadQueueItem(issueId, issueCreatorId, attachmentId, uploaderId, name, extension, fileSize, thumbnailAvailable, false);
+        var queueItem = new AttachmentsUploadQueueItem(issueId, issueCreatorId, attachmentId, uploaderId, name, extension, fileSize, thumbnailAvailable);
         _uploadQueue.AddItem(queueItem);
         return Task.FromResult(queueItem);
     }

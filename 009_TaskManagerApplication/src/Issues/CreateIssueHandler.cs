@@ -368,8 +368,7 @@ namespace TaskManager.Application.Issues
                         context = new Context(
                             _contextIdGenerator.GenerateNext(),
                             creator,
-                            contextName,
-                            color: null);
+                            contextName);
                     }
 
                     contexts.Add(context);
@@ -394,8 +393,7 @@ namespace TaskManager.Application.Issues
                             _workgroupContextIdGenerator.GenerateNext(),
                             command.WorkgroupId.Value,
                             creator.UserId,
-                            contextName,
-                            color: null);
+                            contextName);
                     }
 
                     workgroupContexts.Add(workgroupContext);

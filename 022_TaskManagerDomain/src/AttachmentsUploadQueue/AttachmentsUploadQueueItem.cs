@@ -47,6 +47,15 @@ namespace TaskManager.Domain.AttachmentsUploadQueue
         /// </summary>
         protected AttachmentsUploadQueueItem(){}
 
+        /// <summary>
+        /// An item whose attachment is not added to the issue after the upload.
+        /// </summary>
+        public AttachmentsUploadQueueItem(Id<Issue> issueId, Id<User> issueCreatorId, long attachmentId, Id<User> uploaderId,
+            string name, string extension, long? size, bool isThumbnailAvailable)
+            : this(issueId, issueCreatorId, attachmentId, uploaderId, name, extension, size, isThumbnailAvailable, false)
+        {
+        }
+
         public AttachmentsUploadQueueItem(
             Id<Issue> issueId,
             Id<User> issueCreatorId,

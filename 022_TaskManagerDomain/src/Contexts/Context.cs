@@ -44,6 +44,14 @@ public class Context : EventSourcedEntity<Context>, IAggregateRoot
     {
     }
 
+    /// <summary>
+    /// A context created with no color.
+    /// </summary>
+    public Context(Id<Context> id, Collaborator owner, string name)
+        : this(id, owner, name, null!)
+    {
+    }
+
     public Context(
         Id<Context> id,
         Collaborator owner,

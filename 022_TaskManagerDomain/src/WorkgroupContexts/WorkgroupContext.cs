@@ -39,6 +39,14 @@ public class WorkgroupContext : EventSourcedEntity<WorkgroupContext>, IAggregate
     }
     
     /// <summary>
+    /// A label created with no color.
+    /// </summary>
+    public WorkgroupContext(Id<WorkgroupContext> id, Id<Workgroup> workgroupId, Id<User> creatorId, string name)
+        : this(id, workgroupId, creatorId, name, null!)
+    {
+    }
+
+    /// <summary>
     /// Color is the one argument not checked for emptiness, so a label may be created without a
     /// color.
     /// </summary>
