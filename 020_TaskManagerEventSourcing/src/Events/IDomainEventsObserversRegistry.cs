@@ -10,6 +10,11 @@ namespace TaskManager.EventSourcing.Events
     {
         void Apply(IEnumerable<IEvent> domainEvents, EventOrigin origin);
 
+        /// <summary>
+        /// Events of a command executed here, so their origin is local.
+        /// </summary>
+        void Apply(IEnumerable<IEvent> domainEvents) => Apply(domainEvents, EventOrigin.Local);
+
         void Revert(IEnumerable<IEvent> domainEvents);
 
         void AcceptChanges(IStateChangeDescriptor changeDescriptor);

@@ -151,7 +151,7 @@ public partial class ExecutePendingCommandsPhase : IExecutePendingCommandsPhase
                             // Observers apply before they accept; if either throws, the finally
                             // block still dequeues, and then the catch reverts and removes the
                             // same command.
-                            domainEventsObservers.Apply(commandEvents, EventOrigin.Local);
+                            domainEventsObservers.Apply(commandEvents);
                             Log.EventsApplied(_logger, commandEvents);
 
                             domainEventsObservers.AcceptChanges(context);
