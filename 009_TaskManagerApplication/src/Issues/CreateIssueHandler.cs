@@ -368,8 +368,7 @@ namespace TaskManager.Application.Issues
                         context = new Context(
                             _contextIdGenerator.GenerateNext(),
                             creator,
-                            contextName,
-                            color: null);
+                            contextName);
                     }
 
                     contexts.Add(context);
@@ -394,8 +393,7 @@ namespace TaskManager.Application.Issues
                             _workgroupContextIdGenerator.GenerateNext(),
                             command.WorkgroupId.Value,
                             creator.UserId,
-                            contextName,
-                            color: null);
+                            contextName);
                     }
 
                     workgroupContexts.Add(workgroupContext);
@@ -513,7 +511,7 @@ namespace TaskManager.Application.Issues
                 var dueDate = TaskManager.Common.Types.DateOnly.ExtractFromDatetime(command.DueDate.Value);
                 issue.SetDueDate(creator, dueDate);
 
-                activityStream.AddDueDateSet(issueCreator.UserId, dueDate, null);
+                activityStream.AddDueDateSet(issueCreator.UserId, dueDate);
             }
             else if (command.DueDate == null && cycleDueDateShifted)
             {

@@ -1,4 +1,6 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using TaskManager.Common.ReadModel;
+using TaskManager.ReadModel.Collaborators;
 
 namespace TaskManager.ReadModel.Workgroups.Views;
 
@@ -28,6 +30,16 @@ public class WorkgroupView : IUserScopedView, IEventsBasedView
     public string? AvatarColor { get; set; }
 
     public string? AvatarPath { get; set; }
+
+    /// <summary>
+    /// The members as collaborators, and the sections; both are mapped by the read context only and
+    /// are null outside its queries. Without setters they stay out of the views' snapshot types.
+    /// </summary>
+    [NotMapped]
+    public ICollection<CollaboratorDto>? Collaborators { get; }
+
+    [NotMapped]
+    public ICollection<WorkgroupSectionsView>? Sections { get; }
 
     public string? RelatedIssueId { get; }
 
