@@ -454,7 +454,7 @@ namespace TaskManager.Client.Api.Issues
         [HttpPut("{issuedId}/activities/seen/last")]
         public async Task ActivitiesSeen(Id<Domain.Issues.Issue> issuedId, [CanBeNull] LastSeenActivityModel model = null)
         {
-            var activitiesSeen = new ActivitiesSeen(false)
+            var activitiesSeen = new ActivitiesSeen
             {
                 IssueId = issuedId,
                 UserId = UserId,

@@ -24,6 +24,13 @@ public class ActivitiesSeen : Command,  ITransientCommand
         RemoveDuringReversal = removeDuringReversal;
     }
 
+    /// <summary>
+    /// Without an argument the command is not removed during reversal.
+    /// </summary>
+    public ActivitiesSeen(bool? removeDuringReversal = null) : this(removeDuringReversal ?? false)
+    {
+    }
+
     protected ActivitiesSeen()
     {
     }

@@ -18,4 +18,11 @@ public interface IDeserializeCommand
         CommandGroupId groupId,
         bool removeDuringReversal,
         IReadOnlyCollection<CommandEventsStream> commandEvents);
+
+    /// <summary>
+    /// The same for a command that produced no events yet.
+    /// </summary>
+    ICommand Deserialize(string serializedData, long id, int attemptId, string sourceId, DeviceId sourceDeviceId,
+        CommandGroupId groupId, bool removeDuringReversal)
+        => Deserialize(serializedData, id, attemptId, sourceId, sourceDeviceId, groupId, removeDuringReversal, Array.Empty<CommandEventsStream>());
 }

@@ -211,8 +211,7 @@ WHERE [Id] = @commandId
                     unexecutedCommand.SourceId!,
                     unexecutedCommand.SourceDeviceId!,
                     unexecutedCommand.GroupId,
-                    unexecutedCommand.RemoveDuringReversal,
-                    Array.Empty<CommandEventsStream>());
+                    unexecutedCommand.RemoveDuringReversal);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace TaskManager.Infrastructure.Remoting
             var activityId = Activity.Current != null ? Activity.Current.RootId : "";
             using (var request = new HttpRequestMessage(HttpMethod.Put, $"streams?activityId={HttpUtility.UrlEncode(activityId)}"))
             {
-                request.UseCorrelationToken(stateChangeCorrelationToken.Value);
+                request.UseCorrelationToken(stateChangeCorrelationToken.ToString());
                 request.SetUserProfile(_scopeUser);
 
                 // Compression is turned off while a debugger is attached so the request body can

@@ -55,7 +55,7 @@ public class RemoteEventStreamsHeads : IFetchRemoteEventStreamsHeads
         var activityId = Activity.Current != null ? Activity.Current.RootId : "";
         using var request = new HttpRequestMessage(HttpMethod.Post,
             $"streams/heads?activityId={HttpUtility.UrlEncode(activityId)}");
-        request.UseCorrelationToken(stateChangeCorrelationToken.Value);
+        request.UseCorrelationToken(stateChangeCorrelationToken.ToString());
         request.SetUserProfile(_scopeUser);
 
         using var streamContent = new StreamContent(memoryStream);

@@ -86,7 +86,7 @@ namespace TaskManager.Infrastructure.Remoting
 
             using (var request = new HttpRequestMessage(HttpMethod.Post, requestUri))
             {
-                request.UseCorrelationToken(stateChangeCorrelationToken.Value);
+                request.UseCorrelationToken(stateChangeCorrelationToken.ToString());
                 request.SetUserProfile(_scopeUser);
                 using (var streamContent = new StreamContent(memoryStream))
                 {

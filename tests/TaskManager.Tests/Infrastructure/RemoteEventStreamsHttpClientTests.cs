@@ -46,6 +46,7 @@ public class RemoteEventStreamsHttpClientTests
     private class Token : IStateChangeCorrelationToken
     {
         public string Value => "correlation-1";
+        public override string ToString() => Value;
     }
 
     /// <summary>

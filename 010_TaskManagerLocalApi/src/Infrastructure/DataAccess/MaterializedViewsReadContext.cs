@@ -30,6 +30,9 @@ namespace TaskManager.Local.Api.Infrastructure.DataAccess
 
         public string OwnerUserId => _userId;
 
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+            => optionsBuilder.AddInterceptors(IssueWatcherUserIdInterceptor.Instance);
+
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
             base.ConfigureConventions(configurationBuilder);

@@ -13,4 +13,9 @@ public class FetchStateChangeCorrelationToken : IStateChangeCorrelationToken
     }
 
     public string Value { get; }
+
+    /// <summary>
+    /// The value, as the central server's requests carry it.
+    /// </summary>
+    public override string ToString() => Value;
 }

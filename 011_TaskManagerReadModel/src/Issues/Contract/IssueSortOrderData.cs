@@ -23,8 +23,23 @@ public class IssueSortOrderData
         IssueId = issueId;
     }
 
-    public string IssueId { get; }
-    public int SortOrder { get; }
+    /// <summary>
+    /// For the read model's own queries, which set the values in an object initializer.
+    /// </summary>
+    internal IssueSortOrderData()
+    {
+    }
+
+    public string IssueId { get; internal init; }
+    public int SortOrder { get; internal init; }
     [JsonConverter(typeof(IsoDateTimeConverter))]
-    public DateTime? AttachedToListAt { get; }
+    public DateTime? AttachedToListAt { get; private init; }
+
+    /// <summary>
+    /// Sets AttachedToListAt as the constructor does.
+    /// </summary>
+    internal DateTime? AttachedAt
+    {
+        init => AttachedToListAt = value == null ? null : DateTime.SpecifyKind(value.Value, DateTimeKind.Utc);
+    }
 }

@@ -53,11 +53,12 @@ public class EnsureIssuesOnListQuery : IAsyncQuery<IReadOnlyCollection<IssueSort
             )
             .SelectMany(
                 x => x.issueOrders.DefaultIfEmpty(),
-                (x, io) => new IssueSortOrderData(
-                    x.i.IssueId,
-                    io != null ? io.SortOrder : 0,
-                    x.i != null ? x.i.AttachedAt : default(DateTime?)
-                )
+                (x, io) => new IssueSortOrderData
+                {
+                    IssueId = x.i.IssueId,
+                    SortOrder = io != null ? io.SortOrder : 0,
+                    AttachedAt = x.i != null ? x.i.AttachedAt : default(DateTime?),
+                }
             )
             .ToListAsync();
     }

@@ -22,7 +22,7 @@ namespace TaskManager.ReadModel.Issues.Queries
         {
             // Counts rows in the watchers view, so one issue watched through several rows would be
             // counted more than once.
-            var watchersCount = await readContext.View<IssueWatchersView>().Where( watcher => watcher.WatcherUserId == _watcherUserId )
+            var watchersCount = await readContext.View<IssueWatchersView>().Where( watcher => watcher.UserId == _watcherUserId )
                 .CountAsync();
 
             return watchersCount;

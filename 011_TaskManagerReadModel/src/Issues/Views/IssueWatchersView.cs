@@ -19,6 +19,10 @@ public class IssueWatchersView :  IUserScopedView
     public string OwnerUserId { get; set; }
     public string IssueId { get; set; }
     public string WatcherUserId { get; set; }
+    /// <summary>
+    /// The watcher; the read context's queries read it as the WatcherUserId column.
+    /// </summary>
+    public string UserId => WatcherUserId;
     public DateTime AddedDate { get; set; }
     public long Version { get; set; }
     public string RelatedIssueId => IssueId;

@@ -10,4 +10,11 @@ public static class ObjectGraphJsonConverterExtensions
 		var contractResolver = new ObjectGraphJsonConverter<T>(convertNulls);
 		return builder.HasConversion(contractResolver);
 	}
+
+	/// <summary>
+	/// The same without converting nulls. The converter always writes the type names
+	/// (TypeNameHandling.All), whatever storeType says.
+	/// </summary>
+	public static PropertyBuilder<T> StoreAsJson<T>(this PropertyBuilder<T> builder, bool? storeType) where T : class, new()
+		=> builder.StoreAsJson();
 }

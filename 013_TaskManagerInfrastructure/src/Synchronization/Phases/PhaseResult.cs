@@ -78,5 +78,12 @@ namespace TaskManager.Infrastructure.Synchronization.Phases
         {
             Data = data;
         }
+
+        /// <summary>
+        /// A result without data (default(T)).
+        /// </summary>
+        public PhaseResult(PhaseExecutionStatus status) : this(status, default(T))
+        {
+        }
     }
 }

@@ -16,6 +16,6 @@ class InboxItemVNextViewConfiguration : IEntityTypeConfiguration<InboxItemVNextV
         builder.HasKey(x => x.ViewId);
         // Data is stored as JSON with storeType set to true, while the same helper is called
         // without that flag elsewhere in these files.
-        builder.Property(x => x.Data).StoreAsJson();
+        builder.Property(x => x.Data).StoreAsJson(storeType: true);
     }
 }

@@ -15,6 +15,6 @@ class IssueAssistantConversationViewConfiguration : IEntityTypeConfiguration<Iss
         builder.ToTable("view_issue_assistant_conversation_messages");
         builder.HasKey(x => x.ViewId);
         // Each message is stored as JSON with storeType set to true.
-        builder.Property(x => x.Message).StoreAsJson();
+        builder.Property(x => x.Message).StoreAsJson(storeType: true);
     }
 }

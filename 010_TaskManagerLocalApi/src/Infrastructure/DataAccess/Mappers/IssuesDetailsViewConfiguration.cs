@@ -17,7 +17,7 @@ public class IssuesDetailsViewConfiguration : IEntityTypeConfiguration<IssueDeta
         builder.HasKey(x => x.Id);
         builder.Property(x => x.State).HasConversion<string>();
         // Reminders is passed storeType set to false, unlike ChecklistItems on the next line.
-        builder.Property(x => x.Reminders).StoreAsJson();
+        builder.Property(x => x.Reminders).StoreAsJson(storeType: false);
         builder.Property(x => x.ChecklistItems).StoreAsJson();
         // Title is limited to 250 characters.
         builder.Property(x => x.Title).HasMaxLength(250);

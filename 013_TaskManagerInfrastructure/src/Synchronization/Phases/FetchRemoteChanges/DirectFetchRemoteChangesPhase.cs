@@ -300,7 +300,7 @@ namespace TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges
 
         private PhaseResult<StreamTypesRemoteChanges> Cancelled()
         {
-            return PhaseResult.Cancelled<StreamTypesRemoteChanges>();
+            return new PhaseResult<StreamTypesRemoteChanges>(PhaseExecutionStatus.Cancelled);
         }
 
         private PhaseResult<StreamTypesRemoteChanges> Success(StreamTypesRemoteChanges result)
