@@ -1,8 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using TaskManager.Common.ReadModel;
 using TaskManager.ReadModel.Collaborators;
-using TaskManager.ReadModel.Collaborators.Views;
-using TaskManager.ReadModel.Users.Views;
 using TaskManager.ReadModel.Workgroups.Dto;
 using TaskManager.ReadModel.Workgroups.Views;
 using TaskManager.ReadModel.WorkgroupsOrders.Views;
@@ -50,7 +48,7 @@ public class WorkgroupsListQuery : IAsyncQuery<IEnumerable<WorkgroupListItem>>
             from w in workgroups
             join m in context.View<WorkgroupMemberView>().AsQueryable()
                 on w.WorkgroupId equals m.WorkgroupId
-            join c in CollaboratorDto.Query(context.View<CollaboratorViewItem>(), context.View<UsersAliasesView>())
+            join c in context.View<CollaboratorDto>().AsQueryable()
                 on m.MemberUserId equals c.UserId
             select new
             {

@@ -22,12 +22,12 @@ public class WorkgroupSectionIssueAssignationQuery(
 
         // Only selected issues in projects that are not locked are considered; ids with no
         // matching issue are dropped silently.
-        var issueDetailsView = Queryable.Queryable.NotLockedIssues(
-            Queryable.Queryable.SelectedIssues(readContext.View<IssueDetailsView>(), _issuesIds),
-            projectData);
+        var issueDetailsView = readContext
+            .View<IssueDetailsView>()
+            .SelectedIssues(_issuesIds)
+            .NotLockedIssues(projectData);
 
-        var issueListAssignationsViews = Queryable.Queryable.SelectIssuesSectionAssignations(
-            issueDetailsView,
+        var issueListAssignationsViews = issueDetailsView.SelectIssuesSectionAssignations(
             workgroupView,
             workgroupSectionsView,
             workgroupSectionAssignationView);

@@ -1,6 +1,7 @@
 using TaskManager.ReadModel.Issues.Queryable.Data;
 using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.Projects.Views;
+using TaskManager.ReadModel.Workgroups.Views;
 
 namespace TaskManager.ReadModel.Issues.Queryable;
 
@@ -12,6 +13,15 @@ internal static class QueryableExtensions
     internal static IQueryable<IssueDetailsView> NotLockedIssues(this IQueryable<IssueDetailsView> issues,
         IQueryable<ProjectDetailsView> projectDetails)
         => Queryable.NotLockedIssues(issues, projectDetails);
+
+    internal static IQueryable<IssueDetailsView> SelectedIssues(this IQueryable<IssueDetailsView> issues,
+        string[] issuesIds)
+        => Queryable.SelectedIssues(issues, issuesIds);
+
+    internal static IQueryable<WorkgroupIssueSectionAssignationData> SelectIssuesSectionAssignations(
+        this IQueryable<IssueDetailsView> issues, IQueryable<WorkgroupView> workgroups,
+        IQueryable<WorkgroupSectionsView> sections, IQueryable<WorkgroupSectionIssueAssignationView> sectionAssignations)
+        => Queryable.SelectIssuesSectionAssignations(issues, workgroups, sections, sectionAssignations);
 
     internal static IQueryable<IssueListAssignation> SelectedWorkgroupIssues(this IQueryable<IssueDetailsView> issues,
         string workgroupId, string[] issuesIds)
