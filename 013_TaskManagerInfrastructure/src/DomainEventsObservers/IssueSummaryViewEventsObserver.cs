@@ -26,8 +26,8 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
     public void When(IssueSummaryCreatedV1 @event)
     {
         _writer.Initialize(
-            IssueSummaryViews.By.ViewId(@event.SummaryId),
-            (view, e) =>
+            spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
+            applyEvent: (view, e) =>
             {
                 // A new summary always starts as Processing with no text and no issue, whatever the view
                 // held before.
@@ -35,12 +35,12 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
                 view.Status = IssueSummaryStatus.Processing;
                 view.Text = null;
             },
-            @event);
+            storedEvent: @event);
     }
 
     public void Revert(IssueSummaryCreatedV1 @event)
     {
-        _writer.Remove(IssueSummaryViews.By.ViewId(@event.SummaryId), @event);
+        _writer.Remove(spec: IssueSummaryViews.By.ViewId(@event.SummaryId), storedEvent: @event);
     }
 
     /// <summary>
@@ -50,62 +50,62 @@ public class IssueSummaryViewEventsObserver : UserDomainEventsObserver<IssueSumm
     public void Revert(IssueCreatedV3 @event)
     {
         _writer.Remove(
-            IssueSummaryViews.By.IssueId(@event.Id),
-            @event);
+            spec: IssueSummaryViews.By.IssueId(@event.Id),
+            storedEvent: @event);
     }
     
     public void Revert(IssueArchivedV5 @event)
     {
         _writer.Remove(
-            IssueSummaryViews.By.IssueId(@event.Id),
-            @event);
+            spec: IssueSummaryViews.By.IssueId(@event.Id),
+            storedEvent: @event);
     }
 
     public void When(IssueSummaryStatusChangedV1 @event)
     {
-        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
-            (view, e) => { view.Status = Map(e.Status); },
-            @event);
+        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
+            applyEvent: (view, e) => { view.Status = Map(e.Status); },
+            storedEvent: @event);
     }
 
     public void When(IssueSummaryContentChangedV1 @event)
     {
         // A null Content clears the text instead of leaving the previous value.
-        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
-            (view, e) => { view.Text = e.Content?.Text; },
-            @event);
+        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
+            applyEvent: (view, e) => { view.Text = e.Content?.Text; },
+            storedEvent: @event);
     }
 
     public void When(IssueSummaryIssueAttachedV1 @event)
     {
-        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
-            (view, e) => { view.IssueId = e.IssueId; },
-            @event);
+        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
+            applyEvent: (view, e) => { view.IssueId = e.IssueId; },
+            storedEvent: @event);
     }
 
     public void Revert(IssueSummaryIssueAttachedV1 @event)
     {
         // Reverting an attach leaves the summary with no issue, the same state as a detach.
-        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
-            (view, e) => { view.IssueId = null; },
-            @event);
+        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
+            applyEvent: (view, e) => { view.IssueId = null; },
+            storedEvent: @event);
     }
 
     public void When(IssueSummaryIssueDetachedV1 @event)
     {
-        _writer.Update(IssueSummaryViews.By.ViewId(@event.SummaryId),
-            (view, e) => { view.IssueId = null; },
-            @event);
+        _writer.Update(spec: IssueSummaryViews.By.ViewId(@event.SummaryId),
+            applyEvent: (view, e) => { view.IssueId = null; },
+            storedEvent: @event);
     }
 
     public void When(IssueSummaryDeletedV1 @event)
     {
-        _writer.Remove(IssueSummaryViews.By.ViewId(@event.SummaryId), @event);
+        _writer.Remove(spec: IssueSummaryViews.By.ViewId(@event.SummaryId), storedEvent: @event);
     }
 
     public void When(IssueDeletedEvent @event)
     {
-        _writer.Remove(IssueSummaryViews.By.IssueId(@event.IssueId), @event);
+        _writer.Remove(spec: IssueSummaryViews.By.IssueId(@event.IssueId), storedEvent: @event);
     }
 
     /// <summary>

@@ -25,54 +25,54 @@ public class IssuesCollaboratorsEventsObserver : UserDomainEventsObserver<Issues
     {
         // SetSingle, not Update, because this is the first event for the issue and the details
         // view is matched by its view id.
-        _detailsWriter.SetSingle(IssueDetailsViews.By.ViewId(issueCreatedV3.Id),
-            (item, e) =>
+        _detailsWriter.SetSingle(spec: IssueDetailsViews.By.ViewId(issueCreatedV3.Id),
+            applyEvent: (item, e) =>
             {
                 // AssigneeId is read with the null-forgiving operator, so a V3 creation event
                 // without an assignee throws here rather than leaving the view unassigned.
                 item.AssigneeId = e.AssigneeId!.Value;
                 item.RequesterId = e.RequesterId.Value;
             },
-            issueCreatedV3);
+            storedEvent: issueCreatedV3);
     }
 
     public void When(Domain.Issues.Events.IssueDelegated.IssueDelegatedV3 issueDelegatedV3)
     {
-        _detailsWriter.Update(IssueDetailsViews.By.ViewId(issueDelegatedV3.IssueId),
-            (view, e) => view.AssigneeId = e.AssigneeId!.Value,
-            issueDelegatedV3
+        _detailsWriter.Update(spec: IssueDetailsViews.By.ViewId(issueDelegatedV3.IssueId),
+            applyEvent: (view, e) => view.AssigneeId = e.AssigneeId!.Value,
+            storedEvent: issueDelegatedV3
         );
     }
 
     public void When(Domain.Issues.Events.IssueAssigneeSet.IssueAssigneeAcceptedV2 issueAccepted)
     {
-        _detailsWriter.Update(IssueDetailsViews.By.ViewId(issueAccepted.IssueId),
-            (view, e) => view.AssigneeId = e.AssigneeId!.Value,
-            issueAccepted);
+        _detailsWriter.Update(spec: IssueDetailsViews.By.ViewId(issueAccepted.IssueId),
+            applyEvent: (view, e) => view.AssigneeId = e.AssigneeId!.Value,
+            storedEvent: issueAccepted);
     }
 
     public void When(Domain.Issues.Events.IssueRejected.IssueRejectedV2 issueRejected)
     {
         // Rejection names the fallback assignee in NewAssigneeId, which is always set, unlike the
         // nullable AssigneeId of the other events.
-        _detailsWriter.Update(IssueDetailsViews.By.ViewId(issueRejected.IssueId),
-            (view, e) => view.AssigneeId = e.NewAssigneeId.Value,
-            issueRejected);
+        _detailsWriter.Update(spec: IssueDetailsViews.By.ViewId(issueRejected.IssueId),
+            applyEvent: (view, e) => view.AssigneeId = e.NewAssigneeId.Value,
+            storedEvent: issueRejected);
     }
 
     public void When(Domain.Issues.Events.IssueDelegationReverted.IssueDelegationRevertedV2 issueDelegationRevertedV2)
     {
-        _detailsWriter.Update(IssueDetailsViews.By.ViewId(issueDelegationRevertedV2.IssueId),
-            (view, e) => view.AssigneeId = e.AssigneeId!.Value,
-            issueDelegationRevertedV2);
+        _detailsWriter.Update(spec: IssueDetailsViews.By.ViewId(issueDelegationRevertedV2.IssueId),
+            applyEvent: (view, e) => view.AssigneeId = e.AssigneeId!.Value,
+            storedEvent: issueDelegationRevertedV2);
     }
 
     public void When(Domain.Issues.Events.IssueAssigneeInvitationCancelled.IssueAssigneeInvitationCancelledV1
         issueAssigneeInvitationCancelledV1)
     {
-        _detailsWriter.Update(IssueDetailsViews.By.ViewId(issueAssigneeInvitationCancelledV1.IssueId),
-            (view, e) => view.AssigneeId = e.NewAssigneeId.Value,
-            issueAssigneeInvitationCancelledV1);
+        _detailsWriter.Update(spec: IssueDetailsViews.By.ViewId(issueAssigneeInvitationCancelledV1.IssueId),
+            applyEvent: (view, e) => view.AssigneeId = e.NewAssigneeId.Value,
+            storedEvent: issueAssigneeInvitationCancelledV1);
     }
 
     public void When(Domain.Issues.Events.IssueReassigned.IssueReassignedV1 issueReassignedV1)
@@ -80,16 +80,16 @@ public class IssuesCollaboratorsEventsObserver : UserDomainEventsObserver<Issues
         // Reassignment is the only handler here that passes an external change source; the others
         // use the writer's default.
         _detailsWriter.Update(
-            IssueDetailsViews.By.ViewId(issueReassignedV1.IssueId),
-            (view, e) => view.AssigneeId = e.TargetAssigneeId.Value,
-            _changeSourceFactory.CreateExternalChangeSource(),
-            issueReassignedV1);
+            spec: IssueDetailsViews.By.ViewId(issueReassignedV1.IssueId),
+            applyEvent: (view, e) => view.AssigneeId = e.TargetAssigneeId.Value,
+            storedEvent: issueReassignedV1,
+            changeSource: _changeSourceFactory.CreateExternalChangeSource());
     }
 
     public void When(Domain.Issues.Events.RequesterSet.RequesterSetV2 requesterSet)
     {
-        _detailsWriter.Update(IssueDetailsViews.By.ViewId(requesterSet.IssueId),
-            (view, e) =>
+        _detailsWriter.Update(spec: IssueDetailsViews.By.ViewId(requesterSet.IssueId),
+            applyEvent: (view, e) =>
             {
                 view.RequesterId = e.NewRequesterUserId.Value;
                 // The assignee is overwritten only when the event carries one, so a requester
@@ -97,6 +97,6 @@ public class IssuesCollaboratorsEventsObserver : UserDomainEventsObserver<Issues
                 if (e.AssigneeUserId.HasValue)
                     view.AssigneeId = e.AssigneeUserId.Value;
             },
-            requesterSet);
+            storedEvent: requesterSet);
     }
 }

@@ -33,14 +33,14 @@ public class IssuesManagementModeEventsObserver : UserDomainEventsObserver<Issue
         // Initialize with an external change source; the view starts with no pending change so a
         // later request is the only thing that sets the flag.
         _writer.Initialize(
-            new IssuesManagementModeByViewId(managementModeCreated.UserId),
-            (view, e) =>
+            spec: new IssuesManagementModeByViewId(managementModeCreated.UserId),
+            applyEvent: (view, e) =>
             {
                 view.CurrentManagementMode = e.Mode.ToString();
                 view.IsManagementModeChangePending = false;
             },
-            managementModeCreated,
-            _changeSourceFactory.CreateExternalChangeSource());
+            storedEvent: managementModeCreated,
+            changeSource: _changeSourceFactory.CreateExternalChangeSource());
     }
 
     /// <summary>
@@ -54,28 +54,28 @@ public class IssuesManagementModeEventsObserver : UserDomainEventsObserver<Issue
     public void When(IssuesManagementModeChangeRequestedV1 managementModeChangeRequested)
     {
         _writer.Update(
-            new IssuesManagementModeByViewId(managementModeChangeRequested.UserId),
-            (view, e) =>
+            spec: new IssuesManagementModeByViewId(managementModeChangeRequested.UserId),
+            applyEvent: (view, e) =>
             {
                 // The pending flag and PendingManagementMode are set together;
                 // IssuesManagementModeChangedV1 clears both, so they stay in step.
                 view.IsManagementModeChangePending = true;
                 view.PendingManagementMode = e.RequestedManagementMode.ToString();
             },
-            managementModeChangeRequested);
+            storedEvent: managementModeChangeRequested);
     }
 
     public void When(IssuesManagementModeChangedV1 managementModeChanged)
     {
         _writer.Update(
-            new IssuesManagementModeByViewId(managementModeChanged.UserId),
-            (view, e) =>
+            spec: new IssuesManagementModeByViewId(managementModeChanged.UserId),
+            applyEvent: (view, e) =>
             {
                 view.CurrentManagementMode = e.NewManagementMode.ToString();
                 view.IsManagementModeChangePending = false;
                 view.PendingManagementMode = null;
             },
-            managementModeChanged);
+            storedEvent: managementModeChanged);
     }
 
     /// <summary>

@@ -41,9 +41,9 @@ public class IssuesOrderListEventsObserver : UserDomainEventsObserver<IssuesOrde
             // used only if the row is new.
             var listId = _idGenerator.Next().ToString();
             _writer.Initialize(
-                new IssueOrderListItemViewByIssueIdAndListName(issueOrder.Key, issueListName),
+                spec: new IssueOrderListItemViewByIssueIdAndListName(issueOrder.Key, issueListName),
                 // ReSharper disable once AccessToForEachVariableInClosure
-                (view, e) =>
+                applyEvent: (view, e) =>
                 {
                     view.IssueId = issueOrder.Key;
                     view.ListName = issueListName;
@@ -54,17 +54,17 @@ public class IssuesOrderListEventsObserver : UserDomainEventsObserver<IssuesOrde
                     if (string.IsNullOrEmpty(view.Id))
                         view.Id = listId;
                 },
-                orderChanged,
-                listId);
+                storedEvent: orderChanged,
+                defaultEntityId: listId);
         }
     }
 
     public void When(IssueOrderRemovedV1 issueOrderRemoved)
     {
         _writer.Remove(
-            new IssueOrderListItemViewByIssueIdAndListName(issueOrderRemoved.IssueId,
+            spec: new IssueOrderListItemViewByIssueIdAndListName(issueOrderRemoved.IssueId,
                 issueOrderRemoved.ListName),
-            issueOrderRemoved);
+            storedEvent: issueOrderRemoved);
     }
 
     public void When(IssuesOrderResetV1 issuesOrderReset)
@@ -72,8 +72,8 @@ public class IssuesOrderListEventsObserver : UserDomainEventsObserver<IssuesOrde
         // A reset drops every row for that list name across all issues, not just one issue's
         // entry.
         _writer.RemoveAll(
-            new IssueOrderListItemViewByListName(issuesOrderReset.ListName),
-            issuesOrderReset);
+            spec: new IssueOrderListItemViewByListName(issuesOrderReset.ListName),
+            storedEvent: issuesOrderReset);
     }
 
 

@@ -53,9 +53,9 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         );
     }
 
-    public void Update<TEvent>(IViewByIdSpecification<T> viewIdSpecification, Action<T, TEvent> updateAction, TEvent @event) where TEvent : IEvent
+    public void Update<TEvent>(IViewByIdSpecification<T> spec, Action<T, TEvent> applyEvent, TEvent storedEvent) where TEvent : IEvent
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
         Update(
             (repo, idSpec) =>
             {
@@ -64,10 +64,10 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
                 // nothing rather than creating it.
                 return view != null ? [view] : Array.Empty<T>();
             },
-            updateAction,
-            viewIdSpecification,
+            applyEvent,
+            spec,
             source,
-            @event
+            storedEvent
         );
     }
 
@@ -86,7 +86,7 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         );
     }
 
-    public void Update<TEvent>(IViewByIdSpecification<T> viewIdSpecification, Action<T, TEvent> updateAction, IMaterializedViewChangeSource changeSource, TEvent @event) where TEvent : IEvent
+    public void Update<TEvent>(IViewByIdSpecification<T> spec, Action<T, TEvent> applyEvent, IMaterializedViewChangeSource changeSource, TEvent storedEvent) where TEvent : IEvent
     {
         Update(
             (repo, idSpec) =>
@@ -94,10 +94,10 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
                 T view = repo.GetByViewId(idSpec);
                 return view != null ? [view] : Array.Empty<T>();
             },
-            updateAction,
-            viewIdSpecification,
+            applyEvent,
+            spec,
             changeSource,
-            @event
+            storedEvent
         );
     }
 
@@ -135,10 +135,10 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         AddOrUpdate(specification, updateAction, source, @event, viewId);
     }
 
-    public void SetSingle<TEvent>(IViewByIdSpecification<T> viewIdSpecification, Action<T, TEvent> updateAction, TEvent @event) where TEvent : IEvent
+    public void SetSingle<TEvent>(IViewByIdSpecification<T> spec, Action<T, TEvent> applyEvent, TEvent storedEvent) where TEvent : IEvent
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
-        AddOrUpdate(viewIdSpecification, updateAction, source, @event);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
+        AddOrUpdate(spec, applyEvent, source, storedEvent);
     }
 
     public void SetSingle(IViewByIdSpecification<T> viewIdSpecification, Action<T> updateAction, IMaterializedViewChangeSource source)
@@ -148,12 +148,12 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
     #endregion
 
     #region Initialize
-    public void Initialize<TEvent>(IViewSpecification<T> specification, Action<T, TEvent> updateAction, TEvent @event, string viewId) where TEvent : IEvent
+    public void Initialize<TEvent>(IViewSpecification<T> spec, Action<T, TEvent> applyEvent, TEvent storedEvent, string defaultEntityId) where TEvent : IEvent
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
         // AddOrUpdate increments Version and records the change before the view is marked
         // initialized.
-        T initializedView = AddOrUpdate(specification, updateAction, source, @event, viewId);
+        T initializedView = AddOrUpdate(spec, applyEvent, source, storedEvent, defaultEntityId);
 
         _repository.MarkAsInitialized(initializedView);
     }
@@ -190,9 +190,9 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         _repository.MarkAsInitialized(initializedView);
     }
 
-    public void Initialize<TEvent>(IViewByIdSpecification<T> specification, Action<T, TEvent> updateAction, TEvent @event, IMaterializedViewChangeSource source) where TEvent : IEvent
+    public void Initialize<TEvent>(IViewByIdSpecification<T> spec, Action<T, TEvent> applyEvent, TEvent storedEvent, IMaterializedViewChangeSource changeSource) where TEvent : IEvent
     {
-        T initializedView = AddOrUpdate(specification, updateAction, source, @event);
+        T initializedView = AddOrUpdate(spec, applyEvent, changeSource, storedEvent);
 
         _repository.MarkAsInitialized(initializedView);
     }
@@ -204,11 +204,11 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         _repository.MarkAsInitialized(initializedView);
     }
 
-    public void Initialize<TEvent>(IViewByIdSpecification<T> viewIdSpecification, Action<T, TEvent> updateAction, TEvent @event) where TEvent : IEvent
+    public void Initialize<TEvent>(IViewByIdSpecification<T> spec, Action<T, TEvent> applyEvent, TEvent storedEvent) where TEvent : IEvent
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
 
-        T initializedView = AddOrUpdate(viewIdSpecification, updateAction, source, @event);
+        T initializedView = AddOrUpdate(spec, applyEvent, source, storedEvent);
 
         _repository.MarkAsInitialized(initializedView);
     }
@@ -460,10 +460,10 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
     #endregion
 
     #region Remove
-    public void Remove(IViewSpecification<T> specification, IEvent @event)
+    public void Remove(IViewSpecification<T> spec, IEvent storedEvent)
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
-        Remove(specification, source);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
+        Remove(spec, source);
     }
 
     public void Remove(IViewSpecification<T> specification, IMaterializedViewChangeSource source)
@@ -478,10 +478,10 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         }
     }
 
-    public void Remove(IViewByIdSpecification<T> viewIdSpecification, IEvent @event)
+    public void Remove(IViewByIdSpecification<T> spec, IEvent storedEvent)
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
-        Remove(viewIdSpecification, source);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
+        Remove(spec, source);
     }
 
     public void Remove(IViewByIdSpecification<T> viewIdSpecification, IMaterializedViewChangeSource source)
@@ -494,10 +494,10 @@ public class MaterializedViewProjectionWriter<T> : IProjectionWriter<T>
         }
     }
 
-    public void RemoveAll(IViewSpecification<T> specification, IEvent @event)
+    public void RemoveAll(IViewSpecification<T> spec, IEvent storedEvent)
     {
-        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(@event);
-        RemoveAll(specification, source);
+        IMaterializedViewChangeSource source = _changeSourceFactory.CreateEventBasedChangeSource(storedEvent);
+        RemoveAll(spec, source);
     }
 
     private void RemoveAll(IViewSpecification<T> specification, IMaterializedViewChangeSource source)
