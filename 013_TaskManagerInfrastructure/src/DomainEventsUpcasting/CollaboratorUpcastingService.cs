@@ -91,7 +91,7 @@ public class CollaboratorUpcastingService : EventsUpcastingService<Collaborator>
         return new IEvent[]
         {
             new CollaboratorCreatedV7(collaboratorAggregateId, collaboratorUserId, collaboratorCreated.IsVirtualUser,
-                isVerifiedUser: !collaboratorCreated.IsVirtualUser, displayName, collaboratorCreated.EmailAddress,
+                isConfirmed: !collaboratorCreated.IsVirtualUser, displayName, collaboratorCreated.EmailAddress,
                 collaboratorCreated.AvatarPath, avatarVariant,
                 collaboratorCreated),
             new CollaboratorDisplayNameAttachedV2(collaboratorAggregateId, collaboratorUserId,

@@ -61,7 +61,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: issueLifecycleStageChanged.Stage,
                 changedAt: issueLifecycleStageChanged.ChangedAt,
                 issueDueDate: DateOnly.ExtractFromDatetime(issueLifecycleStageChanged.IssueDueDate),
-                nextStageTransitionDate: issueLifecycleStageChanged.ChangedAt.AddDays(1),
+                expireAt: issueLifecycleStageChanged.ChangedAt.AddDays(1),
                 sourceEvent: (IDomainEvent)issueLifecycleStageChanged
             )
         };
@@ -78,7 +78,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: sourceEvent.Stage,
                 changedAt: sourceEvent.ChangedAt,
                 issueDueDate: DateOnly.ExtractFromDatetime(sourceEvent.IssueDueDate),
-                nextStageTransitionDate: sourceEvent.ChangedAt.AddDays(1),
+                expireAt: sourceEvent.ChangedAt.AddDays(1),
                 sourceEvent: sourceEvent
             )
         };
@@ -95,7 +95,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: sourceEvent.Stage,
                 changedAt: sourceEvent.ChangedAt,
                 issueDueDate: DateOnly.ExtractFromDatetime(sourceEvent.IssueDueDate),
-                nextStageTransitionDate: sourceEvent.ChangedAt.AddDays(1),
+                expireAt: sourceEvent.ChangedAt.AddDays(1),
                 sourceEvent: sourceEvent
             )
         };
@@ -115,7 +115,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: lifecycleCreated.Stage,
                 mode: ManagementMode.Advanced,
                 @lock: null,
-                @event: lifecycleCreated
+                sourceEvent: lifecycleCreated
             )
         };
     }
@@ -131,7 +131,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 stage: lifecycleCreated.Stage,
                 mode: lifecycleCreated.Mode,
                 @lock: null,
-                @event: lifecycleCreated
+                sourceEvent: lifecycleCreated
             )
         };
     }
@@ -148,7 +148,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: stageRefreshedV1.IssueId,
                 editorId: stageRefreshedV1.EditorId,
                 refreshedAt: stageRefreshedV1.RefreshedAt,
-                nextStageTransitionDate: stageRefreshedV1.RefreshedAt.AddDays(1),
+                expireAt: stageRefreshedV1.RefreshedAt.AddDays(1),
                 sourceEvent: stageRefreshedV1
             )
         };
@@ -166,7 +166,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToAnytimeStageV1.IssueId,
                 editorId: movedToAnytimeStageV1.EditorId,
                 movedAt: movedToAnytimeStageV1.MovedAt,
-                nextStageTransitionDate: movedToAnytimeStageV1.MovedAt.AddDays(1),
+                expireAt: movedToAnytimeStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToAnytimeStageV1
             )
         };
@@ -181,7 +181,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToSoonStageV1.IssueId,
                 editorId: movedToSoonStageV1.EditorId,
                 movedAt: movedToSoonStageV1.MovedAt,
-                nextStageTransitionDate: movedToSoonStageV1.MovedAt.AddDays(1),
+                expireAt: movedToSoonStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToSoonStageV1
             )
         };
@@ -196,7 +196,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToTodayStageV1.IssueId,
                 editorId: movedToTodayStageV1.EditorId,
                 movedAt: movedToTodayStageV1.MovedAt,
-                nextStageTransitionDate: movedToTodayStageV1.MovedAt.AddDays(1),
+                expireAt: movedToTodayStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToTodayStageV1
             )
         };
@@ -211,7 +211,7 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 issueId: movedToTomorrowStageV1.IssueId,
                 editorId: movedToTomorrowStageV1.EditorId,
                 movedAt: movedToTomorrowStageV1.MovedAt,
-                nextStageTransitionDate: movedToTomorrowStageV1.MovedAt.AddDays(1),
+                expireAt: movedToTomorrowStageV1.MovedAt.AddDays(1),
                 sourceEvent: movedToTomorrowStageV1
             )
         };
@@ -232,11 +232,11 @@ public class IssueLifecycleUpcastingService : EventsUpcastingService<IssueLifecy
                 ownerId: issueLifecycleArchivedV1.OwnerId,
                 stage: issueLifecycleArchivedV1.Stage,
                 mode: issueLifecycleArchivedV1.Mode,
-                projectIssueLock: issueLifecycleArchivedV1.Lock,
+                @lock: issueLifecycleArchivedV1.Lock,
                 movedToCurrentStageDate: issueLifecycleArchivedV1.MovedToCurrentStageDate,
                 lastIssueDueDate: issueLifecycleArchivedV1.LastIssueDueDate,
                 alreadyDisposedLocks: issueLifecycleArchivedV1.AlreadyDisposedLocks,
-                nextStageTransitionDate: issueLifecycleArchivedV1.MovedToCurrentStageDate,
+                expireAt: issueLifecycleArchivedV1.MovedToCurrentStageDate,
                 sourceEvent: issueLifecycleArchivedV1
             )
         };

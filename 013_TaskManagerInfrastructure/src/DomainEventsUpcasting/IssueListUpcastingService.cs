@@ -56,7 +56,7 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
                 userId: issueOrderChanged.UserId,
                 name: issueOrderChanged.Name,
                 issuesOrder: issuesOrder,
-                originalEvent: issueOrderChanged
+                sourceEvent: issueOrderChanged
             )
         };
     }
@@ -75,7 +75,7 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
                 userId: issueOrderChanged.UserId,
                 name: issueOrderChanged.Name,
                 issuesOrder: issuesOrder,
-                originalEvent: issueOrderChanged
+                sourceEvent: issueOrderChanged
             )
         };
     }
@@ -91,7 +91,7 @@ public partial class IssueListUpcastingService : EventsUpcastingService<IssuesLi
                 userId: issueOrderChanged.UserId,
                 name: issueOrderChanged.Name,
                 issuesOrder: issuesOrder,
-                originalEvent: issueOrderChanged
+                sourceEvent: issueOrderChanged
             )
         };
     }

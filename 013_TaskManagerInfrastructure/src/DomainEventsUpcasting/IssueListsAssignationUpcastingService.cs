@@ -50,7 +50,7 @@ public partial class IssueListsAssignationUpcastingService : EventsUpcastingServ
                 oldListNames: assignationUpdated.OldListNames,
                 newListNames: assignationUpdated.NewListNames,
                 assignationChanges: assignationUpdated.AssignationChanges,
-                lastChangeDate: assignationUpdated.OccuredAt,
+                occuredAt: assignationUpdated.OccuredAt,
                 sourceEvent: assignationUpdated
             )
         };
@@ -64,14 +64,14 @@ public partial class IssueListsAssignationUpcastingService : EventsUpcastingServ
     private IReadOnlyCollection<IEvent> Upcast(IssueListsAssignationArchivedV1 issueListsAssignationArchived)
     {
         var archiveData = new IssueListsAssignationArchiveData(
-            Id: issueListsAssignationArchived.Id,
-            IssueId: issueListsAssignationArchived.IssueId,
-            OwnerUserId: issueListsAssignationArchived.OwnerUserId,
-            AssignedLists: issueListsAssignationArchived.AssignedLists,
-            LastChangeDate: issueListsAssignationArchived.LastChangeDate,
-            AlreadyDisposedLocks: issueListsAssignationArchived.AlreadyDisposedLocks,
-            ProjectLock: issueListsAssignationArchived.ListAssignationData.ProjectLock,
-            Version: issueListsAssignationArchived.Version
+            listsAssignationId: issueListsAssignationArchived.Id,
+            issueId: issueListsAssignationArchived.IssueId,
+            ownerUserId: issueListsAssignationArchived.OwnerUserId,
+            assignedLists: issueListsAssignationArchived.AssignedLists,
+            lastChangeDate: issueListsAssignationArchived.LastChangeDate,
+            alreadyDisposedLocks: issueListsAssignationArchived.AlreadyDisposedLocks,
+            projectLock: issueListsAssignationArchived.ListAssignationData.ProjectLock,
+            version: issueListsAssignationArchived.Version
         );
         
         return new IssueListsAssignationArchivedV3[]
@@ -86,14 +86,14 @@ public partial class IssueListsAssignationUpcastingService : EventsUpcastingServ
     private IReadOnlyCollection<IEvent> Upcast(IssueListsAssignationArchivedV2 issueListsAssignationArchived)
     {
         var archiveData = new IssueListsAssignationArchiveData(
-            Id: issueListsAssignationArchived.Id,
-            IssueId: issueListsAssignationArchived.IssueId,
-            OwnerUserId: issueListsAssignationArchived.OwnerUserId,
-            AssignedLists: issueListsAssignationArchived.AssignedLists,
-            LastChangeDate: issueListsAssignationArchived.LastChangeDate,
-            AlreadyDisposedLocks: issueListsAssignationArchived.AlreadyDisposedLocks,
-            ProjectLock: issueListsAssignationArchived.ListAssignationData.ProjectLock,
-            Version: issueListsAssignationArchived.Version
+            listsAssignationId: issueListsAssignationArchived.Id,
+            issueId: issueListsAssignationArchived.IssueId,
+            ownerUserId: issueListsAssignationArchived.OwnerUserId,
+            assignedLists: issueListsAssignationArchived.AssignedLists,
+            lastChangeDate: issueListsAssignationArchived.LastChangeDate,
+            alreadyDisposedLocks: issueListsAssignationArchived.AlreadyDisposedLocks,
+            projectLock: issueListsAssignationArchived.ListAssignationData.ProjectLock,
+            version: issueListsAssignationArchived.Version
         );
         
         return new IssueListsAssignationArchivedV3[]

@@ -79,11 +79,11 @@ public class IssueLifecycleArchivedV2: DomainEvent, IArchiveStream
         Id<User> ownerId,
         IssueLifecycleStage stage,
         ManagementMode mode,
-        ProjectIssueLock? projectIssueLock,
+        ProjectIssueLock? @lock,
         DateTime movedToCurrentStageDate,
         DateOnly? lastIssueDueDate,
         IReadOnlyCollection<ProjectIssueLock>? alreadyDisposedLocks,
-        DateTime? nextStageTransitionDate,
+        DateTime? expireAt,
         IDomainEvent sourceEvent
     ) :
         this(
@@ -93,11 +93,11 @@ public class IssueLifecycleArchivedV2: DomainEvent, IArchiveStream
             ownerId,
             stage,
             mode,
-            projectIssueLock,
+            @lock,
             movedToCurrentStageDate,
             lastIssueDueDate,
             alreadyDisposedLocks,
-            nextStageTransitionDate )
+            expireAt )
     {
         CloneCommonProperties(sourceEvent);
     }

@@ -51,10 +51,10 @@ public class IssueLifecycleStageRefreshedV2: DomainEvent, IIssueEvent
         Id<Issue> issueId,
         Id<User> editorId,
         DateTime refreshedAt,
-        DateTime? nextStageTransitionDate,
+        DateTime? expireAt,
         IDomainEvent sourceEvent
     ) :
-        this(id, issueId, editorId, refreshedAt, nextStageTransitionDate)
+        this(id, issueId, editorId, refreshedAt, expireAt)
     {
         CloneCommonProperties(sourceEvent);
     }

@@ -58,10 +58,10 @@ public class IssueLifecycleCreatedV3: DomainEvent, IInitializeStream
         IssueLifecycleStage stage,
         ManagementMode mode,
         ProjectIssueLock? @lock,
-        DomainEvent @event
+        DomainEvent sourceEvent
     ) :
         this(id, issueId, ownerId, stage, mode, @lock)
     {
-        CloneCommonProperties(@event);
+        CloneCommonProperties(sourceEvent);
     }
 }

@@ -51,9 +51,9 @@ public class IssueLifecycleStageChangedV2 : DomainEvent, IIssueEvent, IChangeIss
         IssueLifecycleStage stage,
         DateTime changedAt,
         DateOnly? issueDueDate,
-        DateTime? nextStageTransitionDate,
+        DateTime? expireAt,
         IDomainEvent sourceEvent)
-        : this(id, issueId, editorId, stage, changedAt, issueDueDate, nextStageTransitionDate)
+        : this(id, issueId, editorId, stage, changedAt, issueDueDate, expireAt)
     {
         CloneCommonProperties(sourceEvent);
     }

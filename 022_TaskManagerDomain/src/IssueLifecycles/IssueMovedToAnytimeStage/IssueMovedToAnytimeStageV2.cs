@@ -53,8 +53,8 @@ public class IssueMovedToAnytimeStageV2 : DomainEvent, IIssueEvent, IChangeIssue
     /// been set by the chained constructor.
     /// </summary>
     public IssueMovedToAnytimeStageV2(Id id, IssueId issueId, OwnerId editorId, DateTime movedAt,
-        DateTime? nextStageTransitionDate, IDomainEvent sourceEvent)
-        : this(id, issueId, editorId, movedAt, nextStageTransitionDate)
+        DateTime? expireAt, IDomainEvent sourceEvent)
+        : this(id, issueId, editorId, movedAt, expireAt)
     {
         CloneCommonProperties(sourceEvent);
     }

@@ -53,8 +53,8 @@ public class IssueMovedToSoonStageV2 : DomainEvent, IIssueEvent, IChangeIssueLif
     /// This overload copies the common event properties from sourceEvent, after all the fields have
     /// been set by the chained constructor.
     /// </summary>
-    public IssueMovedToSoonStageV2(Id id, IssueId issueId, OwnerId editorId, DateTime movedAt, DateTime? nextStageTransitionDate, IDomainEvent sourceEvent)
-        : this(id, issueId, editorId, movedAt, nextStageTransitionDate)
+    public IssueMovedToSoonStageV2(Id id, IssueId issueId, OwnerId editorId, DateTime movedAt, DateTime? expireAt, IDomainEvent sourceEvent)
+        : this(id, issueId, editorId, movedAt, expireAt)
     {
         CloneCommonProperties(sourceEvent);
     }

@@ -52,8 +52,8 @@ public class IssueMovedToTodayStageV2 : DomainEvent, IIssueEvent, IChangeIssueLi
     /// This overload copies the common event properties from sourceEvent, after all the fields have
     /// been set by the chained constructor.
     /// </summary>
-    public IssueMovedToTodayStageV2(Id id, IssueId issueId, OwnerId editorId, DateTime movedAt, DateTime? nextStageTransitionDate, IDomainEvent sourceEvent)
-        : this(id, issueId, editorId, movedAt, nextStageTransitionDate)
+    public IssueMovedToTodayStageV2(Id id, IssueId issueId, OwnerId editorId, DateTime movedAt, DateTime? expireAt, IDomainEvent sourceEvent)
+        : this(id, issueId, editorId, movedAt, expireAt)
     {
         CloneCommonProperties(sourceEvent);
     }

@@ -57,8 +57,8 @@ public class IssueMovedToTomorrowStageV2 : DomainEvent, IIssueEvent, IChangeIssu
     /// field has been assigned.
     /// </summary>
     public IssueMovedToTomorrowStageV2(Id id, IssueId issueId, OwnerId editorId, DateTime movedAt,
-        DateTime? nextStageTransitionDate, IDomainEvent sourceEvent)
-        : this(id, issueId, editorId, movedAt, nextStageTransitionDate)
+        DateTime? expireAt, IDomainEvent sourceEvent)
+        : this(id, issueId, editorId, movedAt, expireAt)
     {
         CloneCommonProperties(sourceEvent);
     }

@@ -14,12 +14,34 @@ namespace TaskManager.Domain.IssueListsAssignations.Events;
 /// Snapshot of assignation state passed to the V3 archive event, so callers build one object
 /// instead of passing nine constructor arguments.
 /// </summary>
-public record IssueListsAssignationArchiveData(
-		Id<IssueListsAssignation> Id,
-		Id<Issue> IssueId,
-		Id<User> OwnerUserId,
-		IEnumerable<string> AssignedLists,
-		DateTime LastChangeDate,
-		HashSet<ProjectIssueLock> AlreadyDisposedLocks,
-		ProjectIssueLock? ProjectLock,
-		int Version);
+public record IssueListsAssignationArchiveData
+{
+	public IssueListsAssignationArchiveData(
+		Id<IssueListsAssignation> listsAssignationId,
+		Id<Issue> issueId,
+		Id<User> ownerUserId,
+		IEnumerable<string> assignedLists,
+		DateTime lastChangeDate,
+		HashSet<ProjectIssueLock> alreadyDisposedLocks,
+		ProjectIssueLock? projectLock,
+		int version)
+	{
+		Id = listsAssignationId;
+		IssueId = issueId;
+		OwnerUserId = ownerUserId;
+		AssignedLists = assignedLists;
+		LastChangeDate = lastChangeDate;
+		AlreadyDisposedLocks = alreadyDisposedLocks;
+		ProjectLock = projectLock;
+		Version = version;
+	}
+
+	public Id<IssueListsAssignation> Id { get; init; }
+	public Id<Issue> IssueId { get; init; }
+	public Id<User> OwnerUserId { get; init; }
+	public IEnumerable<string> AssignedLists { get; init; }
+	public DateTime LastChangeDate { get; init; }
+	public HashSet<ProjectIssueLock> AlreadyDisposedLocks { get; init; }
+	public ProjectIssueLock? ProjectLock { get; init; }
+	public int Version { get; init; }
+}

@@ -40,8 +40,8 @@ public class IssueListsAssignationUpdatedV2 : DomainEvent
 		IEnumerable<string> oldListNames,
 		IEnumerable<string> newListNames,
 		IEnumerable<IssueListsAssignationChange> assignationChanges,
-		DateTime lastChangeDate,
-		IDomainEvent sourceEvent) : this(id, issueId, oldListNames, newListNames, assignationChanges, lastChangeDate)
+		DateTime occuredAt,
+		IDomainEvent sourceEvent) : this(id, issueId, oldListNames, newListNames, assignationChanges, occuredAt)
 	{
 		// Copies the shared metadata from the event that caused this update, so the two can be
 		// linked.

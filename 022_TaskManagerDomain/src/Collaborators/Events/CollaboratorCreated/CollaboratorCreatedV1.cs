@@ -170,12 +170,12 @@ namespace TaskManager.Domain.Collaborators.Events.CollaboratorCreated
             Id<Collaborator> id,
             Id<User> userId,
             bool isVirtualUser,
-            bool isVerifiedUser,
+            bool isConfirmed,
             string originalDisplayName,
             string emailAddress,
             string avatarPath,
             AvatarVariant avatarVariant,
-            IDomainEvent sourceEvent) : this(id, userId, isVirtualUser, isVerifiedUser, originalDisplayName, emailAddress,
+            IDomainEvent sourceEvent) : this(id, userId, isVirtualUser, isConfirmed, originalDisplayName, emailAddress,
             avatarPath, avatarVariant)
         {
             // Copies the source event's shared properties after the payload has been set by the

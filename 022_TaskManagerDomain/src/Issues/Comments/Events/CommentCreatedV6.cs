@@ -51,7 +51,7 @@ namespace TaskManager.Domain.Issues.Comments.Events
       Id<Issue> issueId,
       Id<Comment> commentId,
       IReadOnlyCollection<CommentContent> contents,
-      IReadOnlyCollection<CommentMention> mentions,
+      IReadOnlyCollection<CommentMention> Mentions,
       IReadOnlyCollection<long> attachmentsIds,
       DateTime dateCreated,
       IDomainEvent sourceEvent)
@@ -61,7 +61,7 @@ namespace TaskManager.Domain.Issues.Comments.Events
           issueId,
           commentId,
           contents,
-          mentions,
+          Mentions,
           attachmentsIds,
           dateCreated)
     {

@@ -21,13 +21,13 @@ public class IssueOrderChangedV4 : DomainEvent
     Id<Users.User> userId,
     string name,
     IReadOnlyDictionary<Id<Issue>, int> issuesOrder,
-    IDomainEvent originalEvent
+    IDomainEvent sourceEvent
   ) : this(listId, userId, name, issuesOrder)
   {
     // Copying the common properties first lets the explicit CorrelationId assignment below take
     // precedence over whatever the copy set.
-    CloneCommonProperties(originalEvent);
-    CorrelationId = originalEvent.CorrelationId;
+    CloneCommonProperties(sourceEvent);
+    CorrelationId = sourceEvent.CorrelationId;
   }
 
   public IssueOrderChangedV4(

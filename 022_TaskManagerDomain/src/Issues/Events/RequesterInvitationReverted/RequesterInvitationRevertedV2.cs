@@ -40,7 +40,7 @@ public class RequesterInvitationRevertedV2 :
     /// <summary>
     /// Used when deriving this event from an older one, keeping its common metadata.
     /// </summary>
-    public RequesterInvitationRevertedV2(Id<Issue> issueId, Id<User> collaboratorId, Id<User>? oldPendingRequesterId, IDomainEvent domainEvent) : this(issueId, collaboratorId, oldPendingRequesterId)
+    public RequesterInvitationRevertedV2(Id<Issue> issueId, Id<User> collaboratorId, Id<User>? ChosenRequesterId, IDomainEvent domainEvent) : this(issueId, collaboratorId, ChosenRequesterId)
     {
         // Called after the payload constructor, so only common properties are copied.
         CloneCommonProperties(domainEvent);
