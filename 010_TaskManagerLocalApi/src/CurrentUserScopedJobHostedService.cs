@@ -20,8 +20,8 @@ public abstract class CurrentUserScopedJobHostedService : IntervalJobHostedServi
         ILogger logger,
         IUserProfilesService userProfiles,
         ILifetimeScope scope,
-        TimeSpan waitTimeout
-    ) : base(logger, waitTimeout)
+        TimeSpan repeatsEvery
+    ) : base(logger, repeatsEvery)
     {
         _userProfiles = userProfiles;
         _scope = scope;

@@ -76,16 +76,16 @@ namespace TaskManager.EventSourcing
         public bool HasAnyMutatingEvents =>
             _mutatingEvents.Any();
 
-        protected void Apply(IEvent e)
+        protected void Apply(IEvent @event)
         {
             // The event is recorded before its handler runs, so it stays in MutatingEvents even if
             // When throws.
-            _mutatingEvents.Add(e);
+            _mutatingEvents.Add(@event);
 
             // We must update state only by using dynamics
             // because restoration too complex for static typing approach.
             // It used to apply event to entity according to its type.
-            ((dynamic)this.AsDynamic()).When(e);
+            ((dynamic)this.AsDynamic()).When(@event);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace TaskManager.Client.Api.Collaborators
         public async Task<ActionResult> ListByUserIds(GetCollaboratorsByUserIdsModel model)
         {
             var result = await _readModel.Query(new CollaboratorsListByUserIdsQuery(
-                UserId, ids: model.UserIds?.Select(x => x.Value).ToArray()));
+                UserId, userIds: model.UserIds?.Select(x => x.Value).ToArray()));
             return Ok(result);
         }
 

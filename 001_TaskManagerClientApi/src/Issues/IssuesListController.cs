@@ -72,10 +72,10 @@ public class IssuesListController : UserSpecificController
     {
         if (inWorkgroup != null)
         {
-            var workgroupCompletedItems = await _readModel.Query(new WorkgroupCompletedIssuesListQuery(UserId, inWorkgroup, false, 0, assigneeId: assignedTo, requesterId: requestedBy, workgroupContextId: taggedAs));
+            var workgroupCompletedItems = await _readModel.Query(new WorkgroupCompletedIssuesListQuery(UserId, inWorkgroup, false, 0, assignedTo: assignedTo, requestedBy: requestedBy, taggedAs: taggedAs));
             return Ok(workgroupCompletedItems);
         }
-        var items = await _readModel.Query(new ResolvedIssuesQuery(UserId, false, 0, 100,assigneeId: assignedTo, requesterId: requestedBy));
+        var items = await _readModel.Query(new ResolvedIssuesQuery(UserId, false, 0, 100,assignedTo: assignedTo, requestedBy: requestedBy));
         return Ok(items);
     }
 

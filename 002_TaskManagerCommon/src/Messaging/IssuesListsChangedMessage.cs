@@ -8,13 +8,13 @@ namespace TaskManager.Common.Messaging
 		public IReadOnlyCollection<DeviceId> EditorsDeviceIds { get; private set; }
 		public IEnumerable<string> AffectedLists { get; private set; }
 
-		public IssuesListsChangedMessage(string userId, IEnumerable<string> affectedLists, IReadOnlyCollection<DeviceId> editorsDeviceIds) : base(userId)
+		public IssuesListsChangedMessage(string userId, IEnumerable<string> listNames, IReadOnlyCollection<DeviceId> editorsDeviceIds) : base(userId)
 		{
 			EditorsDeviceIds = editorsDeviceIds;
 
 			// Copied to a list so later changes to the caller's sequence are not seen; null stays
 			// null.
-			AffectedLists = affectedLists?.ToList();
+			AffectedLists = listNames?.ToList();
 		}
 	}
 }

@@ -198,7 +198,7 @@ namespace TaskManager.Application.Issues
             if (!string.IsNullOrWhiteSpace(command.DescriptionTranscription?.Text))
             {
                 issue.SetDescription(creator, new TranscriptionContent(
-                    text: command.DescriptionTranscription.Text,
+                    rawText: command.DescriptionTranscription.Text,
                     confidence: command.DescriptionTranscription.Confidence));
             }
 

@@ -47,7 +47,7 @@ public class CreateVirtualUserHandler : IHandleCommand<CreateVirtualUser>
 		string shortName = _shortNameBuilder.Build(command.DisplayName);
 		// A given variant name wins; otherwise one is picked for this id with the virtual-user
 		// rules.
-		AvatarVariant avatarVariant = command.AvatarVariant != null ? new AvatarVariant(command.AvatarVariant) : _avatarVariantSelector.Select(command.Id, isVirtual: true);
+		AvatarVariant avatarVariant = command.AvatarVariant != null ? new AvatarVariant(command.AvatarVariant) : _avatarVariantSelector.Select(command.Id, forVirtualUser: true);
 
 		// If the user already exists, the short name, display name, email and avatar computed here
 		// are ignored and the stored user's values are used.

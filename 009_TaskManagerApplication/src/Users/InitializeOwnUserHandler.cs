@@ -67,7 +67,7 @@ public class InitializeOwnUserHandler : IHandleCommand<InitializeOwnUser>
 
         var namesRegistry = _collaboratorsNamesRegistries.GetForUser(userId);
         string shortName = _shortNameBuilder.Build(name);
-        AvatarVariant avatarVariant = _avatarVariantSelector.Select(userId, isVirtual: false);
+        AvatarVariant avatarVariant = _avatarVariantSelector.Select(userId, forVirtualUser: false);
         // A missing language falls back to the default, but an empty string is kept as it is.
         language ??= UserKnownLanguage.DefaultLanguage;
 

@@ -9,9 +9,9 @@ public class CollaboratorsListByUserIdsQuery : CollaboratorsFilteredListQuery
 {
     private readonly string[] _ids;
 
-    public CollaboratorsListByUserIdsQuery(string currentUserId, string[] ids) : base(currentUserId)
+    public CollaboratorsListByUserIdsQuery(string currentUserId, string[] userIds) : base(currentUserId)
     {
-        this._ids = ids;
+        this._ids = userIds;
     }
 
     /// <summary>

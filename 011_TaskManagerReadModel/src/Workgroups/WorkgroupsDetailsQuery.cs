@@ -16,9 +16,9 @@ public class WorkgroupsDetailsQuery
 {
     private readonly string[] _workgroupsIds;
 
-    public WorkgroupsDetailsQuery(string[] workgroupsIds)
+    public WorkgroupsDetailsQuery(string[] workgroupIds)
     {
-        _workgroupsIds = workgroupsIds;
+        _workgroupsIds = workgroupIds;
     }
 
     public async Task<IReadOnlyCollection<WorkgroupDetailsItem>> ExecuteAsync(

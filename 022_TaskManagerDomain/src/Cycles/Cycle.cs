@@ -150,11 +150,11 @@ public abstract class Cycle : EventSourcedEntity<Cycle>, IAggregateRoot
         NextOccurence = new CycleOccurence(repetitionOccured.NextOccurenceDate, repetitionOccured.NextOccurenceNextOccurenceDate, repetitionOccured.NextOccurenceReminders, TaskManager.Common.Types.DateOnly.ExtractFromDatetime(repetitionOccured.NextOccurenceDueDate), Id, repetitionOccured.NextOccurenceNumber);
     }
 
-    protected CycleOccurence BuildOccurence(DateTime occurenceDate, DateTime nextOccurenceDate, IDictionary<Id<User>, DateTime> reminders, DateTime? dueDate)
+    protected CycleOccurence BuildOccurence(DateTime date, DateTime nextOccurrenceDate, IDictionary<Id<User>, DateTime> remindersDates, DateTime? dueDate)
     {
         // Number is 1-based from the count of recorded occurrences, so it assumes occurrences are
         // added in order.
-        return new CycleOccurence(occurenceDate, nextOccurenceDate, reminders, TaskManager.Common.Types.DateOnly.ExtractFromDatetime(dueDate), Id, _occurrences.Count + 1);
+        return new CycleOccurence(date, nextOccurrenceDate, remindersDates, TaskManager.Common.Types.DateOnly.ExtractFromDatetime(dueDate), Id, _occurrences.Count + 1);
     }
 
     public CycleOccurence? GetCycleOccurence(DateTime date)

@@ -210,9 +210,9 @@ public class MonthlyCycle : Cycle
 
 
         return BuildOccurence(
-            occurenceDate: occurrenceDateWithDueDateForFirstGoal.Date,
-            nextOccurenceDate: nextOccurrenceDateWithShift,
-            reminders: occurrenceDateWithDueDateForReminderDate,
+            date: occurrenceDateWithDueDateForFirstGoal.Date,
+            nextOccurrenceDate: nextOccurrenceDateWithShift,
+            remindersDates: occurrenceDateWithDueDateForReminderDate,
             dueDate: occurrenceDateWithDueDateForFirstGoal.DueDate);
 
     }

@@ -100,9 +100,9 @@ namespace TaskManager.Domain.Issues
         /// <summary>
         /// No validation: text may be empty and confidence may be null or any double.
         /// </summary>
-        public TranscriptionContent(string text, double? confidence)
+        public TranscriptionContent(string rawText, double? confidence)
         {
-            Text = text;
+            Text = rawText;
             Confidence = confidence;
         }
 

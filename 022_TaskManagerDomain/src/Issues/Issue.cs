@@ -1063,11 +1063,11 @@ namespace TaskManager.Domain.Issues {
                 }
 
                 Apply(new IssueRepeatedV3(
-                    issueId: Id,
-                    occurence: occurence,
-                    nextOccurence: nextOccurence,
+                    IssueId: Id,
+                    CycleOccurence: occurence,
+                    NextCycleOccurence: nextOccurence,
                     IssueState.Open,
-                    dueDate: newDueDate));
+                    DueDate: newDueDate));
 
                 return new RepeatResult(true);
             }

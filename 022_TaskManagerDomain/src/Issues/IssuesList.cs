@@ -69,7 +69,7 @@ public class IssuesList : EventSourcedEntity<IssuesList>, IAggregateRoot
         Assert.ArgumentNotNull<ArgumentRequired>(owner, "owner");
         Assert.NotEmpty<ArgumentRequired>(name, "name");
 
-        Apply(new IssuesOrderListCreatedV2(listId, ownerUserId: owner.UserId, name));
+        Apply(@event: new IssuesOrderListCreatedV2(listId, ownerUserId: owner.UserId, name));
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ public class IssuesList : EventSourcedEntity<IssuesList>, IAggregateRoot
             return false;
         }
 
-        Apply(new IssueOrderRemovedV1(Id, collaborator.UserId, Name, issueId));
+        Apply(@event: new IssueOrderRemovedV1(Id, collaborator.UserId, Name, issueId));
         return true;
     }
 
@@ -99,7 +99,7 @@ public class IssuesList : EventSourcedEntity<IssuesList>, IAggregateRoot
             return false;
         }
 
-        Apply(new IssueOrderChangedV4(Id, collaborator.UserId, Name, issuesOrder));
+        Apply(@event: new IssueOrderChangedV4(Id, collaborator.UserId, Name, issuesOrder));
         return true;
     }
 
@@ -113,7 +113,7 @@ public class IssuesList : EventSourcedEntity<IssuesList>, IAggregateRoot
             return;
         }
 
-        Apply(new IssuesOrderResetV1(Id, collaborator.UserId, Name));
+        Apply(@event: new IssuesOrderResetV1(Id, collaborator.UserId, Name));
     }
 
     private void When(IssuesOrderListCreatedV2 listCreated)

@@ -80,7 +80,7 @@ public class SqlJobsHostedService : IHostedService
         // The logging scope tags every entry of this run with the user and instance ids.
         using var profileLogger = userScope.Resolve<ILoggerFactory>().CreateLogger(GetType().Name).BeginUserScope(
             userId: (string)profile.UserId,
-            instanceId: profile.InstanceId);
+            userInstanceId: profile.InstanceId);
         
         // Awaited inside the using blocks so the user scope and the database connection outlive
         // the job.

@@ -33,14 +33,14 @@ namespace TaskManager.ReadModel.Issues.Queries
         /// With usePaging false, skip and take are ignored and every matching issue is returned.
         /// </summary>
         public ResolvedIssuesQuery( string userId, bool usePaging = true, int skip = 0, int take = DefaultPageSize,
-            string assigneeId = null, string requesterId = null )
+            string assignedTo = null, string requestedBy = null )
         {
             _userId = userId;
             _usePaging = usePaging;
             _skip = skip;
             _take = take;
-            _assigneeId = assigneeId;
-            _requesterId = requesterId;
+            _assigneeId = assignedTo;
+            _requesterId = requestedBy;
         }
 
         public async Task<IReadOnlyCollection<OrderedIssueListItem>> ExecuteAsync( IMaterializedViewsReadContext readContext,

@@ -30,16 +30,16 @@ public class WorkgroupCompletedIssuesListQuery : IAsyncQuery<IReadOnlyCollection
     private readonly string _requesterId;
     private readonly string _workgroupContextId;
 
-    public WorkgroupCompletedIssuesListQuery(string userId, string workgroupId, bool usePaging = true, int pageIndex = 0, string assigneeId = null,
-        string requesterId = null, string workgroupContextId = null)
+    public WorkgroupCompletedIssuesListQuery(string userId, string workgroupId, bool usePaging = true, int pageIndex = 0, string assignedTo = null,
+        string requestedBy = null, string taggedAs = null)
     {
         _userId = userId;
         _workgroupId = workgroupId;
         _usePaging = usePaging;
         _pageIndex = pageIndex;
-        _assigneeId = assigneeId;
-        _requesterId = requesterId;
-        _workgroupContextId = workgroupContextId;
+        _assigneeId = assignedTo;
+        _requesterId = requestedBy;
+        _workgroupContextId = taggedAs;
     }
 
     public async Task<IReadOnlyCollection<OrderedIssueListItem>> ExecuteAsync(IMaterializedViewsReadContext readContext,

@@ -5,6 +5,6 @@ namespace TaskManager.Domain.Users.Avatars {
     /// Chooses an avatar variant from the user identifier and whether the user is virtual.
     /// </summary>
     public interface ISelectAvatarVariant {
-        AvatarVariant Select(Id<User> userId, bool isVirtual);
+        AvatarVariant Select(Id<User> userId, bool forVirtualUser);
     }
 }

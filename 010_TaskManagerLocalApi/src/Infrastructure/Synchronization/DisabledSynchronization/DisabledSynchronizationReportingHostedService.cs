@@ -21,7 +21,7 @@ public class DisabledSynchronizationReportingHostedService : CurrentUserScopedJo
         loggerFactory.CreateLogger("DisabledSynchronizationReporting.Service"),
         userProfiles,
         scope,
-        waitTimeout: TimeSpan.FromMinutes(2))
+        repeatsEvery: TimeSpan.FromMinutes(2))
     {
     }
 

@@ -38,20 +38,20 @@ public class IssueRepeatedV3 : DomainEvent, IIssueEvent, IChangeIssueNotificatio
     /// The due date arrives as the project's DateOnly type and is stored as DateTime; null stays
     /// null.
     /// </summary>
-    public IssueRepeatedV3(Id<Issue> issueId, CycleOccurence occurence, CycleOccurence? nextOccurence, IssueState targetState, DateOnly? dueDate)
+    public IssueRepeatedV3(Id<Issue> IssueId, CycleOccurence CycleOccurence, CycleOccurence? NextCycleOccurence, IssueState targetState, DateOnly? DueDate)
     {
-        IssueId = issueId;
-        CycleId = occurence.CycleId;
-        CycleOccurenceDate = occurence.Date;
-        CycleOccurenceNumber = occurence.Number;
-        CycleOccurenceId = occurence.Id;
+        this.IssueId = IssueId;
+        CycleId = CycleOccurence.CycleId;
+        CycleOccurenceDate = CycleOccurence.Date;
+        CycleOccurenceNumber = CycleOccurence.Number;
+        CycleOccurenceId = CycleOccurence.Id;
         TargetState = targetState;
-        DueDate = dueDate?.ToDateTime();
+        this.DueDate = DueDate?.ToDateTime();
         // With no next occurrence, NextOccurenceDueDate and NextOccurenceReminders stay null.
-        if(nextOccurence != null)
+        if(NextCycleOccurence != null)
         {
-            NextOccurenceDueDate = nextOccurence.DueDate;
-            NextOccurenceReminders = nextOccurence.Reminders;
+            NextOccurenceDueDate = NextCycleOccurence.DueDate;
+            NextOccurenceReminders = NextCycleOccurence.Reminders;
         }
     }
     

@@ -96,7 +96,7 @@ namespace TaskManager.Infrastructure.Synchronization.Effects.MaterializedViews.O
 
                 _messages.Publish(new IssuesListsChangedMessage(
                         userId: _userProfile.UserId,
-                        affectedLists: listNames,
+                        listNames: listNames,
                         editorsDeviceIds: viewsChanges.EditorsDeviceIds));
             }
         }
