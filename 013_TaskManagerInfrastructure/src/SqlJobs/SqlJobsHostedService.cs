@@ -31,7 +31,7 @@ public class SqlJobsHostedService : IHostedService
         _jobs = jobs.ToList();
         _timers = new List<Timer>(_jobs.Count());
         _cancellationTokenSource = new CancellationTokenSource();
-        _logger = loggerFactory.CreateLogger("SqlJob.HostedService");
+        _logger = loggerFactory.CreateLogger($"{nameof(SqlJob)}.HostedService");
     }
 
 
