@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -34,49 +33,15 @@ public class LocalApiProgramTests : IDisposable
         Directory.Delete(_appData, true);
     }
 
-    private static int FreePort()
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
-    }
+    private static int FreePort() => SignedInProgram.FreePort();
+
+    private static Task<HttpResponseMessage> GetWhenListening(Process process, string url) => SignedInProgram.GetWhenListening(process, url);
 
     private Process Start(params string[] args)
     {
-        var info = new ProcessStartInfo("dotnet")
-        {
-            WorkingDirectory = AppContext.BaseDirectory,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        };
-        info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "TaskManager.Local.Api.dll"));
-        info.ArgumentList.Add($"--application:app_data_directory_name={_appData}");
-        foreach (var arg in args)
-        {
-            info.ArgumentList.Add(arg);
-        }
-
-        info.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
-        var process = Process.Start(info)!;
+        var process = SignedInProgram.Start(_appData, args);
         _processes.Add(process);
         return process;
-    }
-
-    private static async Task<HttpResponseMessage> GetWhenListening(Process process, string url)
-    {
-        using var http = new HttpClient();
-        var deadline = DateTime.UtcNow.AddMinutes(2);
-        while (true)
-        {
-            try
-            {
-                return await http.GetAsync(url);
-            }
-            catch (HttpRequestException) when (DateTime.UtcNow < deadline && !process.HasExited)
-            {
-                await Task.Delay(250);
-            }
-        }
     }
 
     [Fact]
@@ -126,10 +91,7 @@ public class LocalApiProgramTests : IDisposable
         await central.StartAsync();
         var remote = central.Urls.Single();
         var api = $"http://127.0.0.1:{FreePort()}";
-        var program = Start("--urls", api,
-            $"--auth_api:base_address={remote}", $"--files_storage:base_address={remote}",
-            $"--events_stream:remote:base_address={remote}", $"--statistics:remote:base_address={remote}",
-            $"--users_removal:base_address={remote}", $"--maintenance_requests:remote:base_address={remote}");
+        var program = Start(["--urls", api, .. SignedInProgram.RemoteSettings(remote)]);
         using (await GetWhenListening(program, $"{api}/health/check"))
         {
         }

@@ -101,10 +101,7 @@ public sealed class SignedInProgram : IAsyncLifetime
         }
 
         info.Environment["ASPNETCORE_ENVIRONMENT"] = "Development";
-        var process = System.Diagnostics.Process.Start(info)!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
-        return process;
+        return System.Diagnostics.Process.Start(info)!;
     }
 
     public static async Task<HttpResponseMessage> GetWhenListening(Process process, string url)
