@@ -21,8 +21,7 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
 {
     private async Task<string> CreateWorkgroup(string name)
     {
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("workgroups"), new { name });
-        var id = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var id = await program.PostForId("workgroups", new { name });
         await program.Until($"workgroups/{id}", x => x.HasValues);
         return id;
     }
@@ -76,8 +75,7 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
     public async Task DeletingAWorkgroup_DetachesItsIssuesFromTheWorkgroupAndItsContexts()
     {
         var workgroupId = await CreateWorkgroup("Garden");
-        using var context = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned($"workgroups/{workgroupId}/contexts"), new { name = "Tools" });
-        var contextId = (string)JObject.Parse(await context.Content.ReadAsStringAsync())["id"]!;
+        var contextId = await program.PostForId($"workgroups/{workgroupId}/contexts", new { name = "Tools" });
         await CreateIssue("del-1", "Buy a rake", workgroupId);
         await Send(HttpMethod.Post, $"issues/del-1/workgroup-contexts/{contextId}");
         await program.Until("issues/del-1", x => x["data"]!["workgroupContexts"]!.HasValues);

@@ -14,9 +14,7 @@ public class UnchangedAggregateSaveTests(SignedInProgram program) : IClassFixtur
     [Fact]
     public async Task SetDelayDate_ThenIssueViewHoldsTheDelay()
     {
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "delay me" });
-        created.EnsureSuccessStatusCode();
-        var id = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var id = await program.PostForId("issues", new { title = "delay me" });
         await program.Until($"issues/{id}", _ => true);
 
         using var delayed = await program.Http.PutAsJsonAsync(SignedInProgram.Versioned($"issues/{id}/delayDate"), new { delayDate = "2030-01-02T10:00:00Z" });

@@ -18,8 +18,7 @@ public class AiServicesTests(SignedInProgram program) : IClassFixture<SignedInPr
     {
         using var requested = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues/summaries"), new { input = "The tap leaks. Call the plumber." });
         var summaryId = (string)JObject.Parse(await requested.Content.ReadAsStringAsync())["summaryId"]!;
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Tap", summaryId });
-        var issueId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await program.PostForId("issues", new { title = "Tap", summaryId });
 
         var issue = await program.Until($"issues/{issueId}", i => (string?)i["data"]?["summary"]?["status"] == "Available");
 

@@ -14,8 +14,7 @@ public class AttachmentsTests(SignedInProgram program) : IClassFixture<SignedInP
     [Fact]
     public async Task Attachment_UploadedAndAdded_IsListedOnTheIssueDownloadedAndThumbnailed()
     {
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "With a picture" });
-        var issueId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await program.PostForId("issues", new { title = "With a picture" });
         await program.Until($"issues/{issueId}", issue => issue.Type == JTokenType.Object);
         var picture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
         var source = Path.Combine(program.AppData, "picture.png");

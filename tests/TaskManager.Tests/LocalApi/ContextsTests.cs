@@ -16,8 +16,7 @@ public class ContextsTests(SignedInProgram program) : IClassFixture<SignedInProg
         using var context = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("contexts"), new { name = "Home", color = "green" });
         Assert.Equal(HttpStatusCode.Created, context.StatusCode);
         var contextId = (string)JObject.Parse(await context.Content.ReadAsStringAsync())["id"]!;
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Water the plants" });
-        var issueId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await program.PostForId("issues", new { title = "Water the plants" });
         await program.Until($"issues/{issueId}", issue => issue.Type == JTokenType.Object);
 
         using var put = await program.Http.PutAsync(SignedInProgram.Versioned($"issues/{issueId}/contexts/{contextId}"), null);

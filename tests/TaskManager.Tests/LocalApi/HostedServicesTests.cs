@@ -12,8 +12,7 @@ public class HostedServicesTests(SignedInProgram program) : IClassFixture<Signed
     [Fact]
     public async Task RemindersActivation_ActivatesAReminderThatIsDue()
     {
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Remind me" });
-        var issueId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await program.PostForId("issues", new { title = "Remind me" });
         await program.Until($"issues/{issueId}", issue => issue.Type == JTokenType.Object);
 
         (await program.Http.PutAsJsonAsync(SignedInProgram.Versioned($"issues/{issueId}/remindDate"), new { remindDate = DateTime.UtcNow.AddMinutes(-1) })).Dispose();

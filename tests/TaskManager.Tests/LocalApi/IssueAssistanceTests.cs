@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TaskManager.Tests.LocalApi;
@@ -17,9 +16,7 @@ public class IssueAssistanceTests : IClassFixture<SignedInProgram>
     [Fact]
     public async Task ConversationWithUserMessage_ThenHistoryHoldsAllMessages()
     {
-        using var created = await _program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Plan the trip" });
-        created.EnsureSuccessStatusCode();
-        var issueId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await _program.PostForId("issues", new { title = "Plan the trip" });
         await _program.Until($"issues/{issueId}", issue => issue["data"] != null);
         var conversations = $"issues/{issueId}/ai-assistance/conversations";
 

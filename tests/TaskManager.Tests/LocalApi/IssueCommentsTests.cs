@@ -18,7 +18,7 @@ public class IssueCommentsTests : IClassFixture<SignedInProgram>
     [Fact]
     public async Task EditComment_ThenCommentShowsNewTextAndEditor()
     {
-        var issueId = await CreateIssue("Buy milk");
+        var issueId = await _program.PostForId("issues", new { title = "Buy milk" });
         var commentId = await AddComment(issueId, "first");
 
         using (var edited = await _program.Http.PostAsync(
@@ -38,7 +38,7 @@ public class IssueCommentsTests : IClassFixture<SignedInProgram>
     [Fact]
     public async Task RemoveReaction_ThenReactionIsGoneAndLaterCommandRuns()
     {
-        var issueId = await CreateIssue("Buy bread");
+        var issueId = await _program.PostForId("issues", new { title = "Buy bread" });
         var commentId = await AddComment(issueId, "which bakery?");
         var reactions = SignedInProgram.Versioned($"issues/{issueId}/comments/{commentId}/reactions");
 
@@ -55,13 +55,6 @@ public class IssueCommentsTests : IClassFixture<SignedInProgram>
             x => (string?)x["data"]?["title"] == "Buy rye bread" && Comment(x, commentId)?["reactions"]?.Any() == false);
         Assert.Equal("Buy rye bread", (string?)issue?["data"]?["title"]);
         Assert.Empty(Comment(issue, commentId)!["reactions"]!);
-    }
-
-    private async Task<string> CreateIssue(string title)
-    {
-        using var created = await _program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title });
-        created.EnsureSuccessStatusCode();
-        return (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
     }
 
     private async Task<string> AddComment(string issueId, string text)

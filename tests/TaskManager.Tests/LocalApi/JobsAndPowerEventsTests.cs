@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TaskManager.Tests.LocalApi;
@@ -34,8 +33,7 @@ public class JobsAndPowerEventsTests(SignedInProgram program) : IClassFixture<Si
             Assert.Equal(HttpStatusCode.Accepted, sent.StatusCode);
         }
 
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Written after the sleep" });
-        var issueId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await program.PostForId("issues", new { title = "Written after the sleep" });
 
         // The resume drops the server monitors; the push waits until they see the server again.
         var store = program.Central.Services.GetRequiredService<global::CentralServer.EventStreamsStore>();

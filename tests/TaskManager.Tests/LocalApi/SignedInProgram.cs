@@ -124,6 +124,14 @@ public sealed class SignedInProgram : IAsyncLifetime
     /// <summary>Adds the API version to a relative path.</summary>
     public static string Versioned(string path) => path + (path.Contains('?') ? "&" : "?") + ApiVersion;
 
+    /// <summary>Posts <paramref name="body"/> as JSON to <paramref name="path"/> and returns the answer's id.</summary>
+    public async Task<string> PostForId(string path, object body)
+    {
+        using var response = await Http.PostAsJsonAsync(Versioned(path), body);
+        response.EnsureSuccessStatusCode();
+        return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["id"]!;
+    }
+
     public async Task<JToken> GetJson(string path) => JToken.Parse(await Http.GetStringAsync(Versioned(path)));
 
     /// <summary>

@@ -38,8 +38,7 @@ public class SynchronizationTests(SignedInProgram program) : IClassFixture<Signe
     [Fact]
     public async Task IssuesCreatedOnEitherDevice_ReachTheOtherDevice()
     {
-        using var first = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Made on the first device" });
-        var firstId = (string)JObject.Parse(await first.Content.ReadAsStringAsync())["id"]!;
+        var firstId = await program.PostForId("issues", new { title = "Made on the first device" });
         await program.Until($"issues/{firstId}", issue => issue.Type == JTokenType.Object);
 
         var api = $"http://127.0.0.1:{SignedInProgram.FreePort()}";

@@ -1,25 +1,16 @@
-using System.Net.Http.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TaskManager.Tests.LocalApi;
 
 public class WorkgroupSectionsTests(SignedInProgram program) : IClassFixture<SignedInProgram>
 {
-    private async Task<string> Post(string path, object body)
-    {
-        using var response = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned(path), body);
-        response.EnsureSuccessStatusCode();
-        return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["id"]!;
-    }
-
     [Fact]
     public async Task ActiveAndResolvedSections_HoldExactlyTheirOwnWorkgroupsIssues()
     {
-        var alpha = await Post("workgroups", new { name = "Alpha", avatarColor = "teal" });
-        var beta = await Post("workgroups", new { name = "Beta", avatarColor = "rose" });
-        var alphaIssue = await Post("issues", new { title = "Alpha issue", workgroup = new { workgroupId = alpha } });
-        var betaIssue = await Post("issues", new { title = "Beta issue", workgroup = new { workgroupId = beta } });
+        var alpha = await program.PostForId("workgroups", new { name = "Alpha", avatarColor = "teal" });
+        var beta = await program.PostForId("workgroups", new { name = "Beta", avatarColor = "rose" });
+        var alphaIssue = await program.PostForId("issues", new { title = "Alpha issue", workgroup = new { workgroupId = alpha } });
+        var betaIssue = await program.PostForId("issues", new { title = "Beta issue", workgroup = new { workgroupId = beta } });
 
         var alphaActive = await program.Until($"workgroups/{alpha}/sections/active/issues", sections => sections.ToString().Contains(alphaIssue));
         var betaActive = await program.Until($"workgroups/{beta}/sections/active/issues", sections => sections.ToString().Contains(betaIssue));

@@ -14,9 +14,7 @@ public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClass
     [Fact]
     public async Task WorkgroupDetails_AfterACoworkerIsAdded_ListsBothMembersAndTheSections()
     {
-        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("workgroups"),
-            new { name = "Team", avatarColor = "green" });
-        var workgroupId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["id"]!;
+        var workgroupId = await program.PostForId("workgroups", new { name = "Team", avatarColor = "green" });
         await program.Until($"workgroups/{workgroupId}", x => x.Type == JTokenType.Object);
         using var added = await program.Http.PutAsJsonAsync(SignedInProgram.Versioned($"workgroups/{workgroupId}/members/coworkers"),
             new { member = new { userId = "bob-1", email = "bob@example.com", displayName = "Bob" } });
@@ -33,8 +31,7 @@ public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClass
     {
         using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("projects"), new { title = "Plan" });
         var project = JObject.Parse(await created.Content.ReadAsStringAsync());
-        using var issue = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "Step" });
-        var issueId = (string)JObject.Parse(await issue.Content.ReadAsStringAsync())["id"]!;
+        var issueId = await program.PostForId("issues", new { title = "Step" });
         await program.Until($"issues/{issueId}", x => x.Type == JTokenType.Object);
         using var attached = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned($"projects/{project["id"]}/issues"), new { issueId });
         attached.EnsureSuccessStatusCode();
