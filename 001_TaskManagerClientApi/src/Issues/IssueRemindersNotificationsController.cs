@@ -1,12 +1,15 @@
 using Microsoft.AspNetCore.Mvc;
 using TaskManager.Application.Issues;
 using TaskManager.Common;
+using TaskManager.Common.Messaging;
 using TaskManager.Common.ReadModel;
 using TaskManager.Domain;
 using TaskManager.Domain.Issues;
 using TaskManager.EventSourcing.Commands;
+using TaskManager.Infrastructure.PushNotifications.BalloonNotifications;
 using TaskManager.Infrastructure.Synchronization.StateChanges;
 using TaskManager.Infrastructure.Views;
+using TaskManager.Messaging.Abstractions.Bus;
 using TaskManager.ReadModel.Issues.Models;
 using TaskManager.ReadModel.Issues.Views;
 
@@ -20,16 +23,18 @@ public class IssueRemindersNotificationsController : UserSpecificController
     private readonly IMaterializedViewsContext _context;
     private readonly IMaterializedViewsUnitOfWork _materializedViewsUnitOfWork;
     private readonly StateChangesLog _stateChangesLog;
+    private readonly IPublishMessage _messageBus;
 
     public IssueRemindersNotificationsController(IReadModel readModel, IDispatchCommand commands,
         IMaterializedViewsContext context, IMaterializedViewsUnitOfWork materializedViewsUnitOfWork,
-        StateChangesLog stateChangesLog)
+        StateChangesLog stateChangesLog, IPublishMessage messageBus)
     {
         _readModel = readModel;
         _commands = commands;
         _context = context;
         _materializedViewsUnitOfWork = materializedViewsUnitOfWork;
         _stateChangesLog = stateChangesLog;
+        _messageBus = messageBus;
     }
 
     [HttpPut("{issueId}/acknowledge")]
@@ -56,6 +61,8 @@ public class IssueRemindersNotificationsController : UserSpecificController
             CorrelationToken = changeToken
         });
         _stateChangesLog.MarkChangeFinished(UserId, changeToken);
+        // The acknowledged reminder's balloon (data id = issue id) is dismissed, so it is not re-sent.
+        _messageBus.Publish(new DismissBalloonNotificationByDataIdMessage((string)UserId, nameof(BalloonType.IssueReminder), issueId.Value));
 
         return NoContent();
     }

@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -51,13 +53,47 @@ public class NotificationsAcknowledgementTests : IClassFixture<SignedInProgram>
         }
 
         Assert.Equal(HttpStatusCode.NoContent, status);
+        Assert.IsType<string>(await SeenAt("view_collaborator_converted_notifications", "CollaboratorId", collaboratorId));
+    }
+
+    [Fact]
+    public async Task AcknowledgeIssueReminderNotification_ThenSeenAtIsSavedAndTheBalloonIsNoLongerSent()
+    {
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri(_program.Http.BaseAddress!, "notifications/balloon"),
+            options => options.Headers["Authorization"] = _program.Http.DefaultRequestHeaders.Authorization!.ToString()).Build();
+        string? issueId = null;
+        var acknowledged = false;
+        var shown = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var gone = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        hub.On<JsonElement>("NotificationChanged", balloon =>
+        {
+            if (balloon.ValueKind == JsonValueKind.Object && balloon.GetProperty("dataId").GetString() == issueId)
+                shown.TrySetResult();
+            else if (acknowledged)
+                gone.TrySetResult();
+        });
+        await hub.StartAsync();
+        issueId = await _program.PostForId("issues", new { title = "Remind me now", remindDate = DateTime.UtcNow });
+
+        // The program activates due reminders every 30 s and re-sends the shown balloon every 10 s.
+        await shown.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        acknowledged = true;
+        using var response = await _program.Http.PutAsync(SignedInProgram.Versioned($"issues/reminders/notifications/{issueId}/acknowledge"), null);
+
+        Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
+        Assert.IsType<string>(await SeenAt("view_issue_reminder_notifications", "IssueId", issueId));
+        await gone.Task.WaitAsync(TimeSpan.FromSeconds(15));
+    }
+
+    private async Task<object?> SeenAt(string view, string idColumn, string id)
+    {
         await using var db = new SqliteConnection(
             $"Data Source={Path.Combine(_program.AppData, "local", "profiles", _program.UserId, "local.db")};Mode=ReadOnly");
         await db.OpenAsync();
         await using var query = db.CreateCommand();
-        query.CommandText = "SELECT SeenAt FROM view_collaborator_converted_notifications WHERE CollaboratorId = $collaboratorId";
-        query.Parameters.AddWithValue("$collaboratorId", collaboratorId);
-        Assert.IsType<string>(await query.ExecuteScalarAsync());
+        query.CommandText = $"SELECT SeenAt FROM {view} WHERE {idColumn} = $id";
+        query.Parameters.AddWithValue("$id", id);
+        return await query.ExecuteScalarAsync();
     }
 
     [Fact]
