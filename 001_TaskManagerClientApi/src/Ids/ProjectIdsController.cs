@@ -4,6 +4,8 @@ using TaskManager.Domain.Projects;
 
 namespace TaskManager.Client.Api.Ids
 {
+    using Common = TaskManager.Common;
+
     [ApiVersionNeutral]
     [Route("ids/projects")]
     public class ProjectIdsController : UserSpecificController
@@ -18,7 +20,7 @@ namespace TaskManager.Client.Api.Ids
         [HttpGet("available")]
         public ActionResult Next(int count = 1)
         {
-            var result = new List<TaskManager.Common.Id<Project>>();
+            var result = new List<Common.Id<Project>>();
 
             for (var i = 0; i < count; i++)
             {

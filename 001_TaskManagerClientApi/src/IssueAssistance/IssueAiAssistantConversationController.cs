@@ -8,6 +8,8 @@ using TaskManager.ReadModel.IssueAssistance;
 
 namespace TaskManager.Client.Api.IssueAssistance;
 
+using Common = TaskManager.Common;
+
 [Route("/issues/{issueId}/ai-assistance/conversations")]
 public partial class IssueAiAssistantConversationController : UserSpecificController
 {
@@ -27,12 +29,12 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
     /// conversation, since only one conversation per issue is addressed.
     /// </summary>
     [HttpPost]
-    public async Task<ActionResult> InitializeConversation(TaskManager.Common.Id<Domain.Issues.Issue> issueId,
+    public async Task<ActionResult> InitializeConversation(Common.Id<Domain.Issues.Issue> issueId,
         [FromHeader(Name = "X-Ping-Language")] string? language)
     {
         // An unknown issue id is rejected before an assistant is built, so the factory never sees
         // it.
-        if (issueId == TaskManager.Common.Id<Domain.Issues.Issue>.Unknown)
+        if (issueId == Common.Id<Domain.Issues.Issue>.Unknown)
         {
             ModelState.AddModelError(nameof(issueId), "IssueId is required");
             return BadRequest();
@@ -50,10 +52,10 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
     }
 
     [HttpGet("default")]
-    public async Task<ActionResult> GetConversationHistory(TaskManager.Common.Id<Domain.Issues.Issue> issueId,
+    public async Task<ActionResult> GetConversationHistory(Common.Id<Domain.Issues.Issue> issueId,
         [FromHeader(Name = "X-Ping-Language")] string? language)
     {
-        if (issueId == TaskManager.Common.Id<Domain.Issues.Issue>.Unknown)
+        if (issueId == Common.Id<Domain.Issues.Issue>.Unknown)
         {
             ModelState.AddModelError(nameof(issueId), "IssueId is required");
             return BadRequest();
@@ -70,11 +72,11 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
     }
 
     [HttpPost("default/messages/user")]
-    public async Task<ActionResult> AddUserMessage(TaskManager.Common.Id<Domain.Issues.Issue> issueId,
+    public async Task<ActionResult> AddUserMessage(Common.Id<Domain.Issues.Issue> issueId,
         [FromHeader(Name = "X-Ping-Language")] string? language,
         [Required] UserMessageRequest userMessage)
     {
-        if (issueId == TaskManager.Common.Id<Domain.Issues.Issue>.Unknown)
+        if (issueId == Common.Id<Domain.Issues.Issue>.Unknown)
         {
             ModelState.AddModelError(nameof(issueId), "IssueId is required");
             return BadRequest();
@@ -120,6 +122,6 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
             EventName = nameof(CreatingFactory),
             Level = LogLevel.Debug,
             Message = "Creating factory with parameters userId: {UserId}, issueId: {IssueId}")]
-        public static partial void CreatingFactory(ILogger logger, TaskManager.Common.Id<Domain.Users.User> userId, TaskManager.Common.Id<Domain.Issues.Issue> issueId);
+        public static partial void CreatingFactory(ILogger logger, Common.Id<Domain.Users.User> userId, Common.Id<Domain.Issues.Issue> issueId);
     }
 }

@@ -47,6 +47,8 @@ using ActivitiesSeen = TaskManager.Application.Issues.ActivitiesSeen;
 
 namespace TaskManager.Client.Api.Issues
 {
+    using Infrastructure = TaskManager.Infrastructure;
+
     [Route("issues")]
     public class IssueController : UserSpecificController
     {
@@ -153,7 +155,7 @@ namespace TaskManager.Client.Api.Issues
         }
 
         [Obsolete]
-        public async Task<ActionResult> CreateIssueCore(ICreateIssueModel model, bool sendToWholeWorkgroup, TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
+        public async Task<ActionResult> CreateIssueCore(ICreateIssueModel model, bool sendToWholeWorkgroup, Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
         {
             var command = await BuildIssueCreateCommand(model, sendToWholeWorkgroup, parametersRecognitionEngine, createSource, cancellationToken);
             var id = await _commands.SendAsync(command);
@@ -172,14 +174,14 @@ namespace TaskManager.Client.Api.Issues
         }
 
         [Obsolete]
-        private async Task<CreateIssue> BuildIssueCreateCommand(ICreateIssueModel model, bool sendToWholeWorkgroup, TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
+        private async Task<CreateIssue> BuildIssueCreateCommand(ICreateIssueModel model, bool sendToWholeWorkgroup, Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
         {
             // A client-supplied id is kept so the client can refer to the task before the command
             // is processed. Otherwise a new one is generated. Recognition needs this id, so it
             // must be settled first.
             var issueId = model.Id ?? _issueIds.GenerateNext();
-            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
-            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new TaskManager.Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
+            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
+            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
 
             // Checklist items get fresh server-side ids. Null and empty lists both yield an empty
             // list, never null.
@@ -299,14 +301,14 @@ namespace TaskManager.Client.Api.Issues
             return command;
         }
 
-        private async Task<Application.Issues.CreateIssueV2> BuildIssueCreateCommandV2(ICreateIssueModel model, bool sendToWholeWorkgroup, TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
+        private async Task<Application.Issues.CreateIssueV2> BuildIssueCreateCommandV2(ICreateIssueModel model, bool sendToWholeWorkgroup, Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine, IssueCreateSource createSource, CancellationToken cancellationToken)
         {
             // A client-supplied id is kept so the client can refer to the task before the command
             // is processed. Otherwise a new one is generated. Recognition needs this id, so it
             // must be settled first.
             var issueId = model.Id ?? _issueIds.GenerateNext();
-            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
-            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new TaskManager.Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
+            var parametersRecognition = await _issueParametersRecognitionEngineFactory.CreateForUser(Request.GetUserId(), Infrastructure.Recognition.Issues.Parameters.RecognitionContextParams.Empty, parametersRecognitionEngine);
+            var recognitionResult = await parametersRecognition.RecognizeParameters(issueId, new Infrastructure.Recognition.Issues.Parameters.TextLines(model.Title), cancellationToken);
 
             // Checklist items get fresh server-side ids. Null and empty lists both yield an empty
             // list, never null.

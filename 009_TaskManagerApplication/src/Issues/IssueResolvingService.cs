@@ -10,6 +10,8 @@ using TaskManager.Domain.Workgroups;
 
 namespace TaskManager.Application.Issues;
 
+using IssueHelpRequests = TaskManager.Domain.IssueHelpRequests.IssueHelpRequests;
+
 public class IssueResolvingService : IResolveIssue
 {
     /// <summary>
@@ -18,7 +20,7 @@ public class IssueResolvingService : IResolveIssue
     /// </summary>
     public bool TryResolveIssue(Issue issue, DateTime resolvedAt, Collaborator editor,
         IAmIssueCollaborator editorCollaborationRole,
-        Domain.IssueHelpRequests.IssueHelpRequests helpRequest,
+        IssueHelpRequests helpRequest,
         ICanChangeHelpRequest helpRequestEditor, IssueActivityStream activityStream,
         IssueAssigneeInvitation assigneeInvitation, IssueWorkgroupAssociation workgroupAssociation)
     {

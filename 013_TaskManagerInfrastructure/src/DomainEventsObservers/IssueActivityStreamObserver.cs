@@ -48,6 +48,8 @@ using VotingIssueCreatedActivity =
 
 namespace TaskManager.Infrastructure.DomainEventsObservers
 {
+    using ReadModel = TaskManager.ReadModel;
+
     /// <summary>
     /// Keeps one user's issue activity feed views. Private items are filtered to this observer's
     /// user, and shared items go to every user.
@@ -438,7 +440,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildDueDateRemoved(DueDateRemovedActivity dueDateRemovedActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.DueDateRemovedActivity { Collaborator = new CollaboratorData{ UserId = dueDateRemovedActivity.EditorUserId}};
+            return new ReadModel.Issues.Models.Activities.DueDateRemovedActivity { Collaborator = new CollaboratorData{ UserId = dueDateRemovedActivity.EditorUserId}};
         }
 
         private static IssueActivity BuildHelpRequested(HelpRequestedActivity helpRequestedActivity)
@@ -483,7 +485,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueDelegationCancelled(IssueDelegationCancelledActivity issueDelegationCancelledActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
+            return new ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueDelegationCancelledActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = issueDelegationCancelledActivity.AssigneeUserId}
@@ -493,7 +495,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         private static IssueActivity BuildIssueDelegationReverted(IssueDelegationRevertedActivity issueDelegationRevertedActivity)
         {
             // The assignee shown is the pending assignee recorded on the event.
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
+            return new ReadModel.Issues.Models.Activities.IssueDelegationRevertedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueDelegationRevertedActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = issueDelegationRevertedActivity.PendingAssigneeUserId}
@@ -533,9 +535,9 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
             };
         }
 
-        private static TaskManager.ReadModel.Issues.Models.Activities.IssueResolvedActivity BuildIssueResolved(IssueResolvedActivity issueResolvedActivity)
+        private static ReadModel.Issues.Models.Activities.IssueResolvedActivity BuildIssueResolved(IssueResolvedActivity issueResolvedActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueResolvedActivity
+            return new ReadModel.Issues.Models.Activities.IssueResolvedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueResolvedActivity.EditorUserId}
             };
@@ -543,7 +545,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueReopened(IssueReopenedActivity issueReopenedActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReopenedActivity
+            return new ReadModel.Issues.Models.Activities.IssueReopenedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = issueReopenedActivity.EditorUserId}
             };
@@ -551,7 +553,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueReviewDeclined(IssueReviewDeclinedActivity reviewDeclinedActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReviewDeclinedActivity
+            return new ReadModel.Issues.Models.Activities.IssueReviewDeclinedActivity
             {
                 Collaborator = new CollaboratorData{ UserId = reviewDeclinedActivity.EditorUserId},
                 Assignee = new CollaboratorData{ UserId = reviewDeclinedActivity.AssigneeUserId}
@@ -560,7 +562,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueReviewWithdrawn(IssueReviewWithdrawnActivity reviewWithdrawnActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReviewWithdrawnActivity
+            return new ReadModel.Issues.Models.Activities.IssueReviewWithdrawnActivity
             {
                 Collaborator = new CollaboratorData{ UserId = reviewWithdrawnActivity.EditorUserId}
             };
@@ -568,7 +570,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildIssueRepeated()
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueRepeatedActivity();
+            return new ReadModel.Issues.Models.Activities.IssueRepeatedActivity();
         }
 
         /// <summary>
@@ -764,7 +766,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         
         private static IssueActivity BuildIssueActivatedAfterDelay()
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueActivatedAfterDelayActivity();
+            return new ReadModel.Issues.Models.Activities.IssueActivatedAfterDelayActivity();
         }
 
         private IssueActivity BuildAttachmentAdded(Id<Issue> issueId, AttachmentAddedActivity attachmentAddedActivity)
@@ -801,12 +803,12 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildReminderActivated()
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.IssueReminderActivatedActivity();
+            return new ReadModel.Issues.Models.Activities.IssueReminderActivatedActivity();
         }
 
         private static IssueActivity BuildMailReceived()
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.MailReceivedActivity();
+            return new ReadModel.Issues.Models.Activities.MailReceivedActivity();
         }
 
         private static IssueActivity BuildChecklistItemChecked(ChecklistItemCheckedActivity checklistItemCheckedActivity)
@@ -853,7 +855,7 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
 
         private static IssueActivity BuildUserPingedPublicly(UserPingedPubliclyActivity userPingedPubliclyActivity)
         {
-            return new TaskManager.ReadModel.Issues.Models.Activities.UserPingedPubliclyActivity
+            return new ReadModel.Issues.Models.Activities.UserPingedPubliclyActivity
             {
                 Collaborator = new CollaboratorData() {UserId = userPingedPubliclyActivity.PingingUserUserId},
                 PingedCollaborator = new CollaboratorData() {UserId = userPingedPubliclyActivity.PingedUserUserId}

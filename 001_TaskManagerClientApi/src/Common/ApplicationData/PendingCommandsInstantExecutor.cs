@@ -4,6 +4,8 @@ using TaskManager.Infrastructure.Synchronization.Phases.ExecutePendingCommands;
 
 namespace TaskManager.Client.Api.Common.ApplicationData
 {
+    using Infrastructure = TaskManager.Infrastructure;
+
     /// <summary>
     /// Runs pending commands at once on the calling thread instead of handing them to a background
     /// loop.
@@ -21,7 +23,7 @@ namespace TaskManager.Client.Api.Common.ApplicationData
         {
             // The passed profile supplies the user, so the token and correlation reach the phase
             // unchanged.
-            var context = new TaskManager.Infrastructure.Synchronization.StateSynchronizationContext(cancellationToken, stateChangeCorrelationToken, userProfile.UserId);
+            var context = new Infrastructure.Synchronization.StateSynchronizationContext(cancellationToken, stateChangeCorrelationToken, userProfile.UserId);
 
             _executePendingCommandsPhase.Execute(context);
         }

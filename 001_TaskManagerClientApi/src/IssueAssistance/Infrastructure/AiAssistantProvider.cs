@@ -7,6 +7,8 @@ using TaskManager.ReadModel.IssueAssistance;
 
 namespace TaskManager.Client.Api.IssueAssistance.Infrastructure;
 
+using Common = TaskManager.Common;
+
 public partial class AiAssistantProvider :
     IProvideIssueAssistantAnswer
 {
@@ -42,15 +44,15 @@ public partial class AiAssistantProvider :
     /// </summary>
     public async Task<Message> Initialize(IssueParameters issue)
     {
-        Log.Initializing(_logger, (TaskManager.Common.Id<Domain.Issues.Issue>)issue.Id);
-        var initial = Message.Initial(TaskManager.Common.ApplicationTime.UtcNow);
+        Log.Initializing(_logger, (Common.Id<Domain.Issues.Issue>)issue.Id);
+        var initial = Message.Initial(Common.ApplicationTime.UtcNow);
         Message message = await GetAssistantResponseMessage(issue, initial);
         return message;
     }
 
     public async Task<Message> GetAssistantResponseMessage(IssueParameters issue, Message message)
     {
-        Log.GettingResponse(_logger, (TaskManager.Common.Id<Domain.Issues.Issue>)issue.Id, message.Type.ToString());
+        Log.GettingResponse(_logger, (Common.Id<Domain.Issues.Issue>)issue.Id, message.Type.ToString());
         // Uses the named client "AiIssueAssistanceHttpClient", so the relative path below resolves
         // against that client's base address.
         using var client = _httpClientFactory.CreateClient("AiIssueAssistanceHttpClient");
@@ -73,7 +75,7 @@ public partial class AiAssistantProvider :
         var messageJson = await response.Content.ReadAsStringAsync();
         var output = JsonConvert.DeserializeObject<Message>(messageJson, _serializerSettings)!;
         // The timestamp is set locally on receipt, overriding any time the service sent.
-        return output.WithTime(TaskManager.Common.ApplicationTime.UtcNow);
+        return output.WithTime(Common.ApplicationTime.UtcNow);
     }
 
     /// <summary>
@@ -97,13 +99,13 @@ public partial class AiAssistantProvider :
             EventName = nameof(GettingResponse),
             Level = LogLevel.Trace,
             Message = "Getting response for issue {issueId} for message type {messageType}")]
-        public static partial void GettingResponse(ILogger logger, TaskManager.Common.Id<Domain.Issues.Issue> issueId, string messageType);
+        public static partial void GettingResponse(ILogger logger, Common.Id<Domain.Issues.Issue> issueId, string messageType);
 
         [LoggerMessage(
             EventId = 1,
             EventName = nameof(Initializing),
             Level = LogLevel.Trace,
             Message = "Initializing conversation for issue {issueId}")]
-        public static partial void Initializing(ILogger logger, TaskManager.Common.Id<Domain.Issues.Issue> issueId);
+        public static partial void Initializing(ILogger logger, Common.Id<Domain.Issues.Issue> issueId);
     }
 }

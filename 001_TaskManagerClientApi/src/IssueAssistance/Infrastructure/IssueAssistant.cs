@@ -21,6 +21,8 @@ using ReadModel_Workgroups_Dto = TaskManager.ReadModel.Workgroups.Dto;
 
 namespace TaskManager.Client.Api.IssueAssistance.Infrastructure;
 
+using Common = TaskManager.Common;
+
 public partial class IssueAssistant : IAssistWithIssue
 {
     /// <summary>
@@ -261,14 +263,14 @@ public partial class IssueAssistant : IAssistWithIssue
             "Initializing conversation for issue {issueId}. Getting issue details to initialize",
             EventName = "InitializingConversation")]
         public static partial void InitializingConversation(Microsoft.Extensions.Logging.ILogger logger,
-            TaskManager.Common.Id<Domain_Issues.Issue> issueId);
+            Common.Id<Domain_Issues.Issue> issueId);
 
         [Microsoft.Extensions.Logging.LoggerMessage(
             1, Microsoft.Extensions.Logging.LogLevel.Debug,
             "Issue {issueId} not found for user {userId}",
             EventName = "IssueNotFound")]
         public static partial void IssueNotFound(Microsoft.Extensions.Logging.ILogger logger,
-            TaskManager.Common.Id<Domain_Issues.Issue> issueId,
-            TaskManager.Common.Id<User> userId);
+            Common.Id<Domain_Issues.Issue> issueId,
+            Common.Id<User> userId);
     }
 }

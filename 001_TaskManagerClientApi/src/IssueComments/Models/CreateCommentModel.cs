@@ -2,6 +2,8 @@ using System.ComponentModel.DataAnnotations;
 
 namespace TaskManager.Client.Api.IssueComments.Models;
 
+using Common = TaskManager.Common;
+
 /// <summary>
 /// Validation rule: a comment needs either non-blank text or a recording of at least one byte. Each
 /// mention whose type is rejected by CommentMentionType yields its own error, so one bad request
@@ -42,9 +44,9 @@ public class CreateCommentModel : IValidatableObject
     public class AttachmentModel
     {
         public string? Id { get; set; }
-        public TaskManager.Common.Id<Domain.Issues.Issue> IssueId { get; set; }
-        public TaskManager.Common.Id<Domain.Users.User> IssueOwnerId { get; set; }
-        public TaskManager.Common.Id<Domain.Users.User> CollaboratorUserId { get; set; }
+        public Common.Id<Domain.Issues.Issue> IssueId { get; set; }
+        public Common.Id<Domain.Users.User> IssueOwnerId { get; set; }
+        public Common.Id<Domain.Users.User> CollaboratorUserId { get; set; }
         public string? Name { get; set; }
         public string? Extension { get; set; }
         public long? Size { get; set; }

@@ -9,6 +9,8 @@ using TaskManager.ReadModel.Inbox;
 
 namespace TaskManager.Client.Api.Migration.Steps
 {
+    using Common = TaskManager.Common;
+
     /// <summary>
     /// Dismisses every inbox notification of subcategory "UnassignedWorkgroupIssueAvailable" for
     /// the profile's user, issuing one dismiss command per issue.
@@ -46,7 +48,7 @@ namespace TaskManager.Client.Api.Migration.Steps
                 .GroupBy(x => x.IssueId)
                 .Select(x => new DismissIssueNotifications
                 {
-                    NotificationsIds = x.Select(y => new TaskManager.Common.Id<Domain.IssueNotifications.IssueNotification>(y.ViewId)).ToArray(),
+                    NotificationsIds = x.Select(y => new Common.Id<Domain.IssueNotifications.IssueNotification>(y.ViewId)).ToArray(),
                     IssueId = x.Key,
                     UserId = _userProfile.UserId
                 })

@@ -8,6 +8,8 @@ using TaskManager.ReadModel.UserEntitlements;
 
 namespace TaskManager.Client.Api.Migration.Steps
 {
+    using Common = TaskManager.Common;
+
     /// <summary>
     /// Publishes a push-notification registration for the profile's user when that user has no
     /// active pro entitlement.
@@ -26,7 +28,7 @@ namespace TaskManager.Client.Api.Migration.Steps
         {
             // Runs only inside the Gateway application; every other application skips the step
             // entirely.
-            if (applicationInfo.Name != TaskManager.Common.PingApplications.Gateway)
+            if (applicationInfo.Name != Common.PingApplications.Gateway)
             {
                 return;
             }

@@ -7,6 +7,8 @@ using TaskManager.EventSourcing.Events;
 
 namespace TaskManager.Client.Api.Workgroups.Policies;
 
+using Common = TaskManager.Common;
+
 public class UnpinLostAccessWorkgroupPolicy :
     IHandleDomainEvent<WorkgroupDeletedV1>,
     IHandleDomainEvent<WorkgroupMemberRemovedV2>
@@ -32,7 +34,7 @@ public class UnpinLostAccessWorkgroupPolicy :
         Unpin(domainEvent.WorkgroupId);
     }
 
-    private void Unpin(TaskManager.Common.Id<Domain.Workgroups.Workgroup> workgroupId)
+    private void Unpin(Common.Id<Domain.Workgroups.Workgroup> workgroupId)
     {
         _commands.SendAsync(new UnpinWorkgroup
         {

@@ -40,6 +40,8 @@ using TaskManager.ReadModel.PersistentNotifications.Views;
 
 namespace TaskManager.Infrastructure.Synchronization.StateChanges;
 
+using ReadModel = TaskManager.ReadModel;
+
 public partial class StateSyncService
 {
     private static readonly Regex WorkgroupListNameRegex = new Regex(@"s:[\w:]+@w:[0-9:]+");
@@ -372,7 +374,7 @@ public partial class StateSyncService
         // With no changed summaries, both lists are set to empty and nothing is queried.
         if (!changedIssueSummariesIds.Any())
         {
-            model.Data.IssuesSummaries = Array.Empty<TaskManager.ReadModel.IssueSummaries.IssueSummary>();
+            model.Data.IssuesSummaries = Array.Empty<ReadModel.IssueSummaries.IssueSummary>();
             model.Data.DeletedIssuesSummariesIds = Array.Empty<string>();
 
             return Task.CompletedTask;
@@ -605,7 +607,7 @@ public partial class StateSyncService
     {
         if (!changedWorkgroupContextsIds.Any())
         {
-            model.Data.WorkgroupContexts = Array.Empty<TaskManager.ReadModel.WorkgroupContexts.WorkgroupContextListItem>();
+            model.Data.WorkgroupContexts = Array.Empty<ReadModel.WorkgroupContexts.WorkgroupContextListItem>();
             return;
         }
 
@@ -687,7 +689,7 @@ public partial class StateSyncService
 
         if (!changedWorkgroupsIds.Any())
         {
-            model.Data.Workgroups = Array.Empty<TaskManager.ReadModel.Workgroups.Dto.WorkgroupDetailsItem>();
+            model.Data.Workgroups = Array.Empty<ReadModel.Workgroups.Dto.WorkgroupDetailsItem>();
             model.Data.DeletedWorkgroupsIds = Array.Empty<string>();
             return;
         }
