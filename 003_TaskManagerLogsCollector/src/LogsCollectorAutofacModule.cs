@@ -16,6 +16,8 @@ namespace TaskManager.LogsCollector
             // internal classes.
             builder.RegisterType<LogsCollector>().AsSelf().AsImplementedInterfaces()
                 .SingleInstance();
+            builder.RegisterType<Collectors.LogsCollector>().AsSelf().AsImplementedInterfaces()
+                .SingleInstance();
             builder.RegisterType<DatabaseCollector>().AsSelf().AsImplementedInterfaces()
                 .SingleInstance();
             builder.RegisterType<SearchIndexesCollector>().AsSelf().AsImplementedInterfaces()

@@ -14,7 +14,7 @@ namespace TaskManager.LogsCollector;
 internal class LogsPackageBuilder : IBuildLogsPackage
 {
     private readonly WorkspacesDiscoveryService _workspacesDiscovery;
-    private readonly LogsCollector _logsCollector;
+    private readonly Collectors.LogsCollector _logsCollector;
     private readonly DatabaseCollector _databaseCollector;
 
     private readonly SearchIndexesCollector _searchIndexesCollector;
@@ -26,7 +26,7 @@ internal class LogsPackageBuilder : IBuildLogsPackage
 
     public LogsPackageBuilder(
         WorkspacesDiscoveryService workspacesDiscovery,
-        LogsCollector logsCollector,
+        Collectors.LogsCollector logsCollector,
         DatabaseCollector databaseCollector,
         SearchIndexesCollector searchIndexesCollector,
         ICompressLogsPackage logsPackageCompressor,

@@ -24,6 +24,7 @@ using TaskManager.Infrastructure.Mvc;
 using TaskManager.Infrastructure.Mvc.ClientInfo;
 using TaskManager.Infrastructure.PushNotifications;
 using TaskManager.Infrastructure.PushNotifications.ExternalAuthNotifications;
+using ExternalAuthNotifications = TaskManager.Infrastructure.PushNotifications.ExternalAuthNotifications;
 
 namespace TaskManager.Client.Api.Accounts;
 
@@ -92,9 +93,9 @@ public class GoogleAccountsController: ControllerBase
             // failure redirect.
             try
             {
-                await _externalAuthNotifications.ExternalAuthFinished(new ExternalAuthResult
+                await _externalAuthNotifications.ExternalAuthFinished(new ExternalAuthNotifications.ExternalAuthResult
                 {
-                    Provider = ExternalAuthResult.ExternalLoginProvider.Google,
+                    Provider = ExternalAuthNotifications.ExternalAuthResult.ExternalLoginProvider.Google,
                     NewAccountCreated = !authData.UserCreated
                 });
             }
