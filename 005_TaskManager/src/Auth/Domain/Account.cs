@@ -111,7 +111,7 @@ namespace TaskManager.Auth.Domain
 
         public void ConfirmEmail(ICanConfirmAccountEmail accountManager, string email)
         {
-            Assert.ArgumentNotNull<AccountManagerRequired>(accountManager, "accountManager");
+            Assert.ArgumentNotNull<AccountManagerRequired>(accountManager);
             // Confirmation only counts for the current address, compared ignoring case, so a token
             // issued before an email change cannot confirm the new one.
             Assert.True<InvalidOperation>(this.Email.Equals(email, StringComparison.OrdinalIgnoreCase), "Account email has changed, cannot confirm");

@@ -7,6 +7,15 @@ namespace TaskManager.Auth.Domain
     /// </summary>
     public class AccountManagerRequired : InvalidPermissions
     {
+        /// <summary>
+        /// For Assert.ArgumentNotNull without parameters; names the missing argument as the
+        /// message.
+        /// </summary>
+        public AccountManagerRequired()
+            : this("accountManager")
+        {
+        }
+
         public AccountManagerRequired(string message)
             : base(message)
         {
