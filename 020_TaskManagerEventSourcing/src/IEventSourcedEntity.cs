@@ -6,7 +6,7 @@ namespace TaskManager.EventSourcing
     /// <summary>
     /// Entity with versions before and after its pending mutating events.
     /// </summary>
-    public interface IEventSourcedEntity : IEntity
+    public interface IEventSourcedEntity
     {
         int MutatedVersion { get; }
 

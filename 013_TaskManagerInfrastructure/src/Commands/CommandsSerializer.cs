@@ -132,7 +132,7 @@ namespace TaskManager.Infrastructure.Commands
         {
             return _removeDuringReversalSetters.GetOrAdd(commandType, t =>
             {
-                var removeDuringReversal = t.GetProperty(nameof(ITransientCommand.RemoveDuringReversal));
+                var removeDuringReversal = t.GetProperty(nameof(ICommand.RemoveDuringReversal));
 
                 if (removeDuringReversal == null)
                 {

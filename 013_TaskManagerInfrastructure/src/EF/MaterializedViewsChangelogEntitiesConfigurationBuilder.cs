@@ -32,7 +32,7 @@ namespace TaskManager.Infrastructure.EF
                 var changelogKeys = new HashSet<string>();
                 if (primaryKey != null)
                 {
-                    changelogKeys.Add(nameof(IViewChangelogEntry.CommandId));
+                    changelogKeys.Add(nameof(IDomainEventWithMetadata.CommandId));
                     foreach (var key in (primaryKey.Properties).Select(x => x.Name).ToArray())
                     {
                         changelogKeys.Add(key);

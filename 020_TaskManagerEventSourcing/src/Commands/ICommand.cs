@@ -26,5 +26,11 @@ namespace TaskManager.EventSourcing.Commands
         CommandGroupId GroupId { get; }
 
         DeviceId SourceDeviceId { get; }
+
+        /// <summary>
+        /// Transient commands say whether they are removed on reversal; any other command is not.
+        /// </summary>
+        [JsonIgnore]
+        bool RemoveDuringReversal => false;
     }
 }
