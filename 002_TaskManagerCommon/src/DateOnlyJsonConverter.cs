@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using TaskManager.Common.Types;
 using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Common;

@@ -1,4 +1,5 @@
 using Autofac;
+using System.Reflection;
 using TaskManager.EventSourcing.Commands;
 using TaskManager.Infrastructure;
 using TaskManager.Infrastructure.Commands;
@@ -6,6 +7,7 @@ using TaskManager.Infrastructure.DomainEventsObservers.Policies;
 using TaskManager.Infrastructure.EventsStore;
 using TaskManager.Infrastructure.Synchronization;
 using TaskManager.Local.Api.Infrastructure.Commands;
+using Module = Autofac.Module;
 
 
 namespace TaskManager.Local.Api.Infrastructure.DI;
