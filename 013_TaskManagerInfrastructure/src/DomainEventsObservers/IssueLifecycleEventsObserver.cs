@@ -46,9 +46,9 @@ public class IssueLifecycleEventsObserver : PolicyEventsObserver<IssueLifecycleE
 
 	public override void Apply(IEvent @event, EventOrigin origin)
 	{
-		// Events seen during reprocessing or replayed by a data migration are ignored,
+		// Events seen during reprocessing or produced as reactions to multiple events are ignored,
 		// so the policy does not react to its own output or to a replay.
-		if (_isInReprocessingEventsMode || origin == EventOrigin.Migration)
+		if (_isInReprocessingEventsMode || origin == EventOrigin.ReactionToMultipleEvents)
 			return;
 
 		base.Apply(@event, origin);

@@ -29,9 +29,9 @@ public abstract class PolicyEventsObserver<TObserver> : UserDomainEventsObserver
 
     public override void Apply(IEvent @event, EventOrigin origin)
     {
-        // Remote events were already handled where they came from, so they are skipped here as
+        // External events were already handled where they came from, so they are skipped here as
         // well.
-        if (_isInReprocessingEventsMode || origin == EventOrigin.Remote)
+        if (_isInReprocessingEventsMode || origin == EventOrigin.External)
         {
             return;
         }

@@ -118,7 +118,7 @@ namespace TaskManager.Client.Api.Common.ApplicationData
                         var events = allEvents[mapper.StreamType];
                         // Events are tagged as history so observers treat them as replayed, not
                         // new.
-                        observers.Apply(events, EventOrigin.Remote);
+                        observers.Apply(events, EventOrigin.History);
                     }
                     catch (Exception ex)
                     {

@@ -29,9 +29,8 @@ namespace TaskManager.Client.Api.Common.ApplicationData
 
         public void Apply(IEnumerable<IEvent> domainEvents, EventOrigin origin)
         {
-            // Always forwards Remote whatever origin the caller passed, so replayed events start no
-            // local policies.
-            _innerRegistry.Apply(domainEvents, EventOrigin.Remote);
+            // Always forwards History whatever origin the caller passed.
+            _innerRegistry.Apply(domainEvents, EventOrigin.History);
         }
 
         public void Revert(IEnumerable<IEvent> domainEvents)

@@ -18,7 +18,7 @@ public class LocalChangesBasedPolicyEventsObserver<TObserver> : PolicyEventsObse
     public override void Apply(IEvent @event, EventOrigin origin)
     {
         // Local events observers only handle spontaneous events
-        if (origin == EventOrigin.Remote) return;
+        if (origin == EventOrigin.Propagated) return;
 
         base.Apply(@event, origin);
     }

@@ -28,7 +28,7 @@ public class PolicyCommandsDispatcherBuilder : IBuildPolicyCommandsDispatcher
     /// </summary>
     public void AppendSourceEvent(IEvent @event, EventOrigin origin)
     {
-        if (origin == EventOrigin.Local)
+        if (origin == EventOrigin.Spontaneous)
             _localPolicyCommandsDispatcher.AppendSourceEvent(@event);
         else
             _allEventsAreLocal = false;
@@ -40,7 +40,7 @@ public class PolicyCommandsDispatcherBuilder : IBuildPolicyCommandsDispatcher
     /// </summary>
     public IDispatchCommand BuildForEvent(UserProfile userProfile, EventOrigin origin, IEvent @event)
     {
-        if (origin == EventOrigin.Local)
+        if (origin == EventOrigin.Spontaneous)
             return _localPolicyCommandsDispatcher.BuildForEvent(userProfile, @event);
 
         return new PolicyCommandsDispatcher(_commandsBus);
