@@ -7,5 +7,7 @@ public enum SynchronizationState
 {
     Completed,
     Incomplete,
-    Pending
+    Pending,
+    /// <summary>The name some callers use for Pending.</summary>
+    UpdatesPending = Pending
 }

@@ -63,7 +63,7 @@ public class FetchCachedRemoteChangesPhase : IFetchRemoteChangesPhase
     
     private PhaseResult<StreamTypesRemoteChanges> Success(StreamTypesRemoteChanges result)
     {
-        return new PhaseResult<StreamTypesRemoteChanges>(PhaseExecutionStatus.Success, result);
+        return new PhaseResult<StreamTypesRemoteChanges>(PhaseExecutionStatus.Executed, result);
     }
 
     private PhaseResult<StreamTypesRemoteChanges> Failed()

@@ -296,7 +296,7 @@ public class StateSynchronizationHostedService : IHostedService
                     {
                         var synchronizationResult = synchronizer.PerformSynchronization(context);
                         
-                        updatesPending = synchronizationResult.State == SynchronizationState.Pending;
+                        updatesPending = synchronizationResult.State == SynchronizationState.UpdatesPending;
 
                         if (synchronizationResult.UserHasBeenInitialized)
                         {

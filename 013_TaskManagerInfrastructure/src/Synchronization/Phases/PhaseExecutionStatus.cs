@@ -6,6 +6,8 @@ namespace TaskManager.Infrastructure.Synchronization.Phases;
 public enum PhaseExecutionStatus
 {
     Success,
+    /// <summary>The name some callers use for Success.</summary>
+    Executed = Success,
     Failed,
     Error,
     Cancelled,

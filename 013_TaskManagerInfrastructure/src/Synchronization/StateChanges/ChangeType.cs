@@ -6,5 +6,9 @@ public enum ChangeType
     /// Upsert covers both insert and update.
     /// </summary>
     Upsert,
+    /// <summary>The name some callers use for Upsert.</summary>
+    Add = Upsert,
+    /// <summary>The name some callers use for Upsert.</summary>
+    Update = Upsert,
     Delete
 }

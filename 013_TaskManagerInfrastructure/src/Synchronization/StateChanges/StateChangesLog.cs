@@ -135,7 +135,7 @@ public partial class StateChangesLog
                             ChangeId = changeId.Value,
                             ViewId = view.ViewId,
                             ViewType = view.GetType().Name,
-                            ChangeType = ChangeType.Upsert,
+                            ChangeType = entityEntry.State == EntityState.Added ? ChangeType.Add : ChangeType.Update,
                             HasExternalChange = viewChanges?.HasExternalChanges ?? true,
                             RelatedIssueId = view.RelatedIssueId,
                             RelatedUserId = view.RelatedUserId,
