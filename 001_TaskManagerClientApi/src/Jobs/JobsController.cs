@@ -47,7 +47,7 @@ namespace TaskManager.Client.Api.Jobs
             }
             // This check runs after the failure check, but the two never both hold, because a
             // failed command is not completed.
-            if (commands.All(x => x.Status == CommandStatus.Executed))
+            if (commands.All(x => x.Status == CommandStatus.Completed))
             {
                 status = JobStatus.Completed;
             }

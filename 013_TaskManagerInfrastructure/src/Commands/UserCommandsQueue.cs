@@ -246,7 +246,7 @@ WHERE [Id] = @commandId
                 .Where(c => commandIdsArray.Contains(c.Id))
                 .Select(c => new CommandInfo(
                     c.Id.ToString(),
-                    c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? CommandStatus.Failed : CommandStatus.Pending))
+                    c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? c.Errored ? CommandStatus.Errored : CommandStatus.Removed : CommandStatus.Queued))
                 .ToListAsync();
 
             var commandInfos = new List<CommandInfo>(dbCommands);
@@ -265,7 +265,7 @@ WHERE [Id] = @commandId
                     .Where(c => c.SourceCommandId.HasValue && c.SourceCommandId.Value == parentCommandId)
                     .Select(c => new CommandInfo(
                         c.Id.ToString(),
-                        c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? CommandStatus.Failed : CommandStatus.Pending))
+                        c.ExecutedAt.HasValue ? CommandStatus.Executed : c.RemovedAt.HasValue ? c.Errored ? CommandStatus.Errored : CommandStatus.Removed : CommandStatus.Queued))
                     .ToListAsync();
 
                 foreach (var commandInfo in nestedCommands)

@@ -19,7 +19,15 @@ namespace TaskManager.EventSourcing.Commands
     public enum CommandStatus
     {
         Pending,
+        /// <summary>The name some callers use for Pending.</summary>
+        Queued = Pending,
         Executed,
-        Failed
+        /// <summary>The name some callers use for Executed.</summary>
+        Completed = Executed,
+        Failed,
+        /// <summary>The name some callers use for Failed.</summary>
+        Errored = Failed,
+        /// <summary>The name some callers use for Failed.</summary>
+        Removed = Failed
     }
 }
