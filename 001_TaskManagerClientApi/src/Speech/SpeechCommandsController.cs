@@ -76,7 +76,7 @@ namespace TaskManager.Client.Api.Speech
         public async Task<ActionResult> ParseIssueParams(
             CreateIssueSpeechCommandRequest request,
             CancellationToken cancellationToken,
-            [FromQuery] RecognitionEngine parametersRecognitionEngine = RecognitionEngine.Llm)
+            [FromQuery] RecognitionEngine parametersRecognitionEngine = RecognitionEngine.Openrouter)
         {
             if (!ModelState.IsValid) return BadRequest(ModelState);
 

@@ -625,8 +625,8 @@ namespace TaskManager.Application.Issues
                 }
             }
 
-            // Quick-add notifications are raised only for the quick-add source.
-            if (command.CreateSource is IssueCreateSource.QuickAdd)
+            // Quick-add notifications are raised only for the inbox and today quick-add sources.
+            if (command.CreateSource is IssueCreateSource.InboxQuickAdd or IssueCreateSource.TodayQuickAdd)
             {
                 var issueNotifications = _issueNotificationsProvider.ProvideFor(command.CreatorId, issue.Id, issue);
                 issueNotifications.IssueCreatedFromQuickAdd();

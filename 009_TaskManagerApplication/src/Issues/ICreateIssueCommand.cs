@@ -12,8 +12,14 @@ namespace TaskManager.Application.Issues;
 public enum IssueCreateSource
 {
   Unknown,
+  /// <summary>The name some callers use for Unknown.</summary>
+  Default = Unknown,
   Internal,
   QuickAdd,
+  /// <summary>The name some callers use for QuickAdd.</summary>
+  InboxQuickAdd = QuickAdd,
+  /// <summary>The name some callers use for QuickAdd.</summary>
+  TodayQuickAdd = QuickAdd,
   NewTask,
   QuickIssueWindow,
   AndroidWidget

@@ -7,5 +7,9 @@ public enum RecognitionEngine
 {
     None,
     Parser,
-    Llm
+    /// <summary>The name some callers use for Parser.</summary>
+    Default = Parser,
+    Llm,
+    /// <summary>The name some callers use for Llm.</summary>
+    Openrouter = Llm
 }
