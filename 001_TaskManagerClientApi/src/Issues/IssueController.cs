@@ -104,7 +104,7 @@ namespace TaskManager.Client.Api.Issues
         [HttpPost]
         [ApiVersion("13.0")]
         [ApiVersion("13.1")]
-        public async Task<ActionResult> CreateVNext(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Default, [FromQuery] TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Default)
+        public async Task<ActionResult> CreateVNext(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Default, [FromQuery] Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Default)
         {
             if (!ModelState.IsValid)
             {
@@ -122,7 +122,7 @@ namespace TaskManager.Client.Api.Issues
         }
 
         [HttpPost]
-        public async Task<ActionResult> CreateV14(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Default, [FromQuery] TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = TaskManager.Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Default)
+        public async Task<ActionResult> CreateV14(CreateIssueModelV3 model, CancellationToken cancellationToken, [FromQuery] IssueCreateSource source = IssueCreateSource.Default, [FromQuery] Infrastructure.Recognition.Issues.Parameters.RecognitionEngine parametersRecognitionEngine = Infrastructure.Recognition.Issues.Parameters.RecognitionEngine.Default)
         {
             if (!ModelState.IsValid)
             {
