@@ -123,7 +123,7 @@ public class RequestHelpHandler : IHandleCommand<RequestHelp>, IHandleCommand<Re
 
         // A review request and a help request are not kept open together; the review is withdrawn
         // first.
-        if (issue.State == IssueState.InReview)
+        if (issue.State == IssueState.ReviewRequested)
         {
             issue.WithdrawReview(role);
             issueActivities.AddReviewWithdrawn(command.EditorId);
@@ -158,9 +158,9 @@ public class RequestHelpHandler : IHandleCommand<RequestHelp>, IHandleCommand<Re
 
         var lifecycle = _issueLifecycleProvider.ProvideFor(command.EditorId, command.IssueId, issue);
 
-        // Issues already in Soon keep their stage; others are moved toward Soon and saved only
+        // Issues already in WorkNext keep their stage; others are moved toward Soon and saved only
         // if the stage changed.
-        if (lifecycle.Stage != IssueLifecycleStage.Soon)
+        if (lifecycle.Stage != IssueLifecycleStage.WorkNext)
         {
             var lifecycleStageChanged = lifecycle
                 .MoveToSoon(_userTimeService, command.EditorId, command.IssueId, issue, ApplicationTime.UtcNow);

@@ -491,12 +491,12 @@ namespace TaskManager.Application.Issues
                 }
 
                 // The cycle may set a due date and may close the issue. A closed issue is reopened
-                // when the command asks for any explicit stage other than None.
+                // when the command asks for any explicit stage other than Planned.
                 issue.SetCycle(issueCreator, cycle, creationTimeInUserLocalTime);
 
                 if (command.LifecycleStage != null
-                    && command.LifecycleStage != IssueLifecycleStage.None
-                    && issue.State == IssueState.Resolved)
+                    && command.LifecycleStage != IssueLifecycleStage.Planned
+                    && issue.State == IssueState.Closed)
                 {
                     issue.Reopen(issueCreator);
                 }
@@ -651,7 +651,7 @@ namespace TaskManager.Application.Issues
             }
 
             // A requested stage is applied when no automatic move happened, or when the automatic
-            // stage differs from the one requested. A requested None stage has no case below
+            // stage differs from the one requested. A requested Planned stage has no case below
             // and changes nothing.
             if (command.LifecycleStage != null &&
                 (!lifecycleSetupCompleted || moveCreatedIssueResult.CurrentStage != command.LifecycleStage.Value))

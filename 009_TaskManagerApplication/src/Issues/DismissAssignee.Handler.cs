@@ -90,11 +90,11 @@ public class DismissAssigneeHandler : IHandleCommand<DismissAssignee>
             // it has no cycle. Other states are left as they are.
             switch (issue.State)
             {
-                case IssueState.InReview:
+                case IssueState.Reviewable:
                     issue.DeclineReview(requester);
                     issueActivityStream.AddReviewDeclined(requester.UserId, issue.AssigneeId);
                     break;
-                case IssueState.Resolved when !issue.HasCycle:
+                case IssueState.Completed when !issue.HasCycle:
                     issue.Reopen(requester);
                     issueActivityStream.AddIssueReopened(command.EditorId);
                     break;

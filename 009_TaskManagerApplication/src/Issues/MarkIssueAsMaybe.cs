@@ -74,7 +74,7 @@ public class MarkIssueAsMaybeHandler : IHandleCommand<MarkIssueAsMaybe>
         if (issue.RequesterId == command.EditorId)
         {
             var requesterRole = _userRoles.GetIssueRequester(command.EditorId, command.IssueId);
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.WaitingReview)
             {
                 issue.DeclineReview(requesterRole);
                 activityStream.AddReviewDeclined(requesterRole.UserId, issue.AssigneeId);
@@ -82,7 +82,7 @@ public class MarkIssueAsMaybeHandler : IHandleCommand<MarkIssueAsMaybe>
         }
         else
         {
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.WaitingReview)
             {
                 issue.WithdrawReview(assignee);
                 activityStream.AddReviewWithdrawn(assignee.UserId);
@@ -90,7 +90,7 @@ public class MarkIssueAsMaybeHandler : IHandleCommand<MarkIssueAsMaybe>
         }
 
         // A finished issue is reopened before it can be delayed.
-        if (issue.State == IssueState.Resolved)
+        if (issue.State == IssueState.Done)
         {
             issue.Reopen(assignee);
             activityStream.AddIssueReopened(assignee.UserId);

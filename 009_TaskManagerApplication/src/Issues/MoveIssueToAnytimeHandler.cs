@@ -95,7 +95,7 @@ public class MoveIssueToAnytimeHandler :
                 _assigneeInvitations.Save(assigneeInvitation, command);
             }
 
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.WaitingReview)
             {
                 issue.DeclineReview(requesterRole);
                 activityStream.AddReviewDeclined(requesterRole.UserId, issue.AssigneeId);
@@ -112,7 +112,7 @@ public class MoveIssueToAnytimeHandler :
 
         // A non-requester withdraws the review as the assignee. After a requester decline this
         // check no longer holds, assuming the decline moves the issue out of WaitingReview.
-        if (issue.State == IssueState.InReview)
+        if (issue.State == IssueState.WaitingReview)
         {
             issue.WithdrawReview(assigneeRole);
             activityStream.AddReviewWithdrawn(assigneeRole.UserId);

@@ -96,7 +96,7 @@ public class MoveIssueToSoonHandler : IHandleCommand<MoveIssueToSoon>
 
             // Declining as requester runs before the delegation revert, because the review belongs
             // to the current assignee.
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.Review)
             {
                 issue.DeclineReview(requester);
                 activityStream.AddReviewDeclined(requester.UserId, issue.AssigneeId);
@@ -113,7 +113,7 @@ public class MoveIssueToSoonHandler : IHandleCommand<MoveIssueToSoon>
         
         // Runs for every editor; if the requester branch already declined the review, State is no
         // longer Review and this is skipped.
-        if (issue.State == IssueState.InReview)
+        if (issue.State == IssueState.Review)
         {
             issue.WithdrawReview(assignee);
             activityStream.AddReviewWithdrawn(assignee.UserId);

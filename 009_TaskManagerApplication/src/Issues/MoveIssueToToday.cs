@@ -96,7 +96,7 @@ public class MoveIssueToTodayHandler : IHandleCommand<MoveIssueToToday>
 
             // Decline runs before RevertDelegation so it targets the delegate who asked for
             // review.
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.Review)
             {
                 issue.DeclineReview(requester);
                 activityStream.AddReviewDeclined(requester.UserId, issue.AssigneeId);
@@ -111,7 +111,7 @@ public class MoveIssueToTodayHandler : IHandleCommand<MoveIssueToToday>
         }
         
         // Skipped when the requester branch already left the Review state.
-        if (issue.State == IssueState.InReview)
+        if (issue.State == IssueState.Review)
         {
             issue.WithdrawReview(assignee);
             activityStream.AddReviewWithdrawn(assignee.UserId);

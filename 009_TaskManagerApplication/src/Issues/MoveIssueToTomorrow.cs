@@ -95,7 +95,7 @@ public class MoveIssueToTomorrowHandler : IHandleCommand<MoveIssueToTomorrow>
 
             // Decline runs before RevertDelegation so it targets the delegate who asked for
             // review.
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.Review)
             {
                 issue.DeclineReview(requester);
                 activityStream.AddReviewDeclined(requester.UserId, issue.AssigneeId);
@@ -110,7 +110,7 @@ public class MoveIssueToTomorrowHandler : IHandleCommand<MoveIssueToTomorrow>
         }
         
         // Skipped when the requester branch already left the Review state.
-        if (issue.State == IssueState.InReview)
+        if (issue.State == IssueState.Review)
         {
             issue.WithdrawReview(assignee);
             activityStream.AddReviewWithdrawn(assignee.UserId);

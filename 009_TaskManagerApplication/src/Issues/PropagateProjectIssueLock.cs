@@ -81,9 +81,9 @@ public class PropagateProjectIssueLockHandler : IHandleCommand<PropagateProjectI
             _issuesLifecycles.Save(lifecycle, command);
         }
         
-        // Falls back to None when there is no lifecycle, so list assignation always receives a
+        // Falls back to Unsorted when there is no lifecycle, so list assignation always receives a
         // stage.
-        _issueListsAssignationService.IssueLocked(command.EditorId, issue, lifecycle?.Stage ?? IssueLifecycleStage.None, command.LockedAt, command);
+        _issueListsAssignationService.IssueLocked(command.EditorId, issue, lifecycle?.Stage ?? IssueLifecycleStage.Unsorted, command.LockedAt, command);
 
         var notifications = _issuesNotifications.GetForIssue(command.EditorId, issue.Id);
 

@@ -157,7 +157,7 @@ public class ReassignIssuesHandler : IHandleCommand<ReassignIssues>
         {
             var issue = this._issues.GetById(issueId);
 
-            if (issue != null && !issue.IsDeleted && issue.State != IssueState.Resolved)
+            if (issue != null && !issue.IsDeleted && issue.State != IssueState.Archived)
             {
                 var issueUser = this._userRoles.GetIssueCollaborator(this._userScope.UserId, issueId);
                 if (issueUser != null)

@@ -51,7 +51,7 @@ public class RemoveIssueCycleHandler : IHandleCommand<RemoveIssueCycle>
 
         // Read before RemoveCycle runs, so the branch below sees the state the issue had when the
         // command arrived.
-        var isIssueCompleted = issue.State == IssueState.Resolved;
+        var isIssueCompleted = issue.State == IssueState.Completed;
 
         var editor = _userRoles.GetIssueCycleManager(command.EditorId, command.IssueId);
             

@@ -13,7 +13,7 @@ public class ReopenIssueService: IReopenIssue
         bool reopened = false;
 
         // A requester reviewing an issue declines the review instead of doing a plain reopen.
-        if (editorRole is IAmIssueRequester requester && issue.State == IssueState.InReview)
+        if (editorRole is IAmIssueRequester requester && issue.State == IssueState.Reviewing)
         {
             issue.DeclineReview(requester);
             activityStream.AddReviewDeclined(requester.UserId, issue.AssigneeId);

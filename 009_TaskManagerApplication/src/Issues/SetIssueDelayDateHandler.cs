@@ -89,7 +89,7 @@ public class SetIssueDelayDateHandler : IHandleCommand<SetIssueDelayDate>
             var assignee = _userRoles.GetIssueAssignee(command.EditorId, command.Id);
             editor = assignee;
 
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.ReviewPending)
             {
                 issue.WithdrawReview(assignee);
                 activityStream.AddReviewWithdrawn(assignee.UserId);

@@ -84,7 +84,7 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
                 _assigneeInvitations.Save(pendingAssigneeInvitation, command);
             }
             
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.WaitingForReview)
             {
                 issue.DeclineReview(authenticatedRequester);
                 activityStream.AddReviewDeclined(authenticatedRequester.UserId, issue.AssigneeId);
@@ -92,7 +92,7 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
         }
         else
         {
-            if (issue.State == IssueState.InReview)
+            if (issue.State == IssueState.WaitingForReview)
             {
                 issue.WithdrawReview(editor);
                 activityStream.AddReviewWithdrawn(editor.UserId);
@@ -100,7 +100,7 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
         }
 
         // A done issue is reopened before the delay is set, so the delay applies to an open issue.
-        if (issue.State == IssueState.Resolved)
+        if (issue.State == IssueState.Done)
         {
             issue.Reopen(editor);
             activityStream.AddIssueReopened(editor.UserId);

@@ -188,7 +188,7 @@ public class ProjectIssueDataSynchronizationService : ISynchronizeProjectIssueDa
 
                 // This event carries no state, so the review state is set directly.
                 case IssueMovedToReviewV2:
-                    project.IssueStateChanged(_userProfile.UserId, issue.Id, TaskManager.Domain.Issues.IssueState.InReview);
+                    project.IssueStateChanged(_userProfile.UserId, issue.Id, TaskManager.Domain.Issues.IssueState.Review);
                     break;
 
                 case IssueResolvedV4 resolved:

@@ -111,11 +111,11 @@ public class PropagateProjectIssueLocksService : IPropagateProjectIssueLocks
             _issuesNotifications.Save(issueNotification, command);
         }
         
-        // With no lifecycle for that user, the issue is placed as if it were in the None stage.
+        // With no lifecycle for that user, the issue is placed as if it were in the Distant stage.
         _issueListsAssignationService.IssueLocked(
             issueLocked.LockedBy,
             issue,
-            issueLifecycle?.Stage ?? IssueLifecycleStage.None,
+            issueLifecycle?.Stage ?? IssueLifecycleStage.Distant,
             issueLocked.OccuredAt,
             command
         );

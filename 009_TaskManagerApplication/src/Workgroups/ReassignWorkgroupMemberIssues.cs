@@ -268,9 +268,9 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
                     _helpRequests.Save(helpRequests, command);
                 }
 
-                // A resolved issue is reopened under the new requester, so the reopen belongs to
-                // the substitute.
-                if (issue.State == IssueState.Resolved)
+                // A reopened issue is reopened again under the new requester, so the reopen
+                // belongs to the substitute.
+                if (issue.State == IssueState.Reopened)
                 {
                     issue.Reopen(requesterSubstitution);
                 }

@@ -264,9 +264,9 @@ namespace TaskManager.Infrastructure.DomainEventsObservers
         private static bool IsOnCompletedSection(WorkgroupSectionIssueAssignationView view) => view.SectionId == null;
 
         /// <summary>
-        /// Every state other than Resolved is treated as active.
+        /// Every state other than Completed is treated as active.
         /// </summary>
-        private static bool IsActiveIssue(IssueState state) => state != IssueState.Resolved;
+        private static bool IsActiveIssue(IssueState state) => state != IssueState.Completed;
 
         private static void MoveToUnassignedSection(WorkgroupSectionIssueAssignationView view, DateTime movedAt)
         {

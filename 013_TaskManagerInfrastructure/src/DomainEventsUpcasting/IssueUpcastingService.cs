@@ -633,7 +633,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
             new IssueCycleRemovedV3(issueCycleRemovedV1.CollaboratorUserId,
                 issueCycleRemovedV1.IssueId,
                 issueCycleRemovedV1.CycleId,
-                IssueState.Open, IssueState.Open, issueCycleRemovedV1),
+                IssueState.Draft, IssueState.Draft, issueCycleRemovedV1),
         };
     }
     private IReadOnlyCollection<IEvent> Upcast(IssueCycleRemovedV2 issueCycleRemovedV2)
@@ -643,7 +643,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
             new IssueCycleRemovedV3(issueCycleRemovedV2.CollaboratorUserId,
                 issueCycleRemovedV2.IssueId,
                 issueCycleRemovedV2.CycleId,
-                IssueState.Open, IssueState.Open, issueCycleRemovedV2),
+                IssueState.Draft, IssueState.Draft, issueCycleRemovedV2),
         };
     }
 
@@ -715,7 +715,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
         {
             new IssueResolvedV4(issueResolvedV1.IssueId,
                                  issueResolvedV1.CollaboratorId,
-                                 IssueState.Resolved,
+                                 IssueState.Completed,
                                  false,
                                  ((DomainEvent)issueResolvedV1).OccuredAt,
                                  issueResolvedV1),
@@ -806,7 +806,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
     {
         return new List<IEvent>
         {
-            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Open, assigneeInvitationAttached),
+            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Draft, assigneeInvitationAttached),
             new PendingAssigneeAttachedV1(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.AssigneeId, assigneeInvitationAttached, eventIdGenerator.GetNextId(assigneeInvitationAttached)),
         };
     }
@@ -819,7 +819,7 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
     {
         return new List<IEvent>
         {
-            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Open, assigneeInvitationAttached),
+            new IssueAssigneeInvitationAttachedV4(assigneeInvitationAttached.IssueId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.RequesterId, assigneeInvitationAttached.InvitationId, IssueState.Draft, assigneeInvitationAttached),
         };
     }
     /// <summary>

@@ -30,4 +30,16 @@ public enum IssueLifecycleStage
     /// Issue has list assignation in Tomorrow list
     /// </summary>
     Tomorrow,
+
+    /// <summary>A name some callers use for None.</summary>
+    Unsorted = None,
+
+    /// <summary>A name some callers use for None.</summary>
+    Distant = None,
+
+    /// <summary>A name some callers use for None.</summary>
+    Planned = None,
+
+    /// <summary>A name some callers use for Soon.</summary>
+    WorkNext = Soon,
 }

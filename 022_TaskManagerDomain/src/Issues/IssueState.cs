@@ -24,4 +24,43 @@ public enum IssueState
     InReview = 3,
 
     Resolved = 4,
+
+    /// <summary>A name some callers use for Open.</summary>
+    Draft = Open,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    Review = InReview,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    ReviewRequested = InReview,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    Reviewable = InReview,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    Reviewing = InReview,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    ReviewPending = InReview,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    WaitingReview = InReview,
+
+    /// <summary>A name some callers use for InReview.</summary>
+    WaitingForReview = InReview,
+
+    /// <summary>A name some callers use for Resolved.</summary>
+    Closed = Resolved,
+
+    /// <summary>A name some callers use for Resolved.</summary>
+    Completed = Resolved,
+
+    /// <summary>A name some callers use for Resolved.</summary>
+    Done = Resolved,
+
+    /// <summary>A name some callers use for Resolved.</summary>
+    Archived = Resolved,
+
+    /// <summary>A name some callers use for Resolved.</summary>
+    Reopened = Resolved,
 }
