@@ -1,7 +1,3 @@
-using Microsoft.EntityFrameworkCore;
-using TaskManager.Common.ReadModel;
-using TaskManager.ReadModel.Inbox.Contract;
-
 namespace TaskManager.ReadModel.Inbox.Queries;
 
 /// <summary>
@@ -9,23 +5,10 @@ namespace TaskManager.ReadModel.Inbox.Queries;
 /// "icrr:{commentId}:{userId}:{reactionType}" that the inbox projection gives it; null when there
 /// is none.
 /// </summary>
-public class CommentReactionAddedInboxItemByCommentIdQuery : IAsyncQuery<IssueNotification?>
+public class CommentReactionAddedInboxItemByCommentIdQuery : IssueInboxItemQuery
 {
-    private readonly string _issueId;
-    private readonly string _inboxItemId;
-
     public CommentReactionAddedInboxItemByCommentIdQuery(string issueId, string commentId, string reactionType, string reactionUserId)
+        : base(issueId, $"icrr:{commentId}:{reactionUserId}:{reactionType}")
     {
-        _issueId = issueId;
-        _inboxItemId = $"icrr:{commentId}:{reactionUserId}:{reactionType}";
-    }
-
-    public async Task<IssueNotification?> ExecuteAsync(IMaterializedViewsReadContext readContext)
-    {
-        return await readContext.View<InboxItemVNextView>()
-            .Where(x => x.IssueId == _issueId && x.InboxItemId == _inboxItemId)
-            .OrderByDescending(x => x.CreatedAt)
-            .Select(x => new IssueNotification { Id = x.ViewId, IssueId = x.IssueId })
-            .FirstOrDefaultAsync();
     }
 }
