@@ -76,7 +76,9 @@ public class NotificationsAcknowledgementTests : IClassFixture<SignedInProgram>
         issueId = await _program.PostForId("issues", new { title = "Remind me now", remindDate = DateTime.UtcNow });
 
         // The program activates due reminders every 30 s and re-sends the shown balloon every 10 s.
+        // The user acknowledges a few seconds after the balloon shows, as one who has read it.
         await shown.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        await Task.Delay(TimeSpan.FromSeconds(5));
         acknowledged = true;
         using var response = await _program.Http.PutAsync(SignedInProgram.Versioned($"issues/reminders/notifications/{issueId}/acknowledge"), null);
 
