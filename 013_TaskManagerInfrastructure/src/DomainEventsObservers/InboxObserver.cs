@@ -182,9 +182,11 @@ public class InboxObserver : UserDomainEventsObserver<InboxObserver>
     private void DismissNotExistingNotifications(Id<Issue> issueId, IssueNotification notification,
         IEvent @event, EventOrigin eventOrigin)
     {
-        // Only this kind marks older notifications of the issue as ones to dismiss. It
-        // also gets an empty inbox item key from BuildInboxItemId.
-        if (notification.Type is IssueNotificationType.AssigneeInvitationAccepted)
+        // Only these three kinds mark older notifications of the issue as ones to dismiss. They
+        // also get an empty inbox item key from BuildInboxItemId.
+        if (notification.Type is IssueNotificationType.IssueDeleted or
+            IssueNotificationType.AssigneeInvitationAccepted or
+            IssueNotificationType.MailArchived)
         {
             if (!_notificationsToDismiss.TryGetValue(issueId, out var notificationsToDismiss))
             {
@@ -229,7 +231,9 @@ public class InboxObserver : UserDomainEventsObserver<InboxObserver>
             IssueNotificationType.UserSetAsRequester => CreateUserSetAsRequesterItemId(issueId),
             IssueNotificationType.UserAddedAsWatcher => CreateUserAddedAsWatcherItemId(issueId),
             IssueNotificationType.Unknown => "",
+            IssueNotificationType.IssueDeleted => "",
             IssueNotificationType.AssigneeInvitationAccepted => "",
+            IssueNotificationType.MailArchived => "",
             _ => throw new ArgumentOutOfRangeException(nameof(notificationType), notificationType, null)
         };
     }

@@ -47,4 +47,11 @@ public enum IssueNotificationType
     SlackIssue = 22,
     QuickAdd = 23,
     UserAddedAsWatcher = 24,
+
+    /// <summary>
+    /// The inbox dismisses the issue's older notifications on these two, as on
+    /// AssigneeInvitationAccepted.
+    /// </summary>
+    IssueDeleted = 25,
+    MailArchived = 26,
 }
