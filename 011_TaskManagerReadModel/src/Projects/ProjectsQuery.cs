@@ -11,6 +11,7 @@ using TaskManager.ReadModel.Issues.Views;
 using TaskManager.ReadModel.IssueComments.Queryable;
 using IssueCommentReactionView = TaskManager.ReadModel.IssueComments.Views.CommentReactionsView;
 using IssueCommentMentionsView = TaskManager.ReadModel.IssueComments.Views.CommentMentionsView;
+using IssueListAssignationView = TaskManager.ReadModel.Issues.Views.IssueListsAssignationsView;
 using TaskManager.ReadModel.IssueWatchers.Queryable;
 using TaskManager.ReadModel.Projects.Models;
 using TaskManager.ReadModel.Projects.Views;
@@ -69,30 +70,26 @@ namespace TaskManager.ReadModel.Projects
             var watchersByIssues = await IssueWatchers.Queryable.Queryable.IssuesWatchers(issueData,
                 context.View<IssueWatchersView>()).ToLookupByIssueIdAsync();
 
-            var issuesRelatedData = (await Issues.Queryable.Queryable.IssuesRelatedData(context, issueData)
-                    .Where(
-                        x => x.Issue.OwnerUserId == _userId
-                            && !x.Issue.IsDeleted
-                    )
-                    .ToListAsync())
-                .DistinctBy(x => x.Issue.Id)
-                .ToDictionary(x => x.Issue.Id);
-
-            var hiddenProjectsIds = await context.View<ProjectVisibilityView>()
-                .Where(x => x.IsHidden)
-                .Select(x => x.ProjectId)
-                .ToListAsync();
-
-            var projectIssues = (await projectsItems.ToListAsync())
-                .Where(projectItem => issuesRelatedData.ContainsKey(projectItem.IssueId))
+            var projectIssues = (await context.IssueRelatedData(
+                    context.View<IssueDetailsView>(),
+                    context.View<IssueListAssignationView>(),
+                    context.View<ProjectVisibilityView>(),
+                    projectsItems
+                )
+                .Where(
+                    x => x.Issue != null
+                        && x.Issue.OwnerUserId == _userId
+                        && x.Issue.IssueState != IssueState.Deleted
+                )
                 .Select(projectItem => new
                 {
                     projectItem.ProjectId,
                     projectItem.IsProjectClosed,
-                    IsProjectHidden = hiddenProjectsIds.Contains(projectItem.ProjectId),
-                    ProjectData = projectItem,
-                    IssueData = issuesRelatedData[projectItem.IssueId]
+                    projectItem.IsProjectHidden,
+                    ProjectData = projectItem.Project!,
+                    IssueData = projectItem
                 })
+                .ToListAsync())
                 .GroupBy(x => x.ProjectId)
                 .Select(project =>
                 {

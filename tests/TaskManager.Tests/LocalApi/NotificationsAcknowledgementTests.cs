@@ -30,8 +30,8 @@ public class NotificationsAcknowledgementTests : IClassFixture<SignedInProgram>
         created.EnsureSuccessStatusCode();
         var collaboratorId = (string)JObject.Parse(await created.Content.ReadAsStringAsync())["collaboratorId"]!;
         var notificationId = collaboratorId + ":ccn";
-        await PushStream("CollaboratorConvertedNotifications", notificationId, "Notifications.CollaboratorConvertedNotificationCreated.v2",
-            new { Id = notificationId, OwnerUserId = _program.UserId, CollaboratorId = collaboratorId });
+        await _program.PushStream("CollaboratorConvertedNotifications", notificationId, ("Notifications.CollaboratorConvertedNotificationCreated.v2",
+            new { Id = notificationId, OwnerUserId = _program.UserId, CollaboratorId = collaboratorId }));
 
         // 404 until the pulled notification is projected.
         var acknowledge = SignedInProgram.Versioned($"collaborators/converted/notifications/{collaboratorId}/acknowledge");
@@ -102,8 +102,8 @@ public class NotificationsAcknowledgementTests : IClassFixture<SignedInProgram>
     public async Task DismissPersistentNotification_ThenItLeavesTheList()
     {
         var notificationId = "900000000000000001:un:became-pro-team-member";
-        await PushStream("UserNotifications", notificationId, "UserNotifications.UserNotificationCreated.v1",
-            new { Id = notificationId, NotificationType = "UserBecameProTeamMember", UserId = _program.UserId, Data = (object?)null });
+        await _program.PushStream("UserNotifications", notificationId, ("UserNotifications.UserNotificationCreated.v1",
+            new { Id = notificationId, NotificationType = "UserBecameProTeamMember", UserId = _program.UserId, Data = (object?)null }));
         bool Listed(JToken list) => list.Any(n => (string?)n["notificationId"] == notificationId);
         Assert.True(Listed((await _program.Until("persistent-notifications", Listed, 30))!));
 
@@ -111,30 +111,5 @@ public class NotificationsAcknowledgementTests : IClassFixture<SignedInProgram>
 
         Assert.Equal(HttpStatusCode.Accepted, dismissed.StatusCode);
         Assert.False(Listed((await _program.Until("persistent-notifications", list => !Listed(list)))!));
-    }
-
-    /// <summary>
-    /// Puts a one-event stream into the user's streams on the stand-in, as the central server would
-    /// hold it; the stand-in then tells the local API that events were accepted.
-    /// </summary>
-    private async Task PushStream(string streamName, string streamId, string eventType, object data)
-    {
-        var eventData = JObject.FromObject(data);
-        eventData["OccuredAt"] = DateTime.UtcNow;
-        eventData["EventId"] = 1L << 32;
-        eventData["CorrelationId"] = "1:0@central";
-        using var central = new HttpClient { BaseAddress = new Uri(_program.Remote) };
-        central.DefaultRequestHeaders.Authorization = _program.Http.DefaultRequestHeaders.Authorization;
-        using var content = new StringContent(new JArray(new JObject
-        {
-            ["StreamName"] = streamName,
-            ["Value"] = new JObject
-            {
-                ["StreamId"] = streamId, ["TypeDiscriminator"] = streamName, ["UnmutatedVersion"] = 0, ["MutatedVersion"] = 1,
-                ["Events"] = new JArray(new JObject { ["Type"] = eventType, ["Data"] = eventData }),
-            },
-        }).ToString(), System.Text.Encoding.UTF8, "application/json");
-        using var pushed = await central.PutAsync("streams", content);
-        pushed.EnsureSuccessStatusCode();
     }
 }

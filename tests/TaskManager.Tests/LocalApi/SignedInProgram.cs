@@ -132,6 +132,35 @@ public sealed class SignedInProgram : IAsyncLifetime
         return (string)JObject.Parse(await response.Content.ReadAsStringAsync())["id"]!;
     }
 
+    /// <summary>
+    /// Puts a new stream of <paramref name="events"/> into the user's streams on the stand-in, as the
+    /// central server would hold it; the stand-in then tells the local API that events were accepted.
+    /// </summary>
+    public async Task PushStream(string streamName, string streamId, params (string Type, object Data)[] events)
+    {
+        var pushedEvents = new JArray(events.Select((pushedEvent, index) =>
+        {
+            var eventData = JObject.FromObject(pushedEvent.Data);
+            eventData["OccuredAt"] = DateTime.UtcNow;
+            eventData["EventId"] = (1L << 32) + index;
+            eventData["CorrelationId"] = "1:0@central";
+            return new JObject { ["Type"] = pushedEvent.Type, ["Data"] = eventData };
+        }));
+        using var central = new HttpClient { BaseAddress = new Uri(Remote) };
+        central.DefaultRequestHeaders.Authorization = Http.DefaultRequestHeaders.Authorization;
+        using var content = new StringContent(new JArray(new JObject
+        {
+            ["StreamName"] = streamName,
+            ["Value"] = new JObject
+            {
+                ["StreamId"] = streamId, ["TypeDiscriminator"] = streamName, ["UnmutatedVersion"] = 0, ["MutatedVersion"] = 1,
+                ["Events"] = pushedEvents,
+            },
+        }).ToString(), System.Text.Encoding.UTF8, "application/json");
+        using var pushed = await central.PutAsync("streams", content);
+        pushed.EnsureSuccessStatusCode();
+    }
+
     public async Task<JToken> GetJson(string path) => JToken.Parse(await Http.GetStringAsync(Versioned(path)));
 
     /// <summary>

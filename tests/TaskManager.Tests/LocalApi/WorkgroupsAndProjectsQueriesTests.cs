@@ -6,8 +6,8 @@ namespace TaskManager.Tests.LocalApi;
 
 /// <summary>
 /// The workgroup and project reads through the running program: a workgroup's details read its
-/// members and sections through the workgroup view, and the projects list holds each project's
-/// issues as a tree.
+/// members and sections through the workgroup view, the projects list holds each project's
+/// issues as a tree, and a state sync sends only the projects changed elsewhere.
 /// </summary>
 public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClassFixture<SignedInProgram>
 {
@@ -42,5 +42,27 @@ public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClass
         var tree = projects!.Single(p => (string)p["id"]! == (string)project["id"]!)["tree"]!;
         Assert.Equal((string)project["issueId"]!, (string)tree.Single(x => (string)x["issueId"]! == issueId)["parentIssueId"]!);
         Assert.Equal("Step", (string)tree.Single(x => (string)x["issueId"]! == issueId)["issueData"]!["title"]!);
+    }
+
+    [Fact]
+    public async Task StateSync_AfterAProjectIsHiddenElsewhere_SendsThatProjectAlone()
+    {
+        var hiddenId = await program.PostForId("projects", new { title = "Hidden" });
+        await program.PostForId("projects", new { title = "Kept" });
+        await program.Until("projects", x => x.Count(p => (string)p["id"]! == hiddenId) == 1);
+        var changeId = (string)(await program.GetJson("sync/current-state"))["changeId"]!;
+
+        var visibilityId = $"pv:{hiddenId}:{program.UserId}";
+        var visibility = new { Id = visibilityId, ProjectId = hiddenId, OwnerUserId = program.UserId };
+        await program.PushStream("ProjectVisibilities", visibilityId,
+            ("Projects.ProjectVisibilityCreated.v1", visibility), ("Projects.ProjectHidden.v1", visibility));
+        await program.Until("projects", x => x.Any(p => (string)p["id"]! == hiddenId && (bool)p["isHidden"]!), 30);
+
+        using var request = new HttpRequestMessage(HttpMethod.Post, SignedInProgram.Versioned("sync")) { Content = JsonContent.Create(new { changeId }) };
+        request.Headers.Add("X-Ping-Device-Id", "other-device");
+        using var synced = await program.Http.SendAsync(request);
+        var projects = JObject.Parse(await synced.Content.ReadAsStringAsync())["data"]!["projects"]!;
+
+        Assert.Equal([(hiddenId, true)], projects.Select(p => ((string)p["id"]!, (bool)p["isHidden"]!)));
     }
 }

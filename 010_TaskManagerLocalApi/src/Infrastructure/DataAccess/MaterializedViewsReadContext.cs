@@ -31,7 +31,7 @@ namespace TaskManager.Local.Api.Infrastructure.DataAccess
         public string OwnerUserId => _userId;
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
-            => optionsBuilder.AddInterceptors(IssueWatcherUserIdInterceptor.Instance);
+            => optionsBuilder.AddInterceptors(ComputedViewMembersInterceptor.Instance);
 
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {

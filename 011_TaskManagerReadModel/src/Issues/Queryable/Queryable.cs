@@ -291,6 +291,51 @@ internal static class Queryable
                         .ToList()
                 });
     
+    internal delegate IQueryable<IssueRelatedData> ProjectsItemsRelatedDataFunc(
+        IMaterializedViewsReadContext readContext,
+        IQueryable<IssueDetailsView> issues,
+        IQueryable<IssueListsAssignationsView> issuesListsAssignations,
+        IQueryable<ProjectVisibilityView> projectsVisibility,
+        IQueryable<ProjectDetailsView> projectsItems);
+
+    /// <summary>
+    /// One row per project item whose issue exists: the issue's related data as IssuesRelatedData
+    /// reads it on the issue's own list, with the item, its project and whether that project is
+    /// closed or hidden.
+    /// </summary>
+    internal static readonly ProjectsItemsRelatedDataFunc ProjectsItemsRelatedData =
+        (readContext, issues, issuesListsAssignations, projectsVisibility, projectsItems) =>
+            projectsItems
+                .Join(
+                    IssuesRelatedData(readContext, IssuesWithDefaultListsAssignationsIfEmpty(issues, issuesListsAssignations)),
+                    projectItem => projectItem.IssueId,
+                    issueData => issueData.Issue!.Id,
+                    (projectItem, issueData) => new IssueRelatedData
+                    {
+                        Issue = issueData.Issue,
+                        ActivityStream = issueData.ActivityStream,
+                        ActivityStreamLastSeenAt = issueData.ActivityStreamLastSeenAt,
+                        NewActivityBoxItems = issueData.NewActivityBoxItems,
+                        Attachments = issueData.Attachments,
+                        CommentsAttachments = issueData.CommentsAttachments,
+                        UploadingAttachments = issueData.UploadingAttachments,
+                        AssigneeInvitation = issueData.AssigneeInvitation,
+                        Cycle = issueData.Cycle,
+                        ListName = issueData.ListName,
+                        SortOrder = issueData.SortOrder,
+                        AttachedToListAt = issueData.AttachedToListAt,
+                        ReceivedAt = issueData.ReceivedAt,
+                        ProjectId = projectItem.ProjectId,
+                        Project = projectItem,
+                        IsProjectClosed = projectItem.IsProjectClosed,
+                        IsProjectHidden = projectsVisibility.Any(visibility => visibility.ProjectId == projectItem.ProjectId && visibility.IsHidden),
+                        IsLocked = issueData.IsLocked,
+                        Summary = issueData.Summary,
+                        ExternalLinks = issueData.ExternalLinks,
+                        ContextIds = issueData.ContextIds,
+                        WorkgroupContextIds = issueData.WorkgroupContextIds
+                    });
+    
     internal delegate IQueryable<IssueDetailsView> IssuesResolvedTodayFunc(
         IQueryable<IssueDetailsView> issues, 
         DatesRange todayDatesRange);

@@ -30,4 +30,9 @@ internal static class QueryableExtensions
     internal static IQueryable<IssueRelatedData> IssuesRelatedData(this IMaterializedViewsReadContext readContext,
         IQueryable<IssueListAssignation> issuesListsAssignations)
         => Queryable.IssuesRelatedData(readContext, issuesListsAssignations);
+
+    internal static IQueryable<IssueRelatedData> IssueRelatedData(this IMaterializedViewsReadContext readContext,
+        IQueryable<IssueDetailsView> issues, IQueryable<IssueListsAssignationsView> issuesListsAssignations,
+        IQueryable<ProjectVisibilityView> projectsVisibility, IQueryable<ProjectDetailsView> projectsItems)
+        => Queryable.ProjectsItemsRelatedData(readContext, issues, issuesListsAssignations, projectsVisibility, projectsItems);
 }

@@ -44,6 +44,11 @@ namespace TaskManager.ReadModel.Issues.Views
         public Dictionary<string, DateTime> Reminders { get; set; }
         public List<ChecklistItem> ChecklistItems { get; set; }
         public bool IsDeleted { get; set; }
+        /// <summary>
+        /// The state, or Deleted once the issue is deleted; the read context's queries read it from
+        /// the IsDeleted and State columns.
+        /// </summary>
+        public IssueState IssueState => IsDeleted ? IssueState.Deleted : State;
         public IssueLifecycleStage LifecycleStage { get; set; }
         public DateTime? ResolvedAt { get; set; }
         public string AssigneeInvitationId { get; set; }

@@ -9,5 +9,9 @@ public enum IssueState
     Open,
     Rejected,
     InReview,
-    Resolved
+    Resolved,
+    /// <summary>
+    /// Never stored: <see cref="IssueDetailsView.IssueState"/> reads it for a deleted issue.
+    /// </summary>
+    Deleted
 }

@@ -3,6 +3,7 @@ using TaskManager.ReadModel.Inbox;
 using TaskManager.ReadModel.IssueSummaries.Views;
 using TaskManager.ReadModel.Issues.Models.Activities;
 using TaskManager.ReadModel.Issues.Views;
+using TaskManager.ReadModel.Projects.Views;
 
 namespace TaskManager.ReadModel.Issues.Queryable.Data;
 
@@ -38,6 +39,9 @@ internal struct IssueRelatedData
     public DateTime? ReceivedAt { get; set; }
     public DateTime? ActivityStreamLastSeenAt { get; set; }
     public string? ProjectId { get; set; }
+    public ProjectDetailsView? Project { get; set; }
+    public bool IsProjectClosed { get; set; }
+    public bool IsProjectHidden { get; set; }
     public bool IsLocked { get; set; }
     public IssueSummaryView Summary { get; set; }
     public List<ExternalLinkProjection> ExternalLinks { get; set; }
