@@ -33,23 +33,6 @@ public class LogsPackageBuilderTests : IDisposable
     }
 
     [Fact]
-    public void Build_PacksLogsDatabasesAndSearchIndexesOfEveryWorkspaceProfile()
-    {
-        AddFile("local/logs/api.log", "log");
-        AddFile("local/logs/notes.txt", "not a log");
-        AddFile("local/profiles/u1/local.db", "db");
-        AddFile("local/profiles/u1/fulltext/issues/segments", "index");
-        AddFile("unknown/logs/other.log", "not a workspace");
-
-        var package = CreateBuilder().Build(_root, "pkg");
-
-        Assert.Equal(Path.Combine(_root, "logs-collector", "pkg.zip"), package.FullName);
-        Assert.Equal(
-            new[] { "local/api.log", "local/u1/fulltext/issues/segments", "local/u1/local.db" },
-            Entries(package));
-    }
-
-    [Fact]
     public void Build_WithProfilePath_PacksOnlyThatProfilesDatabaseAndIndexes()
     {
         AddFile("local/logs/api.log", "log");

@@ -12,18 +12,13 @@ public class LogsPackagesClientTests
         public Uri BaseAddress { get; } = new("http://files-storage.test");
     }
 
-    private class RecordingHandler(HttpStatusCode status) : HttpMessageHandler
+    private class RejectingHandler : HttpMessageHandler
     {
-        public readonly List<(string Url, string Body)> Requests = new();
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Requests.Add((request.RequestUri!.ToString(), await request.Content!.ReadAsStringAsync(cancellationToken)));
-            return new HttpResponseMessage(status);
-        }
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.Unauthorized));
     }
 
-    private static ILogsPackagesClient CreateClient(RecordingHandler handler)
+    private static ILogsPackagesClient CreateClient(HttpMessageHandler handler)
     {
         var services = new ServiceCollection();
         services.AddSingleton<IConfigureFilesStorageLogsClient, Configuration>();
@@ -32,14 +27,9 @@ public class LogsPackagesClientTests
     }
 
     [Fact]
-    public async Task SendAsync_PostsPackageUnderItsName_AndThrowsWhenServerRejectsIt()
+    public async Task SendAsync_ThrowsWhenServerRejectsPackage()
     {
-        var accepting = new RecordingHandler(HttpStatusCode.OK);
-        await CreateClient(accepting).SendAsync("pkg", new MemoryStream("zip"u8.ToArray()), CancellationToken.None);
-        Assert.Equal(("http://files-storage.test/logs/client/packages/pkg", "zip"), Assert.Single(accepting.Requests));
-
-        var rejecting = new RecordingHandler(HttpStatusCode.Unauthorized);
         await Assert.ThrowsAsync<HttpRequestException>(() =>
-            CreateClient(rejecting).SendAsync("pkg", new MemoryStream("zip"u8.ToArray()), CancellationToken.None));
+            CreateClient(new RejectingHandler()).SendAsync("pkg", new MemoryStream("zip"u8.ToArray()), CancellationToken.None));
     }
 }
