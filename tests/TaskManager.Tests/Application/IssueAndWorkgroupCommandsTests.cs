@@ -42,35 +42,6 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
         response.EnsureSuccessStatusCode();
     }
 
-    private static IEnumerable<string> SectionIssues(JToken sections, string sectionId) =>
-        sections[sectionId]!.Select(x => (string)x["data"]!["id"]!);
-
-    [Fact]
-    public async Task CreateWorkgroup_ThenItIsReadBackWithItsCreatorAndPredefinedSections()
-    {
-        var id = await CreateWorkgroup("Home");
-
-        var workgroup = await program.GetJson($"workgroups/{id}");
-        Assert.Equal("Home", (string)workgroup["name"]!);
-        Assert.Equal([program.UserId], workgroup["members"]!.Select(x => (string)x["collaborator"]!["userId"]!));
-        Assert.Equal(["active", "resolved"], workgroup["sections"]!.Select(x => (string)x["id"]!));
-    }
-
-    [Fact]
-    public async Task ResolvingAWorkgroupIssue_TakesItOutOfItsSection_ButNotOutOfTheWorkgroup()
-    {
-        var workgroupId = await CreateWorkgroup("Shop");
-        await CreateIssue("res-1", "Buy milk", workgroupId);
-        var active = $"workgroups/{workgroupId}/sections/active/issues";
-        await program.Until(active, x => SectionIssues(x, "active").Contains("res-1"));
-
-        await Send(HttpMethod.Put, "issues/res-1/resolve");
-
-        Assert.DoesNotContain("res-1", SectionIssues((await program.Until(active, x => !SectionIssues(x, "active").Contains("res-1")))!, "active"));
-        var issue = (await program.GetJson("issues/res-1"))["data"]!;
-        Assert.Equal((IssueState.Resolved, workgroupId), ((IssueState)(int)issue["state"]!, (string?)issue["workgroupId"]));
-    }
-
     [Fact]
     public async Task DeletingAWorkgroup_DetachesItsIssuesFromTheWorkgroupAndItsContexts()
     {

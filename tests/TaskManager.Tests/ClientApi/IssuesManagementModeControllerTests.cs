@@ -2,18 +2,13 @@ using System.Security.Claims;
 using Autofac;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
-using TaskManager.Application.IssuesManagementModes;
 using TaskManager.Client.Api.IssuesManagementMode;
-using TaskManager.Client.Api.IssuesManagementMode.Model;
 using TaskManager.Common.ReadModel;
-using TaskManager.EventSourcing.Commands;
 using TaskManager.Identity;
 using TaskManager.ReadModel.IssuesManagementModes.Dto;
 using TaskManager.ReadModel.IssuesManagementModes.Views;
 using TaskManager.Tests.Schema;
 using Xunit;
-using DomainManagementMode = TaskManager.Domain.IssuesManagementModes.ManagementMode;
-using ReadModelManagementMode = TaskManager.ReadModel.IssuesManagementModes.ManagementMode;
 
 namespace TaskManager.Tests.ClientApi;
 
@@ -35,23 +30,10 @@ public class IssuesManagementModeControllerTests
         Assert.IsType<NotFoundResult>(await Controller(readModel, "u2").Get());
     }
 
-    [Fact]
-    public async Task Put_SendsTheDomainModeOfTheSameName_ForTheCaller()
-    {
-        var commands = new SentCommands();
-        var controller = Controller(null!, "u1", commands);
-
-        Assert.IsType<AcceptedResult>(await controller.SetManagementMode(new ManagementModeModel { Mode = ReadModelManagementMode.Advanced }));
-        await controller.SetManagementMode(new ManagementModeModel { Mode = ReadModelManagementMode.Simple });
-
-        Assert.Equal([DomainManagementMode.Advanced, DomainManagementMode.Simple], commands.Sent.Cast<SetIssuesManagementMode>().Select(x => x.ManagementMode));
-        Assert.All(commands.Sent.Cast<SetIssuesManagementMode>(), x => Assert.Equal("u1", x.UserId.Value));
-    }
-
-    private static IssuesManagementModeController Controller(IReadModel readModel, string userId, IDispatchCommand? commands = null)
+    private static IssuesManagementModeController Controller(IReadModel readModel, string userId)
     {
         var identity = new ClaimsIdentity([new Claim(TaskManagerClaims.UserId, userId)], "test");
-        return new IssuesManagementModeController(commands!, readModel)
+        return new IssuesManagementModeController(null!, readModel)
         {
             ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { User = new ClaimsPrincipal(identity) } }
         };

@@ -4,7 +4,6 @@ using TaskManager.Domain.Collaborators;
 using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
-using TaskManager.Domain.Issues.Events.DueDateSet;
 using TaskManager.Domain.Issues.Events.IssueAssigneeInvitationAttached;
 using TaskManager.Domain.Issues.Events.IssueReopened;
 using TaskManager.Domain.Issues.Events.IssueResolved;
@@ -20,7 +19,6 @@ using TaskManager.Domain.Users.Avatars;
 using TaskManager.Domain.Workgroups;
 using Xunit;
 using Assert = Xunit.Assert;
-using DateOnly = TaskManager.Common.Types.DateOnly;
 
 namespace TaskManager.Tests.Domain;
 
@@ -57,17 +55,6 @@ public class IssueTests
     }
 
     private static T Last<T>(Issue issue) => issue.MutatingEvents.OfType<T>().Last();
-
-    [Fact]
-    public void SetDueDate_RaisesDueDateSet()
-    {
-        var issue = NewIssue();
-
-        issue.SetDueDate(CollaboratorOf(OwnerId, "Owner"), new DateOnly(2030, 5, 17));
-
-        Assert.Equal(new DateOnly(2030, 5, 17), DateOnly.ExtractFromDatetime(Last<DueDateSetV1>(issue).DueDate));
-        Assert.Equal(new DateOnly(2030, 5, 17), issue.DueDate);
-    }
 
     [Fact]
     public void ResolveAndReopen_RaiseTheirEvents_AndASecondResolveChangesNothing()

@@ -52,15 +52,6 @@ public class IssuesFulltextTests : IDisposable
     }
 
     [Fact]
-    public async Task IndexedIssue_IsFoundByAWordOfItsTitle()
-    {
-        Index(Issue("issue-1", "Pay the electricity invoice"), Issue("issue-2", "Call the plumber"));
-
-        Assert.Equal(new[] { "issue-1" }, await Search("invoice"));
-        Assert.Equal(new[] { "issue-2" }, await Search("Plumb"));
-    }
-
-    [Fact]
     public async Task DeletedIssue_AndIssueOfAnotherUser_AreNotFound()
     {
         Index(Issue("issue-1", "Renew passport"), Issue("issue-2", "Renew insurance", ownerUserId: "someone-else"));

@@ -164,16 +164,17 @@ public sealed class SignedInProgram : IAsyncLifetime
     public async Task<JToken> GetJson(string path) => JToken.Parse(await Http.GetStringAsync(Versioned(path)));
 
     /// <summary>
-    /// Commands are accepted and then run in the background: reads <paramref name="path"/> until
-    /// <paramref name="done"/> holds (a 404 counts as not yet), and returns the last answer.
+    /// Commands are accepted and then run in the background: reads <paramref name="path"/> (or posts
+    /// <paramref name="body"/> to it) until <paramref name="done"/> holds (a 404 counts as not yet),
+    /// and returns the last answer.
     /// </summary>
-    public async Task<JToken?> Until(string path, Func<JToken, bool> done, int seconds = 15)
+    public async Task<JToken?> Until(string path, Func<JToken, bool> done, int seconds = 15, object? body = null)
     {
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
         JToken? last = null;
         while (true)
         {
-            using var response = await Http.GetAsync(Versioned(path));
+            using var response = body == null ? await Http.GetAsync(Versioned(path)) : await Http.PostAsJsonAsync(Versioned(path), body);
             if (response.StatusCode != HttpStatusCode.NotFound)
             {
                 response.EnsureSuccessStatusCode();

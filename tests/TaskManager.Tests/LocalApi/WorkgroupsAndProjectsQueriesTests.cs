@@ -22,7 +22,8 @@ public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClass
 
         var details = await program.Until($"workgroups/{workgroupId}", x => x["members"]!.Count() == 2);
 
-        Assert.Equal([program.UserId, "bob-1"], details!["members"]!.Select(x => (string)x["collaborator"]!["userId"]!).Order());
+        Assert.Equal("Team", (string)details!["name"]!);
+        Assert.Equal([program.UserId, "bob-1"], details["members"]!.Select(x => (string)x["collaborator"]!["userId"]!).Order());
         Assert.Equal(["active", "resolved"], details["sections"]!.Select(x => (string)x["id"]!).Order());
     }
 
