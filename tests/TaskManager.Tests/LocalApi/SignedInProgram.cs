@@ -22,7 +22,7 @@ public sealed class SignedInProgram : IAsyncLifetime
     public WebApplication Central { get; private set; } = null!;
     public string Remote { get; private set; } = null!;
     public string Api { get; private set; } = null!;
-    public Process Program { get; private set; } = null!;
+    public Process Program { get; set; } = null!;
     public HttpClient Http { get; private set; } = null!;
     public string UserId { get; private set; } = null!;
 

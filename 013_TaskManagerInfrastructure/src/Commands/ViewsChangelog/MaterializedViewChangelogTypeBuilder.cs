@@ -16,8 +16,7 @@ public class MaterializedViewChangelogTypeBuilder : IBuildMaterializedViewChange
 
     public Type Build(Type viewType)
     {
-        // Two threads can both miss the cache and emit a type. TryAdd keeps the first, but the
-        // caller may get the other one.
+        // Two threads can both miss the cache and emit a type; both return the one cached first.
         if (SnapshotsTypes.TryGetValue(viewType, out var changelogType))
         {
             return changelogType;
@@ -48,9 +47,7 @@ public class MaterializedViewChangelogTypeBuilder : IBuildMaterializedViewChange
 
         changelogType = typehBuilder.CreateTypeInfo().AsType();
 
-        SnapshotsTypes.TryAdd(viewType, changelogType);
-
-        return changelogType;
+        return SnapshotsTypes.GetOrAdd(viewType, changelogType);
     }
 
     private static void CreateProperty(

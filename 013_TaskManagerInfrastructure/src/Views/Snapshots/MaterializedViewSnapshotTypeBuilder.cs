@@ -32,9 +32,7 @@ namespace TaskManager.Infrastructure.Views.Snapshots
 
         public Type Build(Type viewType)
         {
-            // The check and the later TryAdd are not atomic, so two racing callers can each emit a
-            // type. The one that loses the race still returns its own type, which is not the one
-            // that ends up cached.
+            // Two racing callers can each emit a type; both return the one cached first.
             if (SnapshotsTypes.TryGetValue(viewType, out var snapshotType))
                 return snapshotType;
 
@@ -61,8 +59,7 @@ namespace TaskManager.Infrastructure.Views.Snapshots
 
             snapshotType = typeBuilder.CreateTypeInfo().AsType();
 
-            SnapshotsTypes.TryAdd(viewType, snapshotType);
-            return snapshotType;
+            return SnapshotsTypes.GetOrAdd(viewType, snapshotType);
         }
 
         private static void CreateProperty(TypeBuilder tb, string propertyName, Type propertyType, PropertyInfo? overrideProperty)
