@@ -1,3 +1,4 @@
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using TaskManager.ReadModel.IssueComments.Queryable;
 using TaskManager.ReadModel.Issues.Contract;
@@ -52,6 +53,13 @@ internal static partial class IssuesFromWorkgroupSectionsQuery
         IQueryable<IssueRelatedData> selectedIssuesQuery =
             IssuesRelatedData(readContext, selectedIssuesListAssignations);
 
+        // The reads below run in one deferred transaction (a shared lock from the first read on), so
+        // they see one state of the database even while issues are added, moved or deleted.
+        var database = ((DbContext)readContext).Database;
+        await database.OpenConnectionAsync();
+        using var readTransaction = ((SqliteConnection)database.GetDbConnection()).BeginTransaction(deferred: true);
+        await using var sharedTransaction = await database.UseTransactionAsync(readTransaction);
+
         var issueReactions = await IssuesCommentsReactions(
                 selectedIssuesListAssignations,
                 readContext.View<IssueComments.Views.CommentReactionsView>())
@@ -103,8 +111,8 @@ internal static partial class IssuesFromWorkgroupSectionsQuery
         Dictionary<string, List<WorkgroupOrderedIssueSectionItem>> issuesBySection = new();
         foreach (WorkgroupOrderedIssueSectionItem issue in issueItems)
         {
-            // Indexer rather than TryGetValue: every selected issue is expected to come from
-            // issuesSectionsAssignation, so a missing id throws KeyNotFoundException.
+            // Indexer rather than TryGetValue: read in the same transaction, every selected issue
+            // comes from issuesSectionsAssignation.
             var sectionId = sectionsAssignations[issue.Data.Id].SectionId;
             if (!issuesBySection.TryGetValue(sectionId, out var issueList))
             {
