@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net.Http.Json;
 using CentralServer;
 using Microsoft.Extensions.DependencyInjection;
@@ -10,15 +9,13 @@ namespace TaskManager.Tests.LocalApi;
 /// What the central server asks of or finishes for the signed-in user: a management mode change it
 /// confirms, and a logs package it requests.
 /// </summary>
-public class CentralServerRequestsTests : IClassFixture<SignedInProgram>, IClassFixture<CentralServerRequestsTests.Restarts>
+public class CentralServerRequestsTests : IClassFixture<SignedInProgram>
 {
     private readonly SignedInProgram _program;
-    private readonly Restarts _restarts;
 
-    public CentralServerRequestsTests(SignedInProgram program, Restarts restarts)
+    public CentralServerRequestsTests(SignedInProgram program)
     {
         _program = program;
-        _restarts = restarts;
     }
 
     [Fact]
@@ -41,13 +38,7 @@ public class CentralServerRequestsTests : IClassFixture<SignedInProgram>, IClass
 
         // The program looks for requests at its start (then every five minutes), so it is restarted
         // on the same profile and address.
-        _program.Program.Kill(entireProcessTree: true);
-        await _program.Program.WaitForExitAsync();
-        var restarted = SignedInProgram.Start(_program.AppData, ["--urls", _program.Api, .. SignedInProgram.RemoteSettings(_program.Remote)]);
-        _restarts.Programs.Add(restarted);
-        using (await SignedInProgram.GetWhenListening(restarted, $"{_program.Api}/health/check"))
-        {
-        }
+        await _program.Restart();
 
         var request = _program.Central.Services.GetRequiredService<Records>().RemoteRequests(_program.UserId, "logs").Single();
         var deadline = DateTime.UtcNow.AddSeconds(60);
@@ -59,25 +50,5 @@ public class CentralServerRequestsTests : IClassFixture<SignedInProgram>, IClass
         Assert.True(request.Acknowledged);
         Assert.True(request.Completed);
         Assert.True(_program.Central.Services.GetRequiredService<FilesStore>().Exists("logs", request.PackageName));
-    }
-
-    /// <summary>The local API copies a test starts in place of the fixture's program, stopped after the class.</summary>
-    public sealed class Restarts : IDisposable
-    {
-        public List<Process> Programs { get; } = new();
-
-        public void Dispose()
-        {
-            foreach (var program in Programs)
-            {
-                if (!program.HasExited)
-                {
-                    program.Kill(entireProcessTree: true);
-                    program.WaitForExit();
-                }
-
-                program.Dispose();
-            }
-        }
     }
 }

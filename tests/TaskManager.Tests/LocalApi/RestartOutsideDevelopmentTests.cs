@@ -12,12 +12,7 @@ public class RestartOutsideDevelopmentTests(SignedInProgram program) : IClassFix
     [Fact]
     public async Task Restart_InProductionOnTheSameFolder_ThenCreateJobIsCompleted()
     {
-        program.Program.Kill(entireProcessTree: true);
-        await program.Program.WaitForExitAsync();
-        program.Program = SignedInProgram.Start(program.AppData, ["--environment", "Production", "--urls", program.Api, .. SignedInProgram.RemoteSettings(program.Remote)]);
-        using (await SignedInProgram.GetWhenListening(program.Program, $"{program.Api}/health/check"))
-        {
-        }
+        await program.Restart("--environment", "Production");
 
         using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("issues"), new { title = "After the restart" });
         var status = await program.Until(created.Headers.Location!.OriginalString, j => (string?)j["status"] != "Pending");

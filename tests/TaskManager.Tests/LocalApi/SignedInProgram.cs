@@ -22,7 +22,7 @@ public sealed class SignedInProgram : IAsyncLifetime
     public WebApplication Central { get; private set; } = null!;
     public string Remote { get; private set; } = null!;
     public string Api { get; private set; } = null!;
-    public Process Program { get; set; } = null!;
+    public Process Program { get; private set; } = null!;
     public HttpClient Http { get; private set; } = null!;
     public string UserId { get; private set; } = null!;
 
@@ -32,10 +32,7 @@ public sealed class SignedInProgram : IAsyncLifetime
         await Central.StartAsync();
         Remote = Central.Urls.Single();
         Api = $"http://127.0.0.1:{FreePort()}";
-        Program = Start(AppData, ["--urls", Api, .. RemoteSettings(Remote)]);
-        using (await GetWhenListening(Program, $"{Api}/health/check"))
-        {
-        }
+        await StartProgram();
 
         Http = new HttpClient { BaseAddress = new Uri(Api) };
         using var login = await Http.PostAsJsonAsync("accounts/login", new { userName = "alice@example.com", password = "pw", timeZone = "UTC" });
@@ -65,6 +62,26 @@ public sealed class SignedInProgram : IAsyncLifetime
             Directory.Delete(AppData, true);
         }
         catch (IOException)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Stops the program and starts it again on the same folder and address, with <paramref name="args"/>
+    /// added; the fixture stops the new copy.
+    /// </summary>
+    public async Task Restart(params string[] args)
+    {
+        Program.Kill(entireProcessTree: true);
+        await Program.WaitForExitAsync();
+        Program.Dispose();
+        await StartProgram(args);
+    }
+
+    private async Task StartProgram(params string[] args)
+    {
+        Program = Start(AppData, [.. args, "--urls", Api, .. RemoteSettings(Remote)]);
+        using (await GetWhenListening(Program, $"{Api}/health/check"))
         {
         }
     }
