@@ -42,7 +42,7 @@ public class MonthlyCycle : Cycle
         Assert.True<InvalidOperation>(cycle.Interval > 0, "Interval must be greater than 0");
         // Fixed days stop at 28 so every month, February included, has that day and no clamping is
         // needed.
-        Assert.True<InvalidDay>(cycle.DayOfMonth == LastDayOfMonth || (cycle.DayOfMonth >= 1 && cycle.DayOfMonth <= 28));
+        Assert.True<InvalidDay>(cycle.DayOfMonth == LastDayOfMonth || (cycle.DayOfMonth >= 1 && cycle.DayOfMonth <= 28), 28);
         if (cycle.DueDateShift != null)
         {
             Assert.ArgumentBetween<InvalidOperation>(cycle.DueDateShift.Value, -1, 28, "Due date shift out of range");

@@ -45,7 +45,7 @@ public class YearlyCycle : Cycle
         Assert.True<InvalidMonth>(cycle.Month >= 1 && cycle.Month <= 12);
         // Unlike monthly cycles, days up to 31 are allowed; a day longer than the month is clamped
         // to its last day when dates are built.
-        Assert.True<InvalidDay>(cycle.DayOfMonth == LastDayOfMonth || (cycle.DayOfMonth >= 1 && cycle.DayOfMonth <= 31));
+        Assert.True<InvalidDay>(cycle.DayOfMonth == LastDayOfMonth || (cycle.DayOfMonth >= 1 && cycle.DayOfMonth <= 31), 31);
 
         // The interval is passed but isFirst is true, so a matching creation date yields that same
         // date.

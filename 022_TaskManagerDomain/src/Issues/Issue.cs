@@ -588,7 +588,7 @@ namespace TaskManager.Domain.Issues {
 
         public void AttachAssigneeInvitation(ICanInviteAssignee inviter, IIssueAssigneeInvitation assigneeInvitation) {
             Assert.True<NotDelegatedIssueRequired>(
-                RequesterId == AssigneeId);
+                RequesterId == AssigneeId, Id);
             Assert.ArgumentNotNull<IssueAssigneeInviterRequired>(inviter);
 
             // A delay or reminders only block the invitation when someone other than the inviter
@@ -1482,7 +1482,7 @@ namespace TaskManager.Domain.Issues {
         }
 
         public bool AddAttachment(ICanAddAttachment editor, Attachment attachment) {
-            Assert.ArgumentNotNull<IssueParamChangeNotAllowed>(editor, "editor");
+            Assert.ArgumentNotNull<IssueParamChangeNotAllowed>(editor);
 
             // An id whose upload was aborted can never be added again. An id already present is
             // not added twice.
@@ -1693,7 +1693,7 @@ namespace TaskManager.Domain.Issues {
         }
 
         public void ChangeRequester(ICanChangeRequester inviter, Collaborator newRequester) {
-            Assert.ArgumentNotNull<RequesterEditorRequired>(inviter, "inviter");
+            Assert.ArgumentNotNull<RequesterEditorRequired>(inviter);
             Assert.ArgumentNotNull<ArgumentRequired>(newRequester, "newRequester");
             Assert.False<OnlyRealUserCanBecomeRequester>(newRequester.IsVirtualUser);
             Assert.False<NotRemovedCollaboratorRequired>(newRequester.IsRemoved);

@@ -216,7 +216,7 @@ namespace TaskManager.Domain.Projects
             {
                 // Any node of the incoming tree that is already in the project stops the attach at
                 // that node.
-                Assert.True<IssueAlreadyAttached>(Tree.FindIssue(node.Id) == null);
+                Assert.True<IssueAlreadyAttached>(Tree.FindIssue(node.Id) == null, node.Id, Id);
 
                 foreach (var childrenNode in node.Children)
                 {
@@ -383,7 +383,7 @@ namespace TaskManager.Domain.Projects
         {
             Assert.False<OpenProjectRequired>(IsClosed, Id);
             Assert.False<NotResolvedIssueRequired>(issue.State == ProjectIssueState.Resolved, issue.Id);
-            Assert.True<ParentRequired>(Tree.FindIssue(parentIssueId) != null);
+            Assert.True<ParentRequired>(Tree.FindIssue(parentIssueId) != null, Id, parentIssueId);
 
             // The new issue is appended after the parent's existing children.
             issue.SortOrder = Tree.FindIssue(parentIssueId)!.Children.Count;

@@ -37,7 +37,7 @@ public class UserRemovalRequests : EventSourcedEntity<UserRemovalRequests>, IAgg
     {
         // Only the user who owns this log may ask for their own removal; anyone else makes the
         // assertion throw SameUserRequired.
-        Assert.True<SameUserRequired>(_userId == requesterId);
+        Assert.True<SameUserRequired>(_userId == requesterId, requesterId);
         // A fresh id is made for each call, so asking twice records two separate requests, each to
         // be acknowledged by its own id.
         var requestId = Guid.NewGuid().ToString("N");

@@ -59,8 +59,7 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
         Assert.ArgumentNotNull<ArgumentRequired>(creator, nameof (creator));
         Assert.ArgumentNotNull<ArgumentRequired>(predefinedSections, nameof (predefinedSections));
         Assert.ArgumentNotNull<ArgumentRequired>(predefinedSections.Active, nameof (PredefinedSections.Active));
-        Assert.True<UniqueSectionIdRequired>(predefinedSections.Completed.Id != predefinedSections.Active.Id,
-            [ "Active and Completed cannot have the same id" ]);
+        Assert.True<UniqueSectionIdRequired>(predefinedSections.Completed.Id != predefinedSections.Active.Id);
         Assert.True<InvalidWorkgroupName>(IsValidGroupName(name), name);
         
         Assert.False<VirtualCollaboratorCannotBeMemberOfWorkgroup>(creator.IsVirtualUser,
@@ -261,7 +260,7 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
         string name,
         DateTime now)
     {
-        Assert.True<EditableSectionRequired>(_editableSectionsIds.Contains(sectionId));
+        Assert.True<EditableSectionRequired>(_editableSectionsIds.Contains(sectionId), sectionId);
         Assert.NotEmpty<ArgumentRequired>(name);
         Apply(new SectionNameSetV1(Id, editorId, sectionId, name, now));
     }
@@ -272,8 +271,8 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
     /// </summary>
     public void DeleteCustomSection(Id<User> editorId, Id<WorkgroupSection> sectionId, DateTime deletedAt)
     {
-        Assert.True<PredefinedSectionDeletionForbidden>(ActiveSectionId != sectionId);
-        Assert.True<PredefinedSectionDeletionForbidden>(CompletedSectionId != sectionId);
+        Assert.True<PredefinedSectionDeletionForbidden>(ActiveSectionId != sectionId, sectionId);
+        Assert.True<PredefinedSectionDeletionForbidden>(CompletedSectionId != sectionId, sectionId);
         
         if (_existingSectionsIds.Contains(sectionId))
         {
@@ -428,7 +427,7 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
     {
         if (_sectionsListsIds.TryGetValue(sectionId, out Id<IssuesList> issuesListId))
         {
-            Assert.True<IssuesListAlreadyAttached>(list.Id == issuesListId);
+            Assert.True<IssuesListAlreadyAttached>(list.Id == issuesListId, sectionId);
         }
         
         Apply(new SectionIssuesListAttachedV1(Id, userId, sectionId, list.Id, list.Name, setAt));
@@ -441,7 +440,7 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
 
     public void SetAvatarPath(Id<User> editorUserId, string avatarPath)
     {
-        Assert.True<WorkgroupMemberRequired>(IsUserMember(editorUserId));
+        Assert.True<WorkgroupMemberRequired>(IsUserMember(editorUserId), $"{editorUserId} is not a member of workgroup {Id}");
         Apply(new WorkgroupAvatarPathSetV1(Id, editorUserId, avatarPath));
     }
 

@@ -1,6 +1,8 @@
 using System.Linq;
 using TaskManager.Common;
 using TaskManager.Domain.Collaborators;
+using TaskManager.Domain.Cycles;
+using TaskManager.Domain.Cycles.Exceptions;
 using TaskManager.Domain.IssueActivities;
 using TaskManager.Domain.Issues;
 using TaskManager.Domain.Issues.AssigneeInvitations;
@@ -17,6 +19,7 @@ using TaskManager.Domain.IssuesManagementModes;
 using TaskManager.Domain.Users;
 using TaskManager.Domain.Users.Avatars;
 using TaskManager.Domain.Workgroups;
+using TaskManager.Domain.Workgroups.Exceptions;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -129,6 +132,22 @@ public class IssueTests
         Assert.Equal(workgroup.GetSectionOrderListId(workgroup.ActiveSectionId), workgroup.GetIssueOrderListId(issue));
         issue.Resolve(new Requester(OwnerId), ApplicationTime.UtcNow);
         Assert.Equal(workgroup.GetSectionOrderListId(workgroup.CompletedSectionId), workgroup.GetIssueOrderListId(issue));
+    }
+
+    [Fact]
+    public void RefusedDomainChecks_ThrowTheirOwnException_WithItsMessage()
+    {
+        var workgroup = new Workgroup(CollaboratorOf(OwnerId, "Owner"), new Id<Workgroup>("w1"), "Home", "",
+            PredefinedSections.Create(PredefinedSections.Defaults, ApplicationTime.UtcNow));
+        var active = workgroup.ActiveSectionId;
+
+        var deletion = Assert.Throws<PredefinedSectionDeletionForbidden>(() => workgroup.DeleteCustomSection(OwnerId, active, ApplicationTime.UtcNow));
+        Assert.Equal($"Section {active} is predefined and cannot be deleted", deletion.Message);
+        var rename = Assert.Throws<EditableSectionRequired>(() => workgroup.SetCustomSectionName(OwnerId, active, "Doing", ApplicationTime.UtcNow));
+        Assert.Equal($"Section {active} is not editable", rename.Message);
+        var day = Assert.Throws<InvalidDay>(() => new MonthlyCycle(new MonthlyCycleParameters
+            { Id = new("c1"), Owner = CollaboratorOf(OwnerId, "Owner"), Issue = NewIssue(), Interval = 1, DayOfMonth = 30 }));
+        Assert.Equal("Month value must be between 1 and 28", day.Message);
     }
 
     [Fact]
