@@ -81,10 +81,22 @@ public class UserProfileInitializer: IInitializeUserProfile
         }
 
         _log.LogTrace("Trying to get lock for user {UserId}", authData.UserId);
-        var userLock = LocksForUsersAwaitingInitialization.GetOrAdd(authData.UserId, _ => new AsyncLock());
-        _log.LogTrace("Got lock for user {UserId}, trying to acquire", authData.UserId);
+        AsyncLock userLock;
+        IDisposable lockHandle;
+        while (true)
+        {
+            userLock = LocksForUsersAwaitingInitialization.GetOrAdd(authData.UserId, _ => new AsyncLock());
+            _log.LogTrace("Got lock for user {UserId}, trying to acquire", authData.UserId);
+            lockHandle = await userLock.LockAsync();
+            // A lock removed from the map while waiting no longer guards the user; retry with the current one.
+            if (LocksForUsersAwaitingInitialization.TryGetValue(authData.UserId, out var currentLock) && currentLock == userLock)
+            {
+                break;
+            }
+            lockHandle.Dispose();
+        }
         
-        using (await userLock.LockAsync())
+        using (lockHandle)
         {
             _log.LogTrace("Lock for user {UserId} acquired, trying to initialize", authData.UserId);
 
