@@ -23,6 +23,11 @@ public class ConcreteTypeConverter<TAbstract, TConcrete> : JsonConverter
 
     public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null!;
+        }
+
         var target = CreateEmptyInstance();
         // Populate fills the existing object, so the fields are set without running a constructor
         // that takes arguments.
