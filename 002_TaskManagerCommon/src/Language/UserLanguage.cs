@@ -52,6 +52,11 @@ public class UserLanguage: IEquatable<UserLanguage>, IComparable<UserLanguage>
 		return Value == other?.Value;
 	}
 
+	public override int GetHashCode()
+	{
+		return Value?.GetHashCode() ?? 0;
+	}
+
 	public int CompareTo(UserLanguage other)
 	{
 		// Ordinal comparison; a null other sorts before any value.
