@@ -24,7 +24,8 @@ public static class TypeExtensions
         var genericArgumentsToCheck = typeToCheck.GetGenericArguments();
         if (genericArgumentsToCheck.Length != openGenericType.GetGenericArguments().Length)
         {
-            return false;
+            return IsOpenGenericAssignableFrom(openGenericType, typeToCheck.BaseType)
+                   || typeToCheck.GetInterfaces().Any(i => IsOpenGenericAssignableFrom(openGenericType, i));
         }
 
         // MakeGenericType throws when arguments break constraints, which counts as not assignable.
