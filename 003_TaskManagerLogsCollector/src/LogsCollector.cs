@@ -29,9 +29,10 @@ namespace TaskManager.LogsCollector
             // The subfolder in the pattern is taken relative to the workspace folder; only files
             // ending in .log directly inside logs are matched, not deeper folders.
             var logsSearchString = "logs/*.log";
-            // If the workspace has no logs folder this throws DirectoryNotFoundException rather
-            // than returning an empty array.
-            var logFiles = workspaceDirectory.GetFiles(logsSearchString);
+            // If the workspace has no logs folder an empty array is returned.
+            var logFiles = Directory.Exists(Path.Combine(workspaceDirectory.FullName, "logs"))
+                ? workspaceDirectory.GetFiles(logsSearchString)
+                : Array.Empty<FileInfo>();
             Log.FoundFiles(_logger, logFiles);
 
             return logFiles;
