@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace TaskManager.Application.Attachments
@@ -76,13 +77,25 @@ namespace TaskManager.Application.Attachments
 
         private string BuildDirectoryPath(string attachmentId)
         {
-            // The id is not passed through GetFileName, so it is combined into the path as given.
-            return Path.Combine(_path, attachmentId);
+            // The id is not passed through GetFileName; a path that leaves the temp folder is refused.
+            return EnsureWithin(_path, Path.Combine(_path, attachmentId));
         }
 
         private string BuildFilePath(string attachmentId, string name)
         {
-            return Path.Combine(BuildDirectoryPath(attachmentId), name);
+            var directoryPath = BuildDirectoryPath(attachmentId);
+            return EnsureWithin(directoryPath, Path.Combine(directoryPath, name));
+        }
+
+        private static string EnsureWithin(string parent, string path)
+        {
+            var root = Path.GetFullPath(parent).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(path).StartsWith(root, StringComparison.Ordinal))
+            {
+                throw new ArgumentException("Path is outside the temp folder.");
+            }
+
+            return path;
         }
     }
 }
