@@ -21,6 +21,10 @@ namespace TaskManager.Application.Collaborators
                 // Alias is optional field, so can be empty/null
                 return;
             }
+            if (command.Alias == null)
+            {
+                throw new InvalidObjectState("Alias is required when no display name is given");
+            }
             // Unanchored match, so one space or tab anywhere in the alias fails validation.
             if (WhitespaceRegex.IsMatch(command.Alias))
             {
