@@ -186,7 +186,7 @@ public class TaskAggregate : AggregateRoot<Guid> {
             .Tap(updatedLinks => {
                 c.ProgramLinks.ForEach(link => {
                     Option<ProgramLink>.Some(link)
-                        .Where(_ => !updatedLinks.Contains(link))
+                        .Where(_ => LinkedPrograms.Contains(link) && !updatedLinks.Contains(link))
                         .Tap(_ => {
                             RecordEvent(new ProgramUnlinked(ComponentUId, UniqueId, link.ProgramName, link.Order));
                         });
