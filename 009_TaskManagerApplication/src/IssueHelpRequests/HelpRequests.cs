@@ -199,24 +199,24 @@ public class RequestHelpHandler : IHandleCommand<RequestHelp>, IHandleCommand<Re
         if (helperCollaborator == null && data == null)
             throw new InvalidOperation("Cannot create collaborator without data.");
 
-        // The data fields are read even when an existing collaborator was found, so data is
-        // expected to be non-null on this path too.
+        // The data fields are read when present; when an existing collaborator was found, data
+        // may be null and its fields are passed as null.
         helperCollaborator = _issueCollaborators.CreateOrRestoreCollaborator(
             scopeUserId,
             helperCollaborator,
             new IssueCollaboratorsService.CollaboratorCreationData(
                 helperUserId,
-                data.OriginalDisplayName,
-                data.DisplayName,
-                data.Email,
-                data.AvatarPath,
-                data.AvatarVariant != null ? new AvatarVariant(data.AvatarVariant) : null,
+                data?.OriginalDisplayName,
+                data?.DisplayName,
+                data?.Email,
+                data?.AvatarPath,
+                data?.AvatarVariant != null ? new AvatarVariant(data.AvatarVariant) : null,
                 isVirtual),
             collaboratorsNamesRegistry);
 
         // Only a virtual user linked to and owned by the editor has its user record created or
         // updated here.
-        if (helperCollaborator.IsVirtualUser && helperCollaborator.IsLinkedUserOwnedBy(scopeUserId))
+        if (data != null && helperCollaborator.IsVirtualUser && helperCollaborator.IsLinkedUserOwnedBy(scopeUserId))
         {
             var linkedUser = _virtualUsers
                 .GetOrCreate(helperUserId,
