@@ -809,6 +809,11 @@ namespace TaskManager.Application.Issues
                 _collaborators.Save(assignee, command);
             }
 
+            if (collaboratorsNamesRegistry.MutatingEvents.Any())
+            {
+                _collaboratorsNamesRegistries.Save(collaboratorsNamesRegistry, command);
+            }
+
             return assignee;
         }
 
