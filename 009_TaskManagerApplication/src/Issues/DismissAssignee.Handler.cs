@@ -54,8 +54,8 @@ public class DismissAssigneeHandler : IHandleCommand<DismissAssignee>
 
         Id<TaskManager.Domain.Users.User>? pendingAssigneeInvitationDesignatedAcceptorUserId = null;
         IssueAssigneeInvitation? pendingAssigneeInvitation = null;
-        // Any pending invitation loses its designated acceptor first; the value is read non-null,
-        // so a pending invitation without an acceptor throws here.
+        // Any pending invitation loses its designated acceptor first, when it has one; an open
+        // invitation without an acceptor is left as it is.
         if (issue.PendingAssigneeInvitationId != null)
         {
             pendingAssigneeInvitation =
@@ -63,7 +63,10 @@ public class DismissAssigneeHandler : IHandleCommand<DismissAssignee>
 
             pendingAssigneeInvitationDesignatedAcceptorUserId = pendingAssigneeInvitation.DesignatedAcceptorUserId;
 
-            pendingAssigneeInvitation.DismissDesignatedAcceptor(Inviter.FromUser(command.EditorId), pendingAssigneeInvitationDesignatedAcceptorUserId!.Value);
+            if (pendingAssigneeInvitationDesignatedAcceptorUserId != null)
+            {
+                pendingAssigneeInvitation.DismissDesignatedAcceptor(Inviter.FromUser(command.EditorId), pendingAssigneeInvitationDesignatedAcceptorUserId!.Value);
+            }
         }
 
         // Requesters undo delegation, review and completion; workgroup members only undo
