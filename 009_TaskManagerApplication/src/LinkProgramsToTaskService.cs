@@ -165,7 +165,7 @@ internal sealed class LinkProgramsToTaskService : ILinkProgramsToTaskService
 						.Tap(list => list.ForEach(task => task.ProgramLinkErrors.AsOption()
 							.Where(errors => !errors.Any(err => err.Error is MultiProgramCallError && err.ProgramName == link.ProgramName) == true)
 							.Tap(_ => task.Execute(new AddProgramError(link.ProgramName, new MultiProgramCallError())))
-							.Match(_ => Task.CompletedTask, () => Some(task).Where(Condition).Tap(t => UpdateLinkedProgramsForTask(t, programLinks, Resources.MultiProgramCall_IsForbidden, string.Format(Resources.MultiProgramCalls, link.ProgramName)))))
+							.Match(_ => Task.CompletedTask, () => Some(task).Where(Condition).Tap(t => UpdateLinkedProgramsForTask(t, FList.CreateRange<ProgramLink>(new ProgramLink[] { link }), Resources.MultiProgramCall_IsForbidden, string.Format(Resources.MultiProgramCalls, link.ProgramName)))))
 						),
 					new AtLeastOneProgramToTaskBelongingSpecification(FList.CreateRange<ProgramName>(new ProgramName[] { link.ProgramName })),
 					handler)))))
