@@ -127,15 +127,17 @@ public class UpdateProjectHandler : IHandleCommand<UpdateProject> {
 
         var attachedIssues = updatedProjectResult.AttachedIssues;
         foreach (var IssueId in attachedIssues) {
-            // Unlike detached issues, attached ones are not null-checked; a missing issue id here
-            // throws when AttachProject is called.
+            // Like detached issues, attached ones are null-checked; a missing issue id here
+            // is skipped.
             var attachedIssue = _issues.GetById(IssueId);
-            attachedIssue.AttachProject(editor, command.ProjectId);
-            _issues.Save(attachedIssue, command);
+            if (IssueIsAccessibleToEditor(attachedIssue)) {
+                attachedIssue.AttachProject(editor, command.ProjectId);
+                _issues.Save(attachedIssue, command);
 
-            // List assignments are updated after the issue is saved here, while the split and
-            // transfer handlers update them before saving.
-            _issueListsAssignationService.IssueAttachedToProject(command.EditorId, attachedIssue, ApplicationTime.UtcNow, command);
+                // List assignments are updated after the issue is saved here, while the split and
+                // transfer handlers update them before saving.
+                _issueListsAssignationService.IssueAttachedToProject(command.EditorId, attachedIssue, ApplicationTime.UtcNow, command);
+            }
         }
 
         var detachedIssues = updatedProjectResult.DetachedIssues;
