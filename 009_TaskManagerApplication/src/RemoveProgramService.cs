@@ -83,8 +83,8 @@ internal sealed class RemoveProgramService : IRemoveProgramService
             }, new AtLeastOneProgramToTaskBelongingSpecification(FList.CreateRange(ev.Name))
                 , _domainHandlers.RegisterHandler<ProgramErrorAdded>(added => Handle(
                       added,
-                      TM.ProgramWasRemovedOrRenamed,
-                      string.Format(TM.ProgramNotExist, added.InvalidProgramName)))));
+                      string.Format(TM.ProgramWasRemovedOrRenamed, added.InvalidProgramName),
+                      TM.ProgramNotExist))));
     }
 
     /// <summary>
