@@ -20,7 +20,11 @@ public class CreateVirtualUserAliasValidator: IValidateCommand<CreateVirtualUser
 			return;
 		}
 		// Reached with a null Alias when both alias and display name are blank; Regex.IsMatch
-		// throws on null.
+		// needs a non-null input, so a null alias is rejected first.
+		if (command.Alias == null)
+		{
+			throw new InvalidObjectState("Alias is required when no display name is given");
+		}
 		if (WhitespaceRegex.IsMatch(command.Alias))
 		{
 			throw new InvalidObjectState("Alias is not allowed to contain any white-space character");
