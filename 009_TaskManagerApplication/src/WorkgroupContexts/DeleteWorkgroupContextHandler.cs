@@ -36,6 +36,10 @@ public class DeleteWorkgroupContextHandler : IHandleCommand<DeleteWorkgroupConte
 			$"User {command.EditorId} is not a member of the workgroup");
 
 		var workgroupContext = _workgroupContexts.GetById(command.ContextId);
+		if (workgroupContext.WorkgroupId != command.WorkgroupId)
+		{
+			throw new InvalidOperation($"Context {command.ContextId} does not belong to workgroup {command.WorkgroupId}");
+		}
 
 		// Deletion is applied through the tag itself with the editor id, then saved with this
 		// command.
