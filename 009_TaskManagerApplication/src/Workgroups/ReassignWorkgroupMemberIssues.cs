@@ -120,6 +120,11 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
         // A user who is not a member of the workgroup makes this a no-op without an error.
         if (workgroup.IsUserMember(command.MemberId))
         {
+            if (!command.SubstitutionMemberId.HasValue && HasRequestedIssuesToReassign(command))
+            {
+                throw new InvalidOperation($"No substitution member for issues requested by {command.MemberId}");
+            }
+
             // Order matters: assigned issues are delegated first and can create new pending
             // invitations, which the invitation pass below then sees.
             HandleMemberAssignedIssues(command, workgroup);
@@ -128,6 +133,21 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
 
             HandleMemberPendingInvitations(command);
         }
+    }
+
+    private bool HasRequestedIssuesToReassign(ReassignWorkgroupMemberIssues command)
+    {
+        foreach (var issueId in _workgroupIssuesSelector.SelectIssuesRequestedByMember(command.MemberId, command.WorkgroupId))
+        {
+            var issue = _issues.GetById(issueId);
+
+            if (issue != null && !issue.IsDeleted && issue.WorkgroupId == command.WorkgroupId && issue.RequesterId == command.MemberId)
+            {
+                return true;
+            }
+        }
+
+        return false;
     }
 
     private void HandleMemberPendingInvitations(ReassignWorkgroupMemberIssues command)
