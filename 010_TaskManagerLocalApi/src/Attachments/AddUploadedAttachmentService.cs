@@ -18,8 +18,8 @@ public class AddUploadedAttachmentService : IAddUploadedAttachment
     }
 
     /// <summary>
-    /// Sends the add command only for items already marked uploaded; the pending request is then
-    /// recorded in every case.
+    /// Sends the add command only for items already marked uploaded; otherwise the pending request is
+    /// recorded.
     /// </summary>
     public async Task AddAttachmentToIssue(long attachmentId)
     {
@@ -40,6 +40,7 @@ public class AddUploadedAttachmentService : IAddUploadedAttachment
             });
             // The queue entry is removed only after the command has been sent.
             _uploadQueue.RemoveItem(queueItem.AttachmentId);
+            return;
         }
         
         await _uploadQueue.RequestAddToIssueAfterUpload(queueItem.AttachmentId);
