@@ -100,8 +100,8 @@ public class AttachmentsBackgroundUploadService : IntervalJobHostedService
 
             if (queueItem.AddToIssueAfterUpload)
             {
-                // SendAsync is not awaited; the queue item is removed without waiting for the
-                // command to finish.
+                // SendAsync is waited on; the queue item is removed only after the command
+                // finishes.
                 commands.SendAsync(new AddAttachment
                 {
                     Name = queueItem.Name,
@@ -112,7 +112,7 @@ public class AttachmentsBackgroundUploadService : IntervalJobHostedService
                     Size = queueItem.Size,
                     Uploaded = true,
                     Extension = queueItem.Extension
-                });
+                }).GetAwaiter().GetResult();
                 
                 // Only items added to the issue after upload are removed here; in the else branch
                 // the item stays, marked uploaded.
