@@ -71,7 +71,9 @@ namespace TaskManager.Local.Api.Infrastructure.DI
                 // A user scope tagged with the profile, then a background-service scope inside it,
                 // so the queue processor gets per-user services and background-worker
                 // dependencies.
-                var scope = _parentScope.BeginUserLifetimeScope("ping:avatars:upload:user-profile", userProfile).BeginBackgroundServiceScope();
+                var userScope = _parentScope.BeginUserLifetimeScope("ping:avatars:upload:user-profile", userProfile);
+                var scope = userScope.BeginBackgroundServiceScope();
+                scope.Disposer.AddInstanceForDisposal(userScope);
                 return new AvatarUploadQueueProcessorScope(scope);
             }
         }
