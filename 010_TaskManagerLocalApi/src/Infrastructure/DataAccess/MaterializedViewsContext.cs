@@ -242,7 +242,7 @@ public class MaterializedViewsContext :
                 // tracked and saved.
                 if (!entity.GetKeys().Any())
                 {
-                    entity.AddKey(userIdPropertyType);
+                    entity.SetPrimaryKey(userIdPropertyType);
                 }
 
                 // The owner id is appended to an existing primary key. The same view id can then
