@@ -330,14 +330,18 @@ public class BalloonNotificationsEventsObserver : UserNotificationsObserver<Ball
 
     /// <summary>
     /// The base state is committed first. During reprocessing of past events no balloons are sent,
-    /// but the buffers are not cleared.
+    /// and the buffers are cleared.
     /// </summary>
     public override void AcceptChanges()
     {
         base.AcceptChanges();
 
         if (_isInReprocessingEventsMode)
+        {
+            _newNotifications.Value.Clear();
+            _removedNotifications.Value.Clear();
             return;
+        }
 
         // Each item has its own try, so one failed enqueue or publish does not stop the rest. The
         // outer try keeps a failure from escaping AcceptChanges, which would break the commit.
@@ -372,6 +376,11 @@ public class BalloonNotificationsEventsObserver : UserNotificationsObserver<Ball
         catch (Exception ex)
         {
             Log.SchedulingNotificationsFailed(Logger, ex);
+        }
+        finally
+        {
+            _newNotifications.Value.Clear();
+            _removedNotifications.Value.Clear();
         }
     }
 
