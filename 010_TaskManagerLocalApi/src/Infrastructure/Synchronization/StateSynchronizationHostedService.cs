@@ -83,7 +83,13 @@ public class StateSynchronizationHostedService : IHostedService
                                     Log.HostedServiceAlreadyRunning(_logger, null);
                                     // A running thread is stopped and joined first, so at most one
                                     // synchronization thread runs at a time.
-                                    StopAsync(cancellationToken).Wait(cancellationToken);
+                                    _cancellationTokenSource.Cancel();
+
+                                    if (!_synchronizationThread.Join(TimeSpan.FromSeconds(15)))
+                                    {
+                                        Log.ThreadJoinTimeout(_logger, null);
+                                        _synchronizationThread.Interrupt();
+                                    }
                                 }
 
                                 _synchronizationThread = new Thread(Run);
