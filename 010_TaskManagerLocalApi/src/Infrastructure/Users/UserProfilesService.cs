@@ -29,7 +29,7 @@ public class UserProfilesService : IUserProfilesService
 {
     /// <summary>
     /// Static, so observers registered through any instance of this service are shared by all of
-    /// them. The inner lists are plain List instances with no locking.
+    /// them. The inner lists are plain List instances guarded by locking on the list itself.
     /// </summary>
     private static readonly ConcurrentDictionary<Id<User>, List<IObserveUserProfileLogout>> UserLogoutObservers = new();
 
@@ -362,7 +362,13 @@ public class UserProfilesService : IUserProfilesService
         {
             if (UserLogoutObservers.TryGetValue(userId, out List<IObserveUserProfileLogout>? observers))
             {
-                foreach (IObserveUserProfileLogout observer in observers)
+                IObserveUserProfileLogout[] snapshot;
+                lock (observers)
+                {
+                    snapshot = observers.ToArray();
+                }
+
+                foreach (IObserveUserProfileLogout observer in snapshot)
                 {
                     observer.UserLoggedOut(userId);
                 }
@@ -453,21 +459,30 @@ public class UserProfilesService : IUserProfilesService
             UserLogoutObservers.TryAdd(userId, observers);
         }
 
-        observers.Add(observer);
+        lock (observers)
+        {
+            observers.Add(observer);
+        }
     }
 
     public void UnregisterUserLogoutObserver(Id<User> userId, IObserveUserProfileLogout observer)
     {
         if (UserLogoutObservers.TryGetValue(userId, out List<IObserveUserProfileLogout>? observers))
         {
-            if (observers.Contains(observer))
+            bool isEmpty;
+            lock (observers)
             {
-                observers.Remove(observer);
+                if (observers.Contains(observer))
+                {
+                    observers.Remove(observer);
+                }
+
+                isEmpty = !observers.Any();
             }
 
             // An empty list is removed so the dictionary does not keep entries for users with no
             // observers.
-            if (!observers.Any())
+            if (isEmpty)
             {
                 UserLogoutObservers.TryRemove(userId, out observers);
             }
