@@ -101,9 +101,9 @@ public partial class IssuesFromSelectedSectionQueryPaged : IAsyncQuery<IssuesByS
             .IssuesWatchers(selectedIssuesListAssignations, readContext.View<IssueWatchersView>())
             .ToLookupByIssueIdAsync();
 
-        // The page query is sorted in the database, but the parallel projection does not keep that
+        // The page query is sorted in the database, and the parallel projection keeps that
         // order in the list it builds.
-        var selectedIssues = (await selectedIssuesQuery.ToListAsync()).AsParallel();
+        var selectedIssues = (await selectedIssuesQuery.ToListAsync()).AsParallel().AsOrdered();
 
         var sectionItems = selectedIssues
             .Select(issueData => {
