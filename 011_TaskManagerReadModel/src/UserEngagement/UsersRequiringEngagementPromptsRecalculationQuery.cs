@@ -28,7 +28,7 @@ public class UsersRequiringEngagementPromptsRecalculationQuery : IQuery<IReadOnl
             toRecalculate = connection.Query<PendingEngagementPrompt>(queryText).ToList();
         }
 
-        var todayUtc = ApplicationTime.UtcNow.Date;
+        var todayUtc = ApplicationTime.UtcNow;
         
         // Filter out users that don't require prompt recalculation - this depends on user time-zone
         return toRecalculate.Select(x =>
@@ -36,9 +36,9 @@ public class UsersRequiringEngagementPromptsRecalculationQuery : IQuery<IReadOnl
                 if (x.TimeZoneId != null)
                 {
                     var timeZoneInfo = TZConvert.GetTimeZoneInfo(x.TimeZoneId);
-                    // Converts UTC midnight into the user's zone: at UTC+2 it gives 02:00 the same
-                    // day, at UTC-5 19:00 the previous day.
-                    x.LocalToday = TimeZoneInfo.ConvertTimeFromUtc(todayUtc, timeZoneInfo);
+                    // Converts the current UTC time into the user's zone and keeps only the
+                    // user's local calendar date.
+                    x.LocalToday = TimeZoneInfo.ConvertTimeFromUtc(todayUtc, timeZoneInfo).Date;
                 }
 
                 return x;
