@@ -18,7 +18,7 @@ namespace TaskManager.ReadModel.Workgroups
       {
          // Reuses the multi-workgroup query with a one-element list, so both paths apply the same
          // filtering.
-         var queryResult = await new WorkgroupsDetailsQuery(workgroupIds: [_workgroupId])
+         var queryResult = await new WorkgroupsDetailsQuery(workgroupsIds: [_workgroupId])
                                 .ExecuteAsync(context);
 
          // Null when the workgroup id matches nothing.

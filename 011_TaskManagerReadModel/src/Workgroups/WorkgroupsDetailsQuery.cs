@@ -16,9 +16,9 @@ public class WorkgroupsDetailsQuery
 {
     private readonly string[] _workgroupsIds;
 
-    public WorkgroupsDetailsQuery(string[] workgroupIds)
+    public WorkgroupsDetailsQuery(string[] workgroupsIds)
     {
-        _workgroupsIds = workgroupIds;
+        _workgroupsIds = workgroupsIds;
     }
 
     public async Task<IReadOnlyCollection<WorkgroupDetailsItem>> ExecuteAsync(
