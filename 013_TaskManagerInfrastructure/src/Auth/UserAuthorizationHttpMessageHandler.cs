@@ -51,10 +51,13 @@ public class UserAuthorizationHttpMessageHandler : DelegatingHandler
                 userProfile = RefreshUserProfile(userProfile);
             }
                 
-            request.Headers.Authorization =
-                new AuthenticationHeaderValue(
-                    userProfile.TokenType, 
-                    userProfile.AccessToken);
+            if (userProfile is not null && userProfile.HasCredentials)
+            {
+                request.Headers.Authorization =
+                    new AuthenticationHeaderValue(
+                        userProfile.TokenType, 
+                        userProfile.AccessToken);
+            }
         }
                 
         var response = await base.SendAsync(request, cancellationToken);
