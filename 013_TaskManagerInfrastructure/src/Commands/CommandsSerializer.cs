@@ -67,6 +67,42 @@ namespace TaskManager.Infrastructure.Commands
             }
         }
 
+        private class CommandTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+
+                if (!IsAllowed(type))
+                {
+                    throw new JsonSerializationException($"Type '{typeName}' is not allowed.");
+                }
+
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+                }
+
+                var ns = type.Namespace ?? string.Empty;
+
+                return type.IsPrimitive || type.IsEnum || type == typeof(object) || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan)
+                    || type == typeof(Guid) || type == typeof(Nullable<>)
+                    || ns == "TaskManager" || ns.StartsWith("TaskManager.", StringComparison.Ordinal)
+                    || ns == "System.Collections.Generic" || ns == "System.Collections.ObjectModel";
+            }
+        }
+
         private static readonly Action<ICommand, bool> RemoveDuringReversalSetter = (command, removeDuringReversal) => { };
 
         private static readonly PropertyInfo IdPropertyInfo = typeof(Command).GetProperty(nameof(Command.CommandId));
@@ -86,6 +122,7 @@ namespace TaskManager.Infrastructure.Commands
             _settings = new JsonSerializerSettings
             {
                 TypeNameHandling = TypeNameHandling.All,
+                SerializationBinder = new CommandTypesBinder(),
                 ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
                 ContractResolver = (IContractResolver)new PrivateResolver(new Events.IdJsonConvertersRegistry())
             };
