@@ -183,8 +183,8 @@ public class IssueLifecycleEventsObserver : PolicyEventsObserver<IssueLifecycleE
 
 		events.Add(domainEvent);
 
-		// Any local event clears the flag for the whole batch, and it is never set back to true.
-		if (eventOrigin == EventOrigin.Local)
+		// Any non-local event clears the flag for the whole batch, and it is never set back to true.
+		if (eventOrigin != EventOrigin.Local)
 			_allEventsAreLocal = false;
 
 		_commandsDispatcherBuilder.AppendSourceEvent(domainEvent, eventOrigin);
