@@ -22,22 +22,26 @@ public class IssueListTransfersTracker : ITrackIssueTransferBetweenLists
 
     public void IssueRemovedFromList(string listName, Id issueId)
     {
-        // Check-then-add is not atomic; if two callers race, TryAdd keeps only one set and the
-        // other's additions go to a set that is never stored. The inner HashSet is also not
-        // thread-safe.
+        // GetOrAdd hands every caller the one stored set, even when callers race. The inner
+        // HashSet is not thread-safe, so it is locked while it is read or changed.
         if (!_issuesRemovedFromLists.TryGetValue(listName, out var issueRemovedFromListSet))
         {
-            issueRemovedFromListSet = new HashSet<Id>();
-            _issuesRemovedFromLists.TryAdd(listName, issueRemovedFromListSet);
+            issueRemovedFromListSet = _issuesRemovedFromLists.GetOrAdd(listName, _ => new HashSet<Id>());
         }
         
-        issueRemovedFromListSet.Add(issueId);
+        lock (issueRemovedFromListSet)
+        {
+            issueRemovedFromListSet.Add(issueId);
+        }
 
         // Removed then added again in the same list cancels out here. The list name's entry stays,
         // possibly with an empty set.
         if (_issuesAddedToLists.TryGetValue(listName, out var issueAddedToListSet))
         {
-            issueAddedToListSet.Remove(issueId);
+            lock (issueAddedToListSet)
+            {
+                issueAddedToListSet.Remove(issueId);
+            }
         }
     }
 
@@ -45,15 +49,20 @@ public class IssueListTransfersTracker : ITrackIssueTransferBetweenLists
     {
         if (!_issuesAddedToLists.TryGetValue(listName, out var issueAddedToListSet))
         {
-            issueAddedToListSet = new HashSet<Id>();
-            _issuesAddedToLists.TryAdd(listName, issueAddedToListSet);
+            issueAddedToListSet = _issuesAddedToLists.GetOrAdd(listName, _ => new HashSet<Id>());
         }
 
-        issueAddedToListSet.Add(issueId);
+        lock (issueAddedToListSet)
+        {
+            issueAddedToListSet.Add(issueId);
+        }
         
         if (_issuesRemovedFromLists.TryGetValue(listName, out var issueRemovedFromListSet))
         {
-            issueRemovedFromListSet.Remove(issueId);
+            lock (issueRemovedFromListSet)
+            {
+                issueRemovedFromListSet.Remove(issueId);
+            }
         }
     }
 
@@ -61,8 +70,8 @@ public class IssueListTransfersTracker : ITrackIssueTransferBetweenLists
     /// Returns copies, so callers can change the result without touching the tracker.
     /// </summary>
     public IDictionary<string, List<Id>> GetIssuesRemovedFromLists() 
-        => _issuesRemovedFromLists.ToDictionary(x => x.Key, x => x.Value.ToList());
+        => _issuesRemovedFromLists.ToDictionary(x => x.Key, x => { lock (x.Value) { return x.Value.ToList(); } });
 
     public IDictionary<string, List<Id>> GetIssuesAddedToLists() 
-        => _issuesAddedToLists.ToDictionary(x => x.Key, x => x.Value.ToList());
+        => _issuesAddedToLists.ToDictionary(x => x.Key, x => { lock (x.Value) { return x.Value.ToList(); } });
 }
