@@ -81,7 +81,7 @@ public class IssuesOrderListEventsObserver : UserDomainEventsObserver<IssuesOrde
     {
         // Deleting an issue removes its rows from every list, since the spec matches on issue id
         // alone.
-        _writer.Remove(new IssueOrderListItemViewByIssueId(issueDeletedV1.IssueId), issueDeletedV1);
+        _writer.RemoveAll(new IssueOrderListItemViewByIssueId(issueDeletedV1.IssueId), issueDeletedV1);
     }
 
     private class IssueOrderListItemViewByIssueIdAndListName : IViewSpecification<IssueOrderListItemView>
