@@ -54,13 +54,14 @@ public class ScheduledUserEngagementNotificationsObserver : UserDomainEventsObse
     
     public void Revert(UserEngagementNotificationCreatedV1 engagementNotificationCreated)
     {
-        // Reverting a creation soft-marks the views for that date with the event time instead of
-        // deleting them.
+        // Reverting a creation soft-marks the view for that date and channel with the event time
+        // instead of deleting it.
         _engagementNotificationsWriter.Update(
             new NotificationByDate(engagementNotificationCreated.NotificationDate),
             (view, e) =>
             {
-                view.RemovedAt = e.OccuredAt;
+                if (view.Channel == e.Channel.ToString())
+                    view.RemovedAt = e.OccuredAt;
             },
             engagementNotificationCreated);
     }
