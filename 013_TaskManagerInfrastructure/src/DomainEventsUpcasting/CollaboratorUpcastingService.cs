@@ -96,7 +96,7 @@ public class CollaboratorUpcastingService : EventsUpcastingService<Collaborator>
                 collaboratorCreated),
             new CollaboratorDisplayNameAttachedV2(collaboratorAggregateId, collaboratorUserId,
                 collaboratorDisplayName, displayNameEventId, collaboratorCreated.OccuredAt),
-            new EditorAddedV1(collaboratorCreated.Id, collaboratorCreated.UserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
+            new EditorAddedV1(collaboratorAggregateId, collaboratorUserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
         };
     }
 
@@ -123,7 +123,7 @@ public class CollaboratorUpcastingService : EventsUpcastingService<Collaborator>
                 collaboratorCreated),
             new CollaboratorDisplayNameAttachedV2(collaboratorAggregateId,collaboratorUserId,
                 collaboratorDisplayName, displayNameEventId, collaboratorCreated.OccuredAt),
-            new EditorAddedV1(collaboratorCreated.Id, collaboratorCreated.UserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
+            new EditorAddedV1(collaboratorAggregateId, collaboratorUserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
         };
     }
 
@@ -150,7 +150,7 @@ public class CollaboratorUpcastingService : EventsUpcastingService<Collaborator>
                 collaboratorCreated),
             new CollaboratorDisplayNameAttachedV2(collaboratorAggregateId, collaboratorUserId,
                 collaboratorDisplayName, displayNameEventId, collaboratorCreated.OccuredAt),
-            new EditorAddedV1(collaboratorCreated.Id, collaboratorCreated.UserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
+            new EditorAddedV1(collaboratorAggregateId, collaboratorUserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
         };
     }
 
@@ -175,7 +175,7 @@ public class CollaboratorUpcastingService : EventsUpcastingService<Collaborator>
             new CollaboratorCreatedV7(collaboratorAggregateId, collaboratorUserId, collaboratorCreated.IsVirtualUser,
                 collaboratorCreated.IsVerified, displayName, collaboratorCreated.EmailAddress, collaboratorCreated.AvatarPath, avatarVariant,
                 collaboratorCreated),
-            new EditorAddedV1(collaboratorCreated.Id, collaboratorCreated.UserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
+            new EditorAddedV1(collaboratorAggregateId, collaboratorUserId, _scopeOwner.UserId, editorAddedEventId, collaboratorCreated.OccuredAt)
         };
     }
 
