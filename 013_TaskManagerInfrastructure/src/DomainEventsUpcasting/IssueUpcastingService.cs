@@ -118,9 +118,9 @@ public partial class IssueUpcastingService : EventsUpcastingService<Issue>
 
     private IReadOnlyCollection<IEvent> Upcast(AttachmentAddedV1 attachmentAdded)
     {
-        // For a name like "report.pdf" this gives ".pdf". The leading dot stays, because TrimEnd
-        // only strips trailing dots. A null name gives a null extension.
-        var extension = Path.GetExtension(attachmentAdded.Name)?.TrimEnd('.');
+        // For a name like "report.pdf" this gives "pdf". The leading dot is removed by
+        // TrimStart. A null name gives a null extension.
+        var extension = Path.GetExtension(attachmentAdded.Name)?.TrimStart('.');
         return new[]
         {
             new AttachmentAddedV2(attachmentAdded.AuthorUserId,
