@@ -113,9 +113,10 @@ namespace TaskManager.Infrastructure.EventsQueue
                     }
                     catch (Exception e)
                     {
-                        // Failures are logged and swallowed, so the loop moves on to the next peek
-                        // instead of ending the drain.
+                        // Failures are logged and end the drain; the item stays queued for the
+                        // next Dispatch call.
                         _logger.LogError(e, e.Message);
+                        return;
                     }
                 }
 
