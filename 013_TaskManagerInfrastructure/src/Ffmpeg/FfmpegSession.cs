@@ -38,15 +38,20 @@ public class FfmpegSession : IAsyncDisposable
         _outputPath = Path.Join(_tempPath, Guid.NewGuid().ToString());
         // Raw mono 16-bit little-endian PCM with no header, so the caller must know sampleRate to
         // read it.
-        var arguments = $"-y -i {_inputPath} -acodec pcm_s16le -f s16le -ac 1 -ar {sampleRate} {_outputPath}";
-        var process = Process.Start(_ffmpegPath, arguments);
+        var arguments = $"-y -i \"{_inputPath}\" -acodec pcm_s16le -f s16le -ac 1 -ar {sampleRate} \"{_outputPath}\"";
+        var process = Process.Start(new ProcessStartInfo(_ffmpegPath, arguments)
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        });
+        var errorTask = process.StandardError.ReadToEndAsync();
+        var outputTask = process.StandardOutput.ReadToEndAsync();
         await process.WaitForExitAsync();
         if (process.ExitCode != 0)
         {
-            // Output is not redirected in this call, so reading StandardError throws
-            // InvalidOperationException instead of FfmpegException.
-            var error = await process.StandardError.ReadToEndAsync();
-            var output = await process.StandardOutput.ReadToEndAsync();
+            // Output is redirected and drained while ffmpeg runs, so it can be reported here.
+            var error = await errorTask;
+            var output = await outputTask;
             throw new FfmpegException(process.ExitCode, output, error);
         }
         // The session owns the returned stream; disposing the session closes it and deletes the
@@ -66,13 +71,19 @@ public class FfmpegSession : IAsyncDisposable
         _outputPath = Path.Join(_tempPath, Guid.NewGuid().ToString());
         // +faststart moves the moov atom to the front so playback can begin before the whole file
         // loads.
-        var arguments = $"-y -i {_inputPath} -acodec aac -f mp4 -movflags +faststart {_outputPath}";
-        var process = Process.Start(_ffmpegPath, arguments);
+        var arguments = $"-y -i \"{_inputPath}\" -acodec aac -f mp4 -movflags +faststart \"{_outputPath}\"";
+        var process = Process.Start(new ProcessStartInfo(_ffmpegPath, arguments)
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        });
+        var errorTask = process.StandardError.ReadToEndAsync();
+        var outputTask = process.StandardOutput.ReadToEndAsync();
         await process.WaitForExitAsync();
         if (process.ExitCode != 0)
         {
-            var error = await process.StandardError.ReadToEndAsync();
-            var output = await process.StandardOutput.ReadToEndAsync();
+            var error = await errorTask;
+            var output = await outputTask;
             throw new FfmpegException(process.ExitCode, output, error);
         }
         _outputStream = File.OpenRead(_outputPath);
@@ -87,18 +98,20 @@ public class FfmpegSession : IAsyncDisposable
             await _sourceStream.CopyToAsync(inputFile);
         }
         _outputPath = Path.Join(_tempPath, Guid.NewGuid().ToString());
-        var arguments = $"-y -i {_inputPath} -acodec aac -f mp4 -movflags +faststart {_outputPath}";
+        var arguments = $"-y -i \"{_inputPath}\" -acodec aac -f mp4 -movflags +faststart \"{_outputPath}\"";
         // Redirecting stdout and stderr is what lets the failure branch read them.
         var process = Process.Start(new ProcessStartInfo(_ffmpegPath, arguments)
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         });
+        var errorTask = process.StandardError.ReadToEndAsync();
+        var outputTask = process.StandardOutput.ReadToEndAsync();
         await process.WaitForExitAsync();
         if (process.ExitCode != 0)
         {
-            var error = await process.StandardError.ReadToEndAsync();
-            var output = await process.StandardOutput.ReadToEndAsync();
+            var error = await errorTask;
+            var output = await outputTask;
             throw new FfmpegException(process.ExitCode, output, error);
         }
         // Returns only the path; DisposeAsync still deletes the file, so the caller must finish
