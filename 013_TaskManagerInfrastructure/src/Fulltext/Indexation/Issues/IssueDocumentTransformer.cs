@@ -17,7 +17,7 @@ public class IssueDocumentTransformer : ITransformDocument<IssueDetailsView>, II
         d.AddTextField("description", source.DescriptionText ?? "", Field.Store.YES);
         // Indexed as tokenized text, so the assignee id can be split into several terms by the
         // analyzer.
-        d.AddTextField("assigneeId", source.AssigneeId, Field.Store.YES);
+        d.AddTextField("assigneeId", source.AssigneeId ?? "", Field.Store.YES);
         d.AddStringField("ownerUserId", source.OwnerUserId, Field.Store.NO);
 
         return d;
