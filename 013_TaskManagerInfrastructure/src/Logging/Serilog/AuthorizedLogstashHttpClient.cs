@@ -35,13 +35,13 @@ public class AuthorizedLogstashHttpClient : IHttpClient
 
 			await using MemoryStream output = new MemoryStream();
 
-			await using GZipStream gzip = new GZipStream(output, CompressionMode.Compress);
+			await using GZipStream gzip = new GZipStream(output, CompressionMode.Compress, true);
 
 			await (await request.Content.ReadAsStreamAsync()).CopyToAsync(gzip);
 
-			// The payload is flushed so the compressed bytes are in the buffer before its length
+			// The gzip stream is closed so the compressed bytes and trailer are in the buffer before its length
 			// is read.
-			await gzip.FlushAsync(cancellationToken);
+			await gzip.DisposeAsync();
 
 			// Rewind so StreamContent sends the buffer from its start rather than from the end of
 			// what was written.
