@@ -21,9 +21,16 @@ namespace TaskManager.Infrastructure.Mvc.Model
             if (reader.Value == null)
                 return null;
 
-            // Parses with the current culture, and any offset in the text is converted into local
-            // time before the Kind is dropped.
-            var v = DateTime.Parse(reader.Value.ToString());
+            // Values already read as dates are used as they are; text is parsed with the current
+            // culture and keeps its clock time, whatever offset it carries, before the Kind is dropped.
+            var value = reader.Value;
+            DateTime v;
+            if (value is DateTime)
+                v = (DateTime)value;
+            else if (value is DateTimeOffset)
+                v = ((DateTimeOffset)value).DateTime;
+            else
+                v = DateTimeOffset.Parse(value.ToString()).DateTime;
             return DateTime.SpecifyKind(v, DateTimeKind.Unspecified);
         }
 
