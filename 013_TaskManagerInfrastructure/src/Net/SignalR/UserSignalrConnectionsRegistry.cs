@@ -32,7 +32,7 @@ public class UserSignalrConnectionsRegistry : IUserSignalrConnections {
         // bag is empty, and the user entry is dropped once no devices remain.
         if (UsersConnections.TryGetValue(userId, out var devicesConnections)
             && devicesConnections.TryGetValue(deviceId, out var deviceConnections)
-            && deviceConnections.TryTake(out _)
+            && TryRemoveConnection(deviceConnections, connectionId)
             && deviceConnections.IsEmpty
             && devicesConnections.TryRemove(deviceId, out _)
             && devicesConnections.IsEmpty) {
@@ -40,6 +40,24 @@ public class UserSignalrConnectionsRegistry : IUserSignalrConnections {
         }
 
         return Task.CompletedTask;
+    }
+
+    private static bool TryRemoveConnection(ConcurrentBag<string> bag, string connectionId) {
+        lock (bag) {
+            var others = new List<string>();
+            var removed = false;
+            while (bag.TryTake(out var id)) {
+                if (id == connectionId) {
+                    removed = true;
+                    break;
+                }
+                others.Add(id);
+            }
+            foreach (var id in others) {
+                bag.Add(id);
+            }
+            return removed;
+        }
     }
 
     /// <summary>
