@@ -200,7 +200,7 @@ public class DotnetFrameworkEventListener : global::System.Diagnostics.Tracing.E
                             UpdateGauge(LohSize, metricValue);
                             break;
                         case "Bytes Promoted From Gen 0":
-                            UpdateGauge(LohSize, metricValue);
+                            UpdateGauge(Gen0PromotedSize, metricValue);
                             break;
                         case "Allocation Rate":
                             UpdateGauge(AllocationRate, metricValue);
