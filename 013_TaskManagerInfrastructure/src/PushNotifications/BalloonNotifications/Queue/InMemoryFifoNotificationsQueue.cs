@@ -29,12 +29,8 @@ public class InMemoryFifoNotificationsQueue:IBalloonNotificationsQueue, IEnqueue
 
     public void RemoveByDataId(BalloonType type, string notificationDataId)
     {
-        // Throws if two items share the type and data id.
-        var item = _items.SingleOrDefault(x => x.NotificationType == type && x.NotificationDataId == notificationDataId);
-        if(item == null) 
-            return;
-
-        _items.Remove(item);
+        // Removes every item that shares the type and data id.
+        _items.RemoveAll(x => x.NotificationType == type && x.NotificationDataId == notificationDataId);
     }
 
     public IBalloonNotificationItem? Peek()
