@@ -35,7 +35,7 @@ public class SynchronizationAvailabilityChangedMessageHandler : UserScopedMessag
         var isOnline = _remoteEventsServerMonitor.IsOnline().Result;
 
         // With no credentials or sync disabled, an unknown state is reported as offline. Otherwise
-        // null stays null, and reading .Value below then throws.
+        // null stays null here and is reported as offline below.
         if ((!userProfile.HasCredentials || !userProfile.HasSynchronizationEnabled) && !isOnline.HasValue)
             isOnline = false;
 
@@ -44,7 +44,7 @@ public class SynchronizationAvailabilityChangedMessageHandler : UserScopedMessag
         {
             HasCredentials = userProfile.HasCredentials,
             HasOldAppVersion = !userProfile.HasSynchronizationEnabled,
-            IsOnline = isOnline.Value,
+            IsOnline = isOnline ?? false,
         });
     }
 }
