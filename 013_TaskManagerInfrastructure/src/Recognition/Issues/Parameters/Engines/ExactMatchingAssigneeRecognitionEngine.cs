@@ -107,7 +107,7 @@ namespace TaskManager.Infrastructure.Recognition.Issues.Parameters.Engines
 
             string RemoveAssigneeNameFromTitleBeginning(string title, string assigneeName)
             {
-                return title.Substring(assigneeName.Length);
+                return title.Length >= assigneeName.Length ? title.Substring(assigneeName.Length) : string.Empty;
             }
 
             string CapitalizeFirsLetter(string text)
@@ -165,6 +165,7 @@ namespace TaskManager.Infrastructure.Recognition.Issues.Parameters.Engines
                 if (assignee is not null && assignee.IsVirtualUser is false && assignee.UserId != _ownerUserId)
                     break;
 
+                assignee = null;
                 wordsCount--;
             }
             
