@@ -205,9 +205,10 @@ namespace TaskManager.Infrastructure.Remoting
                 await _streamWriter.FlushAsync();
                 if (_gzipStream != null)
                 {
-                    await _gzipStream.FlushAsync();
+                    // Disposing writes the final block and trailer; leaveOpen keeps the transport open.
+                    await _gzipStream.DisposeAsync();
                 }
-                await requestStream.FlushAsync();
+                await stream.FlushAsync();
             }
 
             /// <summary>
