@@ -82,9 +82,9 @@ public class RemoteEventStreamsHeads : IFetchRemoteEventStreamsHeads
             streamWriter = new StreamWriter(streamWriterUnderlyingStream);
             serializer.Serialize(streamWriter, postData);
             await streamWriter.FlushAsync();
-            // Flushing gzip before rewinding puts the compressed bytes into memoryStream before
-            // the send; trailing gzip data may still be written only at dispose.
-            if (gzipStream != null) await gzipStream.FlushAsync(cancellationToken);
+            // Disposing the writer closes the gzip stream before rewinding, which writes the final
+            // block and trailer into memoryStream before the send.
+            if (gzipStream != null) { await streamWriter.DisposeAsync(); streamWriter = null; }
 
             // Rewind so StreamContent sends from the first byte.
             memoryStream.Position = 0;
