@@ -138,9 +138,11 @@ namespace TaskManager.Infrastructure.Remoting
                         await streamWriter.FlushAsync();
                         if (gzipStream != null)
                         {
-                            // The gzip stream is flushed but not disposed before sending. Position
+                            // The writer and gzip stream are disposed before sending so the gzip
+                            // trailer is written; leaveOpen keeps the memory stream open. Position
                             // is reset to 0 so StreamContent reads the body from the start.
-                            await gzipStream.FlushAsync(cancellationToken);
+                            await streamWriter.DisposeAsync();
+                            await gzipStream.DisposeAsync();
                         }
                         memoryStream.Position = 0;
 
