@@ -95,10 +95,12 @@ public static partial class ServerMonitor
     public static void Stop()
     {
         _cancellationTokenSource.Cancel();
-        // Unlike Reset, monitors stay in the dictionary, and an exception from one Stop stops the
+        // Unlike Reset, monitors are stopped inline, and an exception from one Stop stops the
         // loop for the rest.
         foreach (var serverUri in _serversMonitors.Keys)
-            _serversMonitors[serverUri].Stop().Wait();
+            if (_serversMonitors.TryRemove(serverUri, out var monitor))
+                using (monitor)
+                    monitor.Stop().Wait();
     }
 
     private static partial class Log
