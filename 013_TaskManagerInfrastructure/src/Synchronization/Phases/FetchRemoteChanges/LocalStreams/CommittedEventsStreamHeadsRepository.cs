@@ -31,11 +31,11 @@ namespace TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.L
         });
 
         /// <summary>
-        /// The query text and the mapper lookup are static. They are built by the first instance
-        /// and reused by all later ones, including subclasses.
+        /// The query text and the mapper lookup belong to each instance. The query text is built
+        /// on first use and reused by later calls on the same instance.
         /// </summary>
-        private static volatile string _queryText;
-        private static IReadOnlyDictionary<string, IMapEventStream> _mappersByStreamName;
+        private volatile string _queryText;
+        private IReadOnlyDictionary<string, IMapEventStream> _mappersByStreamName;
 
         private readonly IDbConnectionFactory _dbConnectionFactory;
         private readonly ICreateStreamHeadPartitionStampCalculator _partitionStampCalculatorFactory;
@@ -48,9 +48,8 @@ namespace TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.L
         {
             _dbConnectionFactory = dbConnectionFactory;
             _partitionStampCalculatorFactory = partitionStampCalculatorFactory;
-            // Only the first constructor's mappers are kept; mappers passed to later instances are
-            // ignored.
-            _mappersByStreamName = _mappersByStreamName ?? new ReadOnlyDictionary<string, IMapEventStream>(mappers.ToDictionary(x => x.StreamName, x => x));
+            // Each instance keeps the mappers passed to its own constructor.
+            _mappersByStreamName = new ReadOnlyDictionary<string, IMapEventStream>(mappers.ToDictionary(x => x.StreamName, x => x));
         }
 
         public LocalStreamsState Get(Id<User> userId)
@@ -219,7 +218,7 @@ namespace TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.L
             if (_queryText != null)
                 return _queryText;
 
-            // Built once, from the first instance's table name and hint. ROW_NUMBER/25+1 numbers
+            // Built once per instance, from its table name and hint. ROW_NUMBER/25+1 numbers
             // partitions per stream, so rows 1-24 are in partition 1 and rows 25-49 in partition
             // 2. Numbering happens before the version filter, so partition ids stay stable when
             // zero-version rows are dropped.
