@@ -46,12 +46,11 @@ namespace TaskManager.Infrastructure.Synchronization.Phases.FetchRemoteChanges.R
 
             try
             {
-                // Blocks on .Result inside the async method, so a failure arrives wrapped in an
-                // AggregateException.
-                var result = _remoteEventStreamHeads.GetStreamsChangeStatus(
+                // Awaits the fetch, so a failure arrives as the original exception.
+                var result = await _remoteEventStreamHeads.GetStreamsChangeStatus(
                     localStreamStates,
                     stateChangeCorrelationToken,
-                    cancellationToken).Result;
+                    cancellationToken).ConfigureAwait(false);
 
                 return new StreamsChangesStatusByStreamName(result);
             }
