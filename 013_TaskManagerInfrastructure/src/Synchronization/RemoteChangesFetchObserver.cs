@@ -24,9 +24,17 @@ namespace TaskManager.Infrastructure.Synchronization
         {
             get
             {
-                var userIds = Interlocked.Exchange(ref ChangedUserIds, new ConcurrentDictionary<Id<User>, bool>()).Keys;
+                var userIds = new List<Id<User>>();
+                foreach (var userId in ChangedUserIds.Keys)
+                {
+                    bool removed;
+                    if (ChangedUserIds.TryRemove(userId, out removed))
+                    {
+                        userIds.Add(userId);
+                    }
+                }
 
-                return new List<Id<User>>(userIds);
+                return userIds;
             }
         }
 
