@@ -123,7 +123,8 @@ public partial class StateChangesLog
             {
                 var entity = entityEntry.Entity;
 
-                if (entity is IView view)
+                if (entity is IView view
+                    && entityEntry.State is EntityState.Added or EntityState.Modified or EntityState.Deleted)
                 {
                     // A view type with no entry leaves viewChanges null, and the view is then
                     // logged as externally changed.
@@ -135,7 +136,12 @@ public partial class StateChangesLog
                             ChangeId = changeId.Value,
                             ViewId = view.ViewId,
                             ViewType = view.GetType().Name,
-                            ChangeType = entityEntry.State == EntityState.Added ? ChangeType.Add : ChangeType.Update,
+                            ChangeType = entityEntry.State switch
+                            {
+                                EntityState.Added => ChangeType.Add,
+                                EntityState.Deleted => ChangeType.Delete,
+                                _ => ChangeType.Update
+                            },
                             HasExternalChange = viewChanges?.HasExternalChanges ?? true,
                             RelatedIssueId = view.RelatedIssueId,
                             RelatedUserId = view.RelatedUserId,
