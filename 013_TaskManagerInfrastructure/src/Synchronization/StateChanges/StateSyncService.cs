@@ -435,8 +435,8 @@ public partial class StateSyncService
     }
     
     /// <summary>
-    /// Unlike the user rankings, this one does not group by id. Distinct is applied after the
-    /// ordering, so the database is not required to keep the ordering.
+    /// Like the user rankings, this one groups by id and is ordered by each workgroup's latest
+    /// usage.
     /// </summary>
     private async Task PopulateMostPopularWorkgroups(bool hasChangedWorkgroupsPopularity, StateModel model)
     {
@@ -446,9 +446,10 @@ public partial class StateSyncService
 
             StateModel.State modelData = model.Data;
             modelData.MostPopularWorkgroupsIds = await context.View<WorkgroupPopularityRankView>()
+                .GroupBy(x => x.WorkgroupId)
+                .Select(x => new { WorkgroupId = x.Key, LastUsageDate = x.Max(v => v.LastUsageDate) })
                 .OrderByDescending(x => x.LastUsageDate)
                 .Select(x => x.WorkgroupId)
-                .Distinct()
                 .ToListAsync();
         }
     }
