@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using TaskManager.Application;
 using TaskManager.Common;
@@ -6,7 +7,7 @@ using TaskManager.EventSourcing.Events;
 
 namespace TaskManager.Infrastructure.Synchronization
 {
-    public class StateSynchronizationContext : IObserveUserProfileLogout, IStateChangeDescriptor
+    public class StateSynchronizationContext : IObserveUserProfileLogout, IStateChangeDescriptor, IDisposable
     {
         /// <summary>
         /// Cancelled only by UserLoggedOut for this context's user; linked below with the caller's
@@ -56,6 +57,12 @@ namespace TaskManager.Infrastructure.Synchronization
             {
                 _userLoggedOutTokenSource.Cancel();
             }
+        }
+
+        public void Dispose()
+        {
+            // Removes the registrations held on the caller's token.
+            _synchronizationCancellationTokenSource.Dispose();
         }
     }
 }

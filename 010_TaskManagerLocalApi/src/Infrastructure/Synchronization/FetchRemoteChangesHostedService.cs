@@ -124,7 +124,7 @@ public class FetchRemoteChangesHostedService : IntervalJobHostedService
 
                 Log.Fetching(Logger);
 
-                var context = new StateSynchronizationContext(
+                using var context = new StateSynchronizationContext(
                     cancellationToken,
                     new FetchStateChangeCorrelationToken(),
                     userProfile.UserId);

@@ -289,7 +289,7 @@ public class StateSynchronizationHostedService : IHostedService
 
                 var terminationCancellationToken = _terminationTokenSource.Token;
                 {
-                    var context = new StateSynchronizationContext(cancellationToken,
+                    using var context = new StateSynchronizationContext(cancellationToken,
                                                                   terminationCancellationToken,
                                                                   synchronizationSpanCorrelation,
                                                                   userProfile.UserId);
