@@ -33,9 +33,10 @@ namespace TaskManager.Infrastructure.UsersRemoval
             using var request = new HttpRequestMessage(HttpMethod.Put, "/users/removal/requests");
             request.SetUserProfile(await _userProfiles.GetByUserIdAsync(userId));
 
-            // The response status is not checked, so a non-success reply never throws from this
+            // The response status is checked, so a non-success reply throws from this
             // method.
-            await httpClient.SendAsync(request);
+            using var response = await httpClient.SendAsync(request);
+            response.EnsureSuccessStatusCode();
         }
 
 
