@@ -47,10 +47,10 @@ namespace TaskManager.Infrastructure.Views.Snapshots
                 try
                 {
                     var changes = _materializedViewsChangelog.GetChangesByCommand(command).ToList();
-                    // This return ends the whole batch at the first command without changes, so
-                    // later commands in the same batch are skipped.
+                    // A command without changes is skipped and the loop goes on to the next
+                    // command in the same batch.
                     if (!changes.Any())
-                        return;
+                        continue;
 
                     foreach (var changelogEntry in changes)
                     {
