@@ -80,6 +80,7 @@ public class ViewRepository<T> : IViewRepository<T>, IViewRepository where T : c
             CheckIsDbLookupForbidden,
             (db, spec) => db.SingleOrDefault(spec.Expression),
             (view, spec) => spec.Filter(view),
+            Enumerable.SingleOrDefault,
             specification,
             _viewItemsTracker,
             _materializedViewsContext.Set<T>());
@@ -92,6 +93,7 @@ public class ViewRepository<T> : IViewRepository<T>, IViewRepository where T : c
             CheckIsDbLookupForbidden,
             (db, spec) => db.FirstOrDefault(spec.Expression),
             (view, spec) => spec.Filter(view),
+            Enumerable.FirstOrDefault,
             specification,
             _viewItemsTracker,
             _materializedViewsContext.Set<T>());
@@ -125,6 +127,7 @@ public class ViewRepository<T> : IViewRepository<T>, IViewRepository where T : c
             view => !_options.UseOnlyCache && view == null,
             (db, spec) => db.FirstOrDefault(spec.Expression),
             (view, spec) => view.ViewId == spec.ViewId.Value,
+            Enumerable.SingleOrDefault,
             viewIdSpecification,
             _viewItemsTracker,
             _materializedViewsContext.Set<T>());
@@ -135,6 +138,7 @@ public class ViewRepository<T> : IViewRepository<T>, IViewRepository where T : c
         Func<T, bool> isDbLookupRequired,
         Func<DbSet<T>, TSpec, T> dbLookup,
         Func<T, TSpec, bool> mergedItemFilter,
+        Func<IEnumerable<T>, T> pickItem,
         TSpec specification,
         ITrackViewItems<T> viewItemsTracker,
         DbSet<T> dbSet)
@@ -158,10 +162,10 @@ public class ViewRepository<T> : IViewRepository<T>, IViewRepository where T : c
         _viewItemsTracker.Upsert(items);
 
         // The merge keys by ViewId, so with one database row and at most one tracked view this
-        // gives 0 to 2 items. Two items (different ids) would make SingleOrDefault throw. Zero
-        // items happens when the tracked copy no longer matches the filter or the row is marked
-        // removed.
-        return items.SingleOrDefault()!;
+        // gives 0 to 2 items. With two items (different ids) GetFirstOrDefault returns the first
+        // one and GetSingleOrDefault throws. Zero items happens when the tracked copy no longer
+        // matches the filter or the row is marked removed.
+        return pickItem(items)!;
     }
 
     public virtual void Add(T view)
