@@ -1,6 +1,7 @@
 namespace TaskManager.Messaging;
 
 using System.Collections.Concurrent;
+using System.Reflection;
 using Abstractions.Bus;
 using Abstractions.Messages;
 using Extensions.Diagnostics.Tracing;
@@ -111,13 +112,20 @@ internal sealed class InMemoryMessageBus : IMessageBus, IPublishMessage
     {
         private WeakReference WeakReference { get; }
 
-        public Delegate Target { get; }
+        private MethodInfo Method { get; }
 
-        public bool IsAlive => WeakReference.IsAlive;
+        private Type DelegateType { get; }
+
+        public Delegate Target => Method.IsStatic
+            ? Delegate.CreateDelegate(DelegateType, Method)
+            : Delegate.CreateDelegate(DelegateType, WeakReference.Target, Method);
+
+        public bool IsAlive => Method.IsStatic || WeakReference.IsAlive;
 
         public ActionReference(Delegate action)
         {
-            Target = action;
+            Method = action.Method;
+            DelegateType = action.GetType();
             WeakReference = new WeakReference(action.Target);
         }
     }
