@@ -132,7 +132,16 @@ namespace TaskManager.Extensions.Hosting
         protected virtual bool CanRun()
         {
             var handles = GetWaitHandles();
-            var result = WaitHandle.WaitAny(handles, WaitTimeout);
+            int result;
+            try
+            {
+                result = WaitHandle.WaitAny(handles, WaitTimeout);
+            }
+            catch (ThreadInterruptedException)
+            {
+                // The thread was interrupted by StopAsync after the join timed out; end the loop.
+                return false;
+            }
             var index = handles.Length - 1;
             return result != index;
         }
