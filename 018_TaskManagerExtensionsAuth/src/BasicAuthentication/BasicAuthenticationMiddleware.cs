@@ -29,11 +29,20 @@ namespace TaskManager.Extensions.Auth.BasicAuthentication
 
                 if (!string.IsNullOrWhiteSpace(credentials))
                 {
-                    var userCredentials = System.Text.Encoding.UTF8
-                        .GetString(Convert.FromBase64String(credentials));
+                    string userCredentials;
+                    try
+                    {
+                        userCredentials = System.Text.Encoding.UTF8
+                            .GetString(Convert.FromBase64String(credentials));
+                    }
+                    catch (FormatException)
+                    {
+                        userCredentials = null;
+                    }
 
-                    string username = userCredentials.Split(':', 2, StringSplitOptions.None)[0];
-                    string password = userCredentials.Split(':', 2, StringSplitOptions.None)[1];
+                    string[] parts = userCredentials?.Split(':', 2, StringSplitOptions.None);
+                    string username = parts?.Length == 2 ? parts[0] : null;
+                    string password = parts?.Length == 2 ? parts[1] : null;
 
                     // This is the only path to the next component. Every other outcome ends here
                     // with a 401 and no call to next.
