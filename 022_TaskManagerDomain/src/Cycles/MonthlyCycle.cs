@@ -249,6 +249,11 @@ public class MonthlyCycle : Cycle
                 _year++;
                 _month -= 12;
             }
+            else if (_month < 1)
+            {
+                _year--;
+                _month += 12;
+            }
             else
             {
                 var daysInMonth = DateTime.DaysInMonth(_year, _month);
@@ -312,9 +317,9 @@ public class MonthlyCycle : Cycle
 
     private static int CalculateMonthsShift(DateTime date, DateTime startDate)
     {
-        // Adding 12 keeps the result non-negative; e.g. reminder in Feb with start in Nov gives
-        // (2-11+12)%12 = 3.
-        return (date.Month - startDate.Month + 12) % 12;
+        // Counts whole calendar months between the two dates, including years; e.g. reminder in Dec
+        // with start in Jan of the next year gives -1.
+        return (date.Year - startDate.Year) * 12 + date.Month - startDate.Month;
     }
 
     /// <summary>
