@@ -101,9 +101,8 @@ public class WeeklyCycle : Cycle
     public override void SetReminder(Collaborator user, DateTime reminder, DateTime reminderSetTime)
     {
         var occurence = GetNextOccurence(reminderSetTime);
-        // Truncates toward zero, so a partial day is dropped; with a time of day on reminder the
-        // offset may come out a day short.
-        var reminderDateShift = (int)(reminder - occurence.Date).TotalDays;
+        // Rounds down to whole days, so a time of day on reminder does not change the day offset.
+        var reminderDateShift = (int)Math.Floor((reminder - occurence.Date).TotalDays);
         Apply(new WeeklyCycleReminderSetV2(Id, IssueId, user.UserId, reminderDateShift));
     }
 
