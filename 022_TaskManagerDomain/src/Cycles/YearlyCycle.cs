@@ -103,7 +103,7 @@ public class YearlyCycle : Cycle
     public override void SetReminder(Collaborator user, DateTime reminder, DateTime reminderSetTime)
     {
         var occurence = GetNextOccurence(reminderSetTime);
-        var reminderDateShiftInDays = (int)(reminder - occurence.Date).TotalDays;
+        var reminderDateShiftInDays = (reminder.Date - occurence.Date).Days;
         Apply(new YearlyCycleReminderSetV2(Id, IssueId, user.UserId, reminderDateShiftInDays));
     }
 
@@ -162,6 +162,7 @@ public class YearlyCycle : Cycle
         {
             year += yearShift;
             // Clamping is recomputed each year, so 29 Feb resolves to 28 Feb in non-leap years.
+            _day = day;
             if (day == LastDayOfMonth || day > DateTime.DaysInMonth(year, _month))
             {
                 _day = DateTime.DaysInMonth(year, _month);
