@@ -33,8 +33,8 @@ public class IssuesList : EventSourcedEntity<IssuesList>, IAggregateRoot
     }
 
     /// <summary>
-    /// Keeps only the newest IssueOrderChangedV4 and drops earlier ones, since each later one would
-    /// overwrite their entries anyway; all other events keep their original relative order.
+    /// Keeps every IssueOrderChangedV4, since each one only merges its entries and a later one does
+    /// not hold the earlier ones' positions; all events keep their original relative order.
     /// </summary>
     private static IEnumerable<IEvent> FilterEvents(IEnumerable<IEvent> domainEvents)
     {
@@ -49,6 +49,7 @@ public class IssuesList : EventSourcedEntity<IssuesList>, IAggregateRoot
             {
                 if (isTakenFirstSetOrderEvent)
                 {
+                    results.AddFirst(value: domainEvent);
                     continue;
                 }
 
