@@ -275,7 +275,7 @@ namespace TaskManager.Domain.Users
                 return;
             }
 
-            Apply(new EmailAddressChangedV1(Id, OwnerId, EmailAddress, emailAddress, IsVirtual, editor.UserId));
+            Apply(new EmailAddressChangedV1(Id, OwnerId, EmailAddress, emailAddress, IsVirtual, editor?.UserId));
 
             // Changing the email drops verification. The revert follows the change, so the
             // verification state carries the new address.
