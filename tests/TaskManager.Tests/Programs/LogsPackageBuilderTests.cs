@@ -47,5 +47,18 @@ public class LogsPackageBuilderTests : IDisposable
             Entries(package));
     }
 
+    [Fact]
+    public void Build_WorkspaceWithoutLogsFolder_StillPacksItsDatabasesAndIndexes()
+    {
+        AddFile("local/profiles/u1/local.db", "db");
+        AddFile("local/profiles/u1/fulltext/issues/segments", "index");
+
+        var package = CreateBuilder().Build(_root, "pkg");
+
+        Assert.Equal(
+            new[] { "local/u1/fulltext/issues/segments", "local/u1/local.db" },
+            Entries(package));
+    }
+
     public void Dispose() => Directory.Delete(_root, true);
 }
