@@ -32,6 +32,8 @@ public class BasicAuthenticationTests
     [Theory]
     [InlineData("Basic ")]
     [InlineData("Bearer abc")]
+    [InlineData("Basic not-base64")]
+    [InlineData("Basic YWRtaW4=")]
     public async Task EmptyOrOtherCredentials_Get401_WithoutCallingNext(string header)
     {
         var (status, nextCalled) = await Send(header);
