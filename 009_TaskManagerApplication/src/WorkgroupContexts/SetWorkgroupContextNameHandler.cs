@@ -35,6 +35,10 @@ public class SetWorkgroupContextNameHandler : IHandleCommand<SetWorkgroupContext
 			$"User {command.EditorId} is not a member of the workgroup");
 
 		var workgroupContext = _workgroupContexts.GetById(command.ContextId);
+		if (workgroupContext.WorkgroupId != command.WorkgroupId)
+		{
+			throw new InvalidOperation($"Context {command.ContextId} does not belong to workgroup {command.WorkgroupId}");
+		}
 
 		workgroupContext.SetName(command.EditorId, command.Name);
 		_workgroupContexts.Save(workgroupContext, command);
