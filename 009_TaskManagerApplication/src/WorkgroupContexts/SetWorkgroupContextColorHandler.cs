@@ -35,6 +35,10 @@ public class SetWorkgroupContextColorHandler : IHandleCommand<SetWorkgroupContex
 			$"User {command.EditorId} is not a member of the workgroup");
 
 		var workgroupContext = _workgroupContexts.GetById(command.ContextId);
+		if (workgroupContext.WorkgroupId != command.WorkgroupId)
+		{
+			throw new InvalidOperation($"Context {command.ContextId} does not belong to workgroup {command.WorkgroupId}");
+		}
 
 		workgroupContext.SetColor(command.EditorId, command.Color);
 		_workgroupContexts.Save(workgroupContext, command);
