@@ -89,8 +89,8 @@ internal sealed class RenameProgramService : IRenameProgramService
             new AtLeastOneProgramToTaskBelongingSpecification([programRenamed.OldName]),
             _domainHandlers.RegisterHandler<ProgramErrorAdded>(
                 ev => HandleProgramErrorAdded(ev, programRenamed.OldName,
-                    Resources.ProgramWasRemovedOrRenamed,
-                    string.Format(Resources.ProgramNotExist, programRenamed.OldName))))),
+                    string.Format(Resources.ProgramWasRemovedOrRenamed, programRenamed.OldName),
+                    Resources.ProgramNotExist)))),
             TryUpdateProgramLinksThatBecomeValid(programRenamed.NewName)
         ]);
     }
