@@ -27,4 +27,17 @@ public class IssueHelpRequestsTests(SignedInProgram program) : IClassFixture<Sig
         var helper = Assert.Single(collaborators!, c => (string?)c["userId"] == "bob-2");
         Assert.Equal(("Bob", "Robert Smith"), ((string?)helper["displayName"], (string?)helper["originalDisplayName"]));
     }
+
+    [Fact]
+    public async Task HelpRequest_WithoutAHelper_GoesBackToTheIssuesRequester()
+    {
+        var issueId = await program.PostForId("issues", new { title = "Paint the shed" });
+        await program.Until($"issues/{issueId}", issue => issue.Type == JTokenType.Object);
+
+        using var requested = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned($"issues/{issueId}/helpRequest"), new { });
+        Assert.Equal(HttpStatusCode.OK, requested.StatusCode);
+
+        var issue = await program.Until($"issues/{issueId}", i => i["data"]?["helpRequested"]?.Value<bool>() == true);
+        Assert.Equal(program.UserId, (string?)issue!["data"]!.SelectToken("helpRequest.helpProviderUserId"));
+    }
 }
