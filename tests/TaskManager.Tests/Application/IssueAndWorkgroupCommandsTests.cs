@@ -91,6 +91,16 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
         Assert.False(await OrderedInWorkgroup("dlg-1", from, expected: false));
     }
 
+    [Fact]
+    public async Task IssuesAssignedToTwoNewPeopleOfTheSameName_GiveThemDistinctDisplayNames()
+    {
+        await CreateIssue("nm-1", "Water the plants", assignee: new { id = "3101", displayName = "Ann", email = "ann1@example.com" });
+        await CreateIssue("nm-2", "Feed the cat", assignee: new { id = "3102", displayName = "Ann", email = "ann2@example.com" });
+
+        var collaborators = (await program.Until("collaborators", x => x.Count(c => (string?)c["userId"] is "3101" or "3102") == 2))!;
+        Assert.Equal(["Ann", "Ann(1)"], collaborators.Where(c => (string?)c["userId"] is "3101" or "3102").Select(c => (string)c["displayName"]!).Order());
+    }
+
     /// <summary>
     /// Whether the user's database holds an order entry of the issue in one of the workgroup's
     /// sections, read through 010's read context; waits a while for the expected answer.
