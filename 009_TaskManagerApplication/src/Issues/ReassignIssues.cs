@@ -151,6 +151,11 @@ public class ReassignIssuesHandler : IHandleCommand<ReassignIssues>
             _collaborators.Save(collaborator, command);
         }
 
+        if (namesRegistry.MutatingEvents.Any())
+        {
+            _collaboratorsNamesRegistries.Save(namesRegistry, command);
+        }
+
         // Each issue is saved with its own stream and invitation, so earlier issues stay
         // reassigned if a later one throws.
         foreach (var issueId in command.IssuesIds)
