@@ -162,4 +162,32 @@ public class IssueTests
         Assert.False(helpRequests.HelpRequested);
         Assert.False(helpRequests.ProvideHelp(new Helper(AssigneeUserId)));
     }
+
+    [Fact]
+    public void CycleReminderSetTheDayBeforeTheNextOccurrence_FallsOnThatDay()
+    {
+        var owner = CollaboratorOf(OwnerId, "Owner");
+        // Created on Wednesday 22 January 2025: the next occurrence falls on 1 February (monthly,
+        // yearly) or on Monday 27 January (weekly).
+        var created = new DateTime(2025, 1, 22, 10, 0, 0);
+        Cycle[] cycles =
+        [
+            new MonthlyCycle(new MonthlyCycleParameters { Id = new("m"), Owner = owner, Issue = NewIssue(), CreationTime = created, Interval = 1, DayOfMonth = 1 }),
+            new WeeklyCycle(new WeeklyCycleParameters { Id = new("w"), Owner = owner, Issue = NewIssue(), CreationTime = created, Interval = 1, DaysOfWeek = [DayOfWeek.Monday] }),
+            new YearlyCycle(new YearlyCycleParameters { Id = new("y"), Owner = owner, Issue = NewIssue(), CreationTime = created, Interval = 1, Month = 2, DayOfMonth = 1 }),
+        ];
+
+        foreach (var cycle in cycles)
+        {
+            var occurrence = cycle.CurrentOccurrence.Date;
+            cycle.SetReminder(owner, occurrence.AddHours(-15), created);
+            Assert.Equal(occurrence.AddDays(-1), cycle.CurrentOccurrence.Reminders[OwnerId]);
+        }
+    }
+
+    [Fact]
+    public void YearlyCycleOn29February_FallsOnIt_InTheNextLeapYear()
+    {
+        Assert.Equal(new DateTime(2028, 2, 29), YearlyCycle.GetNextOccurrenceDate(new DateTime(2027, 3, 1), 2, 29, 1));
+    }
 }
