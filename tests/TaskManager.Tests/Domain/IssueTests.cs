@@ -190,4 +190,17 @@ public class IssueTests
     {
         Assert.Equal(new DateTime(2028, 2, 29), YearlyCycle.GetNextOccurrenceDate(new DateTime(2027, 3, 1), 2, 29, 1));
     }
+
+    [Fact]
+    public void IssuesListReloadedFromItsEvents_KeepsThePositionsOfEveryOrderChange()
+    {
+        var owner = CollaboratorOf(OwnerId, "Owner");
+        var list = new IssuesList(owner, new Id<IssuesList>("l1"), "Today");
+        list.SetIssueOrder(owner, new Dictionary<Id<Issue>, int> { [new("a")] = 1 });
+        list.SetIssueOrder(owner, new Dictionary<Id<Issue>, int> { [new("b")] = 2 });
+
+        var reloaded = new IssuesList(list.MutatingEvents, list.MutatedVersion);
+
+        Assert.Equal(list.IssuesOrder.OrderBy(x => x.Value), reloaded.IssuesOrder.OrderBy(x => x.Value));
+    }
 }
