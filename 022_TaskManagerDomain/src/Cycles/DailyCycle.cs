@@ -99,8 +99,8 @@ public class DailyCycle : Cycle
     public override void SetReminder(Collaborator user, DateTime reminder, DateTime reminderSetTime)
     {
         var occurence = GetNextOccurence(reminderSetTime);
-        // Fractional days are truncated toward zero when cast to int.
-        var reminderDateShift = (int)(reminder - occurence.Date).TotalDays;
+        // Only the reminder's calendar day counts, so a time of day does not change the offset.
+        var reminderDateShift = (int)(reminder.Date - occurence.Date).TotalDays;
         Apply(new DailyCycleReminderSetV1(Id, IssueId, user.UserId, reminderDateShift));
     }
 
