@@ -168,13 +168,14 @@ public class IssueTests
     {
         var owner = CollaboratorOf(OwnerId, "Owner");
         // Created on Wednesday 22 January 2025: the next occurrence falls on 1 February (monthly,
-        // yearly) or on Monday 27 January (weekly).
+        // yearly) or on Monday 27 January (weekly); the daily one, created a day later, on 23 January.
         var created = new DateTime(2025, 1, 22, 10, 0, 0);
         Cycle[] cycles =
         [
             new MonthlyCycle(new MonthlyCycleParameters { Id = new("m"), Owner = owner, Issue = NewIssue(), CreationTime = created, Interval = 1, DayOfMonth = 1 }),
             new WeeklyCycle(new WeeklyCycleParameters { Id = new("w"), Owner = owner, Issue = NewIssue(), CreationTime = created, Interval = 1, DaysOfWeek = [DayOfWeek.Monday] }),
             new YearlyCycle(new YearlyCycleParameters { Id = new("y"), Owner = owner, Issue = NewIssue(), CreationTime = created, Interval = 1, Month = 2, DayOfMonth = 1 }),
+            new DailyCycle(new DailyCycleParameters { Id = new("d"), Owner = owner, Issue = NewIssue(), CreationTime = created.AddDays(1), Interval = 1 }),
         ];
 
         foreach (var cycle in cycles)
