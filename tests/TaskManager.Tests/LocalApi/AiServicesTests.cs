@@ -66,6 +66,24 @@ public class AiServicesTests(SignedInProgram program) : IClassFixture<SignedInPr
         Assert.Equal("", (string?)JObject.Parse(await transcribed.Content.ReadAsStringAsync())["text"]);
     }
 
+    [Fact]
+    public async Task Transcription_RecordingConversion_WorksInAFolderWhosePathHasASpace()
+    {
+        var folder = Directory.CreateTempSubdirectory("app data ").FullName;
+        try
+        {
+            await using var session = new TaskManager.Infrastructure.Ffmpeg.FfmpegSession("ffmpeg", folder, new MemoryStream(Wav()));
+
+            await using var aac = await session.ConvertToAacStream();
+
+            Assert.True(aac.Length > 0);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
     /// <summary>A tenth of a second of 16 kHz mono silence.</summary>
     private static byte[] Wav()
     {
