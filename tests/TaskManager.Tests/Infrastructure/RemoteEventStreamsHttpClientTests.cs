@@ -35,7 +35,8 @@ public class RemoteEventStreamsHttpClientTests
         public override Task OnConnectedAsync() => Clients.Caller.SendAsync("Pulse");
     }
 
-    private record ReceivedRequest(string Method, string Path, string Authorization, string CorrelationId, string ContentType, string Body);
+    /// <param name="Finished">A gzip body ends with its trailer (the length of what it holds); a plain one always counts.</param>
+    private record ReceivedRequest(string Method, string Path, string Authorization, string CorrelationId, string ContentType, string Body, bool Finished);
 
     private class Configuration(Uri baseAddress) : IConfigureRemoteEventStreams
     {
@@ -71,18 +72,35 @@ public class RemoteEventStreamsHttpClientTests
         app.MapHub<HeartbeatHub>("server/heartbeat");
         app.MapPost("streams/heads", async (HttpRequest request) =>
         {
-            Stream body = request.Body;
-            if (request.ContentType?.Contains("gzip") == true)
+            var raw = new MemoryStream();
+            await request.Body.CopyToAsync(raw);
+            var bytes = raw.ToArray();
+            var gzipped = request.ContentType?.Contains("gzip") == true;
+            Stream body = new MemoryStream(bytes);
+            if (gzipped)
                 body = new GZipStream(body, CompressionMode.Decompress);
-            var text = await new StreamReader(body).ReadToEndAsync();
+            var plain = new MemoryStream();
+            await body.CopyToAsync(plain);
+            var text = System.Text.Encoding.UTF8.GetString(plain.ToArray());
+            var finished = !gzipped || (bytes.Length >= 4 && BitConverter.ToInt32(bytes, bytes.Length - 4) == plain.Length);
             lock (requests)
                 requests.Add(new ReceivedRequest(request.Method, request.Path, request.Headers.Authorization,
-                    request.Headers["X-PING-CORRELATIONID"], request.ContentType, text));
+                    request.Headers["X-PING-CORRELATIONID"], request.ContentType, text, finished));
             return Results.Text("{}", "application/json");
         });
         await app.StartAsync();
         var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         return (app, new Uri(address + "/"), requests);
+    }
+
+    private static async Task UntilOnline(Uri address)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (await ServerMonitor.CheckIsOnline(address, NullLoggerFactory.Instance, new DefaultSystemWebHttpProxy()) != true)
+        {
+            Assert.True(DateTime.UtcNow < deadline, "the heartbeat did not report the local server online");
+            await Task.Delay(100);
+        }
     }
 
     [Fact]
@@ -110,12 +128,7 @@ public class RemoteEventStreamsHttpClientTests
         var provider = services.BuildServiceProvider();
 
         // The client refuses to send until the heartbeat has reported the server online.
-        var deadline = DateTime.UtcNow.AddSeconds(30);
-        while (await ServerMonitor.CheckIsOnline(address, NullLoggerFactory.Instance, new DefaultSystemWebHttpProxy()) != true)
-        {
-            Assert.True(DateTime.UtcNow < deadline, "the heartbeat did not report the local server online");
-            await Task.Delay(100);
-        }
+        await UntilOnline(address);
 
         var profile = new UserProfile(new Id<User>("user-1"), "User", Path.GetTempPath(), "", "access-token", "refresh-token", "Bearer", DateTime.UtcNow.AddHours(1));
         var heads = new RemoteEventStreamsHeads(provider.GetRequiredService<IHttpClientFactory>(), profile);
@@ -127,5 +140,35 @@ public class RemoteEventStreamsHttpClientTests
         Assert.Equal(("POST", "/streams/heads", "Bearer access-token", "correlation-1"), (request.Method, request.Path, request.Authorization, request.CorrelationId));
         Assert.Contains("v=1.0", request.ContentType);
         Assert.Contains("\"PartitionSize\":50", request.Body);
+    }
+
+    [Fact]
+    public async Task StreamsHeads_GzipBody_IsFinishedBeforeItIsSent()
+    {
+        var (server, address, requests) = await StartServer();
+        await using var _ = server;
+        var services = new ServiceCollection();
+        services.AddHttpClient(RemoteEventStreamsHttpClient.NAME, client => client.BaseAddress = address);
+        var profile = new UserProfile(new Id<User>("user-1"), "User", Path.GetTempPath(), "", "access-token", "refresh-token", "Bearer", DateTime.UtcNow.AddHours(1));
+        var heads = new RemoteEventStreamsHeads(services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>(), profile);
+
+        await heads.GetStreamsChangeStatus(new LocalStreamsState(50, new Dictionary<IMapEventStream, LocalStreamState>()), new Token(), CancellationToken.None);
+
+        var request = Assert.Single(requests);
+        Assert.Contains("gzip", request.ContentType);
+        Assert.True(request.Finished, "the gzip body was sent without its trailer");
+    }
+
+    [Fact]
+    public async Task ServerMonitor_StoppedAndStartedAgain_SeesTheServerOnlineAgain()
+    {
+        var (server, address, _) = await StartServer();
+        await using var _ = server;
+        await UntilOnline(address);
+
+        ServerMonitor.Stop();
+        ServerMonitor.Start();
+
+        await UntilOnline(address);
     }
 }
