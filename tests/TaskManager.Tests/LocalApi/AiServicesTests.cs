@@ -41,6 +41,28 @@ public class AiServicesTests(SignedInProgram program) : IClassFixture<SignedInPr
     }
 
     [Fact]
+    public async Task ParametersRecognition_ByParser_AssignsOnlyARealCollaboratorNamedAtTheStart()
+    {
+        (await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("users/virtual"), new { displayName = "Zed", email = "zed@example.com" })).Dispose();
+        (await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("collaborators"), new { userId = "7654321", displayName = "Sam Lee", originalDisplayName = "Sam Lee", email = "sam@example.com" })).Dispose();
+        await program.Until("collaborators", list => list.Count(c => (string?)c["displayName"] is "Zed" or "Sam Lee") == 2);
+
+        // A virtual user is not assigned, even when the name is a single word.
+        using var virtualNamed = await program.Http.PutAsJsonAsync(
+            SignedInProgram.Versioned("issues/parameters/recognize?parametersRecognitionEngine=Parser"), new { text = "Zed buy milk" });
+        Assert.Equal(HttpStatusCode.OK, virtualNamed.StatusCode);
+        var unassigned = JObject.Parse(await virtualNamed.Content.ReadAsStringAsync());
+        Assert.Equal("Zed buy milk", (string?)unassigned["title"]);
+        Assert.Equal(JTokenType.Null, unassigned["assignee"]!.Type);
+
+        // The title ends at the first dot, before the whole name.
+        using var dotInName = await program.Http.PutAsJsonAsync(
+            SignedInProgram.Versioned("issues/parameters/recognize?parametersRecognitionEngine=Parser"), new { text = "Sam. Lee buy milk" });
+        Assert.Equal(HttpStatusCode.OK, dotInName.StatusCode);
+        Assert.Equal("7654321", (string?)JObject.Parse(await dotInName.Content.ReadAsStringAsync())["assignee"]!["userId"]);
+    }
+
+    [Fact]
     public async Task SpeechCommand_ParsesARecording_WhoseUploadIsReadBackThroughItsTemporaryUrl()
     {
         var recording = Wav();
