@@ -18,11 +18,11 @@ public class ChangesPushObserver : IObserveChangesPush<Id<User>>
     WaitHandle;
 
   /// <summary>
-  /// Swaps in a fresh dictionary atomically, so each id is handed out once and ids added during the
-  /// read land in the next batch.
+  /// Removes each id it hands out, so each id is handed out once and ids added during the read land
+  /// in the next batch.
   /// </summary>
   public IEnumerable<Id<User>> IdentifiersWithPushedData =>
-    new List<Id<User>>(Interlocked.Exchange(ref ChangedUserIds, new ConcurrentDictionary<Id<User>, bool>()).Keys);
+    ChangedUserIds.Keys.Where(userId => ChangedUserIds.TryRemove(userId, out _)).ToList();
 
   public void NotifyChanged(Id<User> userId)
   {
