@@ -66,4 +66,24 @@ public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClass
 
         Assert.Equal([(hiddenId, true)], projects.Select(p => ((string)p["id"]!, (bool)p["isHidden"]!)));
     }
+
+    [Fact]
+    public async Task StateSync_AfterWorkgroupsAreCreatedElsewhere_ListsThemLatestUsedFirst()
+    {
+        var changeId = (string)(await program.GetJson("sync/current-state"))["changeId"]!;
+        var ids = new[] { "wg-first", "wg-second", "wg-third" };
+        foreach (var id in ids)
+        {
+            await program.PushStream("Workgroups", id,
+                ("Workgroups.WorkgroupCreated.v3", new { Id = id, Name = id, AvatarColor = "green", CreatorId = program.UserId }));
+            await program.Until($"workgroups/{id}", x => x.Type == JTokenType.Object, 30);
+        }
+
+        using var request = new HttpRequestMessage(HttpMethod.Post, SignedInProgram.Versioned("sync")) { Content = JsonContent.Create(new { changeId }) };
+        request.Headers.Add("X-Ping-Device-Id", "other-device");
+        using var synced = await program.Http.SendAsync(request);
+        var popular = JObject.Parse(await synced.Content.ReadAsStringAsync())["data"]!["mostPopularWorkgroupsIds"]!;
+
+        Assert.Equal(ids.Reverse(), popular.Select(x => (string)x!).Where(ids.Contains));
+    }
 }
