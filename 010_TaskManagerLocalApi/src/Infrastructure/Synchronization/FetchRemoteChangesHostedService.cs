@@ -191,7 +191,16 @@ public class FetchRemoteChangesHostedService : IntervalJobHostedService
         }
 
         var waitHandles = GetWaitHandles();
-        var waitResult = WaitHandle.WaitAny(waitHandles, WaitTimeout);
+        int waitResult;
+        try
+        {
+            waitResult = WaitHandle.WaitAny(waitHandles, WaitTimeout);
+        }
+        catch (ThreadInterruptedException)
+        {
+            // The thread was interrupted by StopAsync after the join timed out; end the loop.
+            return false;
+        }
         Log.WaitFinished(Logger, waitResult);
 
         var cancellationWaitHandleIndex = waitHandles.Length - 1;
