@@ -51,7 +51,7 @@ public class DetachWorkgroupHandler : IHandleCommand<DetachWorkgroup>
         Issue issue = _issues.GetById(command.IssueId);
         Assert.ArgumentNotNull<ArgumentRequired>(_collaborators.GetByUserId(command.EditorId), "collaborator");
 
-        ICanManageIssueDelegation eap = _userRoles.GetIssueDelegationManager(command.EditorId, command.IssueId);
+        ICanManageIssueDelegation issueDelegationManager = _userRoles.GetIssueDelegationManager(command.EditorId, command.IssueId);
 
         if (issue.PendingAssigneeInvitationId.HasValue)
         {
@@ -79,8 +79,8 @@ public class DetachWorkgroupHandler : IHandleCommand<DetachWorkgroup>
             if (assigneeInvitation.DesignatedAcceptorUserId == null ||
                 assigneeInvitation.DesignatedAcceptorUserId == issue.RequesterId)
             {
-                assigneeInvitation.Revert(eap);
-                issue.DetachAssigneeInvitation(eap, assigneeInvitation);
+                assigneeInvitation.Revert(issueDelegationManager);
+                issue.DetachAssigneeInvitation(issueDelegationManager, assigneeInvitation);
             }
 
 
@@ -91,7 +91,7 @@ public class DetachWorkgroupHandler : IHandleCommand<DetachWorkgroup>
 
         // The workgroup is detached and the issue saved before contexts, lifecycle stage, lists
         // and project data are updated, so those steps see the detached issue.
-        issue.DetachWorkgroup(eap);
+        issue.DetachWorkgroup(issueDelegationManager);
         _issues.Save(issue, command);
 
         _detachIssueFromWorkgroupContextsService.DetachIssueFromAllWorkgroupContexts(command.IssueId, command.WorkgroupId, command.EditorId, command);

@@ -101,12 +101,12 @@ public partial class RemoteRequestsHostedService : IntervalJobHostedService
 		try
 		{
 			var idGenerator = userScope.Resolve<IGenerateIdentifier>();
-			var pckNameGenerator = userScope.Resolve<IGenerateLogShipmentPackageUniqueName>();
+			var packageNameGenerator = userScope.Resolve<IGenerateLogShipmentPackageUniqueName>();
 
 			var packageId   = idGenerator.Next();
 			// The package name is built from a new Guid, so each request gets a distinct name even
 			// if the same request is seen again.
-			var packageName = pckNameGenerator.Generate(Guid.NewGuid().ToString());
+			var packageName = packageNameGenerator.Generate(Guid.NewGuid().ToString());
 			Log.GeneratingLogsPackage(_logger, packageName);
 
 			// Cancellation is checked once before the request is acknowledged, so a stop signal

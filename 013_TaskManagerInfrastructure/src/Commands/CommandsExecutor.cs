@@ -137,9 +137,9 @@ namespace TaskManager.Infrastructure.Commands
           _handlingCommandMessage(logger, handler.GetType().Name, null);
       }
 
-      public static void CommandHandled(ILogger logger, TimeSpan hswElapsed)
+      public static void CommandHandled(ILogger logger, TimeSpan elapsed)
       {
-        _commandHandledMessage(logger, hswElapsed.TotalMilliseconds, null);
+        _commandHandledMessage(logger, elapsed.TotalMilliseconds, null);
       }
     }
   }

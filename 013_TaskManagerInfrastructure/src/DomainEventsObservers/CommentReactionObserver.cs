@@ -142,6 +142,6 @@ public class CommentReactionObserver : UserDomainEventsObserver<CommentReactionO
 		/// <summary>
 		/// In-memory twin of Expression; both must test the same condition.
 		/// </summary>
-		public Func<CommentReactionsView, bool> Filter => cdm => cdm.IssueId == _issueId.Value;
+		public Func<CommentReactionsView, bool> Filter => view => view.IssueId == _issueId.Value;
 	}
 }

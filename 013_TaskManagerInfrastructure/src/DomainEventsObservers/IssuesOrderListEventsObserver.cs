@@ -102,8 +102,8 @@ public class IssuesOrderListEventsObserver : UserDomainEventsObserver<IssuesOrde
         public Expression<Func<IssueOrderListItemView, bool>> Expression =>
             view => view.IssueId == _issueId.Value && view.ListName == _listName;
 
-        public Func<IssueOrderListItemView, bool> Filter => crv =>
-            crv.IssueId == _issueId.Value && crv.ListName == _listName;
+        public Func<IssueOrderListItemView, bool> Filter => view =>
+            view.IssueId == _issueId.Value && view.ListName == _listName;
     }
 
     private class IssueOrderListItemViewByIssueId : IViewSpecification<IssueOrderListItemView>
@@ -118,7 +118,7 @@ public class IssuesOrderListEventsObserver : UserDomainEventsObserver<IssuesOrde
         public Expression<Func<IssueOrderListItemView, bool>> Expression => view =>
             view.IssueId == _issueId.Value;
 
-        public Func<IssueOrderListItemView, bool> Filter => crw => crw.IssueId == _issueId.Value;
+        public Func<IssueOrderListItemView, bool> Filter => view => view.IssueId == _issueId.Value;
     }
 
     class IssueOrderListItemViewByListName : IViewSpecification<IssueOrderListItemView>
