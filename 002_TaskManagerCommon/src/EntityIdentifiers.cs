@@ -4,7 +4,7 @@ namespace TaskManager.Common;
 
 public class EntityIdentifiers
 {
-    private class TicksSinceEpohIdentifierGenerator : IGenerateIdentifier
+    private class TicksSinceEpochIdentifierGenerator : IGenerateIdentifier
     {
         public long Next()
         {
@@ -15,7 +15,7 @@ public class EntityIdentifiers
         }
     }
 
-    private static IGenerateIdentifier _generator = new TicksSinceEpohIdentifierGenerator();
+    private static IGenerateIdentifier _generator = new TicksSinceEpochIdentifierGenerator();
 
     public static IGenerateIdentifier Generator => _generator;
 

@@ -186,7 +186,7 @@ namespace TaskManager.LogsCollector
                 var copyRetryCount = 10;
                 var copyRetryDelay = TimeSpan.FromSeconds(5);
 
-                for (var retryConunt = copyRetryCount; retryConunt > 0; retryConunt--)
+                for (var retryCount = copyRetryCount; retryCount > 0; retryCount--)
                 {
                     try
                     {
@@ -201,7 +201,7 @@ namespace TaskManager.LogsCollector
                     {
                         // On the last attempt the error is rethrown to the outer handler, which
                         // logs it as a final failure instead of another retry.
-                        if (retryConunt == 1)
+                        if (retryCount == 1)
                         {
                             throw;
                         }
@@ -258,7 +258,7 @@ namespace TaskManager.LogsCollector
 
                 // Same retry budget as the database copy: 10 attempts, 5 seconds apart, rethrow on
                 // the last.
-                for (var retryConunt = copyRetryCount; retryConunt > 0; retryConunt--)
+                for (var retryCount = copyRetryCount; retryCount > 0; retryCount--)
                 {
                     try
                     {
@@ -272,7 +272,7 @@ namespace TaskManager.LogsCollector
                     }
                     catch (Exception)
                     {
-                        if (retryConunt == 1)
+                        if (retryCount == 1)
                         {
                             throw;
                         }

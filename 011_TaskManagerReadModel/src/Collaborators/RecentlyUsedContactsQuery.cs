@@ -31,10 +31,10 @@ public class RecentlyUsedContactsQuery : MostPopularContactsQuery
 
         // Keeps one contact per user id, the most recent one. For example, an assignee entry at
         // 10:00 and a requester entry at 12:00 for the same user keep the 12:00 entry.
-        var colleabortorsIds = assigneesAndRequesters.Select(x => x.ContactId).Distinct();
+        var collaboratorsIds = assigneesAndRequesters.Select(x => x.ContactId).Distinct();
 
         IDictionary<IContact, DateTime?> collaborators = 
-            colleabortorsIds
+            collaboratorsIds
                     .Select(id => assigneesAndRequesters.First(c => id == c.ContactId))
                     .ToDictionary(x => x.Contact, y => y.Value);
 

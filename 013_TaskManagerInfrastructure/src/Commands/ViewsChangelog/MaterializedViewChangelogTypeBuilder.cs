@@ -22,17 +22,17 @@ public class MaterializedViewChangelogTypeBuilder : IBuildMaterializedViewChange
             return changelogType;
         }
 
-        var typehBuilder = TypeBuilderFactory.CreateChangelogTypeBuilder(viewType);
+        var typeBuilder = TypeBuilderFactory.CreateChangelogTypeBuilder(viewType);
 
         // The interface properties are emitted as virtual overrides below, or the type fails to
         // load.
-        typehBuilder.AddInterfaceImplementation(typeof(IViewChangelogEntry));
-        typehBuilder.DefineDefaultConstructor(MethodAttributes.Public | MethodAttributes.SpecialName |
+        typeBuilder.AddInterfaceImplementation(typeof(IViewChangelogEntry));
+        typeBuilder.DefineDefaultConstructor(MethodAttributes.Public | MethodAttributes.SpecialName |
                                               MethodAttributes.RTSpecialName);
 
         foreach (var propertyInfo in typeof(IViewChangelogEntry).GetProperties())
         {
-            CreateProperty(typehBuilder, propertyInfo.Name, propertyInfo.PropertyType, propertyInfo);
+            CreateProperty(typeBuilder, propertyInfo.Name, propertyInfo.PropertyType, propertyInfo);
         }
 
         // Read-only view properties are skipped. A view property with the same name as an
@@ -41,11 +41,11 @@ public class MaterializedViewChangelogTypeBuilder : IBuildMaterializedViewChange
         {
             if (propertyInfo.SetMethod != null)
             {
-                CreateProperty(typehBuilder, propertyInfo.Name, propertyInfo.PropertyType, null);
+                CreateProperty(typeBuilder, propertyInfo.Name, propertyInfo.PropertyType, null);
             }
         }
 
-        changelogType = typehBuilder.CreateTypeInfo().AsType();
+        changelogType = typeBuilder.CreateTypeInfo().AsType();
 
         return SnapshotsTypes.GetOrAdd(viewType, changelogType);
     }

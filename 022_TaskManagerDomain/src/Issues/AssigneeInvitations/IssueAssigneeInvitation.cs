@@ -576,19 +576,19 @@ public class IssueAssigneeInvitation : EventSourcedEntity<IssueAssigneeInvitatio
     {
         // An existing notification for the user is reused rather than duplicated, because both
         // dictionaries use Add, which throws on a repeated key.
-        if (IssueReceivedNotificationsByUser.TryGetValue(userId, out var notificaiton))
+        if (IssueReceivedNotificationsByUser.TryGetValue(userId, out var notification))
         {
-            return notificaiton.Id;
+            return notification.Id;
         }
 
         // The notification id is derived from the invitation id and the user id, so invitation
         // "inv1" and user "u7" give "inv1:u7:irn". One user therefore always maps to the same
         // notification id within one invitation.
         var id = new Id<IssueReceivedNotification>($"{Id}:{userId}:irn");
-        notificaiton = new IssueReceivedNotification(id, IssueId, Id, userId, InviterId);
+        notification = new IssueReceivedNotification(id, IssueId, Id, userId, InviterId);
 
-        IssueReceivedNotificationsByUser.Add(userId, notificaiton);
-        _issueReceivedNotifications.Add(notificaiton.Id, notificaiton);
+        IssueReceivedNotificationsByUser.Add(userId, notification);
+        _issueReceivedNotifications.Add(notification.Id, notification);
 
         return id;
     }

@@ -99,7 +99,7 @@ namespace TaskManager.Infrastructure.Recognition.Issues.Parameters.Engines
                 .Trim(' ', ',', '.', ';', ':');
             
             if (issueTitleWithoutAssigneeName.Length > 0)
-                return CapitalizeFirsLetter(issueTitleWithoutAssigneeName);
+                return CapitalizeFirstLetter(issueTitleWithoutAssigneeName);
             
             // If nothing is left once the name is removed, the full title is kept so it is never
             // empty.
@@ -110,7 +110,7 @@ namespace TaskManager.Infrastructure.Recognition.Issues.Parameters.Engines
                 return title.Length >= assigneeName.Length ? title.Substring(assigneeName.Length) : string.Empty;
             }
 
-            string CapitalizeFirsLetter(string text)
+            string CapitalizeFirstLetter(string text)
             {
                 // Uppercases only the first character and keeps the rest as it is.
                 return string.Concat(text[0].ToString().ToUpper(), text.AsSpan(1));
