@@ -62,7 +62,7 @@ public class IssueRemindersNotificationsController : UserSpecificController
         });
         _stateChangesLog.MarkChangeFinished(UserId, changeToken);
         // The acknowledged reminder's balloon (data id = issue id) is dismissed, so it is not re-sent.
-        _messageBus.Publish(new DismissBalloonNotificationByDataIdMessage((string)UserId, nameof(BalloonType.IssueReminder), issueId.Value));
+        _messageBus.Publish(new DismissBalloonNotificationByDataIdMessage(UserId, nameof(BalloonType.IssueReminder), issueId.Value));
 
         return NoContent();
     }
