@@ -37,8 +37,8 @@ namespace TaskManager.Infrastructure.UsersInvitations
         {
             _logger.LogTrace("Getting pending invitations");
 
-            // GetNextPending must stop returning an invitation once it is marked sent. A failed
-            // send is not marked, so it can come back at once and the loop can spin on it.
+            // GetNextPending holds a returned invitation back for an hour, so a failed send is
+            // retried on a later run.
             while (await _usersInvitationsRepository.GetNextPending() is { } invitation)
             {
                 // Cancellation is checked only between invitations; a send already in flight gets
