@@ -1,5 +1,5 @@
 // Stand-in for the Serilog.Enrichers.Sensitive package (not served by NuGet here): only the members
-// that 010's Program.cs calls. The enricher masks, with the configured operators, the string values
+// that the local API's Program.cs calls. The enricher masks, with the configured operators, the string values
 // of a log event's properties.
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,7 @@ namespace TaskManager.Tests.Application;
 /// Issue and workgroup commands sent to the running local API with a signed-in user; each command
 /// runs through the program's own handlers, permissions, repositories and SQLite store, and its
 /// effect is read back from the API (or, where the API shows none, from the user's database
-/// through 010's read context).
+/// through the local API's read context).
 /// </summary>
 public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFixture<SignedInProgram>
 {
@@ -103,7 +103,7 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
 
     /// <summary>
     /// Whether the user's database holds an order entry of the issue in one of the workgroup's
-    /// sections, read through 010's read context; waits a while for the expected answer.
+    /// sections, read through the local API's read context; waits a while for the expected answer.
     /// </summary>
     private async Task<bool> OrderedInWorkgroup(string issueId, string workgroupId, bool expected)
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace TaskManager.Tests.LocalApi;
 
 /// <summary>
-/// The inbox of the running local API (job 9), fed by the issue notifications the program's own
+/// The inbox of the running local API, fed by the issue notifications the program's own
 /// commands raise.
 /// </summary>
 public class InboxTests : IClassFixture<SignedInProgram>

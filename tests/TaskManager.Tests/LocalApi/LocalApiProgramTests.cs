@@ -8,7 +8,7 @@ using Xunit;
 namespace TaskManager.Tests.LocalApi;
 
 /// <summary>
-/// Starts the local API program itself (010's built TaskManager.Local.Api.dll, its appsettings.json
+/// Starts the local API program itself (the built TaskManager.Local.Api.dll, its appsettings.json
 /// beside it) in its own process on a free 127.0.0.1 port, with its application data in a temp
 /// folder.
 /// </summary>

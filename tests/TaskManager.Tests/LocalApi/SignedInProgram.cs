@@ -10,7 +10,7 @@ using Xunit;
 namespace TaskManager.Tests.LocalApi;
 
 /// <summary>
-/// Class fixture: starts the central server stand-in and the local API program (010's built
+/// Class fixture: starts the central server stand-in and the local API program (the built
 /// TaskManager.Local.Api.dll in its own process, application data in a temp folder) once for a test
 /// class, signs a user in, and hands the tests an <see cref="HttpClient"/> carrying the user's token.
 /// </summary>

@@ -9,7 +9,7 @@ using TaskManager.Local.Api.Infrastructure.DI;
 namespace TaskManager.Tests.Schema;
 
 /// <summary>
-/// A user database that 008's migrator made in a temp file, with 010's DatabaseModule and
+/// A user database that the DB migrator made in a temp file, with the local API's DatabaseModule and
 /// ReadModelModule registered over it for the user u1: the write and read contexts and the read
 /// model (IReadModel) as the program builds them.
 /// </summary>

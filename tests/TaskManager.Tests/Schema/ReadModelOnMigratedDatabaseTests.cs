@@ -33,9 +33,9 @@ using Xunit;
 namespace TaskManager.Tests.Schema;
 
 /// <summary>
-/// On a database that 008's migrator made: 010's EF model finds every table and column, and rows
-/// written through 010's write context are read back by the 011 queries through 010's read context,
-/// both from 010's DatabaseModule.
+/// On a database that the DB migrator made: the local API's EF model finds every table and column, and rows
+/// written through the local API's write context are read back by the read model's queries through the local API's read context,
+/// both from the local API's DatabaseModule.
 /// </summary>
 public class ReadModelOnMigratedDatabaseTests : IDisposable
 {
