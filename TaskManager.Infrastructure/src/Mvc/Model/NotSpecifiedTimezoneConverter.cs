@@ -25,10 +25,10 @@ namespace TaskManager.Infrastructure.Mvc.Model
             // culture and keeps its clock time, whatever offset it carries, before the Kind is dropped.
             var value = reader.Value;
             DateTime v;
-            if (value is DateTime)
-                v = (DateTime)value;
-            else if (value is DateTimeOffset)
-                v = ((DateTimeOffset)value).DateTime;
+            if (value is DateTime dateTime)
+                v = dateTime;
+            else if (value is DateTimeOffset dateTimeOffset)
+                v = dateTimeOffset.DateTime;
             else
                 v = DateTimeOffset.Parse(value.ToString()).DateTime;
             return DateTime.SpecifyKind(v, DateTimeKind.Unspecified);
