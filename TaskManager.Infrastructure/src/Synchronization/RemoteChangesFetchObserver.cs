@@ -24,17 +24,7 @@ namespace TaskManager.Infrastructure.Synchronization
         {
             get
             {
-                var userIds = new List<Id<User>>();
-                foreach (var userId in ChangedUserIds.Keys)
-                {
-                    bool removed;
-                    if (ChangedUserIds.TryRemove(userId, out removed))
-                    {
-                        userIds.Add(userId);
-                    }
-                }
-
-                return userIds;
+                return ChangedUserIds.Keys.Where(userId => ChangedUserIds.TryRemove(userId, out _)).ToList();
             }
         }
 
