@@ -329,19 +329,15 @@ public class BalloonNotificationsEventsObserver : UserNotificationsObserver<Ball
     }
 
     /// <summary>
-    /// The base state is committed first. During reprocessing of past events no balloons are sent,
-    /// and the buffers are cleared.
+    /// The base state is committed first. During reprocessing of past events nothing is buffered and
+    /// no balloons are sent; otherwise the buffers are cleared once they are sent.
     /// </summary>
     public override void AcceptChanges()
     {
         base.AcceptChanges();
 
         if (_isInReprocessingEventsMode)
-        {
-            _newNotifications.Value.Clear();
-            _removedNotifications.Value.Clear();
             return;
-        }
 
         // Each item has its own try, so one failed enqueue or publish does not stop the rest. The
         // outer try keeps a failure from escaping AcceptChanges, which would break the commit.
