@@ -101,8 +101,8 @@ public class WeeklyCycle : Cycle
     public override void SetReminder(Collaborator user, DateTime reminder, DateTime reminderSetTime)
     {
         var occurence = GetNextOccurence(reminderSetTime);
-        // Rounds down to whole days, so a time of day on reminder does not change the day offset.
-        var reminderDateShift = (int)Math.Floor((reminder - occurence.Date).TotalDays);
+        // Only the reminder's calendar day counts, so a time of day does not change the offset.
+        var reminderDateShift = (int)(reminder.Date - occurence.Date).TotalDays;
         Apply(new WeeklyCycleReminderSetV2(Id, IssueId, user.UserId, reminderDateShift));
     }
 

@@ -103,7 +103,7 @@ public class YearlyCycle : Cycle
     public override void SetReminder(Collaborator user, DateTime reminder, DateTime reminderSetTime)
     {
         var occurence = GetNextOccurence(reminderSetTime);
-        var reminderDateShiftInDays = (reminder.Date - occurence.Date).Days;
+        var reminderDateShiftInDays = (int)(reminder.Date - occurence.Date).TotalDays;
         Apply(new YearlyCycleReminderSetV2(Id, IssueId, user.UserId, reminderDateShiftInDays));
     }
 
