@@ -24,10 +24,7 @@ public class IssueListTransfersTracker : ITrackIssueTransferBetweenLists
     {
         // GetOrAdd hands every caller the one stored set, even when callers race. The inner
         // HashSet is not thread-safe, so it is locked while it is read or changed.
-        if (!_issuesRemovedFromLists.TryGetValue(listName, out var issueRemovedFromListSet))
-        {
-            issueRemovedFromListSet = _issuesRemovedFromLists.GetOrAdd(listName, _ => new HashSet<Id>());
-        }
+        var issueRemovedFromListSet = _issuesRemovedFromLists.GetOrAdd(listName, _ => new HashSet<Id>());
         
         lock (issueRemovedFromListSet)
         {
@@ -47,10 +44,7 @@ public class IssueListTransfersTracker : ITrackIssueTransferBetweenLists
 
     public void IssueAddedToList(string listName, Id issueId)
     {
-        if (!_issuesAddedToLists.TryGetValue(listName, out var issueAddedToListSet))
-        {
-            issueAddedToListSet = _issuesAddedToLists.GetOrAdd(listName, _ => new HashSet<Id>());
-        }
+        var issueAddedToListSet = _issuesAddedToLists.GetOrAdd(listName, _ => new HashSet<Id>());
 
         lock (issueAddedToListSet)
         {
