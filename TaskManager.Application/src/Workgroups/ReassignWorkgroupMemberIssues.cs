@@ -137,17 +137,13 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
 
     private bool HasRequestedIssuesToReassign(ReassignWorkgroupMemberIssues command)
     {
-        foreach (var issueId in _workgroupIssuesSelector.SelectIssuesRequestedByMember(command.MemberId, command.WorkgroupId))
-        {
-            var issue = _issues.GetById(issueId);
+        return _workgroupIssuesSelector.SelectIssuesRequestedByMember(command.MemberId, command.WorkgroupId)
+            .Any(issueId => IsRequestedByMember(_issues.GetById(issueId), command));
+    }
 
-            if (issue != null && !issue.IsDeleted && issue.WorkgroupId == command.WorkgroupId && issue.RequesterId == command.MemberId)
-            {
-                return true;
-            }
-        }
-
-        return false;
+    private static bool IsRequestedByMember(Issue? issue, ReassignWorkgroupMemberIssues command)
+    {
+        return issue != null && !issue.IsDeleted && issue.WorkgroupId == command.WorkgroupId && issue.RequesterId == command.MemberId;
     }
 
     private void HandleMemberPendingInvitations(ReassignWorkgroupMemberIssues command)
@@ -228,7 +224,7 @@ public class ReassignWorkgroupMemberIssuesHandler: IHandleCommand<ReassignWorkgr
             var issue = _issues.GetById(issueId);
 
             // RequesterId is checked again so an issue whose requester already changed is skipped.
-            if (issue != null && !issue.IsDeleted && issue.WorkgroupId == command.WorkgroupId && issue.RequesterId == command.MemberId)
+            if (IsRequestedByMember(issue, command))
             {
                 var issueActivityStream = _activityStreams.GetForIssue(issue.Id);
 
