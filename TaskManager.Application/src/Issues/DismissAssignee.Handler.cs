@@ -65,7 +65,7 @@ public class DismissAssigneeHandler : IHandleCommand<DismissAssignee>
 
             if (pendingAssigneeInvitationDesignatedAcceptorUserId != null)
             {
-                pendingAssigneeInvitation.DismissDesignatedAcceptor(Inviter.FromUser(command.EditorId), pendingAssigneeInvitationDesignatedAcceptorUserId!.Value);
+                pendingAssigneeInvitation.DismissDesignatedAcceptor(Inviter.FromUser(command.EditorId), pendingAssigneeInvitationDesignatedAcceptorUserId.Value);
             }
         }
 
