@@ -28,7 +28,7 @@ public class UsersRequiringEngagementPromptsRecalculationQuery : IQuery<IReadOnl
             toRecalculate = connection.Query<PendingEngagementPrompt>(queryText).ToList();
         }
 
-        var todayUtc = ApplicationTime.UtcNow;
+        var utcNow = ApplicationTime.UtcNow;
         
         // Filter out users that don't require prompt recalculation - this depends on user time-zone
         return toRecalculate.Select(x =>
@@ -38,7 +38,7 @@ public class UsersRequiringEngagementPromptsRecalculationQuery : IQuery<IReadOnl
                     var timeZoneInfo = TZConvert.GetTimeZoneInfo(x.TimeZoneId);
                     // Converts the current UTC time into the user's zone and keeps only the
                     // user's local calendar date.
-                    x.LocalToday = TimeZoneInfo.ConvertTimeFromUtc(todayUtc, timeZoneInfo).Date;
+                    x.LocalToday = TimeZoneInfo.ConvertTimeFromUtc(utcNow, timeZoneInfo).Date;
                 }
 
                 return x;
