@@ -112,7 +112,10 @@ public partial class IssueAiAssistantConversationController : UserSpecificContro
                 return BadRequest("Unknown operation");
         }
 
-        return Ok(response.Message);
+        // A null response means the issue could not be read for this user.
+        return response is not null
+            ? Ok(response.Message)
+            : NotFound();
     }
 
     private partial class Log

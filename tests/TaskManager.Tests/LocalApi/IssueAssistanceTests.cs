@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 using Xunit;
 
@@ -28,5 +29,15 @@ public class IssueAssistanceTests : IClassFixture<SignedInProgram>
 
         Assert.Equal(["response-proposal", "user-text", "response-proposal"], history!.Select(x => (string)x["type"]!));
         Assert.Equal("which train?", (string?)history![1]["text"]);
+    }
+
+    [Fact]
+    public async Task UserMessage_ForAnUnknownIssue_IsNotFound()
+    {
+        using var response = await _program.Http.PostAsJsonAsync(
+            SignedInProgram.Versioned("issues/123456789/ai-assistance/conversations/default/messages/user"),
+            new { type = "user-text", text = "which train?" });
+
+        Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
     }
 }

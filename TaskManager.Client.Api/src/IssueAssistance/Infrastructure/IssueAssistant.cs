@@ -75,7 +75,8 @@ public partial class IssueAssistant : IAssistWithIssue
 
     /// <summary>
     /// The user's message and the assistant's reply are recorded together in one command, only
-    /// after the reply has been produced.
+    /// after the reply has been produced. Returns null when the issue cannot be read for this user;
+    /// nothing is recorded in that case.
     /// </summary>
     public async Task<AssistantResponse?> ReplyToUserText(string text)
     {
@@ -84,6 +85,11 @@ public partial class IssueAssistant : IAssistWithIssue
         var userMessageTime = ApplicationTime.UtcNow;
         var message = ReadModel_IssueAssistance.Message.UserText(text, userMessageTime);
         var assistantMessage = await GetAssistantMessage(message);
+
+        if (assistantMessage == null)
+        {
+            return null;
+        }
         
         //Add message to the command sequence
         await _userCommands.SendAsync(new Application_IssueAssistance.RecordConversationMessages
@@ -99,9 +105,15 @@ public partial class IssueAssistant : IAssistWithIssue
         };
     }
 
-    private async Task<ReadModel_IssueAssistance.Message> GetAssistantMessage(ReadModel_IssueAssistance.Message message)
+    private async Task<ReadModel_IssueAssistance.Message?> GetAssistantMessage(ReadModel_IssueAssistance.Message message)
     {
         var issueParameters = await GetIssueParameters();
+
+        if (issueParameters == null)
+        {
+            return null;
+        }
+
         var assistantMessage = await _assistantAnswerProvider.GetAssistantResponseMessage(issueParameters, message);
         return assistantMessage;
     }
