@@ -101,6 +101,24 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
         Assert.Equal(["Ann", "Ann(1)"], collaborators.Where(c => (string?)c["userId"] is "3101" or "3102").Select(c => (string)c["displayName"]!).Order());
     }
 
+    [Theory]
+    [InlineData("today")]
+    public async Task MovingAnIssueWithAPendingInvitationToAList_RecordsTheRevertedDelegation(string list)
+    {
+        await CreateIssue($"mv-{list}", "Paint the fence", assignee: new { id = "3201", displayName = "Ben", email = "ben@example.com" });
+
+        await Send(HttpMethod.Put, $"issues/{list}", new[] { new { id = $"mv-{list}" } });
+
+        Assert.True(await HasActivity($"mv-{list}", "IssueDelegationRevertedActivity"));
+    }
+
+    /// <summary>Whether the issue's activity stream holds an activity of the type; waits a while for it.</summary>
+    private async Task<bool> HasActivity(string issueId, string activityType)
+    {
+        bool Has(JToken x) => x["data"]!["activityStream"]!.Any(a => (string?)a["activityType"] == activityType);
+        return Has((await program.Until($"issues/{issueId}", Has))!);
+    }
+
     /// <summary>
     /// Whether the user's database holds an order entry of the issue in one of the workgroup's
     /// sections, read through the local API's read context; waits a while for the expected answer.
