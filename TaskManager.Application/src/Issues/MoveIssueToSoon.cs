@@ -134,11 +134,13 @@ public class MoveIssueToSoonHandler : IHandleCommand<MoveIssueToSoon>
             command.MovedAt
         );
         
-        // On an unchanged stage the activity entries added above are dropped, since the stream is
-        // never saved.
-        if (!result.StageChanged) return;
-        
-        _issueLifecycles.Save(issueLifecycle, command);
+        // The lifecycle is saved only when the move changed it; the activity stream, project sync
+        // and list assignation below always run.
+        if (result.StageChanged)
+        {
+            _issueLifecycles.Save(issueLifecycle, command);
+        }
+
         _activityStreams.Save(activityStream, command);
         _projectIssueDataService.Synchronize(issue, command);
         _issueListsAssignationService.MovedToSoon(command.EditorId, issue, result.CurrentStage, command.MovedAt, command);

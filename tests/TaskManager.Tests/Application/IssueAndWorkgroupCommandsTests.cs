@@ -103,6 +103,7 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
 
     [Theory]
     [InlineData("today")]
+    [InlineData("soon")]
     public async Task MovingAnIssueWithAPendingInvitationToAList_RecordsTheRevertedDelegation(string list)
     {
         await CreateIssue($"mv-{list}", "Paint the fence", assignee: new { id = "3201", displayName = "Ben", email = "ben@example.com" });
