@@ -130,11 +130,13 @@ public class MoveIssueToTomorrowHandler : IHandleCommand<MoveIssueToTomorrow>
             command.MovedAt
         );
         
-        // An unchanged stage skips saving the lifecycle and activity stream, discarding the
-        // entries added above.
-        if (!result.StageChanged) return;
-        
-        _issueLifecycles.Save(issueLifecycle, command);
+        // The lifecycle is saved only when the move changed it; the activity stream, project sync
+        // and list assignation below always run.
+        if (result.StageChanged)
+        {
+            _issueLifecycles.Save(issueLifecycle, command);
+        }
+
         _activityStreams.Save(activityStream, command);
         _projectIssueDataService.Synchronize(issue, command);
         _issueListsAssignationService.MovedToTomorrow(command.EditorId, issue, result.CurrentStage, command.MovedAt, command);

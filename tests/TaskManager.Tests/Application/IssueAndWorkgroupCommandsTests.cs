@@ -104,6 +104,7 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
     [Theory]
     [InlineData("today")]
     [InlineData("soon")]
+    [InlineData("tomorrow")]
     public async Task MovingAnIssueWithAPendingInvitationToAList_RecordsTheRevertedDelegation(string list)
     {
         await CreateIssue($"mv-{list}", "Paint the fence", assignee: new { id = "3201", displayName = "Ben", email = "ben@example.com" });
