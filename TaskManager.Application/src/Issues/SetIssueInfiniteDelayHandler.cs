@@ -122,13 +122,12 @@ public class SetIssueInfiniteDelayHandler : IHandleCommand<SetIssueInfiniteDelay
         {
             _issues.Save(issue, command);
    
-            // The activity stream is saved only inside this branch, so the entries added earlier
-            // are persisted only when the issue had been delegated.
             if (hasBeenDelegated)
             {
                 activityStream.AddDelegationCancelled(command.EditorId, assigneeTheEditorBeenDelegatedFrom!);
-                _activityStreams.Save(activityStream, command);
             }
+
+            _activityStreams.Save(activityStream, command);
 
             // Stage moving runs after the issue is saved and its result feeds the list assignation
             // below, so this order must stay.

@@ -114,6 +114,18 @@ public class IssueAndWorkgroupCommandsTests(SignedInProgram program) : IClassFix
         Assert.True(await HasActivity($"mv-{list}", "IssueDelegationRevertedActivity"));
     }
 
+    [Fact]
+    public async Task DelayingAResolvedIssueIndefinitely_RecordsItsReopening()
+    {
+        await CreateIssue("inf-1", "Sweep the yard");
+        await Send(HttpMethod.Put, "issues/inf-1/resolve");
+        await program.Until("issues/inf-1", x => (int)x["data"]!["state"]! == 4);
+
+        await Send(HttpMethod.Put, "issues/inf-1/setInfiniteDelay");
+
+        Assert.True(await HasActivity("inf-1", "IssueReopenedActivity"));
+    }
+
     /// <summary>Whether the issue's activity stream holds an activity of the type; waits a while for it.</summary>
     private async Task<bool> HasActivity(string issueId, string activityType)
     {
