@@ -35,9 +35,9 @@ public class RemoveIssueFromListsHandler : IHandleCommand<RemoveIssueFromLists>
    public void Handle(RemoveIssueFromLists command)
    {
       var issue = _issues.GetById(command.IssueId);
-      // If the issue can still be found it is left alone, so only issues that no longer load are
+      // A live issue is left alone, so only deleted issues, or ones that no longer load, are
       // removed from lists.
-      if (issue != null) return;
+      if (issue != null && !issue.IsDeleted) return;
 
       var issueId = command.IssueId;
       var issueListAssignation = _listsAssignations.GetForIssue(_userScope.UserId, issueId);
