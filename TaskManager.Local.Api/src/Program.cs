@@ -325,11 +325,13 @@ internal class Program
             {
                 options.AddPolicy(options.DefaultPolicyName, policyBuilder =>
                 {
+                    // Every request acts as the current profile, so only pages of this machine
+                    // (localhost, loopback addresses, file://) may read the answers.
                     policyBuilder
                         .AllowAnyMethod()
                         .AllowAnyHeader()
                         .AllowCredentials()
-                        .SetIsOriginAllowed(_ => true);
+                        .SetIsOriginAllowed(origin => Uri.TryCreate(origin, UriKind.Absolute, out var uri) && uri.IsLoopback);
                 });
             });
 

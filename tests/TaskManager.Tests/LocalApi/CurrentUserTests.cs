@@ -24,6 +24,20 @@ public class CurrentUserTests(SignedInProgram program) : IClassFixture<SignedInP
     }
 
     [Fact]
+    public async Task CurrentUser_AskedFromAPage_IsSharedWithALocalPageAlone()
+    {
+        foreach (var (origin, shared) in new[] { ("https://site.example", false), ("http://localhost:3000", true) })
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Get, SignedInProgram.Versioned("users/current"));
+            request.Headers.Add("Origin", origin);
+            using var response = await program.Http.SendAsync(request);
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(shared, response.Headers.TryGetValues("Access-Control-Allow-Origin", out var allowed) && allowed.Single() == origin);
+        }
+    }
+
+    [Fact]
     public async Task AiIssueEmojiSetting_Enabled_IsReadBackWithTheCurrentUser()
     {
         using var patch = new HttpRequestMessage(HttpMethod.Patch, SignedInProgram.Versioned("users/current/settings/ai-issue-emoji"))
