@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Reflection;
+using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -82,6 +84,44 @@ public class LocalApiProgramTests : IDisposable
 
         Assert.Equal(0, program.ExitCode);
         Assert.True(File.Exists(Path.Combine(_appData, "local", "profiles.db")));
+    }
+
+    [Fact]
+    public async Task Update_WithADamagedPreparedDatabase_FailsAndKeepsTheLiveDatabasesJournal()
+    {
+        await using var central = global::CentralServer.CentralServerApp.Create(["--urls", "http://127.0.0.1:0", "--storage_path", Path.Combine(_appData, "central")]);
+        await central.StartAsync();
+        var api = $"http://127.0.0.1:{FreePort()}";
+        var program = Start(["--urls", api, .. SignedInProgram.RemoteSettings(central.Urls.Single())]);
+        using (await GetWhenListening(program, $"{api}/health/check"))
+        {
+        }
+
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync($"{api}/accounts/login", new { userName = "alice@example.com", password = "pw", timeZone = "UTC" })).Dispose();
+        program.Kill(entireProcessTree: true);
+        await program.WaitForExitAsync();
+
+        // The databases of the previous version, a journal left by a crash, and a damaged prepared copy.
+        using (var profiles = new SqliteConnection($"Data Source={Path.Combine(_appData, "local", "profiles.db")};Pooling=false"))
+        {
+            profiles.Open();
+            using var command = profiles.CreateCommand();
+            command.CommandText = "UPDATE application_schema SET Version = '9.34'";
+            command.ExecuteNonQuery();
+        }
+
+        var profile = Path.GetDirectoryName(Directory.GetFiles(Path.Combine(_appData, "local", "profiles"), "local.db", SearchOption.AllDirectories).Single())!;
+        var version = AssemblyName.GetAssemblyName(Path.Combine(AppContext.BaseDirectory, "TaskManager.Local.Api.dll")).Version!;
+        File.WriteAllText(Path.Combine(profile, "local.db-journal"), "journal");
+        File.WriteAllText(Path.Combine(profile, $"local_{version.ToString().Replace('.', '_')}.db"), "damaged");
+
+        var updated = Start("--environment", "Production");
+        var error = await updated.StandardError.ReadToEndAsync();
+        await updated.WaitForExitAsync();
+
+        Assert.Contains("Cannot rollover users db", error);
+        Assert.True(File.Exists(Path.Combine(profile, "local.db-journal")));
     }
 
     [Fact]

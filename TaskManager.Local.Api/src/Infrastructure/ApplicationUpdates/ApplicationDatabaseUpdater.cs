@@ -594,15 +594,6 @@ internal class ApplicationDatabaseUpdater
                         continue;
                     }
                     
-                    // A leftover rollback journal belongs to the old database file. It has to be
-                    // deleted before the new file takes that name, or SQLite could apply it to the
-                    // new file.
-                    if (File.Exists(userDatabaseJournalFilePath))
-                    {
-                        Log.RemoveJournalFile(_logger, profile, userDatabaseJournalFilePath);
-                        File.Delete(userDatabaseJournalFilePath);
-                    }
-                    
                     // A corrupt prepared file stops the whole rollover and returns false before
                     // the version is stored. Users handled earlier in the loop have already been
                     // swapped.
@@ -613,8 +604,10 @@ internal class ApplicationDatabaseUpdater
                         return false;
                     }
                     
-                    // The journal check is repeated right before the move, after the integrity
-                    // check has run.
+                    // A leftover rollback journal belongs to the old database file. It has to be
+                    // deleted before the new file takes that name, or SQLite could apply it to the
+                    // new file, and only after the integrity check, so a failed check leaves the
+                    // old database its journal.
                     if (File.Exists(userDatabaseJournalFilePath))
                     {
                         Log.RemoveJournalFile(_logger, profile, userDatabaseJournalFilePath);
