@@ -1,8 +1,21 @@
 using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
+using TaskManager.Application;
+using TaskManager.Application.IssueHelpRequests;
+using TaskManager.Common;
+using TaskManager.EventSourcing;
+using TaskManager.EventSourcing.Commands;
+using TaskManager.EventSourcing.Events;
+using TaskManager.EventSourcing.Store;
+using TaskManager.Infrastructure.Commands;
+using TaskManager.Infrastructure.Synchronization;
+using TaskManager.Infrastructure.Synchronization.Phases.ExecutePendingCommands;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace TaskManager.Tests.LocalApi;
 
@@ -74,5 +87,59 @@ public class SynchronizationTests(SignedInProgram program) : IClassFixture<Signe
 
             await Task.Delay(200);
         }
+    }
+}
+
+/// <summary>
+/// The pending commands phase of synchronization, over doubles of the queue, the executor and the
+/// observers.
+/// </summary>
+public class ExecutePendingCommandsPhaseTests
+{
+    private class Doubles : ICreateExecutePendingCommandsPhaseLogger, IPendingCommandsQueue, IExecuteCommand, IRevertChanges,
+        ICreateCommandDomainEventsObserversRegistry, IDomainEventsObserversRegistry, INotifyWhenCommandExecutionFails, IEventStreamMappersRegistry
+    {
+        public ICommand? Pending = new ResetHelpRequests(removeDuringReversal: false);
+        public readonly List<string> QueueCalls = [];
+
+        public ILogger Create() => NullLogger.Instance;
+        public ICommand Peek() => Pending!;
+        public void Dequeue(ICommand command, CommandGroupId commandsExecutionGroupId) => Taken(nameof(Dequeue));
+        public void Remove(ICommand command) => Taken(nameof(Remove));
+        public void RemoveErrored(ICommand command) => Taken(nameof(RemoveErrored));
+        private void Taken(string call)
+        {
+            Pending = null;
+            QueueCalls.Add(call);
+        }
+
+        public void Execute<TCommand>(ITrackStoredEvents eventsTracker, TCommand command) where TCommand : ICommand { }
+        public bool RevertNotConsentedChanges(CancellationToken cancellationToken) => false;
+        public void RevertCommandEvents(ICommand command) { }
+        public IDomainEventsObserversRegistry Create(ICommand command) => this;
+        public void Apply(IEnumerable<IEvent> domainEvents, EventOrigin origin) => throw new InvalidOperationException("observer failed");
+        public void Revert(IEnumerable<IEvent> domainEvents) { }
+        public void AcceptChanges(IStateChangeDescriptor changeDescriptor) { }
+        public void Dispose() { }
+        public void Notify(IReadOnlyCollection<ICommand> commands) { }
+        public IMapEventStream? GetByName(string name) => null;
+        public IMapEventStream? GetByEntityType(Type type) => null;
+        public IMapEventStream? GetByType<T>() where T : IAggregateRoot => null;
+        public IReadOnlyCollection<IMapEventStream> GetAll() => [];
+    }
+
+    [Fact]
+    public void ObserverFailure_RemovesTheCommandAsFailed_WithoutDequeuingItAsExecuted()
+    {
+        var doubles = new Doubles();
+        var profile = new UserProfile("u1", "Me", Path.GetTempPath(), "", "", "", "", DateTime.MaxValue);
+        var phase = new ExecutePendingCommandsPhase(doubles, doubles, doubles, doubles, doubles, doubles, profile, null!, doubles);
+        using var context = new StateSynchronizationContext(CancellationToken.None, null!, profile.UserId);
+
+        var result = phase.Execute(UninitializedProfileHandlingStrategy.Allow, context);
+
+        Assert.Equal(["RemoveErrored"], doubles.QueueCalls);
+        Assert.Empty(result.Data.SucceededCommands);
+        Assert.Single(result.Data.FailedCommands);
     }
 }

@@ -146,25 +146,17 @@ public partial class ExecutePendingCommandsPhase : IExecutePendingCommandsPhase
                             continue;
                         }
 
-                        try
-                        {
-                            // Observers apply before they accept; if either throws, the finally
-                            // block still dequeues, and then the catch reverts and removes the
-                            // same command.
-                            domainEventsObservers.Apply(commandEvents);
-                            Log.EventsApplied(_logger, commandEvents);
+                        // Observers apply before they accept; if either throws, the command is
+                        // not dequeued, and the catch reverts and removes it as failed.
+                        domainEventsObservers.Apply(commandEvents);
+                        Log.EventsApplied(_logger, commandEvents);
 
-                            domainEventsObservers.AcceptChanges(context);
-                            Log.EventsAccepted(_logger);
-                        }
-                        finally
-                        {
-                            // This runs even when apply or accept throws, so the command also
-                            // appears in the succeeded list before the failure handling below.
-                            _pendingCommandsQueues.Dequeue(command, commandGroupId);
-                            succeededCommand.Add(command);
-                            Log.CommandDequeued(_logger);
-                        }
+                        domainEventsObservers.AcceptChanges(context);
+                        Log.EventsAccepted(_logger);
+
+                        _pendingCommandsQueues.Dequeue(command, commandGroupId);
+                        succeededCommand.Add(command);
+                        Log.CommandDequeued(_logger);
                     }
                     catch (Exception x)
                     {
