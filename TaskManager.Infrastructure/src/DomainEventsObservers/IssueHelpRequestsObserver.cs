@@ -91,6 +91,7 @@ public class IssueHelpRequestsObserver : LocalChangesBasedPolicyEventsObserver<I
 		{
 			commands.Add(new ResetHelpRequests(removeDuringReversal: true) { IssueId = issueId, EditorId = UserProfile.UserId });
 		}
+		_changedIssues.Clear();
 
 		// With no changed issues the command list is empty but it is still sent.
 		_commandsDispatcherBuilder.Build(UserProfile).SendAsync(commands).IgnoreCapturedContext().Wait();

@@ -1,6 +1,15 @@
 using System.Net;
 using System.Net.Http.Json;
 using Newtonsoft.Json.Linq;
+using TaskManager.Application;
+using TaskManager.Application.IssueHelpRequests;
+using TaskManager.Domain.Issues;
+using TaskManager.Domain.Issues.Events.IssueResolved;
+using TaskManager.EventSourcing;
+using TaskManager.EventSourcing.Commands;
+using TaskManager.Infrastructure.DomainEventsObservers;
+using TaskManager.Infrastructure.DomainEventsObservers.Policies;
+using TaskManager.Infrastructure.Views;
 using Xunit;
 
 namespace TaskManager.Tests.LocalApi;
@@ -39,5 +48,43 @@ public class IssueHelpRequestsTests(SignedInProgram program) : IClassFixture<Sig
 
         var issue = await program.Until($"issues/{issueId}", i => i["data"]?["helpRequested"]?.Value<bool>() == true);
         Assert.Equal(program.UserId, (string?)issue!["data"]!.SelectToken("helpRequest.helpProviderUserId"));
+    }
+}
+
+/// <summary>
+/// The observer that resets the help requests of the issues a batch of events changed, over a double
+/// of its commands dispatcher.
+/// </summary>
+public class IssueHelpRequestsObserverTests
+{
+    private class Doubles : IViewRepositoryOptions, IBuildLocalPolicyCommandsDispatcher, IDispatchCommand
+    {
+        public readonly List<string> ResetIssues = [];
+
+        public bool UseOnlyCache => false;
+        public void AppendSourceEvent(IEvent @event) { }
+        public IDispatchCommand BuildForEvent(UserProfile userProfile, IEvent @event) => this;
+        public IDispatchCommand BuildForEvents(UserProfile userProfile, IEnumerable<IEvent> events) => this;
+        public IDispatchCommand Build(UserProfile userProfile) => this;
+        public Task<string> SendAsync<TCommand>(TCommand command) where TCommand : ICommand => Task.FromResult("");
+        public Task<string> SendAsync<TCommand>(IReadOnlyCollection<TCommand> commands) where TCommand : ICommand
+        {
+            ResetIssues.AddRange(commands.OfType<ResetHelpRequests>().Select(x => (string)x.IssueId));
+            return Task.FromResult("");
+        }
+    }
+
+    [Fact]
+    public void SecondBatch_ResetsOnlyTheIssuesItChanged()
+    {
+        var doubles = new Doubles();
+        var observer = new IssueHelpRequestsObserver(new UserProfile("u1", "Me", Path.GetTempPath(), "", "", "", "", DateTime.MaxValue), doubles, doubles);
+
+        observer.When(new IssueResolvedV4("first", "u1", IssueState.Resolved, false, DateTime.UtcNow));
+        observer.AcceptChanges();
+        observer.When(new IssueResolvedV4("second", "u1", IssueState.Resolved, false, DateTime.UtcNow));
+        observer.AcceptChanges();
+
+        Assert.Equal(["first", "second"], doubles.ResetIssues);
     }
 }
