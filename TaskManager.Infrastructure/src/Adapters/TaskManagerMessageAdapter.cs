@@ -1,5 +1,6 @@
 using EditorModule.MessageSystem;
 using UniformResourceName;
+using TaskManager.Application;
 
 
 namespace TaskManager.Infrastructure.Adapters;
@@ -9,5 +10,5 @@ namespace TaskManager.Infrastructure.Adapters;
 /// </summary>
 public sealed class TaskManagerMessageAdapter : MessageConsumer
 {
-    public override Urn PluginUrn { get; }
+    public override Urn PluginUrn { get; } = Urn.FromNss(Constants.TaskManagerPluginName);
 }

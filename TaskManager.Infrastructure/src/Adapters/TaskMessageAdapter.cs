@@ -113,5 +113,5 @@ public sealed class TaskMessageAdapter : MessageConsumer
             returnChannel: c.Header,
             componentUId: c.ComponentUId));
 
-    public override Urn PluginUrn { get; }
+    public override Urn PluginUrn { get; } = Urn.FromNss(Constants.TaskPluginName);
 }
