@@ -103,7 +103,7 @@ namespace TaskManager.Domain.Projects
         {
             var issue = Tree.FindIssue(issueId);
 
-            return issue?.Parent.IssueId;
+            return issue?.Parent?.IssueId;
         }
 
         /// <summary>

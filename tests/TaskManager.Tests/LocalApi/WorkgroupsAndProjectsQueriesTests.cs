@@ -46,6 +46,21 @@ public class WorkgroupsAndProjectsQueriesTests(SignedInProgram program) : IClass
     }
 
     [Fact]
+    public async Task ProjectsRootIssue_WhenCloned_GivesACopyUnderThatRootIssue()
+    {
+        using var created = await program.Http.PostAsJsonAsync(SignedInProgram.Versioned("projects"), new { title = "Root" });
+        var project = JObject.Parse(await created.Content.ReadAsStringAsync());
+        await program.Until($"issues/{project["issueId"]}", x => x.Type == JTokenType.Object);
+
+        using var cloned = await program.Http.PostAsync(SignedInProgram.Versioned($"issues/{project["issueId"]}/clone"), null);
+        var copyId = (string)JObject.Parse(await cloned.Content.ReadAsStringAsync())["issueId"]!;
+
+        var projects = await program.Until("projects", x => x.Any(p => p["tree"]!.Any(i => (string)i["issueId"]! == copyId)));
+        var tree = projects!.Single(p => (string)p["id"]! == (string)project["id"]!)["tree"]!;
+        Assert.Equal((string)project["issueId"]!, (string)tree.Single(x => (string)x["issueId"]! == copyId)["parentIssueId"]!);
+    }
+
+    [Fact]
     public async Task StateSync_AfterAProjectIsHiddenElsewhere_SendsThatProjectAlone()
     {
         var hiddenId = await program.PostForId("projects", new { title = "Hidden" });
