@@ -153,14 +153,17 @@ public class Workgroup : EventSourcedEntity<Workgroup>, IAggregateRoot, IProvide
     }
 
     /// <summary>
-    /// The real member is appended at the end, so the virtual member's position in the list is
-    /// lost.
+    /// The real member is appended at the end, unless already a member, so the virtual member's
+    /// position in the list is lost.
     /// </summary>
     private void When(VirtualWorkgroupMemberReplacedV1 memberReplaced)
     {
         _members.Remove(memberReplaced.VirtualMemberUserId);
         _virtualMembersIds.Remove(memberReplaced.VirtualMemberUserId);
-        _members.Add(memberReplaced.RealMemberUserId);
+        if (!_members.Contains(memberReplaced.RealMemberUserId))
+        {
+            _members.Add(memberReplaced.RealMemberUserId);
+        }
     }
 
     public bool ChangeName(Id<User> editorId, string name)

@@ -43,9 +43,11 @@ public class IssueTests
         public Id<User> UserId { get; } = userId;
     }
 
-    private static Collaborator CollaboratorOf(Id<User> userId, string name) =>
+    private static Collaborator CollaboratorOf(Id<User> userId, string name, bool isVirtual = false) =>
         CollaboratorBuilder.WithId(new Id<Collaborator>("c-" + userId.Value))
             .ForUser(userId)
+            .AsVirtual(isVirtual)
+            .WithEmail(name.ToLower() + "@example.com")
             .WithDisplayName(name, new CollaboratorsNamesRegistry.CollaboratorDisplayName(name, name.ToLower(), name[..1]))
             .WithAvatar(null, new AvatarVariant("default"))
             .WithEditor(OwnerId)
@@ -132,6 +134,23 @@ public class IssueTests
         Assert.Equal(workgroup.GetSectionOrderListId(workgroup.ActiveSectionId), workgroup.GetIssueOrderListId(issue));
         issue.Resolve(new Requester(OwnerId), ApplicationTime.UtcNow);
         Assert.Equal(workgroup.GetSectionOrderListId(workgroup.CompletedSectionId), workgroup.GetIssueOrderListId(issue));
+    }
+
+    [Fact]
+    public void VirtualMemberReplacedByARealMemberOfTheGroup_LeavesTheGroupWhenThatMemberIsRemoved()
+    {
+        var workgroup = new Workgroup(CollaboratorOf(OwnerId, "Owner"), new Id<Workgroup>("w1"), "Home", "",
+            PredefinedSections.Create(PredefinedSections.Defaults, ApplicationTime.UtcNow));
+        var virtualMember = CollaboratorOf(new Id<User>("virtual"), "Bob", isVirtual: true);
+        var realMember = CollaboratorOf(AssigneeUserId, "Bob");
+        workgroup.AddMember(OwnerId, virtualMember);
+        workgroup.AddMember(OwnerId, realMember);
+        virtualMember.ReplaceByReal(realMember);
+
+        workgroup.ReplaceVirtualMember(OwnerId, virtualMember, realMember);
+        workgroup.RemoveMember(OwnerId, realMember);
+
+        Assert.Equal([OwnerId], workgroup.Members);
     }
 
     [Fact]
