@@ -20,7 +20,7 @@ namespace TaskManager.Infrastructure.Synchronization
         public CancellationToken TerminationToken { get; }
         public Id<User> UserId { get; }
         
-        public CancellationToken CancellationToken => _synchronizationCancellationTokenSource.Token;
+        public CancellationToken CancellationToken { get; }
         public bool IsCancellationRequested => CancellationToken.IsCancellationRequested;
         
         public StateSynchronizationContext(
@@ -47,6 +47,8 @@ namespace TaskManager.Infrastructure.Synchronization
             _synchronizationCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
                 _userLoggedOutTokenSource.Token,
                 cancellationToken);
+            // Kept, so a push still running in the background after Dispose can read it.
+            CancellationToken = _synchronizationCancellationTokenSource.Token;
         }
 
         public void UserLoggedOut(Id<User> userId)
