@@ -10,6 +10,7 @@ using TaskManager.EventSourcing.Commands;
 using TaskManager.Infrastructure.DomainEventsObservers;
 using TaskManager.Infrastructure.DomainEventsObservers.Policies;
 using TaskManager.Infrastructure.Views;
+using TaskManager.Tests.ClientApi;
 using Xunit;
 
 namespace TaskManager.Tests.LocalApi;
@@ -53,25 +54,19 @@ public class IssueHelpRequestsTests(SignedInProgram program) : IClassFixture<Sig
 
 /// <summary>
 /// The observer that resets the help requests of the issues a batch of events changed, over a double
-/// of its commands dispatcher.
+/// of its commands dispatcher that keeps the commands sent.
 /// </summary>
 public class IssueHelpRequestsObserverTests
 {
-    private class Doubles : IViewRepositoryOptions, IBuildLocalPolicyCommandsDispatcher, IDispatchCommand
+    private class Doubles : IViewRepositoryOptions, IBuildLocalPolicyCommandsDispatcher
     {
-        public readonly List<string> ResetIssues = [];
+        public readonly SentCommands Sent = new();
 
         public bool UseOnlyCache => false;
         public void AppendSourceEvent(IEvent @event) { }
-        public IDispatchCommand BuildForEvent(UserProfile userProfile, IEvent @event) => this;
-        public IDispatchCommand BuildForEvents(UserProfile userProfile, IEnumerable<IEvent> events) => this;
-        public IDispatchCommand Build(UserProfile userProfile) => this;
-        public Task<string> SendAsync<TCommand>(TCommand command) where TCommand : ICommand => Task.FromResult("");
-        public Task<string> SendAsync<TCommand>(IReadOnlyCollection<TCommand> commands) where TCommand : ICommand
-        {
-            ResetIssues.AddRange(commands.OfType<ResetHelpRequests>().Select(x => (string)x.IssueId));
-            return Task.FromResult("");
-        }
+        public IDispatchCommand BuildForEvent(UserProfile userProfile, IEvent @event) => Sent;
+        public IDispatchCommand BuildForEvents(UserProfile userProfile, IEnumerable<IEvent> events) => Sent;
+        public IDispatchCommand Build(UserProfile userProfile) => Sent;
     }
 
     [Fact]
@@ -85,6 +80,6 @@ public class IssueHelpRequestsObserverTests
         observer.When(new IssueResolvedV4("second", "u1", IssueState.Resolved, false, DateTime.UtcNow));
         observer.AcceptChanges();
 
-        Assert.Equal(["first", "second"], doubles.ResetIssues);
+        Assert.Equal(["first", "second"], doubles.Sent.Sent.OfType<ResetHelpRequests>().Select(x => (string)x.IssueId));
     }
 }
